@@ -1,0 +1,45 @@
+using System;
+using System.Drawing;
+using Veldevik.Common.TypeScript;
+using Veldevik.Common.TypeScript.Native;
+using Veldevik.Common.TypeScript.Types;
+using Microsoft.ClearScript;
+using Microsoft.ClearScript.V8;
+
+namespace Veldevik.Common.TypeScript.Compiler
+{
+    public partial class V8Parser : IDisposable
+    {
+        private dynamic parser;
+
+        /// <summary>
+        /// Position is passed row first: Y as the line, X as the column. Returns null when the
+        /// service has no information or the call fails.
+        /// </summary>
+        public QuickInfo GetQuickInfoAtPosition(string fileName, Point position)
+        {
+            try
+            {
+                dynamic d = parser.getQuickInfoAtPositionWithName(fileName, position.Y, position.X);
+
+                // The script service yields undefined, not null, when nothing is found at the
+                // position.
+                if (d is Undefined)
+                    return null;
+
+                var symbolDisplayPart = ParserProxyHelpers.GetSymbolDisplayParts(d.displayParts);
+                // A missing qualified name becomes an empty string rather than undefined.
+                return new QuickInfo(
+                    new ScriptElementKind(d.kind), d.kindModifiers,
+                    ParserProxyHelpers.GetDisplayName(symbolDisplayPart),
+                    !(d.qualifiedName is Undefined) ? d.qualifiedName : string.Empty,
+                    ParserProxyHelpers.GetTextSpan(d.textSpan), symbolDisplayPart, ParserProxyHelpers.GetSymbolDisplayParts(d.documentation), ParserProxyHelpers.GetJsDocTags(d.tags));
+            }
+            catch
+            {
+                // Any script or conversion error is reported as no quick info.
+                return null;
+            }
+        }
+    }
+}

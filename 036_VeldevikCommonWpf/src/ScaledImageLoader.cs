@@ -1,0 +1,64 @@
+/*
+ * Builds a WPF image source from a PNG embedded in the assembly that defines a given type,
+ * choosing between a normal resource and a "_HighDpi" variant of the same name. Two local loaders
+ * are handed to DisplayScaledImage, and the image it yields is copied into a GDI bitmap handle and
+ * wrapped as a bitmap source.
+ */
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Veldevik.Common;
+using Image = System.Drawing.Image;
+
+namespace Veldevik.Common.Wpf
+{
+    /// <summary>
+    /// Loads images as scaled images.
+    /// Use name convention for names for high-dpi images.
+    /// </summary>
+    public static class ScaledImageLoader
+    {
+        public static ImageSource GetImage(
+            Type type,
+            string prefix,
+            string name)
+        {
+            ImageSource ConvertImage(Image inputImage)
+            {
+                var hBitmap = new System.Drawing.Bitmap(inputImage).GetHbitmap();
+
+                return Imaging.CreateBitmapSourceFromHBitmap(
+                    hBitmap,
+                    IntPtr.Zero,
+                    Int32Rect.Empty,
+                    BitmapSizeOptions.FromEmptyOptions());
+            }
+
+            Image LoadImage(string imageName)
+            {
+                // The manifest name is prefix + name + ".png", so prefix "App.Images." and name
+                // "Save" give "App.Images.Save.png" and "App.Images.Save_HighDpi.png". A missing
+                // resource yields null rather than throwing.
+                using (Stream str = type.Assembly.GetManifestResourceStream(
+                    prefix + imageName + ".png"))
+                {
+                    if (str == null)
+                        return null;
+                    return Image.FromStream(str);
+                }
+            }
+
+            Image LoadResourceImage() => LoadImage(name);
+
+            Image LoadResourceImage2() => LoadImage(name + "_HighDpi");
+
+            var img = new DisplayScaledImage(LoadResourceImage, LoadResourceImage2);
+            var result = ConvertImage(img.Image);
+            return result;
+        }
+    }
+}

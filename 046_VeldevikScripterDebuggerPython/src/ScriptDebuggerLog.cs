@@ -1,0 +1,13 @@
+namespace Veldevik.Scripter.Debugger.Python
+{
+    internal class ScriptDebuggerLog
+    {
+        /// <summary>
+        /// Messages are discarded; nothing is written anywhere.
+        /// </summary>
+        public void Log(string message)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Veldevik.Common.TypeScript
+{
+/// <summary>
+/// File constant values
+/// </summary>
+public class TypeScriptConsts
+    {
+    }
+}
