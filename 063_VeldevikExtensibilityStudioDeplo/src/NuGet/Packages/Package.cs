@@ -23,6 +23,9 @@ namespace Veldevik.ExtensibilityStudio.Deployment.NuGet.Packages
         {
         }
 
+        // Lists of target-typed new(...) elements and empty lists fit both array overloads; they
+        // mean per-framework references.
+        [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
         public Package(string name, string version, string description, PackageReferenceForFramework[] dependencies, PayloadFile[] files, TargetFramework[] targetFrameworks,
             bool needsLicense = false, bool needsNativeLib = false) : base(name, version)
         {
