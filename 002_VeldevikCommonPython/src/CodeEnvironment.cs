@@ -37,7 +37,7 @@ namespace Veldevik.Common.Python
             IList<string> modulesSearchPaths,
             IList<string>? imports = null,
             IList<string>? references = null,
-            TechnologyEnvironment technology = TechnologyEnvironment.Python)
+            TechnologyEnvironment technology = TechnologyEnvironment.System)
         {
             // Null arguments become empty arrays, so the list properties are never null.
             GlobalItems = globalItems ?? new IScriptGlobalItem[0];

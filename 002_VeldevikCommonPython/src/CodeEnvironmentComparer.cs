@@ -47,7 +47,7 @@ namespace Veldevik.Common.Python
             List<object?> hashCodes = new List<object?> { obj.Technology };
             hashCodes.AddRange(obj.References);
             hashCodes.AddRange(obj.Imports);
-            hashCodes.AddRange(obj.GlobalItems);
+            hashCodes.AddRange(obj.GlobalItems.Select(x => (object)ScriptGlobalItemComparer.Default.GetHashCode(x)));
             return HashCodeHelper.CombineHashCodes(
                 hashCodes.Select(x => x?.GetHashCode() ?? 0));
         }

@@ -60,7 +60,7 @@ namespace Veldevik.Common.Python
         public int GetHashCode(IScriptGlobalItem obj)
         {
             return HashCodeHelper.CombineHashCodesForObjects(
-                obj.Name ?? string.Empty, obj.Obj ?? 0);
+                System.StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Name ?? string.Empty), obj.Obj ?? 0);
         }
     }
 }

@@ -1,0 +1,29 @@
+/*
+ * Colour conversions. HexToColor reads the "#RRGGBB" / "#RRGGBBAA" / "#RGB" colours of TextMate themes (025).
+ */
+using System.Drawing;
+using System.Globalization;
+
+namespace Veldevik.Common
+{
+    public static class ColorHelper
+    {
+        /// <summary>
+        /// Converts "#RGB", "#RRGGBB" or "#RRGGBBAA" (alpha last) to a colour; anything else gives Color.Empty.
+        /// </summary>
+        public static Color HexToColor(string hex)
+        {
+            if (string.IsNullOrEmpty(hex))
+                return Color.Empty;
+            string s = hex[0] == '#' ? hex.Substring(1) : hex;
+            if (s.Length == 3)
+                s = new string(new[] { s[0], s[0], s[1], s[1], s[2], s[2] });
+            if ((s.Length != 6 && s.Length != 8) ||
+                !uint.TryParse(s, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint value))
+                return Color.Empty;
+            if (s.Length == 6)
+                return Color.FromArgb(255, (int)(value >> 16) & 0xFF, (int)(value >> 8) & 0xFF, (int)value & 0xFF);
+            return Color.FromArgb((int)value & 0xFF, (int)(value >> 24) & 0xFF, (int)(value >> 16) & 0xFF, (int)(value >> 8) & 0xFF);
+        }
+    }
+}

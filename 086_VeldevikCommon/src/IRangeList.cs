@@ -1,0 +1,11 @@
+/*
+ * A list of ranges, e.g. the references a find operation collects.
+ */
+using System.Collections.Generic;
+
+namespace Veldevik.Common
+{
+    public interface IRangeList : IList<IRange>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Outcome of ExtendedLicense.IsGenuineEx.
+ */
+namespace Veldevik.Common.License
+{
+    public enum GenuineResult
+    {
+        Genuine,
+        NotGenuine,
+        InternetError,
+    }
+}
