@@ -60,6 +60,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             miDeleteBreakpoint.Click += new EventHandler(OnDeleteBreakpointClick);
             miDisableBreakpoint.Click += new EventHandler(OnDisableBreakpointClick);
             miGoToSourceCode.Click += new EventHandler(OnGoToSourceCodeClick);
+            breakpointsListView.MouseDoubleClick += BreakpointsListView_DoubleClick;
         }
         
         public event EventHandler<BreakpointClickEventArgs>? BreakpointClick;

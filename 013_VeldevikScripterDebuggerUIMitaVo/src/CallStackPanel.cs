@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Veldevik.Common;
-using Veldevik.Scripter.Debugger.UI.Reflection;
-using Veldevik.Scripter.UI.Reflection;
 using MitaVo;
 using PanelClass = MitaVo.Panel;
 

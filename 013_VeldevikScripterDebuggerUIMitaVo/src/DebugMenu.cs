@@ -388,7 +388,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             this.StepIntoMenuItem.Visible = this.AllowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.StepInto);
             this.StepOverMenuIem.Visible = this.AllowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.StepOver);
             this.StepOutMenuIem.Visible = this.AllowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.StepOut);
-            this.EvaluateMenuItem.Visible = this.AllowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.Evaluate);
+            this.EvaluateMenuItem.Visible = this.AllowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.EvaluateExpression);
             this.RunToCursorMenuItem.Visible = this.AllowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.RunToCursor);
         }
 

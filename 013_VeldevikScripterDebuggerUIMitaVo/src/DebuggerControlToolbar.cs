@@ -347,12 +347,12 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 SetToolVisible(
                     this.ButtonIdStartDebug,
                     (this.AllowedDebuggerCommands &
-                        AllowedDebuggerCommands.StartDebug) != 0);
+                        AllowedDebuggerCommands.Start) != 0);
 
                 SetToolVisible(
                     this.ButtonIdStartNoDebug,
                     (this.AllowedDebuggerCommands &
-                        AllowedDebuggerCommands.StartWithoutDebugging) != 0);
+                        AllowedDebuggerCommands.StartWithoutDebug) != 0);
 
                 SetToolVisible(
                     this.ButtonIdCompile,

@@ -146,7 +146,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                     if (debugger is not null)
                     {
                         this.debugger.StateChanged -= OnDebuggerStateChanged;
-                        this.debugger.DebuggerErrorOccurred -= OnDebuggerErrorOccurred;
+                        this.debugger.DebuggerErrorOccured -= OnDebuggerErrorOccured;
                     }
 
                     this.debugger = value;
@@ -154,7 +154,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                     if (debugger is not null)
                     {
                         this.debugger.StateChanged += OnDebuggerStateChanged;
-                        this.debugger.DebuggerErrorOccurred += OnDebuggerErrorOccurred;
+                        this.debugger.DebuggerErrorOccured += OnDebuggerErrorOccured;
                     }
 
                     // A new DefaultDebuggerUICommands is created for every debugger, including
@@ -202,7 +202,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 {
                     // Off has nothing to stop and Stopping is already under way; every other
                     // state, including Startup, allows Stop.
-                    case DebuggerState.Off:
+                    case DebuggerState.None:
                     case DebuggerState.Stopping:
                         return false;
 
@@ -268,7 +268,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 // From Off, stepping is allowed only when the debugger can break on start, so the
                 // first step starts the script and stops at its first line.
                 return debugger is not null && (state is DebuggerState.Break ||
-                    (state == DebuggerState.Off && BreakOnStartSupported));
+                    (state == DebuggerState.None && BreakOnStartSupported));
             }
         }
 
@@ -315,13 +315,13 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 // Run to cursor is also allowed from Off, where it starts the script; unlike
                 // stepping, it needs no break-on-start support and does not check for an assigned
                 // debugger.
-                return state is DebuggerState.Break or DebuggerState.Off;
+                return state is DebuggerState.Break or DebuggerState.None;
             }
         }
 
         /// <summary>
         /// Gets safe <see cref="DebuggerState"/>. If debugger instance is not assigned yet,
-        /// it returns <see cref="DebuggerState.Off"/> state.
+        /// it returns <see cref="DebuggerState.None"/> state.
         /// </summary>
         public virtual DebuggerState SafeState
         {
@@ -330,7 +330,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 // Callers can compare states without null checks; a missing debugger behaves like
                 // Off.
                 if (debugger is null)
-                    return DebuggerState.Off;
+                    return DebuggerState.None;
 
                 return debugger.State;
             }
@@ -348,7 +348,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
 
                 // Compiling is offered only while the debugger is Off, so a running or paused
                 // session cannot trigger a recompile.
-                return AssignedAndHasState(DebuggerState.Off);
+                return AssignedAndHasState(DebuggerState.None);
             }
         }
 
@@ -364,7 +364,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
 
                 // Break is included so the same button resumes a paused session; StartDebug then
                 // calls Continue instead of Start.
-                return AssignedAndHasState(DebuggerState.Off, DebuggerState.Break);
+                return AssignedAndHasState(DebuggerState.None, DebuggerState.Break);
             }
         }
 
@@ -378,7 +378,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 if (RunningWithoutDebug)
                     return false;
 
-                return AssignedAndHasState(DebuggerState.Off);
+                return AssignedAndHasState(DebuggerState.None);
             }
         }
 
@@ -390,7 +390,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             get
             {
                 // Matches CanStartDebug: Off reads as Start, any other state as Continue.
-                return SafeState == DebuggerState.Off ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
+                return SafeState == DebuggerState.None ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
             }
         }
 
@@ -491,7 +491,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             if (!Debugger.ScriptRun.Compiled)
             {
                 App.LogIf("Compile started...", logs);
-                // Error count starts over for each real compile; OnDebuggerErrorOccurred
+                // Error count starts over for each real compile; OnDebuggerErrorOccured
                 // increments it.
                 errorCount = 0;
 
@@ -890,7 +890,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         /// <summary>
         /// Called when debugger error occurred.
         /// </summary>
-        protected virtual void OnDebuggerErrorOccurred(object? sender, DebuggerErrorOccurredEventArgs e)
+        protected virtual void OnDebuggerErrorOccured(object? sender, DebuggerErrorOccuredEventArgs e)
         {
             errorCount++;
         }

@@ -1,7 +1,6 @@
 using System.IO;
 using Veldevik.Common;
 using Veldevik.Scripter.Common;
-using Veldevik.Scripter.Language;
 using MitaVo;
 
 namespace Veldevik.Scripter.Debugger.UI.MitaVo
@@ -69,10 +68,8 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         }
 
         /// <summary>
-        /// Creates the instance of <see cref="IScriptDebuggerBase" />. If <see cref="App.IsWindowsOS" />
-        /// is true and the legacy debugger is requested, the legacy debugger
-        /// <see name="Veldevik.Scripter.Debugger.ScriptDebugger" /> will be used; otherwise the new
-        /// implementation of a debugger <see name="Veldevik.Scripter.DebuggerNew.ScriptDebuggerNew" />.
+        /// Creates the instance of <see cref="IScriptDebuggerBase" />: the debugger this build has,
+        /// <see name="Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger" /> (loaded by assembly name).
         /// </summary>
         /// <param name="useOldDebugger">if set to <c>true</c> legacy debugger will be used
         /// when <see cref="App.IsWindowsOS" /> is true. It is always treated as <c>true</c>
@@ -91,7 +88,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             if (App.IsWindowsOS && useOldDebugger)
             {
                 res = AssemblyUtils.ActivatorCreateInstance<IScriptDebuggerBase>(
-                    "Veldevik.Scripter.Debugger.v10", "Veldevik.Scripter.Debugger.ScriptDebugger");
+                    "Veldevik.Scripter.Debugger.Dap.Python", "Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger");
                 // The flag is set again to match the type actually created, so the log message
                 // below reports the right one.
                 useOldDebugger = true;
@@ -99,7 +96,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             else
             {
                 res = AssemblyUtils.ActivatorCreateInstance<IScriptDebuggerBase>(
-                    "Veldevik.Scripter.Debugger.v10", "Veldevik.Scripter.DebuggerNew.ScriptDebuggerNew");
+                    "Veldevik.Scripter.Debugger.Dap.Python", "Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger");
                 useOldDebugger = false;
             }
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Veldevik.Drawing;
 using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
-using Veldevik.Scripter.Reflection;
 using MitaVo;
 
 using Veldevik.Common;
@@ -419,7 +418,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             // Set Value requires both a value result under the cursor and a debugger that supports
             // setting variables; with no debugger the capabilities count as None.
             SetValueMenuItem.IsEnabled = (node?.Tag is ValueEvaluationResult)
-                && debuggerCapabilities.HasFlag(DebuggerCapabilities.SetVariableValue);
+                && debuggerCapabilities.HasFlag(DebuggerCapabilities.SetValue);
 
             // Saves the node under the cursor so the click handler acts on that node rather than
             // on the selection.

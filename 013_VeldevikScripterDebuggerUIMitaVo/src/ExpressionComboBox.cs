@@ -127,7 +127,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
 
             // The high-DPI variant gets the "_HighDpi.png" suffix and the normal variant ".png",
             // so both resource names come from the same base name.
-            images.FormatImageNames("{0}_HighDpi.png", isHighDpi: false);
+            images.FormatImageNames("{0}_HighDpi.png", isHighDpi: true);
             images.FormatImageNames("{0}.png");
 
             // Both resolutions are read from this assembly's embedded resources.
@@ -159,7 +159,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             darkImages.SetImageName(DR.Property, $"{format}PropertyAlpha_Dark", true);
             darkImages.AssignImageNames(true);
 
-            darkImages.FormatImageNames("{0}_HighDpi.png", isHighDpi: false);
+            darkImages.FormatImageNames("{0}_HighDpi.png", isHighDpi: true);
             darkImages.FormatImageNames("{0}.png");
 
             darkImages.LoadImagesFromResource(typeof(ExpressionComboBox).Assembly, isHighDpi: true);

@@ -97,6 +97,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             cmiCopy.Click += CopyMenuItem_Click;
             cmiGoToSymbol.Click += GoToSymbolMenuItem_Click;
             cmiClearAll.Click += ClearAllMenuItem_Click;
+            findResultsListView.MouseDoubleClick += FindResultsListView_MouseDoubleClick;
 
             LoadFromResource();
         }

@@ -44,7 +44,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
 
         public override void Localize()
         {
-            addToWatchMenuItem.Text = Common.StringConsts.AddToWatchCaption;
+            addToWatchMenuItem.Text = Veldevik.Common.StringConsts.AddToWatchCaption;
             base.Localize();
         }
 

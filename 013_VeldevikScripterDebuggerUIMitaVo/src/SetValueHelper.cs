@@ -65,7 +65,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                             EvaluationResultsTreeHelper.ChangeResultNode(
                                 node,
                                 result,
-                                onlyValueNotNeeded: node.Parent == null);
+                                isRootNode: node.Parent == null);
                         });
 
                     // The error is reported at idle time, after the node update that was queued
@@ -78,10 +78,10 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                             if (ownerWindow.DisposingOrDisposed)
                                 return;
 
-                            Common.MessageBoxHandler.Show(
+                            Veldevik.Common.MessageBoxHandler.Show(
                                     owner: ownerWindow,
-                                    text: string.Format(Common.StringConsts.EvaluateExpressionError, errorResult.Expression, errorResult.ErrorMessage),
-                                    caption: Common.StringConsts.EvaluateExpressionError,
+                                    message: string.Format(Veldevik.Common.StringConsts.EvaluateExpressionError, errorResult.Expression, errorResult.ErrorMessage),
+                                    caption: Veldevik.Common.StringConsts.EvaluateExpressionError,
                                     buttons: MessageBoxButtons.OK,
                                     icon: MessageBoxIcon.Error);
                         });

@@ -141,10 +141,10 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         public override void Localize()
         {
             base.Localize();
-            clearAllMenuItem.Text = Common.StringConsts.ClearAllCaption;
-            addWatchMenuItem.Text = Common.StringConsts.AddWatchCaption;
-            editWatchMenuItem.Text = Common.StringConsts.EditWatchCaption;
-            deleteWatchMenuItem.Text = Common.StringConsts.DeleteWatchCaption;
+            clearAllMenuItem.Text = Veldevik.Common.StringConsts.ClearAllCaption;
+            addWatchMenuItem.Text = Veldevik.Common.StringConsts.AddWatchCaption;
+            editWatchMenuItem.Text = Veldevik.Common.StringConsts.EditWatchCaption;
+            deleteWatchMenuItem.Text = Veldevik.Common.StringConsts.DeleteWatchCaption;
         }
 
         public virtual async Task DeleteSelectedWatch()
@@ -167,7 +167,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         public virtual bool HasSelectedWatch()
         {
             return Debugger != null
-                && Debugger.State == DebuggerState.Stopped
+                && Debugger.State == DebuggerState.Break
                 && !string.IsNullOrEmpty(SelectedWatch);
         }
 
@@ -179,7 +179,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         public virtual bool CanAddWatch()
         {
             return Debugger != null
-                && Debugger.State == DebuggerState.Stopped;
+                && Debugger.State == DebuggerState.Break;
         }
 
         public virtual void RunAddWatchCommand()

@@ -13,7 +13,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         {
             StartDebugMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Start) != 0);
             StartWithoutDebugMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.StartWithoutDebug) != 0);
-            StopDebugMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.StopDebugging) != 0);
+            StopDebugMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Stop) != 0);
             CompileMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Compile) != 0);
             DebugBreakMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Break) != 0);
             StepIntoMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.StepInto) != 0);
@@ -46,7 +46,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             CompileMenuItem.IsEnabled =
                 Debugger != null && ((state == DebuggerState.None));
             StartDebugMenuItem.IsEnabled =
-                Debugger != null && ((state == DebuggerState.None) || (state == DebuggerState.Paused));
+                Debugger != null && ((state == DebuggerState.None) || (state == DebuggerState.Break));
             StartWithoutDebugMenuItem.IsEnabled =
                 Debugger != null && ((state == DebuggerState.None));
             // Any state other than None shows the Continue caption, including Stopped.
@@ -57,19 +57,19 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             // Stop, Break, Step Out, Evaluate and Run To Cursor do not check Debugger for null, so
             // they rely on state alone.
             StopDebugMenuItem.IsEnabled = (state != DebuggerState.None) &&
-                                          (state != DebuggerState.Stopped);
+                                          (state != DebuggerState.Stopping);
             DebugBreakMenuItem.IsEnabled = (state == DebuggerState.Running);
             // Stepping from None starts a session, so it is offered only when the debugger reports
             // SupportOfStep.
-            var supportsStep = Debugger != null && ((Debugger.Capabilities & DebuggerCapabilities.SupportOfStep) != 0);
+            var supportsStep = Debugger != null && ((Debugger.Capabilities & DebuggerCapabilities.BreakOnStart) != 0);
             StepOverMenuIem.IsEnabled = StepIntoMenuItem.IsEnabled =
                                             Debugger != null &&
-                                            ((state == DebuggerState.Paused) ||
+                                            ((state == DebuggerState.Break) ||
                                              ((state == DebuggerState.None) && supportsStep));
 
-            StepOutMenuIem.IsEnabled = (state == DebuggerState.Paused);
-            EvaluateMenuItem.IsEnabled = (state == DebuggerState.Paused);
-            RunToCursorMenuItem.IsEnabled = (state == DebuggerState.Paused) || (state == DebuggerState.None);
+            StepOutMenuIem.IsEnabled = (state == DebuggerState.Break);
+            EvaluateMenuItem.IsEnabled = (state == DebuggerState.Break);
+            RunToCursorMenuItem.IsEnabled = (state == DebuggerState.Break) || (state == DebuggerState.None);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             {
                 // A start requested during Setup is ignored, which keeps pre-startup from firing
                 // twice.
-                if (Debugger.State == DebuggerState.Setup)
+                if (Debugger.State == DebuggerState.Startup)
                     return;
 
                 InvokePreStartup();
@@ -106,7 +106,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
 
         void StartWithoutDebugMenuItem_Click()
         {
-            if (Debugger.State == DebuggerState.Setup)
+            if (Debugger.State == DebuggerState.Startup)
                 return;
 
             InvokePreStartup();

@@ -589,40 +589,40 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         {
             // With no debugger the state is treated as Idle; buttons that need a debugger also
             // check for null directly.
-            var debuggerState = Debugger?.State ?? DebuggerState.Idle;
+            var debuggerState = Debugger?.State ?? DebuggerState.None;
             ButtonIdStartDebug!.IsEnabled = Debugger != null &&
-                (debuggerState == DebuggerState.Idle
-                || debuggerState == DebuggerState.Suspended);
+                (debuggerState == DebuggerState.None
+                || debuggerState == DebuggerState.Break);
 
             ButtonIdStartNoDebug!.IsEnabled = Debugger != null &&
-                (debuggerState == DebuggerState.Idle
-                || debuggerState == DebuggerState.Suspended);
+                (debuggerState == DebuggerState.None
+                || debuggerState == DebuggerState.Break);
 
             // Compiling is allowed only when idle, not during a suspended session.
-            ButtonIdCompile!.IsEnabled = Debugger != null && debuggerState == DebuggerState.Idle;
+            ButtonIdCompile!.IsEnabled = Debugger != null && debuggerState == DebuggerState.None;
             // Stop stays enabled in every active state, including Startup and Running, and is off
             // only when idle or stopped.
             ButtonIdStopDebuging!.IsEnabled = debuggerState is
-                not DebuggerState.Idle and not DebuggerState.StopFinished;
+                not DebuggerState.None and not DebuggerState.Stopping;
             ButtonIdBreakAll!.IsEnabled = debuggerState == DebuggerState.Running;
 
             // Step Into and Step Over both depend on the StepInto capability to start from idle;
             // from Suspended they are always enabled.
             var supportsStepInto = Debugger is not null
-                && Debugger.Capabilities.HasFlag(DebuggerCapabilities.StepInto);
-            ButtonIdStepInto!.IsEnabled = Debugger != null && (debuggerState == DebuggerState.Suspended
-                || (debuggerState == DebuggerState.Idle && supportsStepInto));
+                && Debugger.Capabilities.HasFlag(DebuggerCapabilities.BreakOnStart);
+            ButtonIdStepInto!.IsEnabled = Debugger != null && (debuggerState == DebuggerState.Break
+                || (debuggerState == DebuggerState.None && supportsStepInto));
 
-            ButtonIdStepOver!.IsEnabled = Debugger != null && (debuggerState == DebuggerState.Suspended
-                || (debuggerState == DebuggerState.Idle && supportsStepInto));
+            ButtonIdStepOver!.IsEnabled = Debugger != null && (debuggerState == DebuggerState.Break
+                || (debuggerState == DebuggerState.None && supportsStepInto));
 
             // Step Out needs an existing frame, so it is enabled only when suspended.
-            ButtonIdStepOut!.IsEnabled = Debugger != null && debuggerState == DebuggerState.Suspended;
-            ButtonIdEvaluate!.IsEnabled = debuggerState == DebuggerState.Suspended;
+            ButtonIdStepOut!.IsEnabled = Debugger != null && debuggerState == DebuggerState.Break;
+            ButtonIdEvaluate!.IsEnabled = debuggerState == DebuggerState.Break;
 
             // Enabled even without a debugger, because a null debugger counts as Idle.
-            ButtonIdRunToCursor!.IsEnabled = debuggerState == DebuggerState.Suspended
-                || debuggerState == DebuggerState.Idle;
+            ButtonIdRunToCursor!.IsEnabled = debuggerState == DebuggerState.Break
+                || debuggerState == DebuggerState.None;
         }
 
         private void UpdateDebugButtonsVisibility()
@@ -632,15 +632,15 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             ButtonIdStartDebug!.IsVisible
                 = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.Start);
             ButtonIdStartNoDebug!.IsVisible
-                = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.StartWithoutDebugging);
+                = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.StartWithoutDebug);
             ButtonIdCompile!.IsVisible
                 = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.Compile);
             ButtonIdStopDebuging!.IsVisible
                 = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.Stop);
             ButtonIdBreakAll!.IsVisible
-                = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.BreakAll);
+                = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.Break);
             ButtonIdEvaluate!.IsVisible
-                = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.Evaluate);
+                = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.EvaluateExpression);
             ButtonIdRunToCursor!.IsVisible
                 = allowedDebuggerCommands.HasFlag(AllowedDebuggerCommands.RunToCursor);
             ButtonIdStepInto!.IsVisible

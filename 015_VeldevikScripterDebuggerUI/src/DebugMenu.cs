@@ -379,13 +379,13 @@ namespace Veldevik.Scripter.Debugger.UI
                     miStartDebug.Text = state == DebuggerState.None ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
                     miStopDebug.Enabled = state != DebuggerState.None;
 
-                    miStopDebug.Enabled = (state != DebuggerState.None && state != DebuggerState.StoppedDebugging);
+                    miStopDebug.Enabled = (state != DebuggerState.None && state != DebuggerState.Stopping);
                
                     miDebugBreak.Enabled = (state == DebuggerState.Running);
 
                     // Step Into and Step Over can begin a session from None only if the debugger
                     // supports Break.
-                    bool breakCapability = (Debugger != null && ((Debugger.Capabilities & DebuggerCapabilities.Break) != 0));
+                    bool breakCapability = (Debugger != null && ((Debugger.Capabilities & DebuggerCapabilities.BreakOnStart) != 0));
 
                     miStepOver.Enabled = miStepInto.Enabled = (Debugger != null && (state == DebuggerState.Break ||
                         (state == DebuggerState.None && breakCapability)));
@@ -402,7 +402,7 @@ namespace Veldevik.Scripter.Debugger.UI
         void UpdateDebugButtonsVisibility()
         {
             miStartDebug.Visible = (allowedDebuggerCommands & AllowedDebuggerCommands.Start) != 0;
-            miStartWithoutDebug.Visible = (allowedDebuggerCommands & AllowedDebuggerCommands.StartWithoutDebugging) != 0;
+            miStartWithoutDebug.Visible = (allowedDebuggerCommands & AllowedDebuggerCommands.StartWithoutDebug) != 0;
             miStopDebug.Visible = (allowedDebuggerCommands & AllowedDebuggerCommands.Stop) != 0;
             miDebugBreak.Visible = (allowedDebuggerCommands & AllowedDebuggerCommands.Break) != 0;
             miCompile.Visible = (allowedDebuggerCommands & AllowedDebuggerCommands.Compile) != 0;

@@ -198,31 +198,31 @@ namespace Veldevik.Scripter.Debugger.UI
             {
                 // A null debugger is treated as NotStarted, but buttons that also test Debugger
                 // stay disabled.
-                var state = Debugger is not null ? Debugger.State : DebuggerState.NotStarted;
+                var state = Debugger is not null ? Debugger.State : DebuggerState.None;
                 tsbStartDebug.Enabled = tsbStartWithoutDebug.Enabled =
-                    Debugger is not null && (state == DebuggerState.NotStarted || state == DebuggerState.Break);
+                    Debugger is not null && (state == DebuggerState.None || state == DebuggerState.Break);
                 // The same button continues when in Break, so its tooltip switches between start
                 // and continue.
-                tsbStartDebug.ToolTipText = state == DebuggerState.NotStarted ?
+                tsbStartDebug.ToolTipText = state == DebuggerState.None ?
                     StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
-                tsbCompile.Enabled = Debugger is not null && state == DebuggerState.NotStarted;
-                tsbStartDebug.ToolTipText = state == DebuggerState.NotStarted ?
+                tsbCompile.Enabled = Debugger is not null && state == DebuggerState.None;
+                tsbStartDebug.ToolTipText = state == DebuggerState.None ?
                     StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
-                tsbStopDebug.Enabled = state != DebuggerState.NotStarted &&
-                    state != DebuggerState.Stopped;
+                tsbStopDebug.Enabled = state != DebuggerState.None &&
+                    state != DebuggerState.Stopping;
                 tsbBreak.Enabled = (state == DebuggerState.Running);
                 bool hasNoDebugging = Debugger != null && (Debugger.Capabilities &
-                    DebuggerCapabilities.HasNoDebugging) != 0;
+                    DebuggerCapabilities.BreakOnStart) != 0;
                 // Step into and step over are also enabled before start when the debugger reports
                 // HasNoDebugging. Otherwise they need Break.
                 tsbStepOver.Enabled = tsbStepInto.Enabled = Debugger is not null &&
-                    (state == DebuggerState.Break || ((state == DebuggerState.NotStarted) &&
+                    (state == DebuggerState.Break || ((state == DebuggerState.None) &&
                     hasNoDebugging));
                 tsbStepOut.Enabled = (Debugger is not null) && (state ==
                     DebuggerState.Break);
                 tsbEvaluateExpression.Enabled = (state == DebuggerState.Break);
                 tsbRunToCursor.Enabled = (state == DebuggerState.Break) ||
-                    (state == DebuggerState.NotStarted);
+                    (state == DebuggerState.None);
             });
         }
 

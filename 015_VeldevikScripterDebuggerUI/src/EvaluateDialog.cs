@@ -317,7 +317,7 @@ namespace Veldevik.Scripter.Debugger.UI
             var node = TreeViewHelper.GetNodeAtMouseCursor(resultsTreeView);
             // The menu opens only over value results and only when the debugger can set values.
             // The node is kept in Tag for the Set Value handler.
-            if (!(node?.Tag is ValueEvaluationResult) || !Debugger.Capabilities.HasFlag(ScriptDebuggerCapabilities.SetExpressionValue))
+            if (!(node?.Tag is ValueEvaluationResult) || !Debugger.Capabilities.HasFlag(DebuggerCapabilities.SetValue))
             {
                 e.Cancel = true;
                 return;

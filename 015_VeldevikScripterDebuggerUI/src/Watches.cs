@@ -396,7 +396,7 @@ namespace Veldevik.Scripter.Debugger.UI
             this.setValueMenuItem.Enabled = result is not null;
 
             this.setValueSeparator.Visible = this.setValueMenuItem.Visible =
-                    (this.Debugger.Capabilities & ScriptDebuggerCapabilities.SetValues) != 0;
+                    (this.Debugger.Capabilities & DebuggerCapabilities.SetValue) != 0;
 
             // Stored here because by the time Click fires the cursor is over the menu, not the
             // node.

@@ -433,7 +433,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                 x => string.Compare(FileName, x.FilePath) == 0).ToList())
             {
                 Common.IRange? range = null;
-                if (Debugger != null && (Debugger.Capabilities & Veldevik.Scripter.Debugger.ScriptDebuggerCapabilities.ActiveStatements) != 0)
+                if (Debugger != null && (Debugger.Capabilities & Veldevik.Scripter.Debugger.DebuggerCapabilities.ActiveStatements) != 0)
                 {
                     // With active-statement support the marker covers the statement starting on
                     // the breakpoint line instead of the whole line; an empty or missing range
@@ -819,7 +819,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
             }
 
             Common.IRange? range = null;
-            if (debugger != null && (debugger.Capabilities & ScriptDebuggerCapabilities.ActiveStatements) != 0)
+            if (debugger != null && (debugger.Capabilities & DebuggerCapabilities.ActiveStatements) != 0)
             {
                 // With active-statement support the breakpoint snaps to the start line of the
                 // statement under the caret; an empty range means no statement there, so nothing
@@ -897,7 +897,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
         private Point GetBreakpointPosition(Veldevik.Scripter.Debugger.Breakpoint breakpoint)
         {
             var pos = new Point(0, breakpoint.LineNumber - 1);
-            if ((debugger != null) && (debugger.Capabilities & Veldevik.Scripter.Debugger.ScriptDebuggerCapabilities.ActiveStatements) != 0)
+            if ((debugger != null) && (debugger.Capabilities & Veldevik.Scripter.Debugger.DebuggerCapabilities.ActiveStatements) != 0)
             {
                 // For a breakpoint styled as a statement range starting on its own line, the
                 // column of the statement start is used so line shifts are tested from that

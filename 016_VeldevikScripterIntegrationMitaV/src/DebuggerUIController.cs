@@ -184,7 +184,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                 oldValue.StateChanged -= Debugger_StateChanged;
                 oldValue.ExecutionStopped -= Debugger_ExecutionStopped;
                 oldValue.ExecutionResumed -= Debugger_ExecutionResumed;
-                oldValue.DebuggerErrorOccurred -= Debugger_DebuggerErrorOccurred;
+                oldValue.DebuggerErrorOccured -= Debugger_DebuggerErrorOccurred;
                 oldValue.BeforeContinue -= Debugger_BeforeContinue;
                 oldValue.BeforeStep -= Debugger_BeforeStep;
                 oldValue.BeforeStop -= Debugger_BeforeStop;
@@ -205,7 +205,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                 d.BeforeContinue += Debugger_BeforeContinue;
                 d.BeforeStep += Debugger_BeforeStep;
                 d.BeforeStop += Debugger_BeforeStop;
-                d.DebuggerErrorOccurred += Debugger_DebuggerErrorOccurred;
+                d.DebuggerErrorOccured += Debugger_DebuggerErrorOccurred;
                 if (d.ScriptRun != null)
                     d.ScriptRun.ScriptError += ScriptRun_ScriptError;
             }
@@ -437,7 +437,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
             });
         }
 
-        private void Debugger_DebuggerErrorOccurred(object? sender, DebuggerErrorOccurredEventArgs e)
+        private void Debugger_DebuggerErrorOccurred(object? sender, DebuggerErrorOccuredEventArgs e)
         {
             if (debuggerPanels == null)
                 return;
@@ -615,7 +615,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                     // Editors are read-only whenever the debugger is in any state other than Off,
                     // and disposed editors are skipped.
                     if (!ed.DisposingOrDisposed)
-                        ed.ReadOnly = Debugger.State != DebuggerState.Off;
+                        ed.ReadOnly = Debugger.State != DebuggerState.None;
                 }
                 OnDebuggerStateChanged(e);
             });
@@ -644,8 +644,8 @@ namespace Veldevik.Scripter.Integration.MitaVo
                     // line.
                     editorContainer.TryActivateEditor(e.Position.File);
                 }
-                if (e.StopReason == ExecutionStopReason.ErrorOccurred ||
-                    e.StopReason == ExecutionStopReason.UnhandledExceptionReport)
+                if (e.StopReason == ExecutionStopReason.ExceptionThrown ||
+                    e.StopReason == ExecutionStopReason.Exception)
                 {
                     OnException(e);
                 }

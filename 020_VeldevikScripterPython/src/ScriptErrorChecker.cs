@@ -35,7 +35,7 @@ namespace Veldevik.Scripter.Python
                     Message = o.msg,
                     Code = o.text,
                     FileName = ct,
-                    InSource = !string.IsNullOrEmpty(ct),
+                    UserData = !string.IsNullOrEmpty(ct),
                 };
 
                 return dia;

@@ -96,7 +96,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                     return;
                 // Names that don't match a ThemeName member are ignored. The change handler runs
                 // only when the theme actually changes.
-                if (Enum.TryParse(value, out Veldevik.Syntax.Parsers.TextMate.ThemeName r)
+                if (Enum.TryParse(value, out TextMateSharp.Grammars.ThemeName r)
                     && tokenizer.ThemeName != r)
                 {
                     tokenizer.ThemeName = r;
@@ -697,7 +697,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
         {
             // LightPlus is the default theme, so it is not serialized. With no tokenizer the name
             // is empty and is serialized.
-            return ThemeName != Parsers.TextMate.ThemeName.LightPlus.ToString();
+            return ThemeName != TextMateSharp.Grammars.ThemeName.LightPlus.ToString();
         }
 
         internal string? GetFileName()

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 using Veldevik.Common;
-using Veldevik.Common.Text;
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
 
@@ -903,12 +902,10 @@ namespace Veldevik.Syntax.Parsers.TextMate
             stateStack.Clear();
             lexStyles.Clear();
 
-            // A custom theme is not loaded here. The theme already in the language definition is
-            // kept.
-            if (themeName != ThemeName.Custom)
-            {
-                languageDefinition.LoadTheme(themeName);
-            }
+            // Every ThemeName of TextMateSharp 2.0.5 names a built-in theme (it has no Custom value),
+            // so the named theme is always loaded. A theme loaded through LoadThemeFromPath stays
+            // until ThemeName changes.
+            languageDefinition.LoadTheme(themeName);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 
 using Veldevik.Common;
-using Veldevik.Common.Text;
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
 

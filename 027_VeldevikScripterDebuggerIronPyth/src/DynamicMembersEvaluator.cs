@@ -25,8 +25,8 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 
             // Old-instance attributes are listed only when both static members and public
             // visibility are allowed; otherwise the instance reports no members.
-            if (allowedAttributes.HasFlag(EvaluatedMemberAttributes.StaticMembers) == false ||
-                allowedAttributes.HasFlag(EvaluatedMemberAttributes.PublicVisibility) == false)
+            if (allowedAttributes.HasFlag(EvaluatedMemberAttributes.Static) == false ||
+                allowedAttributes.HasFlag(EvaluatedMemberAttributes.Public) == false)
             {
                 result = false;
             }

@@ -724,7 +724,7 @@ namespace Veldevik.Scripter.Integration.Wpf
             // method returns true in this case, whether or not anything is shown.
             if (e.CompletionType == CodeCompletionType.QuickInfo
                 && debugger != null
-                && debugger.State == DebuggerState.DebuggerPaused)
+                && debugger.State == DebuggerState.Break)
             {
                 var quickInfo = e.Provider as IQuickInfo;
                 var expression = quickInfo != null && quickInfo.CanEvaluateSymbol
@@ -822,7 +822,7 @@ namespace Veldevik.Scripter.Integration.Wpf
             // debugger to be attached.
             miToggleBreakpoint.IsEnabled = Debugger != null;
             miSetNextStatement.IsEnabled = Debugger != null && Debugger.State ==
-                DebuggerState.DebuggerPaused;
+                DebuggerState.Break;
         }
 
         private void UpdateSingleEditorDebuggingUI(IScriptDebuggerBase debugger)

@@ -177,7 +177,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
         /// See <see cref="IScriptDebugger.IsStarted" />.
         /// </summary>
         public bool IsStarted =>
-            State == DebuggerState.Attached || State == DebuggerState.Paused;
+            State == DebuggerState.Running || State == DebuggerState.Break;
 
         /// <summary>
         /// See <see cref="IScriptDebuggerBase.State" />.
@@ -357,7 +357,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
             // Allowed only while running. The flag is honored at the next line event, so a script
             // stuck inside a long non-Python call pauses only when it reaches its next Python
             // line.
-            if (State != DebuggerState.Attached)
+            if (State != DebuggerState.Running)
             {
                 throw new InvalidOperationException();
             }
@@ -384,7 +384,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
             RaiseBeforeContinue();
             ExecuteCommand(() =>
             {
-                if (State != DebuggerState.Paused)
+                if (State != DebuggerState.Break)
                 {
                     throw new InvalidOperationException();
                 }
@@ -430,7 +430,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
         public Task<StackFramesRetrievalResult> GetStackFramesAsync(CancellationToken cancellationToken = default)
         {
             // Frames come from currentFrame, which describes a stopped script only while Paused.
-            if (State != DebuggerState.Paused)
+            if (State != DebuggerState.Break)
             {
                 throw new InvalidOperationException();
             }
@@ -528,7 +528,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
                 return true;
             }
 
-            if (State != DebuggerState.Paused)
+            if (State != DebuggerState.Break)
             {
                 throw new InvalidOperationException();
             }
@@ -617,7 +617,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
 
             this.options = options;
 
-            State = DebuggerState.Attaching;
+            State = DebuggerState.Startup;
 
             // The hook is installed before the run starts, so the very first line is traced.
             ScriptRun.ScriptHost.TraceCallback = TraceCallback;
@@ -628,7 +628,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
 
             // Attached is set before running, so Break is accepted from the moment the script
             // starts.
-            State = DebuggerState.Attached;
+            State = DebuggerState.Running;
 
             try
             {
@@ -658,7 +658,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
 
         private void OnBreakpointHit(TraceBackFrame frame)
         {
-            SetExecutionStoppedState(frame, ExecutionStopReason.BreakpointHit);
+            SetExecutionStoppedState(frame, ExecutionStopReason.Breakpoint);
             WaitForCommand();
         }
 
@@ -666,7 +666,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
         {
             // Cleared before pausing, so one Break causes exactly one stop.
             breakRequested = false;
-            SetExecutionStoppedState(frame, ExecutionStopReason.UserBreak);
+            SetExecutionStoppedState(frame, ExecutionStopReason.Break);
             WaitForCommand();
         }
 
@@ -675,7 +675,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
         {
             // Paused is set before ExecutionStopped is raised, so handlers can call
             // GetStackFramesAsync and GetVariablesInScopeAsync without failing their state checks.
-            State = DebuggerState.Paused;
+            State = DebuggerState.Break;
 
             int lineNumber = (int)frame.f_lineno;
 
@@ -814,7 +814,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
             }
 
             // "$exception" is the expression the host is given for evaluating the exception.
-            SetExecutionStoppedState(frame, ExecutionStopReason.ExceptionOccurred, exception: new ExceptionDescription()
+            SetExecutionStoppedState(frame, ExecutionStopReason.ExceptionThrown, exception: new ExceptionDescription()
             {
                 ExceptionEvaluationExpression = "$exception",
                 ExceptionType = GetTypeName(exception[0]),
@@ -838,14 +838,14 @@ namespace Veldevik.Scripter.Debugger.IronPython
         {
             // Cleared before pausing, so the stop ends the step and the next resume starts clean.
             waitForStepToCompleteMode = WaitForStepToCompleteMode.None;
-            SetExecutionStoppedState(frame, ExecutionStopReason.StepCompleted);
+            SetExecutionStoppedState(frame, ExecutionStopReason.StepComplete);
             WaitForCommand();
         }
 
         private void OnBreakOnStart(TraceBackFrame frame)
         {
             // Break-on-start is reported as BreakpointHit.
-            SetExecutionStoppedState(frame, ExecutionStopReason.BreakpointHit);
+            SetExecutionStoppedState(frame, ExecutionStopReason.Breakpoint);
             WaitForCommand();
         }
 
@@ -897,7 +897,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
             RaiseBeforeStep();
             ExecuteCommand(() =>
             {
-                if (State != DebuggerState.Paused)
+                if (State != DebuggerState.Break)
                 {
                     throw new InvalidOperationException();
                 }
@@ -932,7 +932,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
 
             executionPosition = null;
 
-            State = DebuggerState.Attached;
+            State = DebuggerState.Running;
         }
 
         /// <summary>

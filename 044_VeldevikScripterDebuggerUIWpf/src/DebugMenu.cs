@@ -276,11 +276,11 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
                     return;
 
                 var state = this.Debugger.State;
-                this.StartDebugMenuItem.IsEnabled = (state == DebuggerState.Idle) || (state == DebuggerState.Break);
-                this.StartDebugMenuItem.Header = state == DebuggerState.Idle ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
-                this.StopDebugMenuItem.IsEnabled = (state != DebuggerState.Idle);
-                this.DebugBreakMenuItem.IsEnabled = state == DebuggerState.Runnning;
-                this.StepOverMenuIem.IsEnabled = this.StepIntoMenuItem.IsEnabled = (state == DebuggerState.Break) || (state == DebuggerState.Idle);
+                this.StartDebugMenuItem.IsEnabled = (state == DebuggerState.None) || (state == DebuggerState.Break);
+                this.StartDebugMenuItem.Header = state == DebuggerState.None ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
+                this.StopDebugMenuItem.IsEnabled = (state != DebuggerState.None);
+                this.DebugBreakMenuItem.IsEnabled = state == DebuggerState.Running;
+                this.StepOverMenuIem.IsEnabled = this.StepIntoMenuItem.IsEnabled = (state == DebuggerState.Break) || (state == DebuggerState.None);
                 this.EvaluateMenuItem.IsEnabled = state == DebuggerState.Break;
             });
 
@@ -314,7 +314,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             }
             else
             {
-                if (this.Debugger.State == DebuggerState.Compiling)  // prevent re-enter.
+                if (this.Debugger.State == DebuggerState.Startup)  // prevent re-enter.
                     return;
 
                 this.InvokePreStartup();

@@ -113,11 +113,11 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
                     return;
 
                 var state = this.Debugger.State;
-                this.tsbStartDebug.IsEnabled = (state == DebuggerState.Idle) || (state == DebuggerState.Break);
-                this.tsbStartDebug.ToolTip = state == DebuggerState.Idle ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
-                this.tsbStopDebug.IsEnabled = (state != DebuggerState.Idle);
-                this.tsbBreak.IsEnabled = state == DebuggerState.Runnning;
-                this.tsbStepOver.IsEnabled = this.tsbStepInto.IsEnabled = (state == DebuggerState.Break) || (state == DebuggerState.Idle);
+                this.tsbStartDebug.IsEnabled = (state == DebuggerState.None) || (state == DebuggerState.Break);
+                this.tsbStartDebug.ToolTip = state == DebuggerState.None ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
+                this.tsbStopDebug.IsEnabled = (state != DebuggerState.None);
+                this.tsbBreak.IsEnabled = state == DebuggerState.Running;
+                this.tsbStepOver.IsEnabled = this.tsbStepInto.IsEnabled = (state == DebuggerState.Break) || (state == DebuggerState.None);
                 this.tsbEvaluateExpression.IsEnabled = state == DebuggerState.Break;
             });
 
@@ -163,7 +163,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             }
             else
             {
-                if (this.Debugger.State == DebuggerState.Compiling)  // prevent re-enter.
+                if (this.Debugger.State == DebuggerState.Startup)  // prevent re-enter.
                     return;
 
                 this.InvokePreStartup();

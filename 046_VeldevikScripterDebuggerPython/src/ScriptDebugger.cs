@@ -143,7 +143,7 @@ namespace Veldevik.Scripter.Debugger.Python
 
         /// <inheritdoc cref="IScriptDebugger.IsStarted"/>
         public bool IsStarted =>
-            State == DebuggerState.Paused || State == DebuggerState.Running;
+            State == DebuggerState.Break || State == DebuggerState.Running;
 
         /// <inheritdoc cref="IScriptDebugger.State"/>
         public DebuggerState State
@@ -284,7 +284,7 @@ namespace Veldevik.Scripter.Debugger.Python
                 // The state check runs later, on the script thread. An InvalidOperationException
                 // from it is thrown there, inside WaitForCommand, not to the caller of this
                 // method.
-                if (State != DebuggerState.Paused)
+                if (State != DebuggerState.Break)
                     throw new InvalidOperationException();
                 SetExecutionResumedState();
             });
@@ -317,7 +317,7 @@ namespace Veldevik.Scripter.Debugger.Python
         public Task<StackFramesRetrievalResult> GetStackFramesAsync(
             CancellationToken cancellationToken = default)
         {
-            if (State != DebuggerState.Paused)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
 
             AutoResetEvent waitEvent = new(false);
@@ -344,7 +344,7 @@ namespace Veldevik.Scripter.Debugger.Python
         public Task<VariablesRetrievalResult> GetVariablesInScopeAsync(
             CancellationToken cancellationToken = default)
         {
-            if (State != DebuggerState.Paused)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
 
             AutoResetEvent waitEvent = new(false);
@@ -458,7 +458,7 @@ namespace Veldevik.Scripter.Debugger.Python
                 options = PythonStartDebuggingOptions.Default;
             if (ScriptRun == null)
                 throw new InvalidOperationException("Script property is null.");
-            if (State != DebuggerState.Stopped)
+            if (State != DebuggerState.None)
                 throw new InvalidOperationException(
                     "Debugging is already in progress.");
             // An uncompiled script is compiled first. If compilation fails, the method returns
@@ -467,7 +467,7 @@ namespace Veldevik.Scripter.Debugger.Python
             if (ScriptRun.ScriptHost.CompileFailed)
                 return;
             this.options = options;
-            State = DebuggerState.Starting;
+            State = DebuggerState.Startup;
             ScriptRun.ScriptHost.TraceCallback = TraceCallback;
             ScriptRun.ScriptHost.TextOutputCallback = TextOutputCallback;
             scriptRun.ScriptHost.RecursionLimit = RecursionLimit;
@@ -557,7 +557,7 @@ namespace Veldevik.Scripter.Debugger.Python
             ScriptRun.ScriptHost.TextOutputCallback = null;
             scriptRun.ScriptHost.RecursionLimit =
                 PythonScriptHost.DefaultRecursionLimit;
-            State = DebuggerState.Stopped;
+            State = DebuggerState.None;
             RaiseDebuggingStopped(new());
         }
 
@@ -566,12 +566,12 @@ namespace Veldevik.Scripter.Debugger.Python
         {
             if (ScriptRun == null)
                 throw new InvalidOperationException("Script property is null.");
-            if (State != DebuggerState.Stopped)
+            if (State != DebuggerState.None)
                 throw new InvalidOperationException(
                     "Debugging is already in progress.");
             if (ScriptRun.ScriptHost.CompileFailed)
                 return;
-            State = DebuggerState.Starting;
+            State = DebuggerState.Startup;
             ScriptRun.ScriptHost.TraceCallback = TraceCallback;
             ScriptRun.ScriptHost.TextOutputCallback = TextOutputCallback;
             Initialize();
@@ -581,7 +581,7 @@ namespace Veldevik.Scripter.Debugger.Python
             // in sequence with no tracing in between.
             ScriptRun.ScriptHost.TraceCallback = null;
             ScriptRun.ScriptHost.TextOutputCallback = null;
-            State = DebuggerState.Stopped;
+            State = DebuggerState.None;
             RaiseDebuggingStopped(new());
         }
 
@@ -592,7 +592,7 @@ namespace Veldevik.Scripter.Debugger.Python
                 throw new InvalidOperationException("Script property is null.");
             ScriptRun.ScriptHost.TraceCallback = null;
             ScriptRun.ScriptHost.TextOutputCallback = null;
-            State = DebuggerState.Stopped;
+            State = DebuggerState.None;
             RaiseDebuggingStopped(new());
         }
 
@@ -638,7 +638,7 @@ namespace Veldevik.Scripter.Debugger.Python
                 // The mode is set after SetExecutionResumedState has raised ExecutionResumed and
                 // set the state to Running. This runs on the script thread, which reads the mode
                 // once the command returns.
-                if (State != DebuggerState.Paused)
+                if (State != DebuggerState.Break)
                     throw new InvalidOperationException();
                 SetExecutionResumedState();
                 waitForStepToCompleteMode = WaitForStepToCompleteMode.StepOut;
@@ -649,7 +649,7 @@ namespace Veldevik.Scripter.Debugger.Python
         public async Task StopDebuggingAsync(
             CancellationToken cancellationToken = default)
         {
-            if (State == DebuggerState.Stopped)
+            if (State == DebuggerState.None)
                 throw new InvalidOperationException();
 
             RaiseBeforeStop();
@@ -909,7 +909,7 @@ namespace Veldevik.Scripter.Debugger.Python
             currentFrame = null;
             activeFrame = null;
             nativeCallStack = null;
-            State = DebuggerState.Stopped;
+            State = DebuggerState.None;
             stopDebuggingRequested = false;
             breakRequested = false;
             waitForStepToCompleteMode = WaitForStepToCompleteMode.None;
@@ -943,7 +943,7 @@ namespace Veldevik.Scripter.Debugger.Python
         {
             // Cleared before stopping, so resuming does not stop again at once on the next line.
             breakRequested = false;
-            SetExecutionStoppedState(frame, ExecutionStopReason.Requested);
+            SetExecutionStoppedState(frame, ExecutionStopReason.Break);
             WaitForCommand();
         }
 
@@ -951,7 +951,7 @@ namespace Veldevik.Scripter.Debugger.Python
             TraceBackFrame frame, ExecutionStopReason reason,
             ExceptionDescription exception = null)
         {
-            State = DebuggerState.Paused;
+            State = DebuggerState.Break;
             executionPosition = GetExecutionPosition(frame);
 
             RaiseExecutionStopped(new()
@@ -1291,7 +1291,7 @@ namespace Veldevik.Scripter.Debugger.Python
 
             ExecuteCommand(() =>
             {
-                if (State != DebuggerState.Paused)
+                if (State != DebuggerState.Break)
                     throw new InvalidOperationException();
                 // ExecutionResumed is raised before the step mode is set. Both happen on the
                 // script thread before it continues.

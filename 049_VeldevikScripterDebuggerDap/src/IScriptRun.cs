@@ -19,6 +19,26 @@ namespace Veldevik.Scripter.Debugger.Dap
         event EventHandler<ResolveReferenceEventArgs> ReferenceResolve;
 
         /// <summary>
+        /// Raises the ScriptCompiled event (the script host calls this after a compile).
+        /// </summary>
+        void OnScriptCompiled();
+
+        /// <summary>
+        /// Raises the ScriptRunning event.
+        /// </summary>
+        void OnScriptRunning();
+
+        /// <summary>
+        /// Raises the ScriptExecuted event.
+        /// </summary>
+        void OnScriptExecuted();
+
+        /// <summary>
+        /// Raises the ScriptError event.
+        /// </summary>
+        void OnScriptError(ScriptErrorEventArgs e);
+
+        /// <summary>
         /// Gets or sets the script host.
         /// </summary>
         IScriptHost ScriptHost { get; set; }

@@ -57,6 +57,16 @@ namespace Veldevik.Scripter.Debugger.Dap
         IList<string> ModulesSearchPaths { get; }
 
         /// <summary>
+        /// Gets the script code set by FromScriptCode.
+        /// </summary>
+        string ScriptCode { get; }
+
+        /// <summary>
+        /// Gets the expression set by FromExpression.
+        /// </summary>
+        string Expression { get; }
+
+        /// <summary>
         /// Gets or sets a value indicating whether this <see cref="IScriptSource"/> has changes since the last check or not.
         /// </summary>
         bool Changed { get; set; }

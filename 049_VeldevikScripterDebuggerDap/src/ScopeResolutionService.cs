@@ -1,4 +1,3 @@
-using Veldevik.Scripter.Debugger.Common;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,3 @@
-using Veldevik.Scripter.Debugger.Common;
 using Veldevik.Common;
 
 namespace Veldevik.Scripter.Debugger.Dap

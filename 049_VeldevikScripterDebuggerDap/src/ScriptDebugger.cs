@@ -221,7 +221,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             {
                 var value = State;
                 // ExecutionStarted and None both count as not started.
-                return value == DebuggerState.ExecutionResumed || value == DebuggerState.ExecutionStopped;
+                return value == DebuggerState.Running || value == DebuggerState.Break;
             }
         }
 
@@ -381,7 +381,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         {
             // Pausing is allowed only while running. The thread id is the one from the last stop,
             // or 0 after Initialize.
-            if (State != DebuggerState.ExecutionResumed)
+            if (State != DebuggerState.Running)
                 throw new InvalidOperationException();
 
             await client.RequestPause(new PauseArguments
@@ -405,7 +405,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         {
             RaiseBeforeContinue();
 
-            if (State != DebuggerState.ExecutionStopped)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
 
             // The state becomes resumed before the continue request is sent, so a stopped event
@@ -450,7 +450,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         public Task<StackFramesRetrievalResult> GetStackFramesAsync(CancellationToken cancellationToken = default)
         {
             // The frames are the snapshot taken at the last stop. No request is sent.
-            if (State != DebuggerState.ExecutionStopped)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
             var result = new StackFramesRetrievalResult
             {
@@ -464,7 +464,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         /// </summary>
         public async Task<VariablesRetrievalResult> GetVariablesInScopeAsync(CancellationToken cancellationToken = default)
         {
-            if (State != DebuggerState.ExecutionStopped)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
             if (stackFrames == null)
                 throw new InvalidOperationException();
@@ -596,7 +596,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         {
             RaiseBeforeStep();
 
-            if (State != DebuggerState.ExecutionStopped)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
 
             await client.RequestStepOut(new StepOutArguments
@@ -616,7 +616,7 @@ namespace Veldevik.Scripter.Debugger.Dap
                 throw new InvalidOperationException();
             // During startup a stop request is only recorded. The session is not disconnected, and
             // StopRequestedWhileStartingUp exposes the flag to derived classes.
-            if (State == DebuggerState.ExecutionStarted)
+            if (State == DebuggerState.Startup)
             {
                 stopRequestedWhileStartingUp = true;
                 return;
@@ -687,7 +687,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         /// </summary>
         public async Task<EvaluationResult> EvaluateExpressionAsync(string expression, CancellationToken cancellationToken)
         {
-            if (State != DebuggerState.ExecutionStopped)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
 
             // "$exception" is an alias for the current exception expression. It defaults to
@@ -720,9 +720,9 @@ namespace Veldevik.Scripter.Debugger.Dap
 
                 return new ValueEvaluationResult(
                     expression: expression!,
-                    code: expression!,
+                    expression!,
                     GetEvaluatedMemberMetadata(response.Type, response.PresentationHint),
-                    value: response.Result,
+                    response.Result,
                     hasChildren: response.VariablesReference > 0);
             }
             catch (OperationCanceledException)
@@ -733,7 +733,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             {
                 return new ErrorEvaluationResult(
                     expression: expression!,
-                    expressionPath: null,
+                    null,
                     errorMessage: e.Message);
             }
         }
@@ -967,8 +967,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             // ServerPortNumber, which defaults to 5678. The socket connects to the IPv4 loopback
             // address.
             Process.Start(processInfo);
-            clientSocket = new Socket(new IPAddress(new byte[] { 127, 0, 0, 1 }).AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            await clientSocket.ConnectAsync(new IPAddress(new byte[] { 127, 0, 0, 1 }), ServerPortNumber).ConfigureAwait(true);
+            clientSocket = await ConnectToAdapterAsync().ConfigureAwait(true);
 
             // The connection's input and output pipes carry the protocol messages for the client
             // created below.
@@ -1012,7 +1011,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             // DebuggingStarted is raised before State moves to ExecutionResumed, so StateChanged
             // follows it.
             RaiseDebuggingStarted(new DebuggingStartedEventArgs());
-            State = DebuggerState.ExecutionResumed;
+            State = DebuggerState.Running;
         }
 
         /// <summary>
@@ -1215,7 +1214,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             var activeStackFrame = GetActiveStackFrame();
             ExceptionDescription? exceptionDescription = null;
             // Exception details are requested only for exception stops.
-            if (reason == ExecutionStopReason.ExceptionBreakpoint
+            if (reason == ExecutionStopReason.ExceptionThrown
                 || reason == ExecutionStopReason.ExceptionThrown)
             {
                 exceptionDescription = await GetExceptionDescriptionAsync(obj).ConfigureAwait(true);
@@ -1303,7 +1302,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             if (visibility == VariableVisibility.Internal)
                 return EvaluatedMemberVisibility.Internal;
 
-            return EvaluatedMemberVisibility.Unknown;
+            return EvaluatedMemberVisibility.None;
         }
 
         /// <summary>
@@ -1400,7 +1399,7 @@ namespace Veldevik.Scripter.Debugger.Dap
                 return ExecutionStopReason.Breakpoint;
 
             if (reason == StoppedEventReason.Exception)
-                return ExecutionStopReason.ExceptionBreakpoint;
+                return ExecutionStopReason.ExceptionThrown;
 
             if (reason == StoppedEventReason.Step)
                 return ExecutionStopReason.StepComplete;
@@ -1420,7 +1419,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         /// </summary>
         private void SetExecutionStoppedState(DapStackFrame? frame, ExecutionStopReason reason, ExceptionDescription? exception)
         {
-            State = DebuggerState.ExecutionStopped;
+            State = DebuggerState.Break;
 
             if (frame != null)
             {
@@ -1455,7 +1454,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         {
             RaiseBeforeStep();
 
-            if (State != DebuggerState.ExecutionStopped)
+            if (State != DebuggerState.Break)
                 throw new InvalidOperationException();
 
             // The state becomes resumed before the step request is sent. A stopped event that
@@ -1486,7 +1485,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         {
             RaiseExecutionResumed(new ExecutionResumedEventArgs());
             executionPosition = null;
-            State = DebuggerState.ExecutionResumed;
+            State = DebuggerState.Running;
         }
 
         /// <summary>

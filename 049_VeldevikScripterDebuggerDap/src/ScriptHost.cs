@@ -82,11 +82,11 @@ namespace Veldevik.Scripter.Debugger.Dap
         }
 
         /// <summary>
-        /// Only null selects the TEMP folder; an empty ModulesDirectoryPath is used as is. If TEMP
-        /// is unset, Path.Combine throws ArgumentNullException.
+        /// Only null selects the TEMP folder (the platform's temp folder where TEMP is unset); an
+        /// empty ModulesDirectoryPath is used as is.
         /// </summary>
         protected string OutputPath => ModulesDirectoryPath ??
-                Path.Combine(Environment.GetEnvironmentVariable("TEMP"),
+                Path.Combine(Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath(),
                     ScriptConsts.DefaultModuleGeneratedDirectory);
 
         /// <inheritdoc />

@@ -552,7 +552,7 @@ namespace Veldevik.Scripter.Integration
             // When the debugger can detect active statements and the lexer implements
             // ISyntaxParser, the breakpoint snaps to the statement at the caret. An empty range
             // means there is no statement there, and nothing is added.
-            if (debugger != null && debugger.Capabilities.HasFlag(DebuggerCapabilityFlags.ActiveStatementAtPositionDetection))
+            if (debugger != null && debugger.Capabilities.HasFlag(DebuggerCapabilities.ActiveStatements))
             {
                 range = (Lexer as ISyntaxParser)?.GetActiveStatementAt(Position);
                 if (range != null)

@@ -636,7 +636,7 @@ namespace Veldevik.Scripter.Integration
 
 				if (panels.IsPanelActive(DebuggerPanelKinds.Threads) &&
 						Debugger.IsStarted == true &&
-						(Debugger.Capabilities & DebuggerCapabilities.ListThreadsInStopMode) != 0)
+						(Debugger.Capabilities & DebuggerCapabilities.Threads) != 0)
 				{
 					var threads = DebuggerPanels.Threads;
 					var result = await Debugger.GetThreadsAsync();

@@ -365,7 +365,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             // Set Value needs a value result under the cursor and a debugger that can set values;
             // Debugger must be non-null here.
             setValueMenuItem.IsEnabled = (item?.Tag is Veldevik.Scripter.Debugger.ExpressionEvaluation.ValueEvaluationResult valueResult) &&
-                ((this.Debugger.Capabilities & ScriptDebuggerCapabilities.CanSetValue) != 0);
+                ((this.Debugger.Capabilities & DebuggerCapabilities.SetValue) != 0);
 
             // contextMenu.Tag is needed to open the set value dialog, as the TreeViewItem is not always selected.
             contextMenu.Tag = item;

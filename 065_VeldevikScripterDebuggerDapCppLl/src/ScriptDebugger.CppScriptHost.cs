@@ -55,6 +55,15 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
                 CompileFailed = false;
             }
 
+            // DapScriptHost.Compile clears a failure, so a failed build is reported here as
+            // ScriptHost.Compile reports one: the error event, no snapshot.
+            if (CompileFailed)
+            {
+                Reset();
+                OnScriptError(new ScriptErrorEventArgs(CompilerErrors));
+                return false;
+            }
+
             return base.Compile();
         }
 

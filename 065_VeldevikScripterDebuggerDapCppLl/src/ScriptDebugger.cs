@@ -46,7 +46,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
                 // Throws when the bundle path is unset or lacks the adapter, so a broken setup
                 // fails before any process starts.
                 var bundlePath = GetServerBundlePath();
-                var liblldbPath = Path.Combine(bundlePath, @"lldb\bin\liblldb.dll");
+                var liblldbPath = Path.Combine(bundlePath, "lldb", "bin", "liblldb.dll");
                 StringBuilder sb = new StringBuilder();
                 sb.Append("--port " + ServerPortNumber.ToString());
                 sb.Append(" --liblldb " + liblldbPath);
@@ -56,7 +56,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
 
                 return new ProcessStartInfo
                 {
-                    FileName = Path.Combine(bundlePath, @"adapter\codelldb.exe"),
+                    FileName = Path.Combine(bundlePath, "adapter", "codelldb.exe"),
                     Arguments = sb.ToString(),
                     CreateNoWindow = true,
                     UseShellExecute = false,
@@ -69,7 +69,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
         /// </summary>
         protected override bool CanStartDebugging => File.Exists(ScriptHost.ExecutableModulePath);
 
-        private ScriptHost ScriptHost => (ScriptHost)ScriptRun.ScriptHost;
+        private ScriptHost ScriptHost => (ScriptHost)((IScriptRun)ScriptRun).ScriptHost;
 
         public override void RunScript(string[] args = null)
         {
@@ -121,7 +121,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
         }
 
         protected bool CheckServerBundlePathContainsServer() =>
-            File.Exists(Path.Combine(ServerBundlePath, @"adapter\codelldb.exe"));
+            File.Exists(Path.Combine(ServerBundlePath, "adapter", "codelldb.exe"));
 
         /// <summary>
         /// The adapter server is killed once the debuggee terminates; this assumes it was started,
@@ -152,9 +152,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
             Initialize();
 
             serverProcess = Process.Start(ProcessStartInfo);
-            clientSocket = new Socket(IPAddress.Loopback.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-
-            await clientSocket.ConnectAsync(IPAddress.Loopback, ServerPortNumber);
+            clientSocket = await ConnectToAdapterAsync();
 
             connection = SocketConnection.Create(clientSocket);
 
@@ -199,7 +197,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
 
             RaiseDebuggingStarted(new DebuggingStartedEventArgs());
 
-            State = DebuggerState.ExecutionPaused;
+            State = DebuggerState.Break;
         }
 
         /// <summary>

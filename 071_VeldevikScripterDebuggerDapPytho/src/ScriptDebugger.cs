@@ -13,6 +13,7 @@ using OmniSharp.Extensions.DebugAdapter.Protocol.Events;
 using OmniSharp.Extensions.DebugAdapter.Protocol.Models;
 using OmniSharp.Extensions.DebugAdapter.Protocol.Requests;
 using Microsoft.Extensions.Logging;
+using Veldevik.Common;
 using System.IO;
 
 namespace Veldevik.Scripter.Debugger.Dap.Python
@@ -54,9 +55,8 @@ namespace Veldevik.Scripter.Debugger.Dap.Python
                 ValidatePythonInstallation(pythonPath);
 
                 StringBuilder sb = new StringBuilder();
-                // The adapter folder path is quoted so a Python home containing spaces stays one
-                // argument.
-                sb.Append("\"" + System.IO.Path.Combine(pythonPath, @"Lib\site-packages\debugpy\adapter") + "\"");
+                // The interpreter runs the debugpy adapter module wherever its installation keeps it.
+                sb.Append("-m debugpy.adapter");
                 sb.Append(" --port " + ServerPortNumber.ToString());
                 if (ServerLogDirectory != null)
                 {
@@ -65,7 +65,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Python
 
                 return new System.Diagnostics.ProcessStartInfo
                 {
-                    FileName = System.IO.Path.Combine(pythonPath, @"python.exe"),
+                    FileName = System.IO.Path.Combine(pythonPath, Veldevik.Common.Python.CodeEnvironment.PythonNameAndExt),
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     Arguments = sb.ToString(),
@@ -96,12 +96,11 @@ namespace Veldevik.Scripter.Debugger.Dap.Python
         protected override async Task StartDebuggingCoreAsync(StartDebuggingOptions options)
         {
             Initialize();
-            State = DebuggerState.Starting;
+            State = DebuggerState.Startup;
 
             serverProcess = System.Diagnostics.Process.Start(ProcessStartInfo);
 
-            clientSocket = new Socket(IPAddress.Loopback.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            await clientSocket.ConnectAsync(IPAddress.Loopback, ServerPortNumber);
+            clientSocket = await ConnectToAdapterAsync();
 
             connection = Dap.Connections.SocketConnection.Create(clientSocket);
 
@@ -151,7 +150,7 @@ namespace Veldevik.Scripter.Debugger.Dap.Python
             debuggingInProgress = true;
             RaiseDebuggingStarted(new DebuggingStartedEventArgs());
 
-            State = DebuggerState.Debugging;
+            State = DebuggerState.Running;
             await OnDebuggingStartedAsync();
         }
 

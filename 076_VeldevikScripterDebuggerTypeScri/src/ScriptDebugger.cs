@@ -118,7 +118,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
 
         public ScriptDebugger()
         {
-            State = DebuggerState.NotStarted;
+            State = DebuggerState.None;
             options = StartDebuggingOptions.Default;
         }
 
@@ -150,7 +150,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             get
             {
                 var s = State;
-                return s == DebuggerState.Running || s == DebuggerState.Stopped;
+                return s == DebuggerState.Running || s == DebuggerState.Break;
             }
         }
 
@@ -423,7 +423,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             if (this.ScriptRun == null)
                 throw new InvalidOperationException("Script property is null.");
 
-            if (this.State != DebuggerState.NotStarted)
+            if (this.State != DebuggerState.None)
                 throw new InvalidOperationException("Debugging is already in progress.");
 
             this.options = options;
@@ -478,7 +478,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             // Per-session data is cleared before attaching. The ScriptParsed events of the new
             // session then fill scriptInfos from empty.
             Initialize();
-            State = DebuggerState.Starting;
+            State = DebuggerState.Startup;
             await Attach(4545, options.BreakOnStart);
 
             try
@@ -969,7 +969,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             session = null;
             pauseOnStartupCompleted = false;
             runToPositionBreakpoint = null;
-            State = DebuggerState.NotStarted;
+            State = DebuggerState.None;
             ScriptRun.WaitForDebuggerOnStart = false;
             RaiseDebuggingStopped(new DebuggingStoppedEventArgs());
         }
@@ -1094,7 +1094,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                 return;
             }
 
-            State = DebuggerState.Stopped;
+            State = DebuggerState.Break;
             if (firstStop)
                 RaiseDebuggingStarted(new DebuggingStartedEventArgs());
 
@@ -1149,11 +1149,11 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             // happened in this session.
             ExecutionPosition executionPosition = lastThrownExecutionPosition;
 
-            State = DebuggerState.Stopped;
+            State = DebuggerState.Break;
 
             RaiseExecutionStopped(new ExecutionStoppedEventArgs
             {
-                StopReason = ExecutionStopReason.UnhandledException,
+                StopReason = ExecutionStopReason.Exception,
                 Position = executionPosition,
                 Exception = exDescription
             });
@@ -1210,7 +1210,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                 return;
 
             isStopped = true;
-            State = DebuggerState.Stopped;
+            State = DebuggerState.Break;
             var exDescription = new ExceptionDescription
             {
                 ExceptionEvaluationExpression = e.Reason,
@@ -1219,7 +1219,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
 
             RaiseExecutionStopped(new ExecutionStoppedEventArgs
             {
-                StopReason = ExecutionStopReason.Exception,
+                StopReason = ExecutionStopReason.ExceptionThrown,
                 Position = executionPosition,
                 Exception = exDescription
             });

@@ -514,7 +514,7 @@ namespace Veldevik.Scripter.Integration.Wpf
                 // Editors are editable only while the debugger state is Stopped. Every other state
                 // makes all open editors read-only.
                 foreach (IDebugEdit editor in this.editorContainer.Editors)
-                    editor.ReadOnly = (this.Debugger.State != DebuggerState.Stopped);
+                    editor.ReadOnly = (this.Debugger.State != DebuggerState.None);
                 OnDebuggerStateChanged(e);
             });
         }
@@ -555,7 +555,7 @@ namespace Veldevik.Scripter.Integration.Wpf
                 }
                 // A stop caused by an error first offers to evaluate the exception, and then the
                 // general stopped hook runs.
-                if (e.StopReason == ExecutionStopReason.Error)
+                if (e.StopReason == ExecutionStopReason.Exception)
                     OnException(e);
                 OnDebuggerExecutionStopped(e);
             });

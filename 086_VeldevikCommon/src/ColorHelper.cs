@@ -9,6 +9,14 @@ namespace Veldevik.Common
     public static class ColorHelper
     {
         /// <summary>
+        /// 0xRRGGBB to an opaque colour (001's painter resources give colours this way).
+        /// </summary>
+        public static Color FromRgb(int rgb)
+        {
+            return Color.FromArgb(255, (rgb >> 16) & 0xFF, (rgb >> 8) & 0xFF, rgb & 0xFF);
+        }
+
+        /// <summary>
         /// Converts "#RGB", "#RRGGBB" or "#RRGGBBAA" (alpha last) to a colour; anything else gives Color.Empty.
         /// </summary>
         public static Color HexToColor(string hex)

@@ -64,7 +64,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			{
 				try
 				{
-					if (debugger.State != DebuggerState.AtBreakpoint)
+					if (debugger.State != DebuggerState.Break)
 					{
 						// This is caught below and rethrown to the caller, so evaluating while the
 						// script runs fails at once.

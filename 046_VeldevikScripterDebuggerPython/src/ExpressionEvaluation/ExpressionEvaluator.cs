@@ -98,7 +98,7 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
                     {
                         // Evaluation needs a paused debuggee. Otherwise the error is passed back
                         // to the caller through exception.
-                        if (debugger.State != DebuggerState.Debugging)
+                        if (debugger.State != DebuggerState.Break)
                         {
                             throw new global::System.Exception(
                                 "Cannot evaluate expression when debuggee is running.");

@@ -7,6 +7,7 @@ using System.Reflection;
 
 using Veldevik.Common.TypeScript.HostObjects;
 using Veldevik.TsTypedefsGenerator.Core;
+using TypeInfo = Veldevik.Common.TypeScript.HostObjects.TypeInfo;
 
 namespace Veldevik.Common.TypeScript.Compiler
 {

@@ -9,7 +9,7 @@ using Microsoft.ClearScript.V8;
 
 namespace Veldevik.Common.TypeScript.Compiler
 {
-    static class ParserBundleLoader
+    public static class ParserBundleLoader
     {
         public static V8ScriptEngine Load()
         {
@@ -18,7 +18,7 @@ namespace Veldevik.Common.TypeScript.Compiler
             // Registered before the bundle executes, so clrTracer is available while the bundle
             // runs.
             engine.AddHostObject("clrTracer", new Tracer());
-            engine.Execute("ParserBundle.js", false, Resources.ParserBundle);
+            engine.Execute("ParserBundle.js", false, Properties.Resources.ParserBundle);
             return engine;
         }
 

@@ -6,9 +6,7 @@ using Microsoft.ClearScript.V8;
 using Veldevik.Common.TypeScript.Types;
 using Microsoft.ClearScript;
 
-using Veldevik.Common.TypeScript.TypeSystem.ModuleResolution;
 using Veldevik.Common.TypeScript.Native;
-using Veldevik.Common.TypeScript.Interop;
 
 namespace Veldevik.Common.TypeScript.Compiler {
     public class TsClrCastParser : IDisposable {
@@ -76,7 +74,7 @@ namespace Veldevik.Common.TypeScript.Compiler {
         public Cast[] FindClrCasts(string fileName, string code) {
             // The parser object is recreated from the engine on every call, so each search sees a
             // fresh file system site binding; the previous one is dropped.
-            this.parser = this.engine.Script.createClrCastParser(fileSystemSite).veldevikTsParser;
+            this.parser = this.engine.Script.veldevikTsParser.createClrCastParser(fileSystemSite);
             var codeSpans = this.parser.findClrCastCodeSpans(fileName, code);
             return ((IEnumerable<Cast>)ParserProxyHelpers.JsArrayToEnumerable(codeSpans, (Func<dynamic, Cast>)(x => new Cast(
                 TextSpan.FromJs(x.objectSpan),

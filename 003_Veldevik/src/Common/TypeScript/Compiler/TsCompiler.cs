@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using Veldevik.Common.TypeScript.Interfaces;
 using Veldevik.Common.TypeScript.Native;
 using Microsoft.ClearScript;
 using Microsoft.ClearScript.V8;
@@ -34,7 +33,7 @@ namespace Veldevik.Common.TypeScript.Compiler
             // The directory must exist before the exact path is resolved, and that resolved path
             // is passed both to the site and to the compiler.
             Veldevik.Common.TypeScript.Compiler.FileSystemUtility.EnsureDirectoryExists(outputDirectoryPath);
-            outputDirectoryPath = Veldevik.Common.TypeScript.Compiler.PathUtilities.GetExactPath(outputDirectoryPath);
+            outputDirectoryPath = PathUtilities.GetExactPath(outputDirectoryPath);
 
             // CheckErrors passes no preprocessors, so errors are reported against the source
             // exactly as read, without the host inheritance and cast rewrites that Compile
@@ -81,7 +80,7 @@ namespace Veldevik.Common.TypeScript.Compiler
 
         public void Dispose()
         {
-            Veldevik.Common.TypeScript.Utilities.Dispose(ref engine);
+            Utilities.Dispose(ref engine);
         }
 
         private string GetFilePath(string fileName)

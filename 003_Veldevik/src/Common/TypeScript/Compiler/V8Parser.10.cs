@@ -10,8 +10,6 @@ namespace Veldevik.Common.TypeScript.Compiler
 {
     public partial class V8Parser : IDisposable
     {
-        private dynamic parser;
-
         /// <summary>
         /// Position is passed row first: Y as the line, X as the column. Returns null when the
         /// service has no information or the call fails.

@@ -34,7 +34,7 @@ namespace Veldevik.Common.TypeScript.Compiler
                 // The display name is derived from the already converted display parts, so those
                 // must be converted first.
                 var name = ParserProxyHelpers.GetDisplayName(displayParts);
-                object qualifiedName;
+                string qualifiedName;
                 // An undefined qualifiedName becomes an empty string so QuickInfo never receives a
                 // ClearScript Undefined value; a defined value is passed through unchanged.
                 if (info.qualifiedName is Microsoft.ClearScript.Undefined)

@@ -5,7 +5,6 @@ using System.Linq;
 using Veldevik.Common.TypeScript.Native;
 using Veldevik.Common.TypeScript.Types;
 
-using Veldevik.Common.TypeScript.Utilities;
 
 using Microsoft.ClearScript;
 using Microsoft.ClearScript.JavaScript;
@@ -32,11 +31,7 @@ namespace Veldevik.Common.TypeScript.Compiler
 				dynamic suggestion = parser.getDocCommentTemplateAtPosition( fileName, position.Y, position.X );
 				// An Undefined result means no template applies at this location, and the caller
 				// gets null rather than an empty insertion.
-				return (suggestion is Undefined) ? null : new TextInsertion()
-				{
-					NewText = suggestion.newText,
-					CaretOffset = suggestion.caretOffset
-				};
+				return (suggestion is Undefined) ? null : new TextInsertion(suggestion.newText, suggestion.caretOffset);
 			}
 			catch
 			{

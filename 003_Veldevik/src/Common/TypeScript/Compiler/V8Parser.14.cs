@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Veldevik.Common.TypeScript.JavaScript;
 using Veldevik.Common.TypeScript.Native;
-using Veldevik.Common.TypeScript.TSPlayground;
 using Veldevik.Common.TypeScript.Types;
 
 namespace Veldevik.Common.TypeScript.Compiler

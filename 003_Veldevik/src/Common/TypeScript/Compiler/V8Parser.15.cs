@@ -4,9 +4,7 @@ using Veldevik.Common.TypeScript.Types;
 using Microsoft.ClearScript.V8;
 using System.Runtime.CompilerServices;
 using Microsoft.ClearScript;
-using Veldevik.Common.Serialization;
 using System.Collections.Concurrent;
-using Veldevik.Common.WeakEvent;
 
 namespace Veldevik.Common.TypeScript.Compiler
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Veldevik.Common.TypeScript.Native;
 using Microsoft.ClearScript.V8;
-using Veldevik.Common.TypeScript.Compiler.Resources;
 using Veldevik.Common.TypeScript.Types;
 
 namespace Veldevik.Common.TypeScript.Compiler

@@ -6,6 +6,7 @@ using Veldevik.Common.TypeScript.Native;
 using Veldevik.Common.TypeScript.HostObjects;
 using Veldevik.Common.TypeScript.Types;
 using Microsoft.ClearScript;
+using Document = Veldevik.Common.TypeScript.Types.Document;
 
 namespace Veldevik.Common.TypeScript.Compiler
 {

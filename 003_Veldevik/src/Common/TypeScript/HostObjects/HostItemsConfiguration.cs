@@ -201,7 +201,7 @@ namespace Veldevik.Common.TypeScript.HostObjects
 			AddObject("host", new ExtendedHostFunctions(), HostItemOptions.None);
 			// Added directly rather than through AddObject so the item is a
 			// SkipAtRuntimeObjectHostItem instead of a plain ObjectHostItem.
-			Items.Add(new SkipAtRuntimeObjectHostItem("scriptContext", new Scripter.TypeScript.ScriptContext(), HostItemOptions.None));
+			Items.Add(new SkipAtRuntimeObjectHostItem("scriptContext", new Scripter.TypeScript.ScriptContext(new string[0]), HostItemOptions.None));
 
 			// TypeScriptResourceManager
 			Type type = typeof(Scripter.TypeScript.TypeScriptResourceManager);
@@ -218,7 +218,7 @@ namespace Veldevik.Common.TypeScript.HostObjects
 		/// <param name="technology">The technology.</param>
 		/// <param name="options">Options which apply only when adding this item.</param>
 		public HostItemsConfiguration AddSystemAssemblies(
-			TechnologyEnvironment technology = TechnologyEnvironment.Default,
+			TechnologyEnvironment technology = TechnologyEnvironment.System,
 			HostItemOptions options = HostItemOptions.GlobalMembers)
 		{
 			string[] references;

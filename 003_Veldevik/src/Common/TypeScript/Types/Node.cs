@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Veldevik.Common.TypeScript.Native;
-using Veldevik.Common.TypeScript.Transform;
 
 using Microsoft.ClearScript;
 

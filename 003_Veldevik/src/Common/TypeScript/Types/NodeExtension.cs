@@ -88,7 +88,7 @@ namespace Veldevik.Common.TypeScript.Types
 			Node best = null;
 
 			// A zero-width probe at pos, so the comparer tests whether a child's span holds pos.
-			var findObj = new Node(string.Empty, pos, pos, SyntaxKind.Unknown);
+			var findObj = new Node(string.Empty, pos, pos, SyntaxKind.Unknown, null, null);
 
 			while (node != null)
 			{
@@ -125,7 +125,7 @@ namespace Veldevik.Common.TypeScript.Types
 
 			// kinds must be non-empty, or this indexing throws; the probe's kind does not affect
 			// the comparer.
-			var findObj = new Node(string.Empty, pos, pos, kinds[0]);
+			var findObj = new Node(string.Empty, pos, pos, kinds[0], null, null);
 
 			while (node != null)
 			{
