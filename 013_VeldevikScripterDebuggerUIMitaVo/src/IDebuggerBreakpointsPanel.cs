@@ -1,0 +1,11 @@
+using System;
+
+namespace Veldevik.Scripter.Debugger.UI.MitaVo
+{
+    public interface IDebuggerBreakpointsPanel
+    {
+        event EventHandler<BreakpointClickEventArgs> BreakpointClick;
+
+        IScriptDebuggerBase Debugger { get; set; }
+    }
+}

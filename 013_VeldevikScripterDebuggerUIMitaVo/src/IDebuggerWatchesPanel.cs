@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace Veldevik.Scripter.Debugger.UI.MitaVo
+{
+    public interface IDebuggerWatchesPanel : IDebuggerBaseEvaluationPanel
+    {
+        Task AddWatch(string expression, bool checkIfExists, bool selectAdded);
+
+        Task EvaluateWatchExpressions();
+    }
+}
