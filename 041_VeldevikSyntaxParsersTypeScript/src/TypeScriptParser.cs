@@ -545,7 +545,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                         }
 
                     // Brace complete
-                    case CodeCompletionType.BraceComplete:
+                    case CodeCompletionType.CompleteBrace:
                         {
                             char matchingChar = e.KeyChar;
                             // The service is asked about the character just typed, one column left
@@ -563,7 +563,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                         }
 
                     // Signature helper
-                    case CodeCompletionType.FunctionParameters:
+                    case CodeCompletionType.ParameterInfo:
                     case CodeCompletionType.CommaAndParam:
                         {
                             e.StartPosition = e.DisplayPosition = position;
@@ -592,7 +592,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                         }
 
                     // Quick info
-                    case CodeCompletionType.Hover:
+                    case CodeCompletionType.QuickInfo:
                         {
                             if (async)
                             {
@@ -1185,7 +1185,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                 case '(':
                     {
                         // Signature helper triggers this otherwise.
-                        return CodeCompletionType.FunctionParameters;
+                        return CodeCompletionType.ParameterInfo;
                     }
 
                 case '"': // Quotes
@@ -1193,7 +1193,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                     {
                         if ((this.Options & SyntaxOptions.EnableBraceCompletion) != 0)
                         {
-                            return CodeCompletionType.BraceComplete;
+                            return CodeCompletionType.CompleteBrace;
                         }
 
                         return CodeCompletionType.None;

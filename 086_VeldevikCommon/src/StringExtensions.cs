@@ -1,6 +1,7 @@
 /*
  * String helpers shared by all parts.
  */
+using System;
 using System.Text;
 
 namespace Veldevik.Common
@@ -35,5 +36,29 @@ namespace Veldevik.Common
             }
             return sb.ToString();
         }
+
+        /// <summary>
+        /// Replaces every occurrence of <paramref name="oldValue"/> found with the comparison; with
+        /// <paramref name="wholeWord"/>, only occurrences not joined to letters, digits or '_' on
+        /// either side.
+        /// </summary>
+        public static string Replace(this string text, string oldValue, string newValue, StringComparison comparisonType, bool wholeWord)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(oldValue))
+                return text;
+            var sb = new StringBuilder(text.Length);
+            int position = 0;
+            int index;
+            while ((index = text.IndexOf(oldValue, position, comparisonType)) >= 0)
+            {
+                int end = index + oldValue.Length;
+                bool isWord = !wholeWord || ((index == 0 || !IsWordChar(text[index - 1])) && (end == text.Length || !IsWordChar(text[end])));
+                sb.Append(text, position, index - position).Append(isWord ? newValue : oldValue);
+                position = end;
+            }
+            return sb.Append(text, position, text.Length - position).ToString();
+        }
+
+        private static bool IsWordChar(char c) => char.IsLetterOrDigit(c) || c == '_';
     }
 }
