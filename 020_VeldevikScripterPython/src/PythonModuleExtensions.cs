@@ -2,7 +2,7 @@ namespace Veldevik.Scripter.Python
 {
     using global::Python.Runtime;
 
-    internal static class PythonModuleExtensions
+    internal static partial class PythonModuleExtensions
     {
         public static PyObject ToPythonAs<T>(this T o)
         {
@@ -10,7 +10,7 @@ namespace Veldevik.Scripter.Python
             if (o == null)
                 return Runtime.None;
             // Converting as typeof(T) uses the static type rather than the runtime type.
-            return Converter.ToPython(o, typeof(T)).MoveToPyObject();
+            return ConverterExtension.ToPythonAs<T>(o);
         }
     }
 }

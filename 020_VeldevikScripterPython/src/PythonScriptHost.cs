@@ -10,8 +10,6 @@ using Veldevik.Common;
 using Veldevik.Common.DotNet;
 using Veldevik.Common.DotNet.DefaultAssemblies;
 using Veldevik.Common.Python;
-using Veldevik.Common.Scripter;
-using Veldevik.Common.Scripter.Projects;
 using Python.Runtime;
 
 namespace Veldevik.Scripter.Python
@@ -593,7 +591,7 @@ namespace Veldevik.Scripter.Python
         {
             foreach (var globalItem in ScriptRun.GlobalItems)
             {
-                scope.Set(globalItem.Name, globalItem.ToPythonObject());
+                scope.Set(globalItem.Name, (globalItem as ScriptGlobalItem)?.ToPythonObject() ?? globalItem.Obj);
             }
         }
 
@@ -728,7 +726,7 @@ namespace Veldevik.Scripter.Python
                     return new Reference(ExtractFileNameWithoutDotnetModifications(x), needFullPaths);
                 }
 
-                if (FrameworkDescription.FrameworkIdentifier == NetFrameworkIdentifier.DotNetFramework)
+                if (Consts.IsNetFramework)
                 {
                     paths = GetPathsForDotnetFramework();
                 }
@@ -745,18 +743,18 @@ namespace Veldevik.Scripter.Python
 
             string[] GetPathsForDotnetFramework()
             {
-                var hasCoreApp = (Source.ReferencedFrameworks & Framework.NetCoreApp) != 0;
-                var hasWindowsDesktopApp = (Source.ReferencedFrameworks & Framework.NetWindowsDesktopApp) != 0;
+                var hasCoreApp = (Source.ReferencedFrameworks & Framework.System) != 0;
+                var hasWindowsDesktopApp = (Source.ReferencedFrameworks & (Framework.WindowsForms | Framework.Wpf)) != 0;
                 TechnologyEnvironment technologyEnvironment;
 
-                // On .NET Framework both flags and the core-only case map to NetFramework45; the
-                // desktop-only case maps to Windows, and neither flag maps to NetFramework.
+                // On .NET Framework both flags and the core-only case map to NetFramework; the
+                // desktop-only case maps to WpfAndWindowsForms, and neither flag maps to NetFramework.
                 if (hasWindowsDesktopApp && hasCoreApp)
-                    technologyEnvironment = TechnologyEnvironment.NetFramework45;
+                    technologyEnvironment = TechnologyEnvironment.NetFramework;
                 else if (hasWindowsDesktopApp && !hasCoreApp)
-                    technologyEnvironment = TechnologyEnvironment.Windows;
+                    technologyEnvironment = TechnologyEnvironment.WpfAndWindowsForms;
                 else if (!hasWindowsDesktopApp && hasCoreApp)
-                    technologyEnvironment = TechnologyEnvironment.NetFramework45;
+                    technologyEnvironment = TechnologyEnvironment.NetFramework;
                 else
                     technologyEnvironment = TechnologyEnvironment.NetFramework;
 
@@ -853,7 +851,7 @@ namespace Veldevik.Scripter.Python
 
         private void SetResourceManager()
         {
-            PyModule builtins = Py.Import("builtins");
+            PyObject builtins = Py.Import("builtins");
             builtins.SetAttr("PythonResourceManager", new Func<string, ScriptContext, PythonResourceManager>(
                 (name, context) =>
                 {

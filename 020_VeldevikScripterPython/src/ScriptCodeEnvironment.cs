@@ -25,17 +25,16 @@ namespace Veldevik.Scripter.Python
             get
             {
                 var frameworks = scriptRun.ScriptSource.ReferencedFrameworks;
-                // The WinForms flag alone stands for both WinForms and WPF.
-                bool isWinFormsOrWpf = (frameworks & ReferencedFramework.WinForms) != 0;
-                bool isAvalonia = (frameworks & ReferencedFramework.Avalonia) != 0;
-                // Both flags set gives Any, one flag gives that framework, and neither gives None.
-                if(isWinFormsOrWpf && isAvalonia)
-                    return TechnologyEnvironment.Any;
-                if(isWinFormsOrWpf && !isAvalonia)
-                    return TechnologyEnvironment.WinFormsOrWpf;
-                if(!isWinFormsOrWpf && isAvalonia)
-                    return TechnologyEnvironment.Avalonia;
-                return TechnologyEnvironment.None;
+                bool isWinForms = (frameworks & Framework.WindowsForms) != 0;
+                bool isWpf = (frameworks & Framework.Wpf) != 0;
+                // Both flags set gives WpfAndWindowsForms, one flag gives that framework, and neither gives System.
+                if(isWinForms && isWpf)
+                    return TechnologyEnvironment.WpfAndWindowsForms;
+                if(isWinForms && !isWpf)
+                    return TechnologyEnvironment.WindowsForms;
+                if(!isWinForms && isWpf)
+                    return TechnologyEnvironment.Wpf;
+                return TechnologyEnvironment.System;
             }
         }
 

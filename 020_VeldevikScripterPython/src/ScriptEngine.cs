@@ -6,6 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Text;
 
@@ -31,6 +32,9 @@ namespace Veldevik.Scripter.Python
         public static Func<ProcessStartInfo, Process> RunProcessFunc;
 
         private static IntPtr threadState;
+        private static PyErrOccurredFunc pyErrOccurred;
+        private static PyErrSetStringFunc pyErrSetString;
+        private static PyObject typeError;
         private static string? pythonPath;
         private static string? pythonDllFullName;
         private readonly IScriptRun owner;
@@ -81,10 +85,10 @@ namespace Veldevik.Scripter.Python
                 {
                     // sys.version_info is read as a tuple of major, minor and micro, for example
                     // (3, 11, 4) gives Version 3.11.4. Any later tuple entries are ignored.
-                    var versionInfo = Runtime.PySys_GetObject("version_info");
-                    var majorVersion = Converter.ToInt32(Runtime.PyTuple_GetItem(versionInfo, 0));
-                    var minorVersion = Converter.ToInt32(Runtime.PyTuple_GetItem(versionInfo, 1));
-                    var patchLevel = Converter.ToInt32(Runtime.PyTuple_GetItem(versionInfo, 2));
+                    using var versionInfo = Py.Import("sys").GetAttr("version_info");
+                    var majorVersion = versionInfo[0].As<int>();
+                    var minorVersion = versionInfo[1].As<int>();
+                    var patchLevel = versionInfo[2].As<int>();
                     return new Version(majorVersion, minorVersion, patchLevel);
                 }
             }
@@ -231,7 +235,7 @@ namespace Veldevik.Scripter.Python
                 return false;
             }
 
-            return Exceptions.ErrorOccurred();
+            return pyErrOccurred() != IntPtr.Zero;
         }
 
         /// <summary>
@@ -240,6 +244,24 @@ namespace Veldevik.Scripter.Python
         public static void SetNoSiteFlag()
         {
             PythonEngine.SetNoSiteFlag();
+        }
+
+        /// <summary>
+        /// Looks up the C functions that read and set the Python error indicator (pythonnet keeps
+        /// its own bindings of them internal). This runs right after the runtime starts, while no
+        /// Python error is pending, because the functions are called later when one may be.
+        /// </summary>
+        private static void LoadErrorFunctions()
+        {
+            using (Py.GIL())
+            {
+                dynamic ctypes = Py.Import("ctypes");
+                long occurred = ctypes.cast(ctypes.pythonapi.PyErr_Occurred, ctypes.c_void_p).value;
+                long setString = ctypes.cast(ctypes.pythonapi.PyErr_SetString, ctypes.c_void_p).value;
+                pyErrOccurred = Marshal.GetDelegateForFunctionPointer<PyErrOccurredFunc>(new IntPtr(occurred));
+                pyErrSetString = Marshal.GetDelegateForFunctionPointer<PyErrSetStringFunc>(new IntPtr(setString));
+                typeError = Py.Import("builtins").GetAttr("TypeError");
+            }
         }
 
         /// <summary>
@@ -263,6 +285,7 @@ namespace Veldevik.Scripter.Python
                 Runtime.PythonDLL = dll;
 
                 PythonEngine.Initialize();
+                LoadErrorFunctions();
 
                 // BeginAllowThreads releases the GIL held since Initialize, so every later call
                 // into Python must first take it with Py.GIL(); without this, calls from other
@@ -301,7 +324,7 @@ namespace Veldevik.Scripter.Python
                     {
                         // The Python TypeError is raised and foundMethod is cleared for the first
                         // unknown name only; the remaining names are not checked.
-                        Exceptions.SetError(Exceptions.TypeError, "Invalid parameter name: " + paramName);
+                        pyErrSetString(typeError.Handle, Encoding.UTF8.GetBytes("Invalid parameter name: " + paramName + "\0"));
                         foundMethod = null;
                         break;
                     }
@@ -427,6 +450,31 @@ namespace Veldevik.Scripter.Python
         }
 
         /// <summary>
+        /// Runs the given script code in another Python process, which reads it from its standard
+        /// input, and waits for it.
+        /// </summary>
+        /// <param name="code"> The Python code to run. </param>
+        /// <returns> The exit code of the process. </returns>
+        public int RunCodeInProcess(string code)
+        {
+            var pi = new ProcessStartInfo
+            {
+                FileName = PythonExePath,
+                Arguments = "-",
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+            };
+
+            Process process = RunProcessFunc != null ? RunProcessFunc(pi) : Process.Start(pi);
+
+            // Closing the input ends the script text, and Python then runs it.
+            process.StandardInput.Write(code);
+            process.StandardInput.Close();
+            process.WaitForExit();
+            return process.ExitCode;
+        }
+
+        /// <summary>
         /// Runs the given script file in another process as fast as posssible.
         /// </summary>
         /// <param name="filePath"> Path to the python script file. </param>
@@ -479,6 +527,12 @@ namespace Veldevik.Scripter.Python
 
             return 0;
         }
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate IntPtr PyErrOccurredFunc();
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate void PyErrSetStringFunc(IntPtr exceptionType, byte[] message);
 
         /// <summary>
         /// Information about an installed Python package.

@@ -1,19 +1,23 @@
 using System;
+using System.Reflection;
 using Python.Runtime;
 namespace Veldevik.Scripter.Python
 {
-    internal static class PythonModuleExtensions
+    internal static partial class PythonModuleExtensions
     {
+        private static readonly MethodInfo ToPythonAsMethod =
+            typeof(ConverterExtension).GetMethod(nameof(ConverterExtension.ToPythonAs));
+
         public static void Set(this PyModule module, string name, object value, Type type)
         {
-            // The converted handle is released at the end of this method; the module's variable
+            // The converted object is released at the end of this method; the module's variable
             // dictionary keeps its own reference.
-            using var bufValue = Converter.ToPython(value, type);
-            SetPyValue(module, name, bufValue.Borrow());
+            using var bufValue = (PyObject)ToPythonAsMethod.MakeGenericMethod(type).Invoke(null, new[] { value });
+            SetPyValue(module, name, bufValue);
         }
 
         private static void SetPyValue(PyModule module, string name,
-            BorrowedReference value)
+            PyObject value)
         {
             // Fails fast on a disposed module before touching its variable dictionary.
             Check(module);
@@ -23,19 +27,14 @@ namespace Veldevik.Scripter.Python
             }
 
             using var pyKey = new PyString(name);
-            var i = Runtime.PyObject_SetItem(
-                module.variables, pyKey.obj, value);
-            // A negative result means Python has set an error, which is rethrown as a CLR
-            // exception.
-            if (i < 0)
-            {
-                throw PythonException.ThrowLastAsClrException();
-            }
+            using var variables = module.Variables();
+            // A Python error raised by the assignment is rethrown as a PythonException.
+            variables.SetItem(pyKey, value);
         }
 
         private static void Check(PyModule module)
         {
-            if (module.Reference.IsNull)
+            if (module.Handle == IntPtr.Zero)
             {
                 throw new ObjectDisposedException(nameof(PyModule));
             }

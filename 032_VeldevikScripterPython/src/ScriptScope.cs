@@ -37,7 +37,7 @@ namespace Veldevik.Scripter.Python
             pypath.Append(path.ToPython());
         }
 
-        public object Import(string name)
+        public PyObject Import(string name)
         {
             return Scope.Import(name);
         }

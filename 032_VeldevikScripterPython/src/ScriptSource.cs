@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Veldevik.Common;
-using Veldevik.Common.DotNet;
+using Veldevik.Common.Projects.DotNet;
+using Veldevik.Common.Python;
 
 namespace Veldevik.Scripter.Python
 {
@@ -36,7 +37,7 @@ namespace Veldevik.Scripter.Python
 
         private IList<string> imports = new List<string>();
 
-        public Framework ReferencedFrameworks { get; set; } = Framework.Net;
+        public Framework ReferencedFrameworks { get; set; } = Framework.System;
 
         public ScriptSource(IScriptRun scriptRun)
         {

@@ -28,13 +28,13 @@ namespace Veldevik.Scripter.IronPython
         public override object? Execute(ScriptEngine engine, ScriptScope scope)
         {
             // Output is returned by no file, so the result is always null.
-            foreach (ScriptSource item in GetSources(engine))
+            foreach (Microsoft.Scripting.Hosting.ScriptSource item in GetSources(engine))
                 item.Execute(scope);
 
             return null;
         }
 
-        public override IEnumerable<ScriptSource> GetSources(ScriptEngine engine)
+        public override IEnumerable<Microsoft.Scripting.Hosting.ScriptSource> GetSources(ScriptEngine engine)
         {
             // In-memory code together with a file name replaces every file: only that code runs,
             // under the first file's name.

@@ -20,7 +20,7 @@ namespace Veldevik.Scripter.IronPython
         /// </summary>
         public override object? Execute(ScriptEngine engine, ScriptScope scope) => engine.Execute(ScriptCode, scope);
 
-        public override IEnumerable<ScriptSource> GetSources(ScriptEngine engine)
+        public override IEnumerable<Microsoft.Scripting.Hosting.ScriptSource> GetSources(ScriptEngine engine)
         {
             // The source gets no path, so its diagnostics carry no file name.
             yield return engine.CreateScriptSourceFromString(ScriptCode);

@@ -451,6 +451,11 @@ namespace Veldevik.Scripter.IronPython
                 cancellationToken);
         }
 
+        protected override int RunProcessCore(IScriptRun scriptRun, string assemblyLocation, object[] args, bool wait)
+        {
+            throw new NotSupportedException();
+        }
+
         protected string GetInvocationExpression(string argsVariableName, string function, object[] args)
         {
             var builder = new StringBuilder(function + "(");
@@ -572,14 +577,14 @@ namespace Veldevik.Scripter.IronPython
 
             string[] GetDefaultAssemblies()
             {
-                bool hasWinFormsRef = (Source.ReferencedFrameworks & Common.DotNet.Framework.Winforms) != 0;
-                bool hasWpfRef = (Source.ReferencedFrameworks & Common.DotNet.Framework.Wpf) != 0;
+                bool hasWinFormsRef = (Source.ReferencedFrameworks & Veldevik.Common.Python.Framework.WindowsForms) != 0;
+                bool hasWpfRef = (Source.ReferencedFrameworks & Veldevik.Common.Python.Framework.Wpf) != 0;
 
                 TechnologyEnvironment te;
 
                 if (hasWpfRef && hasWinFormsRef)
                 {
-                    te = TechnologyEnvironment.Both;
+                    te = TechnologyEnvironment.WpfAndWindowsForms;
                 }
                 else if (hasWpfRef && !hasWinFormsRef)
                 {
@@ -587,14 +592,14 @@ namespace Veldevik.Scripter.IronPython
                 }
                 else if (!hasWpfRef && hasWinFormsRef)
                 {
-                    te = TechnologyEnvironment.Winforms;
+                    te = TechnologyEnvironment.WindowsForms;
                 }
                 else
                 {
-                    te = TechnologyEnvironment.None;
+                    te = TechnologyEnvironment.System;
                 }
 
-                return Common.DotNet.DefaultAssemblies.DefaultAssembliesProviderFactory.CreateDefaultAssembliesProvider()
+                return Veldevik.Common.DotNet.DefaultAssemblies.DefaultAssembliesProviderFactory.CreateDefaultAssembliesProvider()
                     .GetDefaultAssemblies(te, null, false);
             }
 
@@ -643,7 +648,7 @@ namespace Veldevik.Scripter.IronPython
                 result.Add(new Reference(resolvedAssembly, true));
             }
 
-            if (Source.ReferencedFrameworks != Common.DotNet.Framework.None)
+            if (Source.ReferencedFrameworks != Veldevik.Common.Python.Framework.None)
             {
                 var assemblyList = GetDefaultAssemblies();
                 result.AddRange(assemblyList.Select(x => CreateReference(x)));

@@ -11,6 +11,6 @@ namespace Veldevik.Scripter.IronPython
     {
         public abstract object? Execute(ScriptEngine engine, ScriptScope scope);
 
-        public abstract IEnumerable<ScriptSource> GetSources(ScriptEngine engine);
+        public abstract IEnumerable<Microsoft.Scripting.Hosting.ScriptSource> GetSources(ScriptEngine engine);
     }
 }

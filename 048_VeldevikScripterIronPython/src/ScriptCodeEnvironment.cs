@@ -27,14 +27,14 @@ namespace Veldevik.Scripter.IronPython
             {
                 // ReferencedFrameworks is a flag set, so WinForms and WPF are tested separately
                 // and can both be present.
-                bool hasWinFormsRef = (scriptRun.ScriptSource.ReferencedFrameworks & Common.DotNet.Framework.Winforms) != 0;
-                bool hasWpfRef = (scriptRun.ScriptSource.ReferencedFrameworks & Common.DotNet.Framework.Wpf) != 0;
+                bool hasWinFormsRef = (scriptRun.ScriptSource.ReferencedFrameworks & Veldevik.Common.Python.Framework.WindowsForms) != 0;
+                bool hasWpfRef = (scriptRun.ScriptSource.ReferencedFrameworks & Veldevik.Common.Python.Framework.Wpf) != 0;
 
                 // The four flag combinations map one to one onto the four TechnologyEnvironment
                 // values.
                 if (hasWpfRef && hasWinFormsRef)
                 {
-                    return TechnologyEnvironment.Both;
+                    return TechnologyEnvironment.WpfAndWindowsForms;
                 }
                 else if (hasWpfRef && !hasWinFormsRef)
                 {
@@ -42,11 +42,11 @@ namespace Veldevik.Scripter.IronPython
                 }
                 else if (!hasWpfRef && hasWinFormsRef)
                 {
-                    return TechnologyEnvironment.Winforms;
+                    return TechnologyEnvironment.WindowsForms;
                 }
                 else
                 {
-                    return TechnologyEnvironment.None;
+                    return TechnologyEnvironment.System;
                 }
             }
         }

@@ -23,9 +23,9 @@ namespace Veldevik.Scripter.IronPython
             // A fresh engine is created for every check, so the host's engine, its search paths
             // and its scope are left untouched.
             ScriptEngine pythonEngine = global::IronPython.Hosting.Python.CreateEngine();
-            IEnumerable<ScriptSource> sources = script.GetSources(pythonEngine);
+            IEnumerable<Microsoft.Scripting.Hosting.ScriptSource> sources = script.GetSources(pythonEngine);
 
-            foreach (ScriptSource source in sources)
+            foreach (Microsoft.Scripting.Hosting.ScriptSource source in sources)
             {
                 SourceUnit sourceUnit = HostingHelpers.GetSourceUnit(source);
                 var compilerContext = new CompilerContext(sourceUnit, new PythonCompilerOptions(), result);

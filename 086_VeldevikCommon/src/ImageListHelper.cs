@@ -17,17 +17,19 @@ namespace Veldevik.Common
             if (stream == null)
                 throw new ArgumentException("Resource not found: " + resourceName, nameof(resourceName));
 
+            // A copy detached from the stream; the list may split the strip later, so it stays alive.
+            Bitmap strip;
             using (stream)
-            using (var strip = new Bitmap(stream))
+            using (var image = Image.FromStream(stream))
+                strip = new Bitmap(image);
+
+            var result = new ImageList
             {
-                var result = new ImageList
-                {
-                    ColorDepth = ColorDepth.Depth32Bit,
-                    ImageSize = new Size(strip.Height, strip.Height),
-                };
-                result.Images.AddStrip(strip);
-                return result;
-            }
+                ColorDepth = ColorDepth.Depth32Bit,
+                ImageSize = new Size(strip.Height, strip.Height),
+            };
+            result.Images.AddStrip(strip);
+            return result;
         }
     }
 }

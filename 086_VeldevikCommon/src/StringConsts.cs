@@ -112,6 +112,7 @@ namespace Veldevik.Common
         public const string MenuViewCodeCaption = "View Code";
         public const string MethodOverloads = "(+ {0} overload(s))";
         public const string NextErrorCaption = "Next Error";
+        public const string NugetPrefix = "nuget:";
         public const string NumbersInternalName = "Numbers";
         public const string OKCaptionWatchDlg = "OK";
         public const string OccurrencesReplaced = "{0} occurrence(s) replaced.";

@@ -59,6 +59,35 @@ namespace Veldevik.Common
             return sb.Append(text, position, text.Length - position).ToString();
         }
 
+        /// <summary>
+        /// The text without <paramref name="prefix"/> at its start, if it starts with it (ordinal).
+        /// </summary>
+        public static string TrimStart(this string text, string prefix)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(prefix) || !text.StartsWith(prefix, StringComparison.Ordinal))
+                return text;
+            return text.Substring(prefix.Length);
+        }
+
+        /// <summary>
+        /// The text without <paramref name="suffix"/> at its end, if it ends with it (ordinal).
+        /// </summary>
+        public static string TrimEnd(this string text, string suffix)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(suffix) || !text.EndsWith(suffix, StringComparison.Ordinal))
+                return text;
+            return text.Substring(0, text.Length - suffix.Length);
+        }
+
+        /// <summary>
+        /// Tells whether <paramref name="value"/> occurs in the text under the comparison (the
+        /// .NET Framework lacks this overload; newer runtimes use their own).
+        /// </summary>
+        public static bool Contains(this string text, string value, StringComparison comparisonType)
+        {
+            return text.IndexOf(value, comparisonType) >= 0;
+        }
+
         private static bool IsWordChar(char c) => char.IsLetterOrDigit(c) || c == '_';
     }
 }

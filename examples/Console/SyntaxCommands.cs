@@ -3,7 +3,8 @@
  * its foldable regions (fold) and the indentation of a new line (indent). The parser is chosen
  * by the file's extension: a Generic scheme parser when one knows the extension, else the
  * TextMate parser; --parser generic:<Name> or --parser textmate chooses one. complete, fold and
- * indent use the TextMate parser (the scheme parsers only colour).
+ * indent use the TextMate parser (the scheme parsers only colour). xml prints the element tree,
+ * outline and syntax errors the core XmlParser builds.
  */
 using System;
 using System.Collections.Generic;
@@ -158,6 +159,63 @@ namespace Veldevik.Examples.Console
             System.Console.WriteLine("# {0}: new line {1} after {2}", Path.GetFileName(file), line + 1, Quote(line > 0 ? parser.Strings[line - 1] : string.Empty));
             System.Console.WriteLine(indent == null ? "indent: (editor default)" : string.Format("indent: {0} ({1} columns)", Quote(indent), indent.Replace("\t", "    ").Length));
             return 0;
+        }
+
+        [Command("xml", "<file>: the element tree, outlining regions and syntax errors of an XML file (core XmlParser)")]
+        private static int Xml(string[] args)
+        {
+            string file = Arg(args, 0, "<file>");
+            var parser = new XmlParser();
+            parser.FileName = file;
+            parser.Strings.LoadFile(file);
+            parser.ReparseText();
+            System.Console.WriteLine("# {0}", Path.GetFileName(file));
+            PrintXmlNode(parser.SyntaxTree.Root, 0);
+            var ranges = new List<Veldevik.Common.IRange>();
+            parser.Outline(ranges);
+            System.Console.WriteLine("outline: {0}", string.Join(", ", ranges.Select(r => string.Format("lines {0}-{1}", r.StartPoint.Y + 1, r.EndPoint.Y + 1))));
+            var errors = new List<ISyntaxError>();
+            parser.GetSyntaxErrors(errors);
+            foreach (var error in errors)
+                System.Console.WriteLine("error {0}:{1}: {2}", error.Position.Y + 1, error.Position.X + 1, error.Description);
+            return errors.Count == 0 ? 0 : 1;
+        }
+
+        private static void PrintXmlNode(ISyntaxNode node, int depth)
+        {
+            foreach (ISyntaxNode child in node.ChildList)
+            {
+                string text;
+                switch (child.NodeType)
+                {
+                    case XmlNodeType.OpenTag:
+                        var attributes = child.FindNode(XmlNodeType.Attribute);
+                        text = "<" + child.Name + (attributes == null ? string.Empty : " " + string.Join(" ", attributes.ChildList.Select(
+                            a => a.Name + "=" + Quote(a.GetAttrValue(XmlNodeType.AttributeValue.ToString()) ?? string.Empty)))) + ">";
+                        break;
+                    case XmlNodeType.Text:
+                        text = "text " + Quote(child.Name);
+                        break;
+                    case XmlNodeType.Comment:
+                        text = "comment";
+                        break;
+                    case XmlNodeType.CDATA:
+                        text = "CDATA";
+                        break;
+                    case XmlNodeType.Entity:
+                        text = "entity " + child.Name;
+                        break;
+                    case XmlNodeType.Reserved:
+                        text = "declaration";
+                        break;
+                    default:
+                        continue;
+                }
+
+                System.Console.WriteLine("{0}{1} (line {2})", new string(' ', 2 * depth), text, child.Position.Y + 1);
+                if (child.NodeType == XmlNodeType.OpenTag)
+                    PrintXmlNode(child, depth + 1);
+            }
         }
 
         private static string ParserOption(string[] args)
