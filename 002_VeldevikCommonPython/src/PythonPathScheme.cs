@@ -2,12 +2,17 @@
  * Asks the python executable (CodeEnvironment.PythonName on PATH) for its installation scheme paths and
  * for its shared library.
  */
+using System.Collections.Concurrent;
 using System.IO;
 
 namespace Veldevik.Common.Python
 {
     public static class PythonPathScheme
     {
+        // Asking python starts a process: the answers are kept per interpreter (the debugger reads them on
+        // every traced line).
+        private static readonly ConcurrentDictionary<string, string> schemePaths = new ConcurrentDictionary<string, string>();
+
         /// <summary>
         /// Gets a path of an installation scheme (the default scheme when scheme is null), or null when python
         /// cannot tell.
@@ -16,8 +21,8 @@ namespace Veldevik.Common.Python
         {
             string name = kind == PythonPathValueKind.StdLib ? "stdlib" : "purelib";
             string schemeArgument = scheme == null ? string.Empty : $", '{scheme}'";
-            string result = CodeEnvironment.RunPythonScriptViaApp(
-                $"import sysconfig; print(sysconfig.get_path('{name}'{schemeArgument}))");
+            string result = schemePaths.GetOrAdd(CodeEnvironment.PythonPath + "|" + name + schemeArgument, _ => CodeEnvironment.RunPythonScriptViaApp(
+                $"import sysconfig; print(sysconfig.get_path('{name}'{schemeArgument}))"));
             if (string.IsNullOrEmpty(result) || result == "None")
                 return null;
             return result;

@@ -536,8 +536,6 @@ namespace Veldevik.Scripter.Debugger.Python
             }
             catch (ScriptTerminatedException)
             {
-                // Only this path signals debuggingStoppedEvent.
-                debuggingStoppedEvent.Set();
             }
             catch (Exception e)
             {
@@ -559,6 +557,10 @@ namespace Veldevik.Scripter.Debugger.Python
                 PythonScriptHost.DefaultRecursionLimit;
             State = DebuggerState.None;
             RaiseDebuggingStopped(new());
+            // A pending StopDebuggingAsync completes however the script ended after the request
+            // (terminated at a line, or unwound by an exception).
+            if (stopDebuggingRequested)
+                debuggingStoppedEvent.Set();
         }
 
         /// <inheritdoc cref="IScriptDebugger.Attach"/>
@@ -909,7 +911,6 @@ namespace Veldevik.Scripter.Debugger.Python
             currentFrame = null;
             activeFrame = null;
             nativeCallStack = null;
-            State = DebuggerState.None;
             stopDebuggingRequested = false;
             breakRequested = false;
             waitForStepToCompleteMode = WaitForStepToCompleteMode.None;

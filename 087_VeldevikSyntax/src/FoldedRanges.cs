@@ -5,26 +5,52 @@ using Veldevik.Common;
 namespace Veldevik.Syntax
 {
     /// <summary>
-    /// A foldable region and its nesting level (1 for an outermost region).
+    /// An outlining region: its nesting level and the text shown when it is collapsed.
     /// </summary>
-    public class FoldedRange : Veldevik.Common.Range
+    public interface IOutlineRange : IRange
+    {
+        int Level { get; set; }
+
+        string Text { get; set; }
+    }
+
+    /// <summary>
+    /// An outlining region.
+    /// </summary>
+    public class OutlineRange : Veldevik.Common.Range, IOutlineRange
+    {
+        public OutlineRange()
+        {
+        }
+
+        public OutlineRange(Point startPoint, Point endPoint, int level, string text = SyntaxConsts.OutlineText)
+            : base(startPoint, endPoint)
+        {
+            Level = level;
+            Text = text;
+        }
+
+        public int Level { get; set; }
+
+        /// <summary>
+        /// Text shown in place of the collapsed region.
+        /// </summary>
+        public string Text { get; set; } = SyntaxConsts.OutlineText;
+    }
+
+    /// <summary>
+    /// A foldable region found by the parser; its level is 1 for an outermost region.
+    /// </summary>
+    public class FoldedRange : OutlineRange
     {
         public FoldedRange()
         {
         }
 
         public FoldedRange(Point startPoint, Point endPoint, int level)
-            : base(startPoint, endPoint)
+            : base(startPoint, endPoint, level)
         {
-            Level = level;
         }
-
-        public int Level { get; set; }
-
-        /// <summary>
-        /// Text shown in place of the folded region.
-        /// </summary>
-        public string Text { get; set; } = SyntaxConsts.OutlineText;
     }
 
     /// <summary>
@@ -104,7 +130,7 @@ namespace Veldevik.Syntax
 
         private static bool Inner(IRange a, IRange b)
         {
-            if (a is FoldedRange fa && b is FoldedRange fb && fa.Level != fb.Level)
+            if (a is IOutlineRange fa && b is IOutlineRange fb && fa.Level != fb.Level)
                 return fa.Level > fb.Level;
             return a.StartPoint.Y > b.StartPoint.Y || (a.StartPoint.Y == b.StartPoint.Y && a.StartPoint.X > b.StartPoint.X);
         }

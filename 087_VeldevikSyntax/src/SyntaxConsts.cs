@@ -97,6 +97,23 @@ namespace Veldevik.Syntax
     }
 
     /// <summary>
+    /// Defaults of the parsers' settings.
+    /// </summary>
+    public static class ParserConsts
+    {
+        /// <summary>Delay in milliseconds before text is reparsed after a change.</summary>
+        public const int DefaultSyntaxInterval = 100;
+
+        /// <summary>Delay in milliseconds before code completion shows.</summary>
+        public const int DefaultCodeCompletionDelay = SyntaxConsts.DefaultCompletionDelay;
+
+        public const string DefaultVbCodeCompletionChars = ".( ";
+        public const string DefaultVbSmartFormatChars = "\n";
+        public const string DefaultVbAutoIndentChars = "";
+        public const SyntaxOptions DefaultVbSyntaxOptions = SyntaxOptions.Outline | SyntaxOptions.SmartIndent | SyntaxOptions.CodeCompletion | SyntaxOptions.ReportErrors;
+    }
+
+    /// <summary>
     /// Raised when a parser has parsed: whether it ran off the main thread, whether the whole text
     /// was parsed, and which lines changed.
     /// </summary>

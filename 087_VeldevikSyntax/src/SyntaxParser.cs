@@ -33,7 +33,7 @@ namespace Veldevik.Syntax
 
         int ParseInterval { get; set; }
 
-        event EventHandler<SyntaxParserEventArgs> Notification;
+        event EventHandler<EventArgs> Notification;
 
         void ReparseText();
 
@@ -72,6 +72,34 @@ namespace Veldevik.Syntax
         SymbolLocation FindDeclaration(Point position, bool includeNonSource = false);
 
         int FindReferences(Point position, IRangeList references, bool allDocuments = false);
+
+        int FindImplementations(Point position, IRangeList references, bool allDocuments = false);
+
+        void FindReferences(Point position);
+
+        bool SupportsCodeActions();
+
+        bool SupportsAsyncParsing();
+
+        bool SupportsTextChanges();
+
+        void OnTextChanged(ITextUndo operation);
+
+        void StopParsing(bool discard = false);
+
+        void PositionChanged(int x, int y, int deltaX, int deltaY);
+
+        bool SmartFormat(ref Point start, ref Point end, bool useSpaces, int spacesInTab, bool extended, ITextUndoList operations);
+
+        IRange GetActiveStatementAt(Point position);
+
+        IList<ICodeFix> GetCodeFixes(ISyntaxError error, bool allDocuments = false);
+
+        IList<ICodeRefactor> GetCodeRefactors(Point startPos, Point endPos, bool allDocuments);
+
+        ICodeSnippetsProvider CodeSnippets { get; }
+
+        char[] Delimiters { get; set; }
     }
 
     /// <summary>
@@ -79,11 +107,12 @@ namespace Veldevik.Syntax
     /// </summary>
     [ToolboxItem(true)]
     [DesignerCategory("Code")]
-    public class SyntaxParser : Veldevik.Syntax.Lexer.Lexer, ISyntaxParser
+    public class SyntaxParser : Veldevik.Syntax.Lexer.Parser, ISyntaxParser, IUpdate
     {
         private static readonly char[] DefaultCodeCompletionChars = { '.' };
         private static readonly char[] DefaultAutoIndentChars = { '{' };
         private static readonly char[] DefaultSmartFormatChars = { '}' };
+        private static readonly char[] DefaultDelimiters = ";.,:'\"{}[]()?!@$%^&*-+=|\\/<>".ToCharArray();
         private const int DefaultParseInterval = 100;
 
         private ISyntaxTree syntaxTree = new SyntaxTree();
@@ -94,6 +123,9 @@ namespace Veldevik.Syntax
         private char[] autoIndentChars = DefaultAutoIndentChars;
         private char[] smartFormatChars = DefaultSmartFormatChars;
         private int parseInterval = DefaultParseInterval;
+        private char[] delimiters = DefaultDelimiters;
+        private int updateCount;
+        private int disableCount;
 
         public SyntaxParser()
         {
@@ -101,9 +133,37 @@ namespace Veldevik.Syntax
         }
 
         /// <summary>
-        /// Raised by <see cref="Notify"/> when the parser has parsed.
+        /// Creates the parser and adds it to the container.
         /// </summary>
-        public event EventHandler<SyntaxParserEventArgs> Notification;
+        public SyntaxParser(IContainer container)
+            : base(container)
+        {
+            ResetOptions();
+        }
+
+        /// <summary>
+        /// Raised by <see cref="Notify"/>: that the parser has parsed (<see cref="SyntaxParserEventArgs"/>),
+        /// found references to highlight (<see cref="HighlightReferencesEventArgs"/>), code actions
+        /// (<see cref="CodeActionEventArgs"/>) or completed asynchronously (<see cref="CodeCompletionArgs"/>).
+        /// </summary>
+        public event EventHandler<EventArgs> Notification;
+
+        /// <summary>
+        /// Raised by <see cref="OnTextParsed"/> when a parse (possibly off the main thread) has finished.
+        /// </summary>
+        public event EventHandler TextParsed;
+
+        /// <summary>
+        /// Gets whether the code completion repository has been created.
+        /// </summary>
+        [Browsable(false)]
+        public bool HasCompletionRepository => completionRepository != null;
+
+        /// <summary>
+        /// Gets the number of open <see cref="BeginUpdate"/> calls.
+        /// </summary>
+        [Browsable(false)]
+        public int UpdateCount => updateCount;
 
         /// <summary>
         /// Gets or sets what the parser does besides colouring.
@@ -165,6 +225,12 @@ namespace Veldevik.Syntax
         }
 
         /// <summary>
+        /// Gets the code snippets of the language (of <see cref="ILexScheme.FileType"/>).
+        /// </summary>
+        [Browsable(false)]
+        public virtual ICodeSnippetsProvider CodeSnippets => CompletionRepository.GetCodeSnippets(Scheme?.FileType ?? string.Empty);
+
+        /// <summary>
         /// Gets the foldable regions found by the last parse.
         /// </summary>
         [Browsable(false)]
@@ -215,6 +281,22 @@ namespace Veldevik.Syntax
             set
             {
                 smartFormatChars = value ?? new char[0];
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the characters that separate words (for word selection and completion).
+        /// </summary>
+        public virtual char[] Delimiters
+        {
+            get
+            {
+                return delimiters;
+            }
+
+            set
+            {
+                delimiters = value ?? new char[0];
             }
         }
 
@@ -397,16 +479,51 @@ namespace Veldevik.Syntax
         {
         }
 
+        /// <summary>
+        /// Called by the last <see cref="EndUpdate"/> while updates are enabled.
+        /// </summary>
         public virtual void Update()
         {
+        }
+
+        public int BeginUpdate()
+        {
+            return ++updateCount;
+        }
+
+        public int EndUpdate()
+        {
+            if (updateCount > 0 && --updateCount == 0 && disableCount == 0)
+                Update();
+            return updateCount;
+        }
+
+        public int DisableUpdate()
+        {
+            return ++disableCount;
+        }
+
+        public int EnableUpdate()
+        {
+            if (disableCount > 0)
+                disableCount--;
+            return disableCount;
         }
 
         /// <summary>
         /// Raises <see cref="Notification"/>.
         /// </summary>
-        public virtual void Notify(SyntaxParserEventArgs e)
+        public virtual void Notify(EventArgs e)
         {
             Notification?.Invoke(this, e);
+        }
+
+        /// <summary>
+        /// Raises <see cref="TextParsed"/>.
+        /// </summary>
+        protected virtual void OnTextParsed()
+        {
+            TextParsed?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -478,6 +595,15 @@ namespace Veldevik.Syntax
         }
 
         /// <summary>
+        /// Code completion that may run off the main thread when <paramref name="useThread"/> is
+        /// true and the parser supports it; the base completes at once.
+        /// </summary>
+        public virtual void CodeCompletion(string text, StringItemInfo[] textData, Point position, bool useThread, CodeCompletionArgs e)
+        {
+            CodeCompletion(text, textData, position, e);
+        }
+
+        /// <summary>
         /// Gives the completion a typed character starts.
         /// </summary>
         public virtual CodeCompletionType GetCompletionType(char ch)
@@ -489,11 +615,42 @@ namespace Veldevik.Syntax
         /// Gives the completion to do: the one the editor asked for, or the one the typed
         /// <see cref="CodeCompletionArgs.KeyChar"/> starts.
         /// </summary>
+        public virtual CodeCompletionType GetCompletionType(CodeCompletionArgs e)
+        {
+            return GetCompletionType(e, null, e.StartPosition);
+        }
+
         public virtual CodeCompletionType GetCompletionType(CodeCompletionArgs e, StringItemInfo[] textData, Point position)
         {
             if (e.CompletionType != CodeCompletionType.None)
                 return e.CompletionType;
             return e.KeyChar != '\0' ? GetCompletionType(e.KeyChar) : CodeCompletionType.None;
+        }
+
+        /// <summary>
+        /// Finds the member to preselect for the typed name: the first whose name equals it, else
+        /// the first that starts with it (compared with the parser's case sensitivity).
+        /// </summary>
+        protected virtual bool FindMember(string name, IListMembers members, out int index)
+        {
+            index = -1;
+            if (string.IsNullOrEmpty(name) || members == null)
+                return false;
+            var comparison = CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+            for (int i = 0; i < members.Count; i++)
+            {
+                string memberName = members[i].Name ?? string.Empty;
+                if (string.Equals(memberName, name, comparison))
+                {
+                    index = i;
+                    return true;
+                }
+
+                if (index < 0 && memberName.StartsWith(name, comparison))
+                    index = i;
+            }
+
+            return index >= 0;
         }
 
         /// <summary>
@@ -539,6 +696,22 @@ namespace Veldevik.Syntax
         public virtual Task<int> FindReferencesAsync(Point position, IRangeList references, bool allDocuments, CancellationToken cancellationToken = default)
         {
             return Task.FromResult(FindReferences(position, references, allDocuments));
+        }
+
+        /// <summary>
+        /// Adds the implementations of the symbol at the position; gives how many were added.
+        /// </summary>
+        public virtual int FindImplementations(Point position, IRangeList references, bool allDocuments = false)
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// Whether the parser offers code fixes and refactorings (see <see cref="FindCodeActions"/>).
+        /// </summary>
+        public virtual bool SupportsCodeActions()
+        {
+            return false;
         }
 
         public virtual IList<ICodeFix> GetCodeFixes(ISyntaxError error, bool allDocuments = false)

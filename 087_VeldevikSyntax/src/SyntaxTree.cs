@@ -49,6 +49,9 @@ namespace Veldevik.Syntax
         object Value { get; set; }
 
         Point Position { get; set; }
+
+        /// <summary>The text the attribute covers; it starts at <see cref="Position"/>.</summary>
+        IRange Range { get; set; }
     }
 
     /// <summary>
@@ -60,9 +63,11 @@ namespace Veldevik.Syntax
         {
         }
 
-        public SyntaxAttribute(Point position, string name, object value)
+        private IRange range = new Range();
+
+        public SyntaxAttribute(Point position, string name, object value = null)
         {
-            Position = position;
+            range = new Range(position, position);
             Name = name;
             Value = value;
         }
@@ -71,7 +76,34 @@ namespace Veldevik.Syntax
 
         public object Value { get; set; }
 
-        public Point Position { get; set; }
+        /// <summary>
+        /// Gets or sets where the attribute starts; setting it moves the start of <see cref="Range"/>.
+        /// </summary>
+        public Point Position
+        {
+            get
+            {
+                return range.StartPoint;
+            }
+
+            set
+            {
+                range.StartPoint = value;
+            }
+        }
+
+        public IRange Range
+        {
+            get
+            {
+                return range;
+            }
+
+            set
+            {
+                range = value ?? new Range();
+            }
+        }
 
         public override string ToString() => Name + "=" + Value;
     }
@@ -212,6 +244,9 @@ namespace Veldevik.Syntax
 
         int Level { get; }
 
+        /// <summary>The place of the node among its parent's children (-1 without a parent).</summary>
+        int Index { get; }
+
         object Tag { get; set; }
 
         ISyntaxNode AddChild(ISyntaxNode node);
@@ -224,7 +259,8 @@ namespace Veldevik.Syntax
 
         ISyntaxAttribute FindAttribute(string name);
 
-        object GetAttrValue(string name);
+        /// <summary>Gives the text of the attribute's value, or null when the node has no such attribute.</summary>
+        string GetAttrValue(string name);
 
         /// <summary>
         /// Finds the first child of the node type.
@@ -324,6 +360,8 @@ namespace Veldevik.Syntax
 
         public int Level => Parent == null ? 0 : Parent.Level + 1;
 
+        public int Index => Parent == null || !Parent.HasChildren ? -1 : Parent.ChildList.IndexOf(this);
+
         public object Tag { get; set; }
 
         public virtual ISyntaxNode AddChild(ISyntaxNode node)
@@ -371,9 +409,9 @@ namespace Veldevik.Syntax
             return null;
         }
 
-        public object GetAttrValue(string name)
+        public string GetAttrValue(string name)
         {
-            return FindAttribute(name)?.Value;
+            return FindAttribute(name)?.Value?.ToString();
         }
 
         public ISyntaxNode FindNode(int nodeType)

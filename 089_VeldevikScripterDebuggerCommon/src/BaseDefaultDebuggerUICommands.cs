@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 
 namespace Veldevik.Scripter.Debugger
 {
@@ -92,15 +91,14 @@ namespace Veldevik.Scripter.Debugger
         }
 
         /// <summary>
-        /// Runs the script without the debugger, on a worker thread.
+        /// Runs the script without debugging; the debugger reports its output and errors.
         /// </summary>
         public virtual bool StartWithoutDebug()
         {
-            if (!CanExecute(AllowedDebuggerCommands.StartWithoutDebug) || Debugger.ScriptRun == null)
+            if (!CanExecute(AllowedDebuggerCommands.StartWithoutDebug))
                 return false;
 
-            var scriptRun = Debugger.ScriptRun;
-            Task.Run(() => scriptRun.Run());
+            Debugger.RunScriptAsync();
             return true;
         }
 

@@ -67,6 +67,16 @@ namespace Veldevik.Scripter.Debugger
 
         DebuggerCapabilities Capabilities { get; }
 
+        /// <summary>
+        /// Runs the script without debugging; its output comes as LogMessageReceived.
+        /// </summary>
+        void RunScript(string[] args = null);
+
+        /// <summary>
+        /// Runs the script without debugging on a worker thread.
+        /// </summary>
+        void RunScriptAsync(string[] args = null);
+
         void StartDebugging();
 
         void StartDebugging(StartDebuggingOptions options);

@@ -32,6 +32,9 @@ namespace Veldevik.Syntax.CodeCompletion
     public class CodeCompletionRepository : ICodeCompletionRepository
     {
         private bool disposed;
+        private IListMembers indexedList;
+        private HashSet<string> indexedNames;
+        private int indexedCount;
 
         public CodeCompletionRepository(bool caseSensitive, ISyntaxTree syntaxTree)
         {
@@ -105,17 +108,7 @@ namespace Veldevik.Syntax.CodeCompletion
         {
             if (string.IsNullOrEmpty(name))
                 return false;
-            if (unique)
-            {
-                var comparison = CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-                foreach (IListMember member in members)
-                {
-                    if (string.Equals(member.Name, name, comparison))
-                        return false;
-                }
-            }
-
-            return true;
+            return !unique || !IndexOf(members).Contains(name);
         }
 
         protected virtual IListMember AddMember(IListMembers members, string name, int index)
@@ -123,7 +116,57 @@ namespace Veldevik.Syntax.CodeCompletion
             IListMember member = members.AddListMember();
             member.Name = name;
             member.ImageIndex = index;
+            if (members == indexedList)
+            {
+                indexedNames.Add(name);
+                indexedCount++;
+            }
+
             return member;
+        }
+
+        /// <summary>
+        /// Adds a member made by the caller to the list.
+        /// </summary>
+        protected virtual void AddMember(IListMembers members, IListMember member)
+        {
+            members.Add(member);
+            if (members == indexedList)
+            {
+                if (member.Name != null)
+                    indexedNames.Add(member.Name);
+                indexedCount++;
+            }
+        }
+
+        /// <summary>
+        /// Forgets the names of the list last filled; call before filling a new list.
+        /// </summary>
+        protected void ClearListMembers()
+        {
+            indexedList = null;
+            indexedNames = null;
+        }
+
+        /// <summary>
+        /// Gives the names of the list being filled, indexing them when another list was filled before.
+        /// </summary>
+        private HashSet<string> IndexOf(IListMembers members)
+        {
+            if (members != indexedList || indexedNames == null || members.Count != indexedCount)
+            {
+                indexedList = members;
+                indexedNames = new HashSet<string>(CaseSensitive ? StringComparer.Ordinal : StringComparer.OrdinalIgnoreCase);
+                foreach (IListMember member in members)
+                {
+                    if (member.Name != null)
+                        indexedNames.Add(member.Name);
+                }
+
+                indexedCount = members.Count;
+            }
+
+            return indexedNames;
         }
     }
 }

@@ -131,18 +131,25 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CodeCompletionCategory
     {
-        public CodeCompletionCategory(string name, string displayName, object image = null)
+        /// <param name="id">The key of the category.</param>
+        /// <param name="name">The internal name.</param>
+        /// <param name="displayName">The name shown; the internal name when null.</param>
+        /// <param name="order">Where the category sorts among the others.</param>
+        public CodeCompletionCategory(string id, string name, string displayName = null, int order = 0)
         {
+            Id = id;
             Name = name;
-            DisplayName = displayName;
-            Image = image;
+            DisplayName = displayName ?? name;
+            Order = order;
         }
+
+        public string Id { get; }
 
         public string Name { get; }
 
         public string DisplayName { get; }
 
-        public object Image { get; }
+        public int Order { get; }
 
         public override string ToString() => DisplayName;
     }
@@ -214,6 +221,12 @@ namespace Veldevik.Syntax.CodeCompletion
 
         public object Types { get; set; }
 
+        /// <summary>Whether the list shows a button that opens the code actions.</summary>
+        public bool Button { get; set; }
+
+        /// <summary>Whether a parser that completes asynchronously hands the result to the editor through its notification.</summary>
+        public bool Notify { get; set; }
+
         public void Init(CodeCompletionType type, Point position)
         {
             CompletionType = type;
@@ -241,6 +254,17 @@ namespace Veldevik.Syntax.CodeCompletion
         public bool Accepted { get; set; }
 
         public char KeyChar { get; set; }
+
+        /// <summary>The text the accepted item inserts; handlers may change it.</summary>
+        public string InsertText { get; set; }
+
+        /// <summary>
+        /// Gets or sets the text of the accepted item; a handler may change what is inserted.
+        /// </summary>
+        public string Text { get; set; }
+
+        /// <summary>Whether the key that closed the popup is not typed after the insertion.</summary>
+        public bool SkipKeyChar { get; set; }
 
         public bool Cancel { get; set; }
     }

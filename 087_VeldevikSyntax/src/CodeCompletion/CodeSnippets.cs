@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Xml;
 
 namespace Veldevik.Syntax.CodeCompletion
 {
@@ -138,6 +140,12 @@ namespace Veldevik.Syntax.CodeCompletion
         bool UseIndent { get; set; }
 
         CodeSnippet FindByShortcut(string shortcut);
+
+        /// <summary>
+        /// Adds the snippets of a Visual Studio snippet file (CodeSnippets/CodeSnippet with
+        /// Header Title/Shortcut/Description and Snippet Declarations/Literal and Code).
+        /// </summary>
+        void LoadStream(TextReader reader);
     }
 
     /// <summary>
@@ -161,6 +169,71 @@ namespace Veldevik.Syntax.CodeCompletion
         public override IListMember CreateListMember()
         {
             return new CodeSnippet { Owner = this };
+        }
+
+        public void LoadStream(TextReader reader)
+        {
+            var doc = new XmlDocument();
+            doc.Load(reader);
+            foreach (XmlElement element in doc.GetElementsByTagName("*"))
+            {
+                if (element.LocalName != "CodeSnippet")
+                    continue;
+                var snippet = (CodeSnippet)CreateListMember();
+                XmlElement header = Child(element, "Header");
+                snippet.Header.Title = Text(header, "Title");
+                snippet.Header.Shortcut = Text(header, "Shortcut");
+                snippet.Header.Description = Text(header, "Description");
+                snippet.Header.Author = Text(header, "Author");
+                XmlElement body = Child(element, "Snippet");
+                XmlElement code = Child(body, "Code");
+                if (code != null)
+                {
+                    snippet.Code.Code = code.InnerText;
+                    snippet.Code.Language = code.GetAttribute("Language");
+                    if (code.HasAttribute("Delimiter"))
+                        snippet.Code.Delimiter = code.GetAttribute("Delimiter");
+                }
+
+                XmlElement declarations = Child(body, "Declarations");
+                if (declarations != null)
+                {
+                    ICodeSnippetDeclaration declaration = snippet.Declarations.AddDeclaration();
+                    foreach (XmlNode node in declarations.ChildNodes)
+                    {
+                        if (node is XmlElement literal && (literal.LocalName == "Literal" || literal.LocalName == "Object"))
+                        {
+                            declaration.Literals.Add(new CodeSnippetLiteral
+                            {
+                                ID = Text(literal, "ID"),
+                                Default = Text(literal, "Default"),
+                                ToolTip = Text(literal, "ToolTip"),
+                                Editable = literal.GetAttribute("Editable") != "false",
+                            });
+                        }
+                    }
+                }
+
+                Add(snippet);
+            }
+        }
+
+        private static XmlElement Child(XmlElement parent, string name)
+        {
+            if (parent == null)
+                return null;
+            foreach (XmlNode node in parent.ChildNodes)
+            {
+                if (node is XmlElement element && element.LocalName == name)
+                    return element;
+            }
+
+            return null;
+        }
+
+        private static string Text(XmlElement parent, string name)
+        {
+            return Child(parent, name)?.InnerText.Trim() ?? string.Empty;
         }
     }
 }

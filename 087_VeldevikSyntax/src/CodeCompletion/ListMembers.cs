@@ -71,11 +71,18 @@ namespace Veldevik.Syntax.CodeCompletion
     }
 
     /// <summary>
+    /// A parameter of a member.
+    /// </summary>
+    public interface IParameterMember : IListMember
+    {
+    }
+
+    /// <summary>
     /// The parameters of a member.
     /// </summary>
     public interface IParameterMembers : IList<IListMember>
     {
-        IListMember AddParameterMember();
+        IParameterMember AddParameterMember();
     }
 
     /// <summary>
@@ -93,9 +100,24 @@ namespace Veldevik.Syntax.CodeCompletion
 
         bool ShowParams { get; set; }
 
+        /// <summary>Whether the list is sorted by name before it shows.</summary>
+        bool NeedSort { get; }
+
+        /// <summary>The character that opened the list.</summary>
+        char InvokeChar { get; set; }
+
         string ParentName { get; set; }
 
+        /// <summary>Raised when the popup showing the list closes.</summary>
+        event EventHandler<ClosingEventArgs> ClosePopup;
+
+        /// <summary>Raises <see cref="ClosePopup"/>; called by the popup that shows the list.</summary>
+        void OnClosePopup(ClosingEventArgs e);
+
         IListMember AddListMember();
+
+        /// <summary>Adds a member made by the caller and gives it back.</summary>
+        IListMember AddListMember(IListMember member);
 
         IListMember CreateListMember();
 
@@ -116,6 +138,12 @@ namespace Veldevik.Syntax.CodeCompletion
     public interface IQuickInfo : IListMembers
     {
         string Text { get; set; }
+
+        /// <summary>The name of the symbol described.</summary>
+        string Symbol { get; set; }
+
+        /// <summary>Whether the symbol can be evaluated (e.g. by a debugger's data tip).</summary>
+        bool CanEvaluateSymbol { get; set; }
     }
 
     /// <summary>
@@ -234,6 +262,24 @@ namespace Veldevik.Syntax.CodeCompletion
         }
 
         public override string ToString() => DisplayText ?? Name;
+
+        /// <summary>
+        /// Joins the non-empty parts with single spaces, e.g. ("public", "", "int", "x") gives "public int x".
+        /// </summary>
+        public static string JoinWithSpace(params string[] parts)
+        {
+            var sb = new StringBuilder();
+            foreach (string part in parts)
+            {
+                if (string.IsNullOrEmpty(part))
+                    continue;
+                if (sb.Length > 0)
+                    sb.Append(' ');
+                sb.Append(part);
+            }
+
+            return sb.ToString();
+        }
     }
 
     /// <summary>
@@ -241,12 +287,19 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class ParameterMembers : List<IListMember>, IParameterMembers
     {
-        public IListMember AddParameterMember()
+        public IParameterMember AddParameterMember()
         {
-            var member = new ListMember();
+            var member = new ParameterMember();
             Add(member);
             return member;
         }
+    }
+
+    /// <summary>
+    /// A parameter of a member.
+    /// </summary>
+    public class ParameterMember : ListMember, IParameterMember
+    {
     }
 
     /// <summary>
@@ -281,11 +334,29 @@ namespace Veldevik.Syntax.CodeCompletion
 
         public bool ShowParams { get; set; }
 
+        public virtual bool NeedSort => true;
+
+        /// <summary>The character that opened the list.</summary>
+        public char InvokeChar { get; set; }
+
         public string ParentName { get; set; } = string.Empty;
+
+        public event EventHandler<ClosingEventArgs> ClosePopup;
+
+        public virtual void OnClosePopup(ClosingEventArgs e)
+        {
+            ClosePopup?.Invoke(this, e);
+        }
 
         public IListMember AddListMember()
         {
             var member = CreateListMember();
+            Add(member);
+            return member;
+        }
+
+        public IListMember AddListMember(IListMember member)
+        {
             Add(member);
             return member;
         }
@@ -374,6 +445,10 @@ namespace Veldevik.Syntax.CodeCompletion
         }
 
         public string Text { get; set; } = string.Empty;
+
+        public string Symbol { get; set; } = string.Empty;
+
+        public bool CanEvaluateSymbol { get; set; }
 
         public override string GetColumnText(int index, int column)
         {

@@ -81,6 +81,9 @@ namespace Veldevik.Syntax.Lexer
     public interface ILexStyles : IList<ILexStyle>
     {
         int IndexOf(string name);
+
+        /// <summary>Gives the style of this name, or null.</summary>
+        ILexStyle FindLexStyle(string name);
     }
 
     /// <summary>
@@ -97,6 +100,12 @@ namespace Veldevik.Syntax.Lexer
             }
 
             return -1;
+        }
+
+        public ILexStyle FindLexStyle(string name)
+        {
+            int index = IndexOf(name);
+            return index >= 0 ? this[index] : null;
         }
 
         protected override void InsertItem(int index, ILexStyle item)

@@ -155,6 +155,15 @@ namespace Veldevik.Syntax.Lexer
         }
 
         /// <summary>
+        /// Creates the lexer and adds it to the container.
+        /// </summary>
+        public Lexer(IContainer container)
+            : this()
+        {
+            container?.Add(this);
+        }
+
+        /// <summary>
         /// Gets or sets the scheme of styles (and states, for scheme-driven lexing).
         /// </summary>
         [Browsable(false)]
@@ -272,9 +281,11 @@ namespace Veldevik.Syntax.Lexer
         [Browsable(false)]
         public bool Eof => eof;
 
-        /// <summary>Gets the character at the current position, or '\0' at the end of the line.</summary>
-        [Browsable(false)]
-        public char CurChar => currentPos >= 0 && currentPos < source.Length ? source[currentPos] : '\0';
+        /// <summary>Gives the character at the current position, or '\0' at the end of the line.</summary>
+        public char CurChar()
+        {
+            return currentPos >= 0 && currentPos < source.Length ? source[currentPos] : '\0';
+        }
 
         /// <summary>Gets or sets the lexer state.</summary>
         [Browsable(false)]
@@ -578,6 +589,15 @@ namespace Veldevik.Syntax.Lexer
         {
             currentPos++;
             while (currentPos < source.Length && char.IsWhiteSpace(source[currentPos]))
+                currentPos++;
+        }
+
+        /// <summary>
+        /// Moves past the characters the predicate accepts.
+        /// </summary>
+        protected void LexChars(Func<char, bool> accept)
+        {
+            while (currentPos < source.Length && accept(source[currentPos]))
                 currentPos++;
         }
 
