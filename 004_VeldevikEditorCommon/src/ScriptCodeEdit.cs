@@ -8,6 +8,7 @@ using Veldevik.Common;
 using Veldevik.Editor;
 using Veldevik.Editor.TextSource;
 using Veldevik.Syntax;
+using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
 
 namespace Veldevik.Editor.Common
@@ -264,7 +265,7 @@ namespace Veldevik.Editor.Common
 			var parser = Lexer as ISyntaxParser;
 			if (parser != null)
 			{
-				parser.Prepare(fileName, Lines, PrepareReason.FileSave);
+				parser.Prepare(fileName, Lines, parser.SyntaxTree, false, PrepareReason.FileSave);
 			}
 		}
 

@@ -1,5 +1,5 @@
 /*
- * Colour conversions. HexToColor reads the "#RRGGBB" / "#RRGGBBAA" / "#RGB" colours of TextMate themes (025).
+ * Colour conversions. ColorToHtml writes "#RRGGBB" (023). HexToColor reads the "#RRGGBB" / "#RRGGBBAA" / "#RGB" colours of TextMate themes (025).
  */
 using System.Drawing;
 using System.Globalization;
@@ -14,6 +14,14 @@ namespace Veldevik.Common
         public static Color FromRgb(int rgb)
         {
             return Color.FromArgb(255, (rgb >> 16) & 0xFF, (rgb >> 8) & 0xFF, rgb & 0xFF);
+        }
+
+        /// <summary>
+        /// The colour as "#RRGGBB" for HTML-formatted text (023's member descriptions).
+        /// </summary>
+        public static string ColorToHtml(Color color)
+        {
+            return "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
         }
 
         /// <summary>

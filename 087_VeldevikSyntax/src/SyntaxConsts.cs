@@ -111,6 +111,10 @@ namespace Veldevik.Syntax
         public const string DefaultVbSmartFormatChars = "\n";
         public const string DefaultVbAutoIndentChars = "";
         public const SyntaxOptions DefaultVbSyntaxOptions = SyntaxOptions.Outline | SyntaxOptions.SmartIndent | SyntaxOptions.CodeCompletion | SyntaxOptions.ReportErrors;
+        public const string DefaultCsCodeCompletionChars = ".(,";
+        public const string DefaultCsSmartFormatChars = "};";
+        public const string DefaultCsAutoIndentChars = "{";
+        public const SyntaxOptions DefaultCsSyntaxOptions = SyntaxOptions.Outline | SyntaxOptions.SmartIndent | SyntaxOptions.CodeCompletion | SyntaxOptions.ReportErrors;
     }
 
     /// <summary>

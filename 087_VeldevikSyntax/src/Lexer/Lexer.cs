@@ -553,7 +553,8 @@ namespace Veldevik.Syntax.Lexer
         /// </summary>
         protected virtual bool IsIdentChar(char ch)
         {
-            return char.IsLetterOrDigit(ch) || ch == '_';
+            // What can start an identifier can continue it (CssParser widens the first characters).
+            return IsFirstIdentChar(ch) || char.IsDigit(ch);
         }
 
         /// <summary>

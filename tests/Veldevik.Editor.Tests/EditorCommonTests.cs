@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Veldevik.Common;
+using Veldevik.Editor.Common;
+using Xunit;
+
+namespace Veldevik.Editor.Tests
+{
+    public class EditorCommonTests
+    {
+        [Fact]
+        public void NavigationHistoryBackAndForward()
+        {
+            var history = new NavigationHistory();
+            history.SaveCurrentLocationToHistory(new Point(0, 1), "a.py", "first");
+            history.SaveCurrentLocationToHistory(new Point(2, 5), "a.py", "second");
+            history.SaveCurrentLocationToHistory(new Point(2, 5), "a.py", "second"); // repeat ignored
+            var items = new ToolStrip().Items;
+            var back = new ToolStripButton();
+            var forward = new ToolStripButton();
+            history.UpdateHistory(items, 0, back, forward);
+            Assert.Equal(2, items.Count);
+            Assert.True(back.Enabled);
+            Assert.False(forward.Enabled);
+
+            var pair = default(KeyValuePair<string, SymbolLocation>);
+            int index = history.GetNextHistory(ref pair); // back to the older entry
+            Assert.Equal(1, index);
+            Assert.Equal(1, pair.Value.Line);
+            history.UpdateHistory(items, index, back, forward);
+            Assert.False(back.Enabled);
+            Assert.True(forward.Enabled);
+            Assert.Equal(0, history.GetPrevHistory(ref pair));
+            Assert.Equal(5, pair.Value.Line);
+        }
+
+        [Fact]
+        public void FindResultsListsFileRanges()
+        {
+            using (var results = new FindResults())
+            {
+                var ranges = new RangeList();
+                ranges.Add(new FileRange(new Point(4, 9), new Point(7, 9), "/src/a.py", "  x = f(1)  "));
+                ranges.Add(new Range(new Point(0, 0), new Point(1, 0))); // not a file range: left out
+                results.AddFindResults(ranges);
+                Assert.True(results.ResultsAvailable);
+                var list = FindControls(results).OfType<ListView>().Single();
+                Assert.Equal(new[] { "/src/a.py", "10", "x = f(1)" }, list.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text));
+                Assert.Equal(1, list.Items.Count);
+            }
+        }
+
+        private class TestProject : Veldevik.Common.Projects.DotNet.DotNetProject
+        {
+            public override string DefaultExtension => "cs";
+        }
+
+        [Fact]
+        public void DotNetProjectExplorerBuildsTree()
+        {
+            var project = new TestProject { ProjectFileName = "/p/App.csproj" };
+            foreach (var f in new[] { "/p/Program.cs", "/p/Form1.Designer.cs", "/p/Form1.cs", "/p/Lib/Util.cs" })
+                project.Files.Add(f);
+            project.References.Add(new Veldevik.Common.Projects.DotNet.DotNetProject.AssemblyReference("System.Xml"));
+            var explorer = new DotNetProjectExplorer { ExplorerTree = new TreeView() };
+            explorer.UpdateExplorer(project);
+            string Dump(TreeNodeCollection nodes, string indent) => string.Concat(nodes.Cast<TreeNode>().Select(n => indent + n.Text + "\n" + Dump(n.Nodes, indent + " ")));
+            Assert.Equal("App\n Dependencies\n  References\n   System.Xml\n Lib\n  Util.cs\n Form1.cs\n  Form1\n  Form1.Designer.cs\n Program.cs\n",
+                Dump(explorer.ExplorerTree.Nodes, ""));
+        }
+
+        [Fact]
+        public void ScriptCodeEditPicksParserByExtension()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "editor-test.py");
+            System.IO.File.WriteAllText(file, "def f():\n    return 1\n");
+            ScriptCodeEdit.Parsers[".py"] = typeof(Veldevik.Syntax.Parsers.Generic.Python_SchemeParser);
+            using (var edit = new ScriptCodeEdit())
+            {
+                int parserChanges = 0;
+                edit.ParserChanged += (s, e) => parserChanges++;
+                edit.LoadFile(file);
+                Assert.IsType<Veldevik.Syntax.Parsers.Generic.Python_SchemeParser>(edit.Lexer);
+                Assert.Equal(1, parserChanges);
+                Assert.Equal("    return 1", edit.GetLine(1));
+                edit.Position = new Point(4, 1);
+                edit.Delete();
+                Assert.Equal(new[] { "Ln 2  Col 5", StringConsts.StatusModified }, new[] { edit.Status.Position, edit.Status.Modified });
+                edit.Undo();
+                Assert.Equal(string.Empty, edit.Status.Modified);
+            }
+        }
+
+        private static IEnumerable<Control> FindControls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (var inner in FindControls(c))
+                    yield return inner;
+            }
+        }
+    }
+}
