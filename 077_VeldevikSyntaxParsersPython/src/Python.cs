@@ -987,5 +987,150 @@ namespace Veldevik.Syntax.Parsers.Python
 		MemberAccessExpression = 89,
 
 		#endregion
+
+		#region Names the parser and the semantic model use
+
+		// Other names for the members above: the parser and the semantic model were written with
+		// different names for the same node kinds, so each such name points at the member above.
+
+		/// <summary>The compilation unit (root node).</summary>
+		CompilationUnit = Unit,
+		/// <summary>The module (root node) as the semantic model names it.</summary>
+		Module = Unit,
+		/// <summary>Import statement ('import a' or 'from m import a').</summary>
+		Imports = UsingList,
+		/// <summary>Import statement as the semantic model names it.</summary>
+		UsingModuleDirective = UsingList,
+		/// <summary>One imported name.</summary>
+		Import = Using,
+		/// <summary>Imported names as the semantic model names them.</summary>
+		FromUsingList = Using,
+		/// <summary>Alias of an imported name ('as x').</summary>
+		ImportAlias = UsingAlias,
+		/// <summary>Class declaration as the semantic model names it.</summary>
+		ClassDeclaration = Class,
+		/// <summary>Interface declaration as the semantic model names it.</summary>
+		InterfaceDeclaration = Interface,
+		/// <summary>Function parameter as the semantic model names it.</summary>
+		FunctionParameter = Parameter,
+		/// <summary>Lambda parameter as the parser names it.</summary>
+		ParameterListMember = LambdaParameter,
+		/// <summary>Lambda parameter as the semantic model names it.</summary>
+		AnonymousFunctionParameter = LambdaParameter,
+		/// <summary>Lambda expression as the semantic model names it.</summary>
+		AnonymousFunctionExpression = LambdaExpression,
+		/// <summary>Base class list.</summary>
+		BaseList = BaseType,
+		/// <summary>Assignment statement as the parser names it.</summary>
+		AssignmentNode = AssignmentStatement,
+		/// <summary>If statement as the semantic model names it.</summary>
+		BinaryIfStatement = IfStatement,
+		/// <summary>Elif part of an if statement.</summary>
+		ElifStatement = ElseIfStatement,
+		/// <summary>Except part of a try statement.</summary>
+		ExceptStatement = CatchStatement,
+		/// <summary>Except part as the semantic model names it.</summary>
+		ExceptClause = CatchStatement,
+		/// <summary>Finally part as the semantic model names it.</summary>
+		FinallyClause = FinallyStatement,
+		/// <summary>Statement block as the semantic model names it.</summary>
+		SuiteStatement = BlockStatement,
+		/// <summary>For statement as the semantic model names it.</summary>
+		ForInStatement = ForStatement,
+		/// <summary>The loop variables of a for statement.</summary>
+		ForInitializer = ForInitializerStatement,
+		/// <summary>The loop variables as the semantic model names them.</summary>
+		IdList = ForInitializerStatement,
+		/// <summary>Expression statement as the parser names it.</summary>
+		ExpressionNode = ExpressionStatement,
+		/// <summary>One item of a with statement.</summary>
+		WithItem = WithStatementMember,
+		/// <summary>Raise (throw) statement.</summary>
+		ThrowStatement = RaiseStatement,
+		/// <summary>A list of expressions as the semantic model names it (assignment sides, operands).</summary>
+		Operand = ExpressionList,
+		/// <summary>'or' expression.</summary>
+		AndOrExpression = ConditionalOrExpression,
+		/// <summary>'|' expression.</summary>
+		BitwiseOrAndExpression = InclusiveOrExpression,
+		/// <summary>'^' expression.</summary>
+		CaretAndExpression = ExclusiveOrExpression,
+		/// <summary>'is' expression.</summary>
+		IsOpExpression = AsIsExpression,
+		/// <summary>'+' and '-' expressions as the semantic model names them.</summary>
+		AddExpression = AdditiveExpression,
+		/// <summary>Unary expression as the semantic model names it.</summary>
+		NegationExpression = PrefixedUnaryExpression,
+		/// <summary>'==' and '!=' expressions as the semantic model names them.</summary>
+		EqualsExpression = EqualityExpression,
+		/// <summary>Comparison expressions as the semantic model names them.</summary>
+		GreaterThanExpression = RelationalExpression,
+		/// <summary>Attribute access ('a.b') as the parser names it.</summary>
+		PropertyExpression = MemberAccessExpression,
+		/// <summary>Subscription ('a[i]') as the parser names it.</summary>
+		ElementIndex = SubscriptionExpression,
+		/// <summary>Subscription as the semantic model names it.</summary>
+		ElementAccessExpression = SubscriptionExpression,
+		/// <summary>List display as the semantic model names it.</summary>
+		ElementAccessList = ListDisplayExpression,
+		/// <summary>Set display as the semantic model names it.</summary>
+		ElementAccessSet = SetDisplayExpression,
+		/// <summary>Dict display as the semantic model names it.</summary>
+		ElementAccessDict = DictDisplayExpression,
+
+		#endregion
+
+		#region Further node types
+
+		/// <summary>Tuple expression.</summary>
+		TupleExpression = 90,
+		/// <summary>A literal or a name in an expression.</summary>
+		LiteralExpression = 91,
+		/// <summary>A declared variable name.</summary>
+		VariableDeclarator = 92,
+		/// <summary>One part of a dotted name.</summary>
+		QualifiedName = 93,
+		/// <summary>One base class of a class declaration.</summary>
+		BaseSpecifier = 94,
+		/// <summary>'&amp;' expression.</summary>
+		BitwiseAndExpression = 95,
+		/// <summary>Exception class declaration.</summary>
+		Exception = 96,
+		/// <summary>Metaclass declaration.</summary>
+		Metaclass = 97,
+		/// <summary>Script file declaration.</summary>
+		ScriptFile = 98,
+		/// <summary>Enum declaration.</summary>
+		Enum = 99,
+		/// <summary>Enumeration declaration.</summary>
+		EnumerationDeclaration = Enum,
+		/// <summary>A type name.</summary>
+		Typename = 100,
+		/// <summary>Namespace declaration.</summary>
+		NamespaceDeclaration = Namespace,
+		/// <summary>Type argument list.</summary>
+		TypeArgumentList = 101,
+		/// <summary>A literal with a type specifier, as the semantic model names it.</summary>
+		TypeSpecifier = LiteralExpression,
+		/// <summary>Top-level statements.</summary>
+		SourceElements = 102,
+		/// <summary>Compound statement.</summary>
+		CompoundStatement = 103,
+		/// <summary>'-' expression (the parser gives both '+' and '-' as AdditiveExpression).</summary>
+		MinusExpression = 104,
+		/// <summary>'+=' expression.</summary>
+		PlusEqualsExpression = 105,
+		/// <summary>'-=' expression.</summary>
+		MinusEqualsExpression = 106,
+		/// <summary>'!=' expression (the parser gives it as EqualityExpression).</summary>
+		NotEqualsExpression = 107,
+		/// <summary>'&lt;' expression (the parser gives it as RelationalExpression).</summary>
+		LessThanExpression = 108,
+		/// <summary>Exception class declaration (other spelling).</summary>
+		Exeption = Exception,
+		/// <summary>Part of a dotted name as the parser names it.</summary>
+		ExpressionChild = QualifiedName,
+
+		#endregion
 	}
 }

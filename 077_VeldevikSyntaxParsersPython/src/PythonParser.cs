@@ -189,6 +189,18 @@ namespace Veldevik.Syntax.Parsers.Python
         private int stringPos = -1;
 
         /// <summary>
+        /// Node option flags the semantic model and the classifier test.
+        /// </summary>
+        public static class PythonNodeOptions
+        {
+            /// <summary>
+            /// Set on nodes that name something (identifiers, member names, declarations): the
+            /// parser marks them IsStatic.
+            /// </summary>
+            public const SyntaxNodeOptions ReferenceFlag = SyntaxNodeOptions.IsStatic;
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="PythonParser"/> class.
         /// </summary>
         public PythonParser()
@@ -1372,7 +1384,7 @@ namespace Veldevik.Syntax.Parsers.Python
             // last meaningful or Line_Continuation token before the one the base lexer produces
             // next.
             int token = Token;
-            if (IsValidToken(token) || token == (int)PythonLexerToken.Line_Continuation)
+            if (IsValidToken(token) || token == (int)PythonLexerToken.LineContinuation)
                 prevValidToken = token;
             return base.NextToken();
         }
@@ -1383,7 +1395,7 @@ namespace Veldevik.Syntax.Parsers.Python
             // Whitespace, comments and Line_Continuation are invisible to the parser; MoveNext
             // keeps calling NextToken past them.
             return tok != (int)PythonLexerToken.Whitespace_Literal && !IsComment(tok) &&
-                (tok != (int)PythonLexerToken.Line_Continuation);
+                (tok != (int)PythonLexerToken.LineContinuation);
         }
 
         /// <summary>
@@ -1842,7 +1854,7 @@ namespace Veldevik.Syntax.Parsers.Python
             ParseSemantic();
             base.ReparseText();
 
-            if ((Options & SyntaxParserOptions.NoReparseEvents) == 0)
+            if ((Options & SyntaxOptions.NoReparseEvents) == 0)
             {
                 Notify(new SyntaxParserEventArgs(true, true, 0, int.MaxValue));
             }
@@ -2388,7 +2400,7 @@ namespace Veldevik.Syntax.Parsers.Python
             MoveNext();
 
             ISyntaxNode node = new SyntaxNode(attrs != null && attrs.Count > 0 ?
-                attrs[0].Position : position, string.Empty, (int)PythonNodeType.Constructor, 
+                attrs[0].Position : position, string.Empty, (int)PythonNodeType.Decorator, 
                 SyntaxNodeOptions.IsAttribute);
 
             if (attrs != null)
@@ -3150,7 +3162,7 @@ namespace Veldevik.Syntax.Parsers.Python
             int curLine = lineIndex;
             bool success = ParseExclusiveOrExpression(ref node);
 
-            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.Line_Continuation)
+            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.LineContinuation)
                 return success;
             
             if (Token == (int)PythonLexerToken.Bitwise_or)
@@ -3184,7 +3196,7 @@ namespace Veldevik.Syntax.Parsers.Python
             int curLine = lineIndex;
             bool success = ParseAndExpression(ref node);
 
-            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.Line_Continuation)
+            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.LineContinuation)
                 return success;
             
             if (Token == (int)PythonLexerToken.Carret)
@@ -3219,7 +3231,7 @@ namespace Veldevik.Syntax.Parsers.Python
             int curLine = lineIndex;
             bool success = ParseShiftExpression(ref node);
 
-            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.Line_Continuation)
+            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.LineContinuation)
                 return success;
 
             if (Token == (int)PythonLexerToken.Bitwise_and)
@@ -3254,7 +3266,7 @@ namespace Veldevik.Syntax.Parsers.Python
             int curLine = lineIndex;
             bool success = ParseAdditiveExpression(ref node);
 
-            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.Line_Continuation)
+            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.LineContinuation)
                 return success;
 
             switch ((PythonLexerToken)Token)
@@ -3292,7 +3304,7 @@ namespace Veldevik.Syntax.Parsers.Python
             int curLine = lineIndex;
             bool success = ParseMultiplicativeExpression(ref node);
 
-            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.Line_Continuation)
+            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.LineContinuation)
                 return success;
 
             switch ((PythonLexerToken)Token)
@@ -3330,7 +3342,7 @@ namespace Veldevik.Syntax.Parsers.Python
             int curLine = lineIndex;
             bool success = ParsePrefixedUnaryExpression(ref node);
 
-            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.Line_Continuation)
+            if (curLine != lineIndex && prevValidToken != (int)PythonLexerToken.LineContinuation)
                 return success;
 
             switch ((PythonLexerToken)Token)
@@ -3874,6 +3886,7 @@ namespace Veldevik.Syntax.Parsers.Python
                             "Type Specifier", Token));
 
                     MoveNext();
+                    node.Range.EndPoint = prevPosition;
                     break;
 
                 // Each bracket type selects its display form. A '(' reaching this point is not a
@@ -3900,6 +3913,7 @@ namespace Veldevik.Syntax.Parsers.Python
                         node = new SyntaxNode(TokenPosition, TokenString,
                             (int)PythonNodeType.LiteralExpression, SyntaxNodeOptions.IsStatic);
                         MoveNext();
+                        node.Range.EndPoint = prevPosition;
                     }
                     else
                     {
@@ -3935,7 +3949,8 @@ namespace Veldevik.Syntax.Parsers.Python
                     node.NodeType = (int)PythonNodeType.YieldExpression;
                     success = ParseYieldExpression(node);
                 }
-                else
+                // '()' is an empty tuple: nothing to parse before the closing parenthesis.
+                else if (Token != (int)PythonLexerToken.Close_parens)
                 {
                     ISyntaxNode child = null;
                     success = ParseExpressionList(ref child);
@@ -4045,14 +4060,18 @@ namespace Veldevik.Syntax.Parsers.Python
                 node = new SyntaxNode(TokenPosition, TokenString, (int)PythonNodeType.DictDisplayExpression);
                 MoveNext();
 
-                ISyntaxNode child = null;
-                bool isKeyDatum;
-                success = TryParseKeyDatumList(ref child, out isKeyDatum);
-                if (isKeyDatum)
-                    node.NodeType = (int)PythonNodeType.SetDisplayExpression;
+                // '{}' is an empty dict: nothing to parse before the closing brace.
+                if (Token != (int)PythonLexerToken.Close_brace)
+                {
+                    ISyntaxNode child = null;
+                    bool isKeyDatum;
+                    success = TryParseKeyDatumList(ref child, out isKeyDatum);
+                    if (!isKeyDatum)
+                        node.NodeType = (int)PythonNodeType.SetDisplayExpression;
 
-                if (child != null)
-                    node.AddChild(child);
+                    if (child != null)
+                        node.AddChild(child);
+                }
 
                 if (!Expected(PythonLexerToken.Close_brace))
                     success = false;
@@ -5884,7 +5903,7 @@ namespace Veldevik.Syntax.Parsers.Python
                     }
                     break;
 
-                case CodeCompletionType.MemberName:
+                case CodeCompletionType.CompleteWord:
                 case CodeCompletionType.ListMembers:
                     if (node != null)
                     {
@@ -5907,7 +5926,7 @@ namespace Veldevik.Syntax.Parsers.Python
                                 e.EndPosition = end;
 
                                 int index;
-                                if (e.CompletionType == CodeCompletionType.MemberName && FindMember(name, lm, out index))
+                                if (e.CompletionType == CodeCompletionType.CompleteWord && FindMember(name, lm, out index))
                                     e.SelIndex = index;
                             }
                         }

@@ -10,7 +10,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using System.Drawing;
-using System.Windows.Forms;
+using System;
 using Veldevik.Common;
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
@@ -35,8 +35,8 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 		/// Image strips loaded from embedded resources in the constructor and disposed together
 		/// with the repository.
 		/// </summary>
-		private ImageList internalImages;
-		private ImageList internalImagesHighDpi;
+		private IDisposable internalImages;
+		private IDisposable internalImagesHighDpi;
 		private PythonCodeCompletionService codeCompletionService;
 
 		/// <summary>
@@ -53,16 +53,12 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 			this.owner = owner;
 			internalImages = LoadImageListFromStrip("DotNetImages.png");
 			internalImagesHighDpi = LoadImageListFromStrip("DotNetImagesHighDpi.png");
-			// The wrapper receives getters rather than the lists, so it always reads through the
-			// Images and ImagesHighDpi properties, which a derived class can override.
-			DisplayScaledImages = new DisplayScaledImages(() => Images, () => ImagesHighDpi);
 		}
 
-		public override ImageList Images => internalImages;
+		public override IDisposable Images => internalImages;
 
-		public override ImageList ImagesHighDpi => internalImagesHighDpi;
+		public override IDisposable ImagesHighDpi => internalImagesHighDpi;
 
-		protected DisplayScaledImages DisplayScaledImages { get; private set; }
 
 		protected PythonCodeCompletionService CodeCompletionService
 		{
@@ -185,7 +181,7 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 			var colors = LexerColors;
 
 			FillSymbols(members, symbols, useFormatting, colors);
-			members.Images = DisplayScaledImages.Images;
+			members.Images = ScaledImages;
 			members.ShowDescriptions = true;
 
 			return members;
@@ -217,7 +213,7 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 			quickInfo.Symbol = symbol.Name;
 			// Only local variables, fields and properties are flagged as evaluable.
 			quickInfo.CanEvaluateSymbol = CanEvaluateSymbol(symbol.SymbolKind);
-			quickInfo.Images = DisplayScaledImages.Images;
+			quickInfo.Images = ScaledImages;
 
 			return quickInfo;
 		}
@@ -377,11 +373,12 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 			base.Dispose(disposing);
 		}
 
-		private ImageList LoadImageListFromStrip(string resourceName)
+		private IDisposable LoadImageListFromStrip(string resourceName)
 		{
 			// The resource name is the fixed prefix plus the file name, resolved relative to the
 			// PythonRepository type.
-			return ImageListHelper.LoadImageListFromStrip(typeof(PythonRepository),
+			// The editor that shows the images supplies the loader (CodeCompletionRepository.LoadImagesFunc).
+			return LoadImagesFunc?.Invoke(typeof(PythonRepository).Assembly,
 				"Veldevik.Syntax.Parsers.Advanced.Python.Images." + resourceName);
 		}
 	}

@@ -20,7 +20,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
         /// <summary>
         /// A static field shows as Static; instance fields and a null field show as Instance.
         /// </summary>
-        public override PythonScope Scope => field != null && field.IsStatic ? PythonScope.Static : PythonScope.Instance;
+        public override PythonScope Scope => this.field != null && this.field.IsStatic ? PythonScope.Static : PythonScope.Instance;
 
         protected virtual void LoadSymbol()
         {

@@ -94,14 +94,14 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 
             IList<string> allReferences = refs;
 
-            // Defaults for the environment's technology come first, using Desktop when the
+            // Defaults for the environment's technology come first, using System when the
             // environment is null. So when a reference differs from a default only by case, the
             // default's spelling is kept.
             return RemoveDuplicateReferences(
                 Common.DotNet.DefaultAssemblies.DefaultAssembliesProviderFactory
                 .CreateDefaultAssembliesProvider().GetDefaultAssemblies(
-                    codeEnvironment?.Technology ?? Common.TechnologyEnvironment.Desktop,
-                    null, false).Concat(allReferences)).ToArray();
+                    codeEnvironment?.Technology ?? Common.TechnologyEnvironment.System,
+                    null, true).Concat(allReferences)).ToArray();
         }
 
         /// <summary>
@@ -182,10 +182,12 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             {
                 try
                 {
-                    // A path to an existing file is loaded from disk; anything else is treated as
-                    // an assembly name. Any load error is swallowed and leaves the assembly null.
+                    // A path to an existing file is loaded from disk (unless the process already runs
+                    // that assembly); anything else is treated as an assembly name. Any load error is
+                    // swallowed and leaves the assembly null.
+                    Assembly loaded;
                     assembly = File.Exists(reference)
-                        ? Assembly.LoadFile(reference)
+                        ? (Assemblies.TryGetValue(Path.GetFileNameWithoutExtension(reference), out loaded) ? loaded : Assembly.LoadFile(reference))
                         : Assembly.Load(reference);
                     // ReSharper disable EmptyGeneralCatchClause
                 }

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Veldevik.Common;
-using Veldevik.Syntax.UI;
 
 namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 {

@@ -313,7 +313,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
                 : string.Empty;
             if (dir != null)
                 return new CodeEnvironment(null, new[] { dir }, null, null,
-                    TechnologyEnvironment.Console);
+                    TechnologyEnvironment.System);
             return null;
         }
 
@@ -628,7 +628,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
                     if (!methodSym.IsStatic)
                     {
                         var classSym = methodSym?.ContainingSymbol as IPythonClassSymbol;
-                        if (classSym != null)
+                        if (classSym != null && !(classSym is IPythonModuleSymbol))
                             parameterSym.ParameterType = classSym;
                     }
                 }
@@ -678,7 +678,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             for (int i = 0; i < localNode.ChildCount; i++)
             {
                 var id = localNode.ChildList[i];
-                if (id.NodeType == (int)PythonNodeType.Name)
+                if (id.NodeType == (int)PythonNodeType.VariableDeclarator)
                 {
                     var localVarSym = GetSymbol(id) as IPythonLocalVariableSymbol;
                     if (localVarSym != null)
@@ -1327,7 +1327,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
                 case (int)PythonNodeType.ClassDeclaration:
                 case (int)PythonNodeType.InterfaceDeclaration:
                 case (int)PythonNodeType.EnumerationDeclaration:
-                case (int)PythonNodeType.Name:
+                case (int)PythonNodeType.VariableDeclarator:
                 case (int)PythonNodeType.Method:
                 case (int)PythonNodeType.FunctionParameter:
                     return true;

@@ -18,6 +18,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
         Method,
         Parameter,
         Field,
+        Property,
         Block
     }
 }
