@@ -84,7 +84,6 @@ namespace Veldevik.Syntax.Parsers.XAML
                             var mbhps = new XAMLListMembers();
                             var item = mbhps.AddListMember();
                             item.Name = $"|</{node.Name}>";
-                            mbhps.Add(item);
                             mbhps.SelIndex = 0;
                             mbhps.UseHtmlFormatting = false;
                             e.Provider = mbhps;

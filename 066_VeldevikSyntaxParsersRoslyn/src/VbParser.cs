@@ -9,6 +9,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Text.RegularExpressions;
 using Veldevik.Common;
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
@@ -19,6 +20,9 @@ using Microsoft.CodeAnalysis.VisualBasic;
 
 namespace Veldevik.Syntax.Parsers.Roslyn
 {
+    // Veldevik.Syntax.SyntaxNode (an enclosing namespace) would hide Roslyn's.
+    using SyntaxNode = Microsoft.CodeAnalysis.SyntaxNode;
+
     /// <summary>
     /// Represents a parser for Visual Basic language.
     /// </summary>
@@ -31,7 +35,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// Initializes a new instance of the <see cref="VbParser"/> class.
         /// </summary>
         public VbParser()
-            : this(CodeCompletion.VbSolution.DefaultSolution)
+            : this(VbSolution.DefaultSolution)
         {
         }
 
@@ -60,11 +64,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             {
                 case ' ':
                 case '=':
-                    return CodeCompletionType.Tip;
+                    return CodeCompletionType.QuickInfo;
                 case ',':
                     return CodeCompletionType.Overload;
                 case '<':
-                    return CodeCompletionType.Tip;
+                    return CodeCompletionType.QuickInfo;
                 case '>':
                     return CodeCompletionType.CloseToolTip;
                 case '\'': // comment start/XML doc comment start
@@ -294,9 +298,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn
 
         private string GetOutlineText(SyntaxTrivia trivia)
         {
-            // Trimming happens before the quotes are removed, so `#region "Helpers"` becomes
+            // The keyword is matched in any case (VB writes #Region). Trimming happens before the
+            // quotes are removed, so `#Region "Helpers"` becomes
             // Helpers while spaces inside the quotes are kept.
-            string result = trivia.ToString().Replace("#region", string.Empty).Trim().Replace("\"", string.Empty);
+            string result = Regex.Replace(trivia.ToString(), "#region", string.Empty, RegexOptions.IgnoreCase).Trim().Replace("\"", string.Empty);
 
             // An empty caption falls back to the directive keyword, so the outline never shows a
             // blank label.

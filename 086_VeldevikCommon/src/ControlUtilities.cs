@@ -27,6 +27,20 @@ namespace Veldevik.Common
             parent.Refresh();
         }
 
+        /// <summary>
+        /// Whether the window <paramref name="handle"/> belongs to a control inside <paramref name="parent"/>.
+        /// </summary>
+        public static bool IsChildHandle(Control parent, IntPtr handle)
+        {
+            for (var control = Control.FromChildHandle(handle); control != null; control = control.Parent)
+            {
+                if (control.Parent == parent)
+                    return true;
+            }
+
+            return false;
+        }
+
         private static void SendSetRedraw(Control control, bool redraw)
         {
             var message = Message.Create(control.Handle, WM_SETREDRAW, (IntPtr)(redraw ? 1 : 0), IntPtr.Zero);

@@ -41,6 +41,25 @@ namespace Veldevik.Common
         public static int AutoScale(int value) => (int)Math.Round(value * DpiScale);
 
         public static Size AutoScale(Size size) => new Size(AutoScale(size.Width), AutoScale(size.Height));
+
+        /// <summary>
+        /// The display scaling in effect.
+        /// </summary>
+        public static DisplayScalingSettings Settings { get; } = new DisplayScalingSettings();
+
+        /// <summary>
+        /// Scales a padding given for 96 dpi.
+        /// </summary>
+        public static System.Windows.Forms.Padding AutoScale(this System.Windows.Forms.Padding padding) =>
+            new System.Windows.Forms.Padding(AutoScale(padding.Left), AutoScale(padding.Top), AutoScale(padding.Right), AutoScale(padding.Bottom));
+
+        /// <summary>
+        /// The display scaling in effect.
+        /// </summary>
+        public class DisplayScalingSettings
+        {
+            public double EffectiveDpiScale => DpiScale;
+        }
     }
 }
 #endif

@@ -26,6 +26,31 @@ namespace Veldevik.Common
             foreach (ToolStripItem item in toolStrip.Items)
                 item.ImageScaling = ToolStripItemImageScaling.None;
         }
+
+        /// <summary>
+        /// Whether Windows Forms resizes for high dpi itself: the application's configuration file sets
+        /// DpiAwareness PerMonitorV2 in its System.Windows.Forms.ApplicationConfigurationSection.
+        /// </summary>
+        public static bool IsWindowsFormsHighDpiAutoResizingEnabled()
+        {
+            var configFile = System.AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            if (string.IsNullOrEmpty(configFile) || !System.IO.File.Exists(configFile))
+                return false;
+            try
+            {
+                var document = System.Xml.Linq.XDocument.Load(configFile);
+                foreach (var add in System.Xml.Linq.Extensions.Elements(document.Descendants("System.Windows.Forms.ApplicationConfigurationSection"), "add"))
+                {
+                    if ((string)add.Attribute("key") == "DpiAwareness")
+                        return string.Equals((string)add.Attribute("value"), "PerMonitorV2", System.StringComparison.OrdinalIgnoreCase);
+                }
+            }
+            catch (System.Xml.XmlException)
+            {
+            }
+
+            return false;
+        }
     }
 }
 #endif

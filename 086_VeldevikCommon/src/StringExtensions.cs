@@ -9,6 +9,14 @@ namespace Veldevik.Common
     public static class StringExtensions
     {
         /// <summary>
+        /// string.Format with the invariant culture.
+        /// </summary>
+        public static string FormatInvariant(this string format, params object[] args)
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args);
+        }
+
+        /// <summary>
         /// The text as HTML: markup characters escaped, line breaks as &lt;br&gt;.
         /// </summary>
         public static string ToHtml(this string text)

@@ -88,6 +88,8 @@ namespace Veldevik.Examples.Console
             string file = Arg(args, 0, "<file>");
             int line = int.Parse(Arg(args, 1, "<line>")) - 1;
             int col = int.Parse(Arg(args, 2, "<col>")) - 1;
+            if (LoadAdvanced(file) is SyntaxParser advanced)
+                return CompleteAdvanced(advanced, file, line, col);
             TextMateParser parser = LoadTextMate(file);
             string text = line < parser.Strings.Count ? parser.Strings[line] : string.Empty;
             col = Math.Max(0, Math.Min(col, text.Length));
@@ -133,6 +135,8 @@ namespace Veldevik.Examples.Console
         private static int Fold(string[] args)
         {
             string file = Arg(args, 0, "<file>");
+            if (LoadAdvanced(file) is SyntaxParser advanced)
+                return FoldAdvanced(advanced, file);
             TextMateParser parser = LoadTextMate(file);
             System.Console.WriteLine("# {0}: {1} regions", Path.GetFileName(file), parser.FoldedRanges.Count);
             foreach (var range in parser.FoldedRanges.OrderBy(r => r.StartPoint.Y).ThenBy(r => r.StartPoint.X))
@@ -234,6 +238,8 @@ namespace Veldevik.Examples.Console
                 return create();
             }
 
+            if (option == null && LoadAdvanced(file) is ILexer advanced)
+                return advanced;
             if (option == null && GenericExtensions.TryGetValue(Path.GetExtension(file), out string scheme))
                 return GenericParsers[scheme]();
             return LoadTextMate(file);
@@ -252,6 +258,8 @@ namespace Veldevik.Examples.Console
         {
             if (lexer is TextMateParser tm)
                 return "TextMate " + (tm.LanguageDefinition.Language?.Id ?? "(no grammar)");
+            if (AdvancedParsers.ContainsKey(Path.GetExtension(lexer.FileName)))
+                return lexer.GetType().Name;
             return "Generic " + lexer.Scheme.Name;
         }
 

@@ -910,6 +910,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
                     ? SyntaxNodeOptions.DoubleClickable : SyntaxNodeOptions.None);
             commentNode.AddAttribute(new SyntaxAttribute(commentNode.Position,
                 SyntaxConsts.OutlineText, commentNode.Name));
+            SyntaxTree.Current.AddChild(commentNode);
             Point prevPos = CurrentPosition;
             // Runs of comments and whitespace are folded into one comment node, ending at the
             // start of the last comment, not after trailing whitespace.
@@ -1050,9 +1051,10 @@ namespace Veldevik.Syntax.Parsers.Advanced
             int len = source.Length;
             // A comment that starts while the lexer is already inside a comment keeps the state
             // saved when the first one opened; otherwise the comment state itself would be saved
-            // and restored, and the lexer could never leave it. prevState is reset to stateNormal
-            // on close so the next comment captures afresh.
-            prevState = prevState == stateNormal ? State : prevState;
+            // and restored, and the lexer could never leave it; a comment continued from an earlier
+            // line (State is the comment state) keeps it too. prevState is reset to stateNormal on
+            // close so the next comment captures afresh.
+            prevState = prevState == stateNormal && State != stateComment ? State : prevState;
             while (currentPos < len)
             {
                 if (source[currentPos] == '*')
@@ -1282,23 +1284,23 @@ namespace Veldevik.Syntax.Parsers.Advanced
             // Every token from Open_brace to Semicolon in the enum's order is styled as
             // punctuation, so new punctuation tokens must be kept inside that range.
             if (token >= (int)CssLexerToken.Open_brace && token <= (int)CssLexerToken.Semicolon)
-                return (int)InternalScheme.Punctuation;
+                return (int)SyntaxTextStyleID.Symbol;
 
             switch ((CssLexerToken)token)
             {
                 case CssLexerToken.Identifier_Literal:
                     return IdentifierStyle;
                 case CssLexerToken.Comment:
-                    return (int)InternalScheme.Comments;
+                    return (int)SyntaxTextStyleID.Comment;
                 case CssLexerToken.String_Literal:
                 case CssLexerToken.Char_Literal:
-                    return (int)InternalScheme.Strings;
+                    return (int)SyntaxTextStyleID.String;
                 case CssLexerToken.PropertyName:
                     return PropertyNameStyle;
                 case CssLexerToken.PropertyValue:
                     return PropertyValueStyle;
                 default:
-                    return (int)InternalScheme.Symbol;
+                    return (int)SyntaxTextStyleID.Symbol;
             }
         }
 
