@@ -140,8 +140,9 @@ namespace Veldevik.Scripter.TypeScript
             get
             {
                 // An explicit ModulesDirectoryPath wins. Otherwise the folder named in
-                // ScriptConsts is used under the TEMP environment variable.
-                return this.ModulesDirectoryPath ?? Path.Combine(Environment.GetEnvironmentVariable("TEMP"), ScriptConsts.DefaultModuleGeneratedDirectory);
+                // ScriptConsts is used under the TEMP environment variable (the platform's temp
+                // folder where TEMP is unset).
+                return this.ModulesDirectoryPath ?? Path.Combine(Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath(), ScriptConsts.DefaultModuleGeneratedDirectory);
             }
         }
 

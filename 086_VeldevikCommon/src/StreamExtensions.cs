@@ -15,5 +15,13 @@ namespace Veldevik.Common
             using (var reader = new StreamReader(stream))
                 return reader.ReadToEnd();
         }
+
+        /// <summary>
+        /// A readable stream holding the text as UTF-8.
+        /// </summary>
+        public static Stream CreateStreamFromString(this string text)
+        {
+            return new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty));
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using Veldevik.Common.TypeScript;
 using Veldevik.Common.TypeScript.Types;
 using Veldevik.Scripter;
@@ -20,6 +21,12 @@ namespace Veldevik.Scripter.Debugger.TypeScript.ExpressionEvaluation
         /// Parsed syntax trees keyed by file name. Reset empties them.
         /// </summary>
         private IDictionary<string, Node> syntaxTrees;
+
+        private static readonly SyntaxKind[] FunctionKinds =
+        {
+            SyntaxKind.FunctionDeclaration, SyntaxKind.FunctionExpression, SyntaxKind.ArrowFunction,
+            SyntaxKind.MethodDeclaration, SyntaxKind.Constructor, SyntaxKind.GetAccessor, SyntaxKind.SetAccessor
+        };
 
         public ScopeResolutionService(IScriptDebugger debugger)
         {
@@ -49,6 +56,40 @@ namespace Veldevik.Scripter.Debugger.TypeScript.ExpressionEvaluation
             // The parser is cleared only if the project was ever created, so Reset never forces
             // its creation.
             this.project?.Parser.RemoveAllDocuments();
+        }
+
+        /// <summary>
+        /// Gives the name of the innermost function, method, constructor or accessor around the
+        /// position (X column, Y zero-based line) and adds its parameters to the list; null outside
+        /// any function. The file is parsed once (its text from the script run's loader, else the disk)
+        /// until Reset.
+        /// </summary>
+        public string GetMethodName(string fileName, Point position, IList<string> parameters, bool includeParamNames = true, bool includeParamTypes = true)
+        {
+            string text = this.debugger?.ScriptRun?.LoadScript(fileName) ?? File.ReadAllText(fileName);
+            if (!this.syntaxTrees.TryGetValue(fileName, out Node root))
+            {
+                this.Project.ReplaceCodeFile(fileName, text);
+                root = this.Project.Parser.GetSyntaxTree(fileName);
+                this.syntaxTrees[fileName] = root;
+            }
+
+            int offset = 0;
+            for (int line = 0; line < position.Y && offset >= 0; line++)
+            {
+                offset = text.IndexOf('\n', offset);
+                offset = offset < 0 ? -1 : offset + 1;
+            }
+
+            if (offset < 0)
+                return null;
+
+            var function = root.FindNode(Math.Min(offset + position.X, text.Length), FunctionKinds);
+            if (function == null)
+                return null;
+
+            ProcessMethodParams(function, parameters, includeParamNames, includeParamTypes);
+            return function.Kind == SyntaxKind.Constructor ? "constructor" : function.Name?.EscapedText;
         }
 
         public virtual string GetRelativeFilePath(string fileName)
