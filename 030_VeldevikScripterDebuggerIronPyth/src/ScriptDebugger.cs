@@ -93,8 +93,8 @@ namespace Veldevik.Scripter.Debugger.IronPython
         /// </summary>
         private AutoResetEvent commandAvailableEvent = new AutoResetEvent(false);
         /// <summary>
-        /// Set only when the run ends through ScriptTerminatedException; StopDebuggingAsync waits
-        /// on it.
+        /// Set when a run ends after a stop request (through ScriptTerminatedException, or unwound by
+        /// the script's own exception); StopDebuggingAsync waits on it.
         /// </summary>
         private AutoResetEvent debuggingStoppedEvent = new AutoResetEvent(false);
         /// <summary>
@@ -116,6 +116,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
             None = 0,
             StepInto = 1,
             StepOver = 2,
+            StepOut = 3,
         }
 
         /// <summary>
@@ -172,6 +173,11 @@ namespace Veldevik.Scripter.Debugger.IronPython
         /// Gets or sets the routine that invokes the specified <see cref="Action"/>.
         /// </summary>
         public Action<Delegate> EventsSyncAction { get; set; }
+
+        /// <summary>
+        /// See <see cref="IScriptDebuggerBase.Options" />.
+        /// </summary>
+        public StartDebuggingOptions Options => options;
 
         /// <summary>
         /// See <see cref="IScriptDebugger.IsStarted" />.
@@ -501,14 +507,13 @@ namespace Veldevik.Scripter.Debugger.IronPython
         /// </summary>
         public Task<VariablesRetrievalResult> GetVariablesInScopeAsync(CancellationToken cancellationToken = default)
         {
-            // Keeps only plain variables. Types, namespace trackers, modules, old-style classes
-            // and non-string keys are dropped.
+            // Keeps only plain variables. Types (IronPython 3 classes are all PythonTypes: no
+            // old-style classes), namespace trackers, modules and non-string keys are dropped.
             bool Filter(KeyValuePair<object, object> x)
             {
                 if (x.Value is PythonType ||
                     x.Value is NamespaceTracker ||
-                    x.Value is global::IronPython.Runtime.PythonModule ||
-                    x.Value is OldClass)
+                    x.Value is global::IronPython.Runtime.PythonModule)
                 {
                     return false;
                 }
@@ -544,6 +549,62 @@ namespace Veldevik.Scripter.Debugger.IronPython
         }
 
         /// <summary>
+        /// See <see cref="IScriptDebuggerBase.RunScript" />. The script's output is raised as
+        /// LogMessageReceived and a failure as DebuggerErrorOccured.
+        /// </summary>
+        public void RunScript(string[] args = null)
+        {
+            if (scriptRun == null)
+            {
+                return;
+            }
+
+            scriptRun.ScriptHost.TextOutputCallback = TextOutputCallback;
+            try
+            {
+                scriptRun.Run();
+            }
+            catch (Exception e)
+            {
+                RaiseDebuggerErrorOccured(new DebuggerErrorOccuredEventArgs() { Exception = e });
+            }
+            finally
+            {
+                scriptRun.ScriptHost.TextOutputCallback = null;
+            }
+        }
+
+        /// <summary>
+        /// See <see cref="IScriptDebuggerBase.RunScriptAsync" />.
+        /// </summary>
+        public async void RunScriptAsync(string[] args = null)
+        {
+            if (scriptRun == null)
+            {
+                return;
+            }
+
+            scriptRun.ScriptHost.TextOutputCallback = TextOutputCallback;
+            try
+            {
+                await scriptRun.RunAsync();
+            }
+            catch (Exception e)
+            {
+                RaiseDebuggerErrorOccured(new DebuggerErrorOccuredEventArgs() { Exception = e });
+            }
+            finally
+            {
+                scriptRun.ScriptHost.TextOutputCallback = null;
+            }
+        }
+
+        private void TextOutputCallback(string text)
+        {
+            RaiseLogMessageReceived(new LogMessageReceivedEventArgs() { Message = text });
+        }
+
+        /// <summary>
         /// See <see cref="IScriptDebugger.SetRunToPositionBreakpoint" />.
         /// </summary>
         public void SetRunToPositionBreakpoint(RunToPositionBreakpoint breakpoint)
@@ -576,9 +637,6 @@ namespace Veldevik.Scripter.Debugger.IronPython
             currentFrame = null;
             activeFrame = null;
             nativeCallStack = null;
-
-            // Raises StateChanged when the state is not already None.
-            State = DebuggerState.None;
 
             stopDebuggingRequested = false;
             breakRequested = false;
@@ -638,8 +696,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
             }
             catch (ScriptTerminatedException)
             {
-                // Lets StopDebuggingAsync finish; this is the only place the event is set.
-                debuggingStoppedEvent.Set();
+                // The stop requested through StopDebuggingAsync; signalled below.
             }
             catch (Exception e)
             {
@@ -654,6 +711,12 @@ namespace Veldevik.Scripter.Debugger.IronPython
             State = DebuggerState.None;
 
             RaiseDebuggingStopped(new DebuggingStoppedEventArgs());
+
+            // Lets a pending StopDebuggingAsync finish however the script ended after the request.
+            if (stopDebuggingRequested)
+            {
+                debuggingStoppedEvent.Set();
+            }
         }
 
         private void OnBreakpointHit(TraceBackFrame frame)
@@ -781,18 +844,27 @@ namespace Veldevik.Scripter.Debugger.IronPython
                 // Any line after a step ends it. With StepInto this may be the first line of a
                 // called function; with StepOver, calls are not traced, so the next line is in
                 // this frame or its caller.
-                if (waitForStepToCompleteMode != WaitForStepToCompleteMode.None)
+                if (waitForStepToCompleteMode != WaitForStepToCompleteMode.None &&
+                    waitForStepToCompleteMode != WaitForStepToCompleteMode.StepOut)
                 {
                     OnStepComplete(frame);
                     return TraceCallback;
                 }
             }
 
-            if (@event == TraceEvents.Call && waitForStepToCompleteMode == WaitForStepToCompleteMode.StepOver)
+            // Stepping out: the frame being left returns, and the next line event ends the step.
+            if (@event == TraceEvents.Return && waitForStepToCompleteMode == WaitForStepToCompleteMode.StepOut)
+            {
+                waitForStepToCompleteMode = WaitForStepToCompleteMode.StepInto;
+            }
+
+            if (@event == TraceEvents.Call &&
+                (waitForStepToCompleteMode == WaitForStepToCompleteMode.StepOver ||
+                 waitForStepToCompleteMode == WaitForStepToCompleteMode.StepOut))
             {
                 // Under the standard trace protocol, returning null from a call event leaves the
                 // new frame untraced, so neither steps nor breakpoints stop inside a function
-                // being stepped over.
+                // being stepped over or out of.
                 return null;
             }
 
@@ -940,7 +1012,19 @@ namespace Veldevik.Scripter.Debugger.IronPython
         /// </summary>
         public void StepOut()
         {
-            throw new NotImplementedException();
+            RaiseBeforeStep();
+            ExecuteCommand(() =>
+            {
+                if (State != DebuggerState.Break)
+                {
+                    throw new InvalidOperationException();
+                }
+
+                SetExecutionResumedState();
+                // Line events are passed over until this frame returns; the next line then ends
+                // the step, normally in the caller.
+                waitForStepToCompleteMode = WaitForStepToCompleteMode.StepOut;
+            });
         }
 
         /// <summary>

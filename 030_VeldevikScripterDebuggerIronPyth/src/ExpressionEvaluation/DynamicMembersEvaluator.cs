@@ -1,10 +1,10 @@
 /*
- * Lists the attributes of IronPython old-style class instances (OldInstance), which plain
- * reflection cannot show, by driving IronPython's internal OldInstanceDebugView through
- * reflection. Both Try methods return false for any other value, so the caller falls back to the
- * reflection evaluator, and return true when they handled the value. The nested accessor resolves
- * the internal types and members once. It then constructs a debug view per instance, reads its
- * Members, and unpacks each entry into a MemberValue.
+ * Lists the attributes of Python class instances (IPythonObject; IronPython 3 has no old-style
+ * OldInstance), which plain reflection cannot show, by driving IronPython's internal
+ * UserTypeDebugView through reflection. Both Try methods return false for any other value, so
+ * the caller falls back to the reflection evaluator, and return true when they handled the value.
+ * The nested accessor resolves the internal types and members once. It then constructs a debug
+ * view per instance, reads its Members, and unpacks each entry into a MemberValue.
  */
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
 using IronPython.Hosting;
@@ -22,16 +22,16 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 		{
 			result = default(bool);
 
-			if (!(value is OldInstance oldInstance))
+			if (!(value is IPythonObject pythonObject))
 				return false;
 
 			bool hasMembers = false;
 			// Attributes are counted only when both Instance and ReturnsValue are allowed;
-			// otherwise an OldInstance is still treated as handled and reported as having no
+			// otherwise a Python instance is still treated as handled and reported as having no
 			// members.
 			if (((allowedAttributes & EvaluatedMemberAttributes.Instance) != 0) && ((allowedAttributes & EvaluatedMemberAttributes.ReturnsValue) != 0))
 			{
-				var members = IronPythonInternalsAccessor.GetMembers(oldInstance);
+				var members = IronPythonInternalsAccessor.GetMembers(pythonObject);
 				hasMembers = members.Any();
 			}
 
@@ -43,12 +43,12 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 		{
 			result = default(IEnumerable<MemberValue>);
 			
-			if (!(value is OldInstance oldInstance))
+			if (!(value is IPythonObject pythonObject))
 				return false;
 
 			// Unlike the reflection path, no allowed attributes or predicates are applied, so
 			// every attribute the debug view exposes is listed.
-			var members = IronPythonInternalsAccessor.GetMembers(oldInstance);
+			var members = IronPythonInternalsAccessor.GetMembers(pythonObject);
 
 			List<MemberValue> memberValues = new List<MemberValue>();
 
@@ -80,8 +80,8 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			static IronPythonInternalsAccessor()
 			{
 				// Internal classes
-				DebugViewType = typeof(Python).Assembly.GetType("IronPython.Runtime.Types.OldInstance+OldInstanceDebugView", true);
-				DebugViewConstructor = DebugViewType.GetConstructor(BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(OldInstance) }, null);
+				DebugViewType = typeof(Python).Assembly.GetType("IronPython.Runtime.Operations.UserTypeDebugView", true);
+				DebugViewConstructor = DebugViewType.GetConstructor(BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(IPythonObject) }, null);
 				MembersProperty = DebugViewType.GetProperty("Members", BindingFlags.Instance | BindingFlags.NonPublic);
 
 				ObjectDebugViewType = DebugViewType.Assembly.GetType("IronPython.Runtime.ObjectDebugView", true);
@@ -89,7 +89,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 				ObjectGetNameMethod = ObjectDebugViewType.GetMethod("GetName", BindingFlags.Instance | BindingFlags.Public);
 			}
 
-			public static IEnumerable<object> GetMembers(OldInstance value)
+			public static IEnumerable<object> GetMembers(IPythonObject value)
 			{
 				var debugView = DebugViewConstructor.Invoke(new object[] { value });
 				return (IEnumerable<object>)MembersProperty.GetValue(debugView);

@@ -7,7 +7,6 @@
  */
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation.CodeCompletion;
-using Veldevik.Scripter.Debugger.IronPython.Internal;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -99,5 +98,16 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 		}
 
 		public ICodeCompletionService GetCodeCompletionService(ExecutionPosition position, KeyConfiguration keyConfiguration = null) => null;
+
+		// The next two are taken from 027's copy of this class.
+		public Task<EvaluationResult> EvaluateCurrentExceptionAsync(CancellationToken cancellationToken = default)
+		{
+			throw new NotSupportedException();
+		}
+
+		public Task<EvaluationResult> SetExpressionValueAsync(string leftSideExpression, string rightSideExpression, CancellationToken cancellationToken)
+		{
+			throw new NotSupportedException();
+		}
 	}
 }
