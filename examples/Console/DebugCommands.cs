@@ -1,11 +1,14 @@
 /*
- * debug <file> <line>: debugs a .py file through debugpy (071) or a .vcxproj through lldb (065),
+ * debug <file> <line>: debugs a .py file through debugpy (071) or a .vcxproj through lldb (065);
+ * with --pythonnet or --ironpython through the Python (046) or IronPython (030) debugger, whose
+ * licensed ScriptRun refuses without a licence (the refusal is printed);
  * stopping at the breakpoint and at each later stop printing the stack and the locals; the
  * program writes its own output.
  */
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.ComponentModel;
 using System.Linq;
 using Veldevik.Common.Python;
 using Veldevik.Scripter.Debugger;
@@ -18,14 +21,39 @@ namespace Veldevik.Examples.Console
 {
     public static partial class Program
     {
-        [Command("debug", "<file.py|file.vcxproj> <line> [<source file of the breakpoint>]")]
+        [Command("debug", "[--pythonnet|--ironpython] <file.py|file.vcxproj> <line> [<source file of the breakpoint>]")]
         static int Debug(string[] args)
         {
+            string engine = args.FirstOrDefault(x => x == "--pythonnet" || x == "--ironpython");
+            args = args.Where(x => x != engine).ToArray();
             string file = Path.GetFullPath(Arg(args, 0, "file"));
             int line = int.Parse(Arg(args, 1, "line"));
-            Veldevik.Scripter.Debugger.Dap.ScriptDebugger debugger;
+            IScriptDebuggerBase debugger;
             string breakpointFile = args.Length > 2 ? Path.GetFullPath(args[2]) : file;
-            if (file.EndsWith(".vcxproj", StringComparison.OrdinalIgnoreCase))
+            if (engine != null)
+            {
+                try
+                {
+                    if (engine == "--ironpython")
+                    {
+                        var run = new Veldevik.Scripter.IronPython.ScriptRun();
+                        run.ScriptSource.FromScriptFile(file);
+                        debugger = new Veldevik.Scripter.Debugger.IronPython.ScriptDebugger { ScriptRun = run };
+                    }
+                    else
+                    {
+                        var run = new Veldevik.Scripter.Python.ScriptRun();
+                        run.ScriptSource.FromScriptFile(file);
+                        debugger = new Veldevik.Scripter.Debugger.Python.ScriptDebugger { ScriptRun = run };
+                    }
+                }
+                catch (LicenseException e)
+                {
+                    System.Console.Error.WriteLine("The scripter refused: " + e.Message);
+                    return 1;
+                }
+            }
+            else if (file.EndsWith(".vcxproj", StringComparison.OrdinalIgnoreCase))
             {
                 // The Visual C++ and CodeLLDB stand-ins (stubs/) run Debian's g++ and lldb-vscode.
                 string stubs = FindStubs();
@@ -49,7 +77,7 @@ namespace Veldevik.Examples.Console
             debugger.ExecutionStopped += (s, e) => stops.Add(e);
             debugger.DebuggingStopped += (s, e) => finished.Set();
             debugger.Breakpoints.AddBreakpoint(breakpointFile, line);
-            debugger.StartDebugging(new DapStartDebuggingOptions { BreakOnExceptions = false });
+            debugger.StartDebugging(engine == null ? new DapStartDebuggingOptions { BreakOnExceptions = false } : new StartDebuggingOptions());
 
             while (!finished.IsSet)
             {
@@ -60,7 +88,7 @@ namespace Veldevik.Examples.Console
                     System.Console.WriteLine("  frame {0}:{1}", frame.Name, frame.Line);
                 foreach (var name in debugger.GetVariablesInScopeAsync().Result.VariableNames)
                     {
-                    var value = debugger.EvaluateExpressionAsync(name, default).Result;
+                    var value = debugger.ExpressionEvaluator.EvaluateExpressionAsync(name).Result;
                     System.Console.WriteLine("  local {0} = {1}", name, (value as ValueEvaluationResult)?.ValueString ?? (value as ErrorEvaluationResult)?.ErrorMessage);
                 }
                 debugger.Continue();
