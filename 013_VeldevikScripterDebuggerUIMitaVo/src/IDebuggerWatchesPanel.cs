@@ -6,6 +6,8 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
     {
         Task AddWatch(string expression, bool checkIfExists, bool selectAdded);
 
+        Task AddWatch(string expression);
+
         Task EvaluateWatchExpressions();
     }
 }

@@ -7,6 +7,7 @@ using Veldevik.Common;
 using Veldevik.Drawing;
 using MitaVo;
 using MitaVo.Mobile;
+using Command = Microsoft.Maui.Controls.Command;
 
 using Microsoft.Maui.Controls;
 

@@ -253,8 +253,8 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         public ErrorsView()
         {
             {
-                errorButton = toolBar.AddStickyButton("Errors", "Errors", MitaVo.KnownSvgImages.ImgMessageBoxError, null);
-                warningButton = toolBar.AddStickyButton("Warnings", "Warnings", MitaVo.KnownSvgImages.ImgMessageBoxWarning, null);
+                errorButton = toolBar.AddStickyButton("Errors", "Errors", global::MitaVo.KnownSvgImages.ImgMessageBoxError, null);
+                warningButton = toolBar.AddStickyButton("Warnings", "Warnings", global::MitaVo.KnownSvgImages.ImgMessageBoxWarning, null);
                 // Both filter buttons start in the shown state (showErrors and showWarnings are
                 // true), and each click flips only its own flag before rebuilding the list.
                 errorButton.ClickedAction = () => ErrorButtonClick();
@@ -337,7 +337,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             // in both directions.
             errorsCollectionView.SetBinding(CollectionView.SelectedItemProperty, new Binding(nameof(SelectedItem), source: this));
             errorsCollectionView.SelectionChanged += OnSelectionChanged;
-            // Single selection means SelectedItems holds at most one entry, so Copy places no more
+            // Single selection means at most one entry is selected, so Copy places no more
             // than one line on the clipboard.
             errorsCollectionView.SelectionMode = SelectionMode.Single;
 
@@ -471,11 +471,13 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
 
             // With nothing selected the clipboard is left untouched, instead of being overwritten
             // with an empty string.
-            if (errorsCollectionView.SelectedItems.Count > 0)
+            // The list is in single selection mode, where SelectedItems stays empty: the selection is SelectedItem.
+            IList<object> selectedItems = errorsCollectionView.SelectedItem is null ? new List<object>() : new List<object> { errorsCollectionView.SelectedItem };
+            if (selectedItems.Count > 0)
             {
-                for (var i = 0; i < errorsCollectionView.SelectedItems.Count; i++)
+                for (var i = 0; i < selectedItems.Count; i++)
                 {
-                    var item = errorsCollectionView.SelectedItems[i] as ErrorData;
+                    var item = selectedItems[i] as ErrorData;
                     var err = item is not null ? item.Error : ScriptCompilationDiagnostic.Zero;
                     if (!err.IsEmpty)
                     {
@@ -490,7 +492,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                     }
                 }
 
-                MitaVo.Clipboard.SetText(sb.ToString());
+                global::MitaVo.Clipboard.SetText(sb.ToString());
             }
         }
 
@@ -505,7 +507,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         {
             // This raises ErrorClick for the current selection and does not move the selection
             // forward.
-            if (errorsCollectionView.SelectedItems.Count > 0)
+            if (errorsCollectionView.SelectedItem is not null)
             {
                 NavigateToError();
             }

@@ -11,7 +11,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using ApplicationModel = Microsoft.Maui.ApplicationModel;
 using Clipboard = MitaVo.Clipboard;
-using IPath = Microsoft.Maui.Controls.Shapes.IPath;
 
 namespace Veldevik.Scripter.Debugger.UI.MAUI
 {
@@ -21,7 +20,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         /// <summary>
         /// Results to be shown in the widget.
         /// </summary>
-        private readonly IRangeList references;
+        private readonly IRangeList references = new RangeList();
 
         /// <summary>
         /// Collection view used to show find results.
@@ -146,21 +145,21 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                 FontAttributes = FontAttributes.Bold,
             };
 
-            fileLabel.SetBinding(Label.TextProperty, (FindResultData item) => item.File);
+            fileLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.File);
 
             lineLabel = new()
             {
                 FontAttributes = FontAttributes.Bold,
             };
 
-            lineLabel.SetBinding(Label.TextProperty, (FindResultData item) => item.Line);
+            lineLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.Line);
 
             sourceLabel = new()
             {
                 FontAttributes = FontAttributes.Bold,
             };
 
-            sourceLabel.SetBinding(Label.TextProperty, (FindResultData item) => item.Source);
+            sourceLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.Source);
 
             // The collection view has to exist before UpdateResultsTemplate runs, because that
             // method dereferences it.
@@ -178,7 +177,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                 SelectableItemsView.SelectedItemProperty,
                 new Binding("SelectedItem", source: this));
             findResultsCollectionView.SelectionChanged += OnSelectionChanged;
-            // With single selection, CopyCommand reads at most one entry from SelectedItems.
+            // With single selection, CopyCommand copies at most one entry.
             findResultsCollectionView.SelectionMode = SelectionMode.Single;
 
             Grid grid = new();
@@ -493,7 +492,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                     WidthRequest = 16,
                 };
 
-                icon.SetBinding(Image.SourceProperty, (FindResultData item) => item.ImageUrl);
+                icon.SetBinding(Image.SourceProperty, static (FindResultData item) => item.ImageUrl);
 
                 // The icon always takes column 0; the enabled text columns follow from column 1 in
                 // a fixed order: file, line, source.
@@ -560,13 +559,15 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         private void CopyCommand()
         {
             StringBuilder sb = new();
-            if(findResultsCollectionView!.SelectedItems.Count > 0)
+            // The list is in single selection mode, where SelectedItems stays empty: the selection is SelectedItem.
+            IList<object> selectedItems = findResultsCollectionView!.SelectedItem is null ? new List<object>() : new List<object> { findResultsCollectionView!.SelectedItem };
+            if(selectedItems.Count > 0)
             {
-                for (int i = 0; i < findResultsCollectionView!.SelectedItems.Count; i++)
+                for (int i = 0; i < selectedItems.Count; i++)
                 {
                     // Every selected entry is assumed to be a FindResultData; the null-forgiving
                     // cast relies on the list holding only those.
-                    var fileRange = (findResultsCollectionView!.SelectedItems[i] as FindResultData)!.FileRange;
+                    var fileRange = (selectedItems[i] as FindResultData)!.FileRange;
                     if (fileRange is not null)
                     {
                         // A line break is placed between entries, not after the last one.

@@ -98,7 +98,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         }
 
         /// <inheritdoc/>
-        public override MitaVo.Control Control
+        public override global::MitaVo.Control Control
         {
             // Always returns the panel's tree view; assigned values are ignored.
             get

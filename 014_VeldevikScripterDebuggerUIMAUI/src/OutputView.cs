@@ -5,7 +5,7 @@ using System.Linq;
 using Veldevik.Common;
 using Veldevik.Maui;
 using Veldevik.Scripter.Debugger.UI.MitaVo;
-using Veldevik.Scripter.Debugger.UI.MitaVo.OutputPanel;
+using static Veldevik.Scripter.Debugger.UI.MitaVo.OutputPanel;
 
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;

@@ -264,9 +264,10 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             foreach (var t in threads)
             {
                 // The name is the file made relative when possible, the raw file otherwise, and
-                // the thread title when there is no file. Thread and ImageUrl are not set here.
+                // the thread title when there is no file. ImageUrl is not set here.
                 var lineNumberLabel = new ThreadData
                 {
+                    Thread = t,
                     Name = t.File != null ? scopeResolutionService != null ? scopeResolutionService.GetRelativeFilePath(
                         t.File)
                     : t.File :
@@ -355,11 +356,13 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             var copyText = new System.Text.StringBuilder();
             // Nothing is put on the clipboard when there is no selection; items that are not
             // ThreadData, or have no Thread, are skipped.
-            if (ThreadsCollectionView.SelectedItems.Count > 0)
+            // The list is in single selection mode, where SelectedItems stays empty: the selection is SelectedItem.
+            IList<object> selectedItems = ThreadsCollectionView.SelectedItem is null ? new List<object>() : new List<object> { ThreadsCollectionView.SelectedItem };
+            if (selectedItems.Count > 0)
             {
-                for (var i = 0; i < ThreadsCollectionView.SelectedItems.Count; i++)
+                for (var i = 0; i < selectedItems.Count; i++)
                 {
-                    var threadData = ThreadsCollectionView.SelectedItems[i] as ThreadData;
+                    var threadData = selectedItems[i] as ThreadData;
                     if (threadData != null)
                     {
                         var thread = threadData.Thread;
@@ -378,7 +381,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                     }
                 }
 
-                MitaVo.Clipboard.SetText(copyText.ToString());
+                global::MitaVo.Clipboard.SetText(copyText.ToString());
             }
         }
 

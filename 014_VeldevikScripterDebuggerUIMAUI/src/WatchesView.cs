@@ -113,7 +113,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         public MitaVo.WatchesPanel WatchesPanel => watchesPanel;
 
         /// <inheritdoc/>
-        public override MitaVo.Control Control
+        public override global::MitaVo.Control Control
         {
             get
             {

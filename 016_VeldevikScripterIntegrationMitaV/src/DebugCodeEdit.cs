@@ -297,11 +297,10 @@ namespace Veldevik.Scripter.Integration.MitaVo
             {
                 // The start column is reduced by one while the end column is kept, so a 1-based
                 // inclusive span such as columns 5..9 becomes the 0-based range 4..9.
-                var sourceRange = new Common.Range(executionPos.StartColumn - 1, executionPos.StartLine - 1,
+                var sourceRange = new Veldevik.Common.Range(executionPos.StartColumn - 1, executionPos.StartLine - 1,
                     executionPos.EndColumn, executionPos.EndLine - 1);
-                // The range form first clears any breakpoint style over the span and then applies
-                // the trace style, so the trace highlight shows on a line that also holds a
-                // breakpoint.
+                // The trace style goes over the breakpoint style, which the line keeps, so the
+                // trace highlight shows on a line that also holds a breakpoint.
                 Source.LineStyles.SetLineStyle(sourceRange, BreakpointStyle, TraceStyle);
             }
 
@@ -432,7 +431,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
             foreach (var breakpoint in Debugger.Breakpoints.Breakpoints.Where(
                 x => string.Compare(FileName, x.FilePath) == 0).ToList())
             {
-                Common.IRange? range = null;
+                Veldevik.Common.IRange? range = null;
                 if (Debugger != null && (Debugger.Capabilities & Veldevik.Scripter.Debugger.DebuggerCapabilities.ActiveStatements) != 0)
                 {
                     // With active-statement support the marker covers the statement starting on
@@ -499,6 +498,8 @@ namespace Veldevik.Scripter.Integration.MitaVo
             fileParser?.Prepare(
                 fileName,
                 Lines,
+                fileParser.SyntaxTree,
+                false,
                 PrepareReason.Initial);
         }
 
@@ -639,33 +640,33 @@ namespace Veldevik.Scripter.Integration.MitaVo
         {
             base.InitDefaultMenu();
 
-            miToggleBreakpoint = new MitaVo.ToolStripMenuItem(
+            miToggleBreakpoint = new global::MitaVo.ToolStripMenuItem(
                 "Toggle Breakpoint",
                 null,
                 new EventHandler(DoToggleBreakpoint));
-            miSetNextStatement = new MitaVo.ToolStripMenuItem(
+            miSetNextStatement = new global::MitaVo.ToolStripMenuItem(
                 "Set Next Statement",
                 null,
                 new EventHandler(DoSetNextStatement));
-            miGotoDefinition = new MitaVo.ToolStripMenuItem(
-                Common.StringConsts.GotoDefinition,
+            miGotoDefinition = new global::MitaVo.ToolStripMenuItem(
+                Veldevik.Common.StringConsts.GotoDefinition,
                 null,
                 new EventHandler(DoGotoDefinition));
-            miFindReferences = new MitaVo.ToolStripMenuItem(
+            miFindReferences = new global::MitaVo.ToolStripMenuItem(
                 "Find References",
                 null,
                 new EventHandler(DoFindReferences));
-            miFindImplementations = new MitaVo.ToolStripMenuItem(
+            miFindImplementations = new global::MitaVo.ToolStripMenuItem(
                 "Go To Implementation",
                 null,
                 new EventHandler(DoFindImplementations));
             miGotoDefinition.Name = "cmiGotoDefinition"; // NON-LOCALIZABLE
             miFindReferences.Name = "cmiFindReferences"; // NON-LOCALIZABLE
             miFindImplementations.Name = "cmiFindImplementations"; // NON-LOCALIZABLE
-            miToggleBreakpoint.ShortcutKeys = MitaVo.Keys.F9;
-            miGotoDefinition.ShortcutKeys = MitaVo.Keys.F12;
-            miFindReferences.ShortcutKeys = MitaVo.Keys.Shift | MitaVo.Keys.F12;
-            miFindImplementations.ShortcutKeys = MitaVo.Keys.Shift | MitaVo.Keys.Control | MitaVo.Keys.F12;
+            miToggleBreakpoint.ShortcutKeys = global::MitaVo.Keys.F9;
+            miGotoDefinition.ShortcutKeys = global::MitaVo.Keys.F12;
+            miFindReferences.ShortcutKeys = global::MitaVo.Keys.Shift | global::MitaVo.Keys.F12;
+            miFindImplementations.ShortcutKeys = global::MitaVo.Keys.Shift | global::MitaVo.Keys.Control | global::MitaVo.Keys.F12;
 
             DefaultMenu.Items.Add("-");
             DefaultMenu.Items.Add(miToggleBreakpoint);
@@ -818,7 +819,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                 return;
             }
 
-            Common.IRange? range = null;
+            Veldevik.Common.IRange? range = null;
             if (debugger != null && (debugger.Capabilities & DebuggerCapabilities.ActiveStatements) != 0)
             {
                 // With active-statement support the breakpoint snaps to the start line of the
@@ -1008,15 +1009,15 @@ namespace Veldevik.Scripter.Integration.MitaVo
             if (DefaultMenu == null)
                 return;
             if (miToggleBreakpoint is not null)
-                miToggleBreakpoint.Text = Common.StringConsts.ToggleBreakpoint;
+                miToggleBreakpoint.Text = Veldevik.Common.StringConsts.ToggleBreakpoint;
             if (miSetNextStatement is not null)
-                miSetNextStatement.Text = Common.StringConsts.SetNextStatement;
+                miSetNextStatement.Text = Veldevik.Common.StringConsts.SetNextStatement;
             if (miGotoDefinition is not null)
-                miGotoDefinition.Text = Common.StringConsts.GotoDefinition;
+                miGotoDefinition.Text = Veldevik.Common.StringConsts.GotoDefinition;
             if (miFindReferences is not null)
-                miFindReferences.Text = Common.StringConsts.FindReferences;
+                miFindReferences.Text = Veldevik.Common.StringConsts.FindReferences;
             if (miFindImplementations is not null)
-                miFindImplementations.Text = Common.StringConsts.FindImplementations;
+                miFindImplementations.Text = Veldevik.Common.StringConsts.FindImplementations;
         }
     }
 }

@@ -370,7 +370,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
 
         private void Errors_ErrorClick(object? sender, ErrorClickEventArgs e)
         {
-            NavigateToCompilationError(e.Error);
+            NavigateToCompilationError(e.Error.GetValueOrDefault());
         }
 
         private void NavigateToCompilationError(ScriptCompilationDiagnostic error)

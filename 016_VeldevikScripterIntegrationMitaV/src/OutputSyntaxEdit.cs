@@ -1,5 +1,6 @@
 using Veldevik.Common;
 using Veldevik.Editor;
+using Veldevik.Scripter.Debugger.UI.MitaVo;
 using MitaVo;
 using System;
 

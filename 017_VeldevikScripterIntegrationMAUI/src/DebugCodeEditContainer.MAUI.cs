@@ -1,8 +1,9 @@
 using System.IO;
 
 using Veldevik.Maui;
-using Veldevik.Maui.SimpleToolBarView;
+using static Veldevik.Maui.SimpleToolBarView;
 using Veldevik.Scripter.Debugger;
+using Veldevik.Scripter.Integration.MitaVo;
 using MitaVo;
 
 using static Veldevik.Maui.SimpleTabControlView;
@@ -268,13 +269,13 @@ namespace Veldevik.Scripter.Integration.MAUI
         private void Editor_FindAllReferences(object? sender, EventArgs e)
         {
             var editor = sender as DebugCodeEdit;
-            OnCommandExecuted(editor, DebugEditCommand.FindAllReferences);
+            OnCommandExecuted(editor, DebugEditCommand.FindReferences);
         }
 
         private void Editor_FindAllImplementations(object? sender, EventArgs e)
         {
             var editor = sender as DebugCodeEdit;
-            OnCommandExecuted(editor, DebugEditCommand.FindAllImplementations);
+            OnCommandExecuted(editor, DebugEditCommand.FindImplementations);
         }
 
         private void Editor_GotoDefinition(object? sender, EventArgs e)
@@ -301,7 +302,7 @@ namespace Veldevik.Scripter.Integration.MAUI
             if (EditorRequested is null || fileName is null)
                 return null;
             // Invalid paths are rejected before any handler is asked for an editor.
-            if (!Common.PathUtilities.IsPathValid(fileName))
+            if (!Veldevik.Common.PathUtilities.IsPathValid(fileName))
                 return null;
             var args = new DebugEditRequestedEventArgs(fileName);
             EditorRequested.Invoke(this, args);

@@ -15,5 +15,9 @@ namespace Veldevik.Common
         /// <summary>.NET (Core) assemblies.</summary>
         NetCore,
         NetStandard,
+        // Mobile platforms (006 detects them from a project's target framework OS).
+        Android,
+        iOS,
+        MacCatalyst,
     }
 }

@@ -213,6 +213,9 @@ namespace Veldevik.Syntax.CodeCompletion
 
         public bool Accepted { get; set; }
 
+        /// <summary>Set by a handler that answered the request itself; the editor shows nothing more.</summary>
+        public bool Handled { get; set; }
+
         public bool AllowAsync { get; set; }
 
         public bool AllowMultipleDocuments { get; set; }

@@ -66,6 +66,7 @@ namespace MitaVo
         private bool visible = true;
         private int updateCount;
         private bool disposingOrDisposed;
+        private double height;
         private ControlCollection controls;
         private ContextMenuStrip contextMenuStrip;
         private readonly Dictionary<bool, ScrollBarInfo> scrollBars = new();
@@ -74,6 +75,7 @@ namespace MitaVo
         public static Font DefaultFont { get; set; } = new Font(FontFamily.GenericSansSerif, 9);
 
         public event EventHandler TextChanged;
+        public event EventHandler SizeChanged;
         public event EventHandler EnabledChanged;
         public event EventHandler VisibleChanged;
         public event EventHandler ParentChanged;
@@ -160,6 +162,19 @@ namespace MitaVo
         public double MinHeight { get; set; }
         public double SuggestedWidth { get; set; } = double.NaN;
         public double SuggestedHeight { get; set; } = double.NaN;
+
+        /// <summary>The height the layout gave the control (set by the host; nothing lays out here).</summary>
+        public double Height
+        {
+            get => height;
+            set
+            {
+                if (height == value)
+                    return;
+                height = value;
+                SizeChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public LayoutStyle Layout { get; set; }
@@ -354,6 +369,17 @@ namespace MitaVo
         }
 
         public IReadOnlyList<AbstractControl> Items => items;
+
+        /// <summary>The largest height of the set.</summary>
+        public double MaxHeight => items.Select(x => x.Height).DefaultIfEmpty(0).Max();
+
+        /// <summary>Gives every control of the set <paramref name="value"/> as its minimum height.</summary>
+        public ControlSet MinHeight(double value)
+        {
+            foreach (var item in items)
+                item.MinHeight = value;
+            return this;
+        }
 
         /// <summary>Gives every control the largest suggested width of the set.</summary>
         public ControlSet SuggestedWidthToMax()

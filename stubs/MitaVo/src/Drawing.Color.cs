@@ -23,6 +23,7 @@ namespace Veldevik.Drawing
 
         public static Color FromArgb(int a, int r, int g, int b) => new Color((byte)a, (byte)r, (byte)g, (byte)b);
         public static Color FromRgb(int r, int g, int b) => FromArgb(255, r, g, b);
+        public static Color FromArgb(int r, int g, int b) => FromArgb(255, r, g, b);
         public static Color FromArgb(int argb) => FromArgb((argb >> 24) & 0xFF, (argb >> 16) & 0xFF, (argb >> 8) & 0xFF, argb & 0xFF);
 
         public static Color Black => FromRgb(0, 0, 0);
@@ -34,6 +35,7 @@ namespace Veldevik.Drawing
         public static Color LightGreen => FromRgb(144, 238, 144);
         public static Color Transparent => FromArgb(0, 255, 255, 255);
 
+        public static implicit operator Color((int R, int G, int B) rgb) => FromRgb(rgb.R, rgb.G, rgb.B);
         public static implicit operator Color(System.Drawing.Color c) => c.IsEmpty ? Empty : FromArgb(c.A, c.R, c.G, c.B);
 
         public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
@@ -75,6 +77,7 @@ namespace Veldevik.Drawing
         public Color Light { get; }
         public Color Dark { get; }
         public Color Get(bool isDark) => isDark ? Dark : Light;
+        public Color LightOrDark(bool isDark) => Get(isDark);
         public static implicit operator Color(LightDarkColor value) => value?.Light ?? Color.Empty;
     }
 

@@ -166,6 +166,23 @@ namespace Veldevik.Drawing
         public MonoSvgImage(string url) : base(url)
         {
         }
+
+        /// <summary>From a URL or from the SVG text itself, as <paramref name="kind"/> says.</summary>
+        public MonoSvgImage(string data, SvgImageDataKind kind, bool useThemeColors)
+            : base(kind == SvgImageDataKind.Url ? data : null, kind == SvgImageDataKind.Text ? data : null)
+        {
+            UseThemeColors = useThemeColors;
+        }
+
+        /// <summary>Whether the picture takes the theme's colour (unless a colour override is set).</summary>
+        public bool UseThemeColors { get; } = true;
+    }
+
+    /// <summary>What the string given for an SVG image holds.</summary>
+    public enum SvgImageDataKind
+    {
+        Url,
+        Text,
     }
 
     public class ImageList : IDisposable

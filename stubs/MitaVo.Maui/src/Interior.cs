@@ -1,0 +1,25 @@
+// Stand-in for the interior of the maker's MitaVo.ControlView (MitaVo's MAUI bridge): the frame a hosted
+// control is drawn in. It keeps its border's width; nothing is drawn.
+namespace MitaVo.Mobile
+{
+    public class ControlViewInterior
+    {
+        /// <summary>The interior's border, made by <see cref="Required"/>.</summary>
+        public InteriorBorder Border { get; private set; }
+
+        /// <summary>Makes the interior (and its border) if it is not made yet.</summary>
+        public void Required() => Border ??= new InteriorBorder();
+    }
+
+    public class InteriorBorder
+    {
+        public BorderSettings Border { get; } = new BorderSettings();
+    }
+
+    public class BorderSettings
+    {
+        public Thickness Width { get; private set; }
+
+        public void SetWidth(Thickness width) => Width = width;
+    }
+}
