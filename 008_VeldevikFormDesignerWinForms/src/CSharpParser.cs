@@ -642,10 +642,10 @@ namespace Veldevik.FormDesigner.WinForms
             if (field is not null)
             {
                 var type = model.GetTypeInfo(field.Declaration.Type);
-                // The type is shown with its containing types but without a namespace, so a nested
-                // type reads "Outer.Inner".
+                // The type is shown with its namespace and containing types, e.g.
+                // "System.Windows.Forms.Button" or "Demo.Outer.Inner", as designer files have no usings.
                 var fieldType = type.Type.ToDisplayString(
-                    new(typeQualificationStyle: SymbolDisplayTypeQualificationStyle.NameAndContainingTypes));
+                    new SymbolDisplayFormat(typeQualificationStyle: SymbolDisplayTypeQualificationStyle.NameAndContainingTypesAndNamespaces));
                 foreach (var item in field.Declaration.Variables)
                 {
                     var fieldName = item.Identifier.Text;
@@ -1068,14 +1068,14 @@ namespace Veldevik.FormDesigner.WinForms
         }
 
         /// <summary>
-        /// Shows the base type with its containing types but without a namespace. Callers only pass
-        /// symbols whose base type is known to be non-null.
+        /// Shows the base type with its namespace and containing types, so the designer can resolve it
+        /// without the user file's usings. Callers only pass symbols whose base type is known to be non-null.
         /// </summary>
         private static string GetTypeSymbolName(INamedTypeSymbol declaredType)
         {
             return declaredType.BaseType!.ToDisplayString(
-                new(typeQualificationStyle:
-                    SymbolDisplayTypeQualificationStyle.NameAndContainingTypes));
+                new SymbolDisplayFormat(typeQualificationStyle:
+                    SymbolDisplayTypeQualificationStyle.NameAndContainingTypesAndNamespaces));
         }
 
         /// <summary>

@@ -58,12 +58,12 @@ namespace Veldevik.FormDesigner.WinForms
             var designerSyntaxTree = GetSyntaxTree(
                 designerCode,
                 designerCodeFilePath,
-                DesignCodeType.DesignerCode);
+                DesignCodeType.Designer);
 
             userCodeSyntaxTree = GetSyntaxTree(
                 userCode,
                 userCodeFilePath,
-                DesignCodeType.UserCode);
+                DesignCodeType.User);
 
             IEnumerable<SyntaxTree> assemblyResourceSyntaxTrees = GetAssemblyResourcesSyntaxTrees();
 

@@ -32,7 +32,7 @@ namespace Veldevik.FormDesigner.WinForms
         {
             // The chained constructor passes a null TargetFramework, so the argument must be
             // assigned here after the chain has run.
-            TargetFrameworkVersion = TargetNETFrameworkVersion.Last;
+            TargetFrameworkVersion = TargetNETFrameworkVersion.Latest;
             // When this is not null, resolving is delegated to it, as the property documentation
             // states.
             TargetFramework = targetFramework;
@@ -49,7 +49,7 @@ namespace Veldevik.FormDesigner.WinForms
         {
             // A call with no arguments, or with an explicit null array, ends up with an empty
             // AssemblyNames because of the coalescing in the main constructor.
-            TargetFrameworkVersion = TargetNETFrameworkVersion.Last;
+            TargetFrameworkVersion = TargetNETFrameworkVersion.Latest;
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Veldevik.FormDesigner.WinForms
         /// </param>
         public DesignerReferencedAssemblies(IEnumerable<string> searchPaths, string frameworkPath, string baseDirectory,
             params string[] assemblyNames)
-            : this(searchPaths, frameworkPath, baseDirectory, assemblyNames, TargetNETFrameworkVersion.Last, null)
+            : this(searchPaths, frameworkPath, baseDirectory, assemblyNames, TargetNETFrameworkVersion.Latest, null)
         {
         }
 

@@ -38,15 +38,15 @@ public class EditorFormDesignerDataSource : IFormDesignerDataSource
         // check, so a null delegate fails on first use rather than at this guard.
         Check.NonNullOrEmpty(userCodeFileName, nameof(userCodeFileName));
 
-        // Only file names and the class name are derived here; the content arguments are empty
-        // because neither file has been read yet.
+        // Only file names and the class name are derived here; namespace and class name are empty,
+        // so an existing file's class name is read from it.
         FormFilesUtility.GetDesignerSourceParameters(
-            userCodeFileName: userCodeFileName,
-            fileContent: string.Empty,
-            forDesignerLoading: string.Empty,
-            designerFileName: out var designerFileName,
-            resourceFileName: out var resourceFileName,
-            designedClassFullName: out var designedClassFullName,
+            userCodeFileName,
+            string.Empty,
+            string.Empty,
+            out var designerFileName,
+            out var resourceFileName,
+            out var designedClassFullName,
             designerFileNameSuffix);
 
         // Both text sources are opened eagerly, so the delegate must accept a path to a designer

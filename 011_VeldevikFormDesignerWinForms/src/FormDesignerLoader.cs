@@ -44,6 +44,7 @@ namespace Veldevik.FormDesigner.WinForms
         private string userCodeFileName;
         private IDesignerLoaderHost host;
         private bool reloadPending;
+        private bool loadedFormIsPartial;
 
         public FormDesignerLoader(
             IServiceContainer serviceContainer,
@@ -169,8 +170,16 @@ namespace Veldevik.FormDesigner.WinForms
             IDesignerSerializationManager designerSerializationManager =
                 (IDesignerSerializationManager)GetService(typeof(IDesignerSerializationManager));
 
-            designerSerializationManager.AddSerializationProvider(
-                new CodeDomLocalizationProvider(host, CodeDomLocalizationModel.PropertyReflection));
+            // Mono's System.Design does not implement CodeDomLocalizationProvider (its constructor throws
+            // NotImplementedException); forms then load there without localization support.
+            try
+            {
+                designerSerializationManager.AddSerializationProvider(
+                    new CodeDomLocalizationProvider(host, CodeDomLocalizationModel.PropertyReflection));
+            }
+            catch (NotImplementedException)
+            {
+            }
         }
 
         protected override void Initialize()
@@ -203,9 +212,12 @@ namespace Veldevik.FormDesigner.WinForms
         private bool IsForceReload()
         {
             // The force-reload flag lives in a private BitVector32 field of BasicDesignerLoader,
-            // read through reflection; if that field is absent, GetField returns null and GetValue
-            // throws.
-            var state = (BitVector32)typeof(BasicDesignerLoader).GetField("_state", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this);
+            // read through reflection. Mono's BasicDesignerLoader has no such field; it keeps the
+            // reload options (Force = 1) in its _reloadOptions field.
+            var stateField = typeof(BasicDesignerLoader).GetField("_state", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (stateField == null)
+                return ((int)typeof(BasicDesignerLoader).GetField("_reloadOptions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this) & (int)ReloadOptions.Force) != 0;
+            var state = (BitVector32)stateField.GetValue(this);
             const int LoaderStateForceReload = 0x0100;
             return ((state.Data & LoaderStateForceReload) != 0);
         }
@@ -316,6 +328,7 @@ namespace Veldevik.FormDesigner.WinForms
             AddReferencedAssemblies(MakeResourcesAssembly());
             // If CreateParser returns null, result is null and this line throws.
             loadedEventBindings = parser.EventBindings;
+            loadedFormIsPartial = result?.Namespaces.Cast<CodeNamespace>().Any(x => x.Types.Cast<CodeTypeDeclaration>().Any(t => t.IsPartial)) == true;
             return result;
         }
 
@@ -335,10 +348,15 @@ namespace Veldevik.FormDesigner.WinForms
             // found is dropped before language-specific preprocessing.
             CodeTypeDeclaration formType = FindFirstFormInNamespace(unit.Namespaces[0]);
 
-            // Remove the default constructor:
+            // Remove the default constructor (the one the serializer adds to call InitializeComponent;
+            // Mono's serializer adds none):
+            // Mono's CodeDomDesignerLoader writes the serialized type instead of merging it into the loaded
+            // one as .NET's does, which drops "partial" (the user code holds the other half).
+            formType.IsPartial |= loadedFormIsPartial;
             var members = formType.Members;
-            var ctor = members.OfType<CodeConstructor>().First();
-            members.Remove(ctor);
+            var ctor = members.OfType<CodeConstructor>().FirstOrDefault();
+            if (ctor != null)
+                members.Remove(ctor);
 
             LanguageServices.PreprocessCodeDomBeforeSaving(language, formType);
         }

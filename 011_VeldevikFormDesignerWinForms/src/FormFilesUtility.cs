@@ -481,10 +481,9 @@ namespace Veldevik.FormDesigner.WinForms
 
         static void GenerateResourceFile(string resourceFileName)
         {
-            // Generate on a writer with no resources produces an empty .resx with only the
-            // standard header.
-            using (var writer = new ResXResourceWriter(resourceFileName))
-                writer.Generate();
+            // An empty .resx with only the standard header (Mono's ResXResourceWriter cannot
+            // generate one without resources).
+            File.WriteAllText(resourceFileName, Properties.Resources.EmptyResxTemplate);
         }
 
         static void GetAssemblyResourcesDeductionParameters(string userCodeFileName, out string resourcesDirectoryName, out string projectFileExtension)

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Resources;
 using System.Text;
 using Veldevik.Common;
-using Veldevik.Common.Visual;
 
 namespace Veldevik.FormDesigner.WinForms
 {

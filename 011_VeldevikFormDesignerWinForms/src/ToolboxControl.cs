@@ -463,9 +463,9 @@ namespace Veldevik.FormDesigner.WinForms
                 item.Bitmap = bitmap;
                 // ToolboxBitmap images larger than 16×16 are treated as high resolution and are
                 // not rescaled. Only 16×16 or smaller images pass scaleImage=true.
-                // LoadItemBitmapFromType returns null when the attribute is absent, and this line
-                // then throws.
-                bitmapHasHighResolution = bitmap.Width > 16 || bitmap.Height > 16;
+                // LoadItemBitmapFromType returns null when the type has no image (Mono's controls
+                // carry none); the item then has no image.
+                bitmapHasHighResolution = bitmap != null && (bitmap.Width > 16 || bitmap.Height > 16);
             }
 
             // Images from a custom CustomToolboxImage are already scaled through
@@ -495,7 +495,7 @@ namespace Veldevik.FormDesigner.WinForms
             {
                 var bitmap = LoadItemBitmapFromType(type);
                 item.Bitmap = bitmap;
-                bitmapHasHighResolution = bitmap.Width > 16 || bitmap.Height > 16;
+                bitmapHasHighResolution = bitmap != null && (bitmap.Width > 16 || bitmap.Height > 16);
             }
 
             AddItem(categoryName, item, customImage == null && !bitmapHasHighResolution);

@@ -68,14 +68,14 @@ namespace Veldevik.FormDesigner.WinForms
 
 			this.filterIconButton = new ImageButton
 			{
-				Image = Resources.PropertyGrid_FilterIcon,
+				Image = KnownDesignerImages.PropertyGridFilterIcon,
 				AutoSize = false,
 				Enabled = false,
 			};
 
 			this.clearFilterButton = new ImageButton
 			{
-				Image = Resources.PropertyGrid_ClearFilterButton,
+				Image = KnownDesignerImages.PropertyGridClearFilterButton,
 				AutoSize = false,
 			};
 			// Clearing the text raises TextChanged, which re-lays out and refilters just like

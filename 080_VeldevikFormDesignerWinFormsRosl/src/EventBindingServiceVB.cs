@@ -25,17 +25,17 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
     {
         public EventBindingServiceVB(
             IServiceProvider provider,
-            InsertTextIntoCodeDelegate insertTextIntoCodeFunc,
-            Func<Stream> openStreamForReadingFunc,
-            string userFileName,
-            string designedClassName,
+            InsertTextIntoCodeDelegate insertTextIntoCode,
+            Func<Stream> openUserCodeStreamForReading,
+            string userCodeFileName,
+            string designedClassFullName,
             Func<NavigateToUserMethodRequestedEventArgs, bool> showUserCodeFunc)
             : base(
                   provider,
-                  insertTextIntoCodeFunc,
-                  openStreamForReadingFunc,
-                  userFileName,
-                  designedClassName,
+                  insertTextIntoCode,
+                  openUserCodeStreamForReading,
+                  userCodeFileName,
+                  designedClassFullName,
                   showUserCodeFunc)
         {
         }

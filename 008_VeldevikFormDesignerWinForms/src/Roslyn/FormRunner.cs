@@ -291,9 +291,9 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
             IFormDesignerDataSource source,
             IList<string> resources)
         {
-            // ResXResourceReader is only usable on .NET Framework here; the exception is caught
-            // and shown by CompileDesignerForm.
-            if (!Consts.IsNetFramework)
+            // ResXResourceReader is only usable on .NET Framework (or Mono, which runs its API) here;
+            // the exception is caught and shown by CompileDesignerForm.
+            if (!Consts.IsNetFramework && Type.GetType("Mono.Runtime") == null)
             {
                 throw new Exception(
                     "Resource compilation is not supported "

@@ -10,9 +10,11 @@ namespace Veldevik.FormDesigner.WinForms.PropertyGrid
     {
         public InnerPropertyGrid(PropertyGridControl owner)
         {
-            // The grid creates its default tab type, so exactly one filtered tab is expected here;
-            // Single throws otherwise.
-            PropertyTabs.OfType<FilteredPropertiesTab>().Single().FilterProvider = owner;
+            // The grid creates its default tab type, so exactly one filtered tab is expected here.
+            // Mono's PropertyGrid keeps that tab in its properties_tab field, out of PropertyTabs
+            // until another tab is added.
+            (PropertyTabs.OfType<FilteredPropertiesTab>().SingleOrDefault()
+                ?? (FilteredPropertiesTab)typeof(global::System.Windows.Forms.PropertyGrid).GetField("properties_tab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this)).FilterProvider = owner;
         }
 
         protected override Type DefaultTabType => typeof(FilteredPropertiesTab);

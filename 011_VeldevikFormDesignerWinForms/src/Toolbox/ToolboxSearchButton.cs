@@ -33,12 +33,12 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
             {
                 if (mouseIsDownProperty is null)
                 {
-                    // MouseIsDown is non-public on ButtonBase. If GetProperty finds nothing it
-                    // returns null and the GetValue call below fails.
+                    // MouseIsDown is non-public on ButtonBase. Mono's ButtonBase has no such
+                    // property; it keeps the state in its is_pressed field.
                     mouseIsDownProperty = typeof(ButtonBase).GetProperty("MouseIsDown", BindingFlags.NonPublic | BindingFlags.Instance);
                 }
 
-                return (bool)mouseIsDownProperty.GetValue(this);
+                return (bool)(mouseIsDownProperty?.GetValue(this) ?? typeof(ButtonBase).GetField("is_pressed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this));
             }
         }
 

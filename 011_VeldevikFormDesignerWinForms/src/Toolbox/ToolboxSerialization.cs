@@ -25,8 +25,8 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
 				{
 					assemblyResolver = new AssemblyReferenceResolver(
 						new string[] { },
-						currentDirectory: string.Empty,
-						outputDirectory: string.Empty);
+						string.Empty,
+						string.Empty);
 				}
 
 				return assemblyResolver;

@@ -95,8 +95,8 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
             SyntaxTree newDesignerCodeSyntaxTree;
             // Old and new designer text are parsed with the same user code and file names, so the
             // two trees differ only in the designer code.
-            originalDesignerCodeSyntaxTree = parser.GetSyntaxTree(originalUserCode, originalCode, source.UserCodeFileName, source.DesignerFileName, out _);
-            newDesignerCodeSyntaxTree = parser.GetSyntaxTree(originalUserCode, newCode, source.UserCodeFileName, source.DesignerFileName, out _);
+            originalDesignerCodeSyntaxTree = parser.GetSyntaxTree(originalUserCode, originalCode, source.UserCodeFileName, source.DesignerFileName, out _, false);
+            newDesignerCodeSyntaxTree = parser.GetSyntaxTree(originalUserCode, newCode, source.UserCodeFileName, source.DesignerFileName, out _, false);
             try
             {
                 // The workspace and project exist only to hold a document for the diff; their

@@ -27,6 +27,43 @@ namespace Veldevik.Common.Projects.DotNet
 
         public bool IsMaui { get; set; }
 
+        /// <summary>The extension of the project's source files (".cs", ".vb" ...); 006 registers the files ending in it.</summary>
+        public virtual string ProjectExtension => DefaultExtension;
+
+        /// <summary>The Visual Basic MyType of the project ("WindowsForms" ...), or null.</summary>
+        public string MyType { get; set; }
+
+        /// <summary>The language version the project compiles with ("latest", "10" ...), or null.</summary>
+        public string LanguageVersion { get; set; }
+
+        /// <summary>The namespaces imported for every file (Visual Basic project imports).</summary>
+        public System.Collections.Generic.IList<string> ImportedNamespaces { get; } = new System.Collections.Generic.List<string>();
+
+        public string RootNamespace { get; set; }
+
+        /// <summary>The framework the project targets, or null.</summary>
+        public TargetFramework TargetFramework { get; set; }
+
+        /// <summary>
+        /// Reference paths relative to the project's folder made absolute where such a file exists;
+        /// names and paths that resolve to nothing are given as they are.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<string> TryResolveAbsolutePaths(System.Collections.Generic.IEnumerable<string> references)
+        {
+            string folder = string.IsNullOrEmpty(ProjectFileName) ? null : System.IO.Path.GetDirectoryName(ProjectFileName);
+            foreach (var reference in references)
+            {
+                if (string.IsNullOrEmpty(reference) || folder == null || System.IO.Path.IsPathRooted(reference))
+                {
+                    yield return reference;
+                    continue;
+                }
+
+                string path = System.IO.Path.GetFullPath(System.IO.Path.Combine(folder, reference));
+                yield return System.IO.File.Exists(path) ? path : reference;
+            }
+        }
+
         /// <summary>A reference to an assembly.</summary>
         public class AssemblyReference
         {
@@ -41,6 +78,9 @@ namespace Veldevik.Common.Projects.DotNet
 
             /// <summary>Path or full assembly name as the project lists it.</summary>
             public string FullName { get; set; }
+
+            /// <summary>The assembly's file where the reference names one, or null.</summary>
+            public string HintPath { get; set; }
 
             public override string ToString() => FullName;
         }

@@ -39,6 +39,31 @@ namespace Veldevik.Common.Projects.DotNet
             }
         }
 
+        /// <summary>The name shown in lists of frameworks: ".NET 10.0 (windows)", ".NET Framework 4.8", or the moniker.</summary>
+        public string DisplayName
+        {
+            get
+            {
+                string m = Moniker.ToLowerInvariant();
+                int dash = m.IndexOf('-');
+                string head = dash >= 0 ? m.Substring(0, dash) : m;
+                string os = OS != null ? " (" + OS + ")" : string.Empty;
+                if (head.StartsWith("netstandard", StringComparison.Ordinal))
+                    return ".NET Standard " + head.Substring(11) + os;
+                if (head.StartsWith("netcoreapp", StringComparison.Ordinal))
+                    return ".NET Core " + head.Substring(10) + os;
+                if (head.StartsWith("net", StringComparison.Ordinal) && head.Length > 3 && char.IsDigit(head[3]))
+                {
+                    string version = head.Substring(3);
+                    if (IsDotNetCore)
+                        return ".NET " + version + os;
+                    return ".NET Framework " + string.Join(".", version.ToCharArray()) + os;
+                }
+
+                return Moniker;
+            }
+        }
+
         public override string ToString() => Moniker;
     }
 }

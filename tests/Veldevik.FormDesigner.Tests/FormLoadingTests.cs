@@ -1,0 +1,274 @@
+using System;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.ComponentModel.Design.Serialization;
+using System.Drawing.Design;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Veldevik.FormDesigner.WinForms;
+using Xunit;
+
+namespace Veldevik.FormDesigner.Tests
+{
+    public class FormLoadingTests : IDisposable
+    {
+        private const string UserCode = @"using System;
+using System.Windows.Forms;
+
+namespace Demo
+{
+    public partial class Form1 : Form
+    {
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+        }
+    }
+}
+";
+
+        private const string DesignerCode = @"namespace Demo
+{
+    partial class Form1
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        private void InitializeComponent()
+        {
+            this.button1 = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            this.button1.Location = new System.Drawing.Point(12, 12);
+            this.button1.Name = ""button1"";
+            this.button1.Size = new System.Drawing.Size(75, 23);
+            this.button1.Text = ""OK"";
+            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.ClientSize = new System.Drawing.Size(284, 261);
+            this.Controls.Add(this.button1);
+            this.Name = ""Form1"";
+            this.Text = ""Demo form"";
+            this.ResumeLayout(false);
+        }
+
+        private System.Windows.Forms.Button button1;
+    }
+}
+";
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "fd-load-" + Guid.NewGuid().ToString("N"));
+
+        public FormLoadingTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        [Fact]
+        public void LoadsCSharpFormToComponentsAndEventBindings()
+        {
+            var source = WriteForm();
+            using (var designer = new Designer(source))
+            {
+                var form = Assert.IsType<Form>(designer.Host.RootComponent);
+                Assert.Equal("Demo form", form.Text);
+                var button = Assert.IsType<Button>(designer.Host.Container.Components["button1"]);
+                Assert.Equal("OK", button.Text);
+                Assert.Same(form, button.Parent);
+                var click = TypeDescriptor.GetEvents(button)["Click"];
+                var events = (IEventBindingService)designer.Services.GetService(typeof(IEventBindingService));
+                Assert.Equal("button1_Click", events.GetEventProperty(click).GetValue(button));
+            }
+        }
+
+        [Fact]
+        public void SavesChangedPropertyToDesignerCodeAndBindsNewHandlerInUserCode()
+        {
+            var source = WriteForm();
+            using (var designer = new Designer(source))
+            {
+                var button = (Button)designer.Host.Container.Components["button1"];
+                using (var transaction = designer.Host.CreateTransaction("Change text"))
+                {
+                    TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Cancel");
+                    transaction.Commit();
+                }
+
+                var events = (IEventBindingService)designer.Services.GetService(typeof(IEventBindingService));
+                var doubleClick = TypeDescriptor.GetEvents(button)["DoubleClick"];
+                var handler = events.CreateUniqueMethodName(button, doubleClick);
+                events.GetEventProperty(doubleClick).SetValue(button, handler);
+                Assert.Contains(handler, events.GetCompatibleMethods(doubleClick).Cast<string>());
+                designer.Loader.Save();
+            }
+
+            var designerCode = File.ReadAllText(source.DesignerFileName);
+            Assert.Contains("this.button1.Text = \"Cancel\";", designerCode);
+            Assert.DoesNotContain("\"OK\"", designerCode);
+            Assert.Contains("this.button1.Click += new System.EventHandler(this.button1_Click);", designerCode);
+            Assert.Contains("this.button1.DoubleClick += new System.EventHandler(this.button1_DoubleClick);", designerCode);
+            Assert.Contains("private void button1_DoubleClick(object sender, System.EventArgs e)", File.ReadAllText(source.UserCodeFileName));
+
+            // The saved designer code loads again.
+            using (var designer = new Designer(WriteForm(keepDesignerCode: true)))
+                Assert.Equal("Cancel", ((Button)designer.Host.Container.Components["button1"]).Text);
+        }
+
+        [Fact]
+        public void EditorDataSourceKeepsChangesInTextSourcesUntilSaved()
+        {
+            var code = WriteForm().UserCodeFileName;
+            var source = new EditorFormDesignerDataSource(code, FormDesignerTextSource.FromFile, new DesignerAssemblyResources[0]);
+            using (var designer = new Designer(source))
+            {
+                var button = (Button)designer.Host.Container.Components["button1"];
+                TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Apply");
+                designer.Loader.Save();
+            }
+
+            Assert.True(source.IsModified);
+            Assert.Contains("\"Apply\"", source.DesignerTextSource.Text);
+            Assert.Contains("\"OK\"", File.ReadAllText(source.DesignerFileName));
+            source.Save();
+            Assert.False(source.IsModified);
+            Assert.Contains("\"Apply\"", File.ReadAllText(source.DesignerFileName));
+        }
+
+        [Fact]
+        public void LoadsVisualBasicFormWithHandlesClause()
+        {
+            var code = Path.Combine(folder, "Form2.vb");
+            File.WriteAllText(code, "Public Class Form2\r\n    Private Sub Button1_Click(sender As Object, e As System.EventArgs) Handles Button1.Click\r\n    End Sub\r\nEnd Class\r\n");
+            File.WriteAllText(Path.Combine(folder, "Form2.Designer.vb"), @"
+Partial Class Form2
+    Inherits System.Windows.Forms.Form
+
+    Private Sub InitializeComponent()
+        Me.Button1 = New System.Windows.Forms.Button()
+        Me.SuspendLayout()
+        Me.Button1.Location = New System.Drawing.Point(12, 12)
+        Me.Button1.Name = ""Button1""
+        Me.Button1.Text = ""Go""
+        Me.Controls.Add(Me.Button1)
+        Me.Name = ""Form2""
+        Me.Text = ""VB form""
+        Me.ResumeLayout(False)
+    End Sub
+
+    Friend WithEvents Button1 As System.Windows.Forms.Button
+End Class
+");
+            using (var designer = new Designer(new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0])))
+            {
+                Assert.Equal("VB form", ((Form)designer.Host.RootComponent).Text);
+                var button = (Button)designer.Host.Container.Components["Button1"];
+                Assert.Equal("Go", button.Text);
+                var events = (IEventBindingService)designer.Services.GetService(typeof(IEventBindingService));
+                Assert.Equal("Button1_Click", events.GetEventProperty(TypeDescriptor.GetEvents(button)["Click"]).GetValue(button));
+            }
+        }
+
+        [Fact]
+        public void CreatesNewFormFilesThatLoad()
+        {
+            var code = Path.Combine(folder, "NewForm.cs");
+            var source = new FormDesignerDataSource(code, "App", "NewForm", new DesignerAssemblyResources[0]);
+            Assert.Equal("App.NewForm", source.DesignedClassFullName);
+            FormFilesUtility.CreateFormFiles(source);
+            Assert.True(FormFilesUtility.CheckIfFormFilesExist(code));
+            Assert.DoesNotContain("<auto-generated>", File.ReadAllText(code));
+
+            using (var designer = new Designer(new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0])))
+                Assert.IsAssignableFrom<Form>(designer.Host.RootComponent);
+        }
+
+        [Fact]
+        public void FormRunnerBuildsTheFormIntoAnExecutable()
+        {
+            var code = Path.Combine(folder, "RunForm.cs");
+            var source = new FormDesignerDataSource(code, "App", "RunForm", new DesignerAssemblyResources[0]);
+            FormFilesUtility.CreateFormFiles(source, new FormFilesUtility.CreateFormFilesOptions { GenerateMainMethod = true });
+            var target = Path.Combine(folder, "bin");
+            Directory.CreateDirectory(target);
+            string shown = null;
+            Veldevik.Common.MessageBoxHandler.Handler = (text, caption, buttons, icon) => { shown = text; return DialogResult.OK; };
+
+            var exe = Veldevik.FormDesigner.WinForms.Roslyn.FormRunner.CompileDesignerForm(target, "testForm.exe", "winexe", source, DesignerReferencedAssemblies.DefaultForCSharp);
+
+            exe = Path.Combine(target, exe);
+            Assert.True(File.Exists(exe), shown + exe);
+            var assembly = System.Reflection.Assembly.Load(File.ReadAllBytes(exe));
+            Assert.True(typeof(Form).IsAssignableFrom(assembly.GetType("App.RunForm")));
+            Assert.NotNull(assembly.EntryPoint);
+        }
+
+        private FormDesignerDataSource WriteForm(bool keepDesignerCode = false)
+        {
+            var code = Path.Combine(folder, "Form1.cs");
+            if (!keepDesignerCode)
+                File.WriteAllText(code, UserCode);
+            if (!keepDesignerCode)
+                File.WriteAllText(Path.Combine(folder, "Form1.Designer.cs"), DesignerCode);
+            return new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0]);
+        }
+
+        /// <summary>
+        /// The design surface with the services and the loader FormDesignerHostContext sets up for FormDesignerControl.
+        /// </summary>
+        private class Designer : IDisposable
+        {
+            private readonly DesignSurfaceManager manager;
+
+            public Designer(IFormDesignerDataSource source)
+            {
+                Services = new ServiceContainer();
+                manager = new DesignSurfaceManager(Services);
+                Surface = manager.CreateDesignSurface();
+                Host = (IDesignerHost)Surface.GetService(typeof(IDesignerHost));
+                Services.AddService(typeof(IDesignerHost), Host);
+                Services.AddService(typeof(INameCreationService), new NameCreationService());
+                Services.AddService(typeof(IDesignerSerializationService), new DesignerSerializationService(Services));
+                Services.RemoveService(typeof(DesignerOptionService));
+                Services.AddService(typeof(DesignerOptionService), new ExtendedDesignerOptionService());
+                Services.AddService(typeof(ComponentSerializationService), new CodeDomComponentSerializationService(Services));
+                Services.AddService(typeof(IToolboxService), new Veldevik.FormDesigner.WinForms.ToolboxService(Host));
+                Services.AddService(typeof(IMenuCommandService), new ExtendedMenuCommandService(Host, Services));
+                Services.AddService(typeof(ITypeResolutionService), new TypeResolutionService(source.DesignedComponentAssembly));
+                Services.AddService(typeof(IResourceService), new ResourceService(Services, source.OpenResourceStream));
+                var undo = new UndoEngineService(Host, null);
+                Services.AddService(typeof(UndoEngine), undo);
+                Services.AddService(typeof(IUndoEngine), undo);
+                var language = FormFilesUtility.DetectLanguageFromFileName(source.DesignerFileName);
+                var events = LanguageServices.CreateEventBindingService(language, Services, source, e => true);
+                Services.AddService(typeof(IEventBindingService), events);
+                Host.RemoveService(typeof(IEventBindingService));
+                Host.AddService(typeof(IEventBindingService), events);
+
+                Loader = new FormDesignerLoader(Services, DesignerReferencedAssemblies.DefaultForCSharp, DesignerImportedNamespaces.DefaultForVisualBasic,
+                    source.AssemblyResources, source.OpenUserCodeStreamForReading, (mode, culture) => source.OpenDesignerStream(mode), () => { },
+                    source.UserCodeLanguage, source.UserCodeFileName, source.DesignerFileName, source.DesignedComponentAssembly);
+                var errors = string.Empty;
+                Surface.Loaded += (o, e) => errors = string.Join("\n", e.Errors.Cast<object>().Select(x => x is DesignerLoadingCompilerErrorsException c ? string.Join("\n", c.CompilerErrors) : x.ToString()));
+                Surface.BeginLoad(Loader.Loader);
+                Assert.True(Surface.IsLoaded, errors);
+
+                // As FormDesignerHostContext reads it: the view throws when loading failed.
+                View = (Control)Surface.View;
+            }
+
+            public ServiceContainer Services { get; }
+
+            public DesignSurface Surface { get; }
+
+            public IDesignerHost Host { get; }
+
+            public FormDesignerLoader Loader { get; }
+
+            public Control View { get; }
+
+            public void Dispose() => manager.Dispose();
+        }
+    }
+}
