@@ -1933,9 +1933,10 @@ namespace Veldevik.Syntax.Parsers.TypeScript
         {
             // Add implicit relative path when absent
             string normal = PathUtilities.NormalizePathSeparators(path);
-            // A path rooted at the separator is made relative to the working directory. For
-            // example, "/src/a.ts" becomes "./src/a.ts" before it is expanded to a full path.
-            if (normal != string.Empty && normal[0] == Path.DirectorySeparatorChar)
+            // On Windows a path rooted at the separator (no drive) is made relative to the working
+            // directory: "\src\a.ts" becomes ".\src\a.ts" before it is expanded to a full path. Elsewhere
+            // such a path is already absolute.
+            if (normal != string.Empty && normal[0] == Path.DirectorySeparatorChar && Path.DirectorySeparatorChar == '\\')
             {
                 normal = "." + normal;
             }

@@ -27,6 +27,8 @@ namespace Veldevik.Syntax.Parsers.TypeScript
             this.owner = owner;
             this.project = project;
             this.scriptKind = scriptKind;
+            // The parser's file name may be set before its repository is made.
+            this.fileName = string.IsNullOrEmpty(owner?.FileName) ? null : owner.FileName;
             DefaultExtension = scriptKind == ScriptKind.JS ? ".js" : ".ts";
         }
 
