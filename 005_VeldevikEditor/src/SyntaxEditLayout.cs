@@ -10,8 +10,8 @@ public class SyntaxEditLayout : AbsoluteLayout
 
     public SyntaxEditLayout()
     {
-        SetLayoutFlags(editor, AbsoluteLayoutFlags.All);
-        SetLayoutBounds(editor, new Rect(0, 0, 1, 1));
+        AbsoluteLayout.SetLayoutFlags(editor, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutBounds(editor, new Rect(0, 0, 1, 1));
         Children.Add(editor);
     }
 

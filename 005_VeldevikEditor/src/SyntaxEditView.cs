@@ -38,7 +38,7 @@ namespace Veldevik.Editor
             SyntaxEdit.DefaultVisualThemeType = VisualThemeType.Light;
 
             InitMauiHandler();
-            PlatformUtils.ScaleFactorChanged();
+            Veldevik.Common.PlatformUtils.ScaleFactorChanged();
         }
 
         /// <summary>

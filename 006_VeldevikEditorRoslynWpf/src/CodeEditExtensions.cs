@@ -283,7 +283,7 @@ namespace Veldevik.Editor.Roslyn.Wpf
         /// on this.
         /// </summary>
         /// <param name="references">An array with assembly file names or full paths.</param>
-        /// <returns>Type of the technology environment. Defaults to <see cref="TechnologyEnvironment.DotNet"/>.
+        /// <returns>Type of the technology environment. Defaults to <see cref="TechnologyEnvironment.NetCore"/>.
         /// If it's detected as Android or iOS by TargetFramework, returns those respectively.</returns>
         public static TechnologyEnvironment DetectTechnologyEnvironmentFromReferences(TargetFramework? targetFramework, string[] references)
         {
@@ -312,13 +312,13 @@ namespace Veldevik.Editor.Roslyn.Wpf
             // The combined case must be tested before the single ones, or a project with both
             // references would be reported as WinForms only.
             if (hasWinForms && hasWpf)
-                return TechnologyEnvironment.WpfAndWinForms;
+                return TechnologyEnvironment.WpfAndWindowsForms;
             if (hasWinForms)
-                return TechnologyEnvironment.WinForms;
+                return TechnologyEnvironment.WindowsForms;
             if (hasWpf)
                 return TechnologyEnvironment.Wpf;
 
-            return TechnologyEnvironment.DotNet;
+            return TechnologyEnvironment.NetCore;
         }
 
         /// <summary>
@@ -378,7 +378,7 @@ namespace Veldevik.Editor.Roslyn.Wpf
         }
 
         public static void UnregisterAssemblies(string extension,
-            TechnologyEnvironment technology = TechnologyEnvironment.WinForms,
+            TechnologyEnvironment technology = TechnologyEnvironment.WindowsForms,
             string projectName = null)
         {
             var solution = GetSolution(extension);
@@ -531,7 +531,7 @@ namespace Veldevik.Editor.Roslyn.Wpf
         /// dependencies.</param>
         /// <param name="technology">Technology environment.</param>
         public static void RegisterDefaultAssemblies(this IScriptEdit edit,
-            TechnologyEnvironment technology = TechnologyEnvironment.WinForms, bool keepExisting = false)
+            TechnologyEnvironment technology = TechnologyEnvironment.WindowsForms, bool keepExisting = false)
         {
             var codeEdit = edit as ScriptCodeEdit;
             if (codeEdit == null)

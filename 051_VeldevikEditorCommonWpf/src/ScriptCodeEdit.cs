@@ -2,6 +2,7 @@ using Veldevik.Common;
 using Veldevik.Common.Projects;
 using Veldevik.Editor.Wpf;
 using Veldevik.Syntax;
+using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
 using System;
 using System.Collections.Generic;
@@ -226,7 +227,7 @@ namespace Veldevik.Editor.Common.Wpf
             var parser = Lexer as ISyntaxParser;
             if (parser != null)
             {
-                parser.Prepare(fileName, Lines, PrepareReason.FileLoaded);
+                parser.Prepare(fileName, Lines, parser.SyntaxTree, false, PrepareReason.FileLoaded);
             }
         }
 

@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Drawing;
 using Veldevik.Editor.TextSource;
 using Color = Veldevik.Drawing.Color;
@@ -45,7 +46,7 @@ namespace Veldevik.Editor
     /// <summary>
     /// The line styles an editor knows; a text's line styles name them by index.
     /// </summary>
-    public class EditLineStyles : Collection<EditLineStyle>
+    public class EditLineStyles : Collection<EditLineStyle>, IEditLineStyles
     {
     }
 
@@ -62,7 +63,7 @@ namespace Veldevik.Editor
     /// <summary>
     /// The margin left of the text: line-style images and line numbers.
     /// </summary>
-    public class Gutter
+    public class Gutter : IGutter
     {
         private readonly SyntaxEdit owner;
 
@@ -83,7 +84,17 @@ namespace Veldevik.Editor
         public int LineNumbersWidth => (Options & GutterOptions.Lines) != 0
             ? (Math.Max(owner.Lines.Count, 1).ToString().Length + 1) * SyntaxEdit.CharWidth : 0;
 
-        public int TotalWidth => Width + LineNumbersWidth;
+        public int TotalWidth => Visible ? Width + LineNumbersWidth : 0;
+
+        public bool Visible { get; set; } = true;
+
+        public Color BrushColor { get; set; }
+
+        public Color PenColor { get; set; }
+
+        public Color UserMarginBackColor { get; set; }
+
+        public Color UserMarginForeColor { get; set; }
 
         internal void OnClick(EventArgs e)
         {
@@ -97,12 +108,14 @@ namespace Veldevik.Editor
         None = 0,
         /// <summary>Scrolling stops when the last line reaches the bottom, not when it reaches the top.</summary>
         PixelBasedScrollLimit = 1,
+        /// <summary>Scroll bars are hidden while not scrolling.</summary>
+        AutoHideScrollbars = 2,
     }
 
     /// <summary>
     /// Scrolling of the text: the first line shown.
     /// </summary>
-    public class Scrolling
+    public class Scrolling : IScrolling
     {
         private readonly SyntaxEdit owner;
         private int topLine;
@@ -127,15 +140,43 @@ namespace Veldevik.Editor
                 int last = owner.Lines.Count - 1;
                 if ((Options & ScrollingOptions.PixelBasedScrollLimit) != 0)
                     last = owner.Lines.Count - owner.VisibleRows;
-                topLine = Math.Max(0, Math.Min(value, last));
+                value = Math.Max(0, Math.Min(value, last));
+                if (topLine == value)
+                    return;
+                topLine = value;
+                owner.OnVerticalScroll(EventArgs.Empty);
             }
+        }
+
+        /// <summary>The first column shown.</summary>
+        public int LeftPos { get; set; }
+
+        /// <summary>Scrolls the text sideways: to the first or last column, by one or a page, or to <paramref name="position"/>.</summary>
+        public void DoHorizontalScroll(MitaVo.ScrollEventType type, int position)
+        {
+            int page = Math.Max(1, (int)(owner.Width / SyntaxEdit.CharWidth));
+            int left = type switch
+            {
+                MitaVo.ScrollEventType.First => 0,
+                MitaVo.ScrollEventType.SmallDecrement => LeftPos - 1,
+                MitaVo.ScrollEventType.SmallIncrement => LeftPos + 1,
+                MitaVo.ScrollEventType.LargeDecrement => LeftPos - page,
+                MitaVo.ScrollEventType.LargeIncrement => LeftPos + page,
+                MitaVo.ScrollEventType.Last => owner.Lines.Count > 0 ? owner.Lines.Max(l => l.Length) : 0,
+                _ => position,
+            };
+            left = Math.Max(0, left);
+            if (left == LeftPos)
+                return;
+            LeftPos = left;
+            owner.OnHorizontalScroll(EventArgs.Empty);
         }
     }
 
     /// <summary>
     /// Outlining (folding) of the text's blocks.
     /// </summary>
-    public class Outlining
+    public class Outlining : IOutlining
     {
         public bool AllowOutlining { get; set; }
     }
@@ -143,7 +184,7 @@ namespace Veldevik.Editor
     /// <summary>
     /// The selected text: from the anchor to the caret.
     /// </summary>
-    public class Selection
+    public class Selection : ISelection
     {
         private readonly SyntaxEdit owner;
         private Point anchor;
@@ -154,6 +195,18 @@ namespace Veldevik.Editor
         }
 
         public event EventHandler SelectionChanged;
+
+        public SelectionOptions Options { get; set; }
+
+        public SelectionState SelectionState { get; set; }
+
+        public Color BackColor { get; set; }
+
+        public Color ForeColor { get; set; }
+
+        public Color InActiveBackColor { get; set; }
+
+        public Color InActiveForeColor { get; set; }
 
         /// <summary>Where the selection starts (the anchor); it ends at the caret.</summary>
         public Point Anchor => anchor;
@@ -224,6 +277,24 @@ namespace Veldevik.Editor
                 Select(new Point(0, y), new Point(owner.Lines.Count > 0 ? owner.Lines[y].Length : 0, y));
         }
 
+        /// <summary>Selects the word at the caret (letters, digits and '_').</summary>
+        public void SelectWord()
+        {
+            var p = owner.Position;
+            if (p.Y >= owner.Lines.Count)
+                return;
+            string line = owner.Lines[p.Y];
+            int start = Math.Min(p.X, line.Length);
+            int end = start;
+            while (start > 0 && IsWordChar(line[start - 1]))
+                start--;
+            while (end < line.Length && IsWordChar(line[end]))
+                end++;
+            Select(new Point(start, p.Y), new Point(end, p.Y));
+        }
+
+        private static bool IsWordChar(char c) => char.IsLetterOrDigit(c) || c == '_';
+
         public void SelectAll()
         {
             int last = Math.Max(0, owner.Lines.Count - 1);
@@ -274,6 +345,7 @@ namespace Veldevik.Editor
         Light,
         Dark,
         Xamarin,
+        Standard,
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ namespace Veldevik.Editor
     /// The code editor control.
     /// </summary>
     [DesignerCategory("Code")]
-    public class SyntaxEdit : Control
+    public partial class SyntaxEdit : Control
     {
         /// <summary>Width of a character cell, in pixels (text positions from mouse points).</summary>
         public const int CharWidth = 8;
@@ -46,7 +46,7 @@ namespace Veldevik.Editor
         {
             Selection = new Selection(this);
             Gutter = new Gutter(this);
-            Scrolling = new Scrolling(this);
+            scrolling = new Scrolling(this);
             Outlining = new Outlining();
             LineStyles = new EditLineStyles();
             VisualThemeType = DefaultVisualThemeType;
@@ -89,20 +89,27 @@ namespace Veldevik.Editor
                     source.Editing -= Source_Editing;
                 }
 
+                var old = source;
                 source = value;
                 source.StateChanged += Source_StateChanged;
                 source.Editing += Source_Editing;
                 if (lexer != null)
                     source.Lexer = lexer;
                 lastModified = source.Modified;
-                Selection.Follow();
+                selection.Follow();
                 Scrolling.TopLine = 0;
                 OnSourceStateChanged(new NotifyEventArgs(NotifyState.SourceChanged | NotifyState.TextChanged));
+                if (old != null)
+                    OnSourceChanged(new SourceChangedEventArgs(old, source));
             }
         }
 
         [Browsable(false)]
-        public ISyntaxStrings Lines => Source.Lines;
+        public ITextStrings Lines
+        {
+            get { return (ITextStrings)Source.Lines; }
+            set { Text = value?.Text ?? string.Empty; }
+        }
 
         /// <summary>The lexer or syntax parser colouring the text.</summary>
         [DefaultValue(null)]
@@ -144,9 +151,10 @@ namespace Veldevik.Editor
             set
             {
                 bool empty = Selection.IsEmpty;
+                prevPosition = Source.Position;
                 Source.Position = value;
                 if (empty)
-                    Selection.Follow();
+                    selection.Follow();
             }
         }
 
@@ -165,20 +173,52 @@ namespace Veldevik.Editor
         }
 
         [Browsable(false)]
-        public Selection Selection { get; }
+        public ISelection Selection
+        {
+            get
+            {
+                return selection;
+            }
+
+            set
+            {
+                if (selection != null)
+                    selection.SelectionChanged -= Selection_SelectionChanged;
+                selection = (Selection)value;
+                selection.SelectionChanged += Selection_SelectionChanged;
+            }
+        }
 
         [Browsable(false)]
-        public Gutter Gutter { get; }
+        public IGutter Gutter
+        {
+            get
+            {
+                return gutter;
+            }
+
+            set
+            {
+                if (gutter != null)
+                    gutter.Click -= Gutter_Click;
+                gutter = (Gutter)value;
+                gutter.Click += Gutter_Click;
+            }
+        }
 
         [Browsable(false)]
-        public Scrolling Scrolling { get; }
+        public IScrolling Scrolling
+        {
+            get { return scrolling; }
+            set { scrolling = (Scrolling)value; }
+        }
 
         [Browsable(false)]
-        public Outlining Outlining { get; }
+        public IOutlining Outlining { get; set; }
 
         /// <summary>The line styles this editor shows (the source's line styles name them by index).</summary>
         [Browsable(false)]
-        public EditLineStyles LineStyles { get; }
+        public IEditLineStyles LineStyles { get; set; }
 
         /// <summary>Whether the control's background shows through the text area.</summary>
         public bool Transparent { get; set; }
@@ -227,7 +267,20 @@ namespace Veldevik.Editor
 
         /// <summary>The context menu shown on a right click.</summary>
         [Browsable(false)]
-        public ContextMenuStrip DefaultMenu => defaultMenu;
+        public ContextMenuStrip DefaultMenu
+        {
+            get
+            {
+                return defaultMenu;
+            }
+
+            set
+            {
+                defaultMenu = value;
+                if (allowDefaultContextMenu)
+                    ContextMenuStrip = value;
+            }
+        }
 
         /// <summary>The completion list or tip shown last (null when none is shown).</summary>
         [Browsable(false)]
@@ -237,7 +290,7 @@ namespace Veldevik.Editor
         public int VisibleRows => Math.Max(1, (int)(Height / LineHeight));
 
         /// <summary>The editor's own source, used while no other is set.</summary>
-        protected ITextSource InnerTextSource => innerTextSource;
+        public ITextSource InnerTextSource => innerTextSource;
 
         /// <summary>Colouring of a line: the lexer style of each character (null without a lexer).</summary>
         public StringItemInfo[] GetColorData(int line)
@@ -280,7 +333,7 @@ namespace Veldevik.Editor
         {
             int last = Math.Max(0, Lines.Count - 1);
             MoveCaret(new Point(Lines.Count > 0 ? Lines[last].Length : 0, last));
-            Selection.Follow();
+            selection.Follow();
             MakeVisible(Position);
         }
 
@@ -290,20 +343,22 @@ namespace Veldevik.Editor
             if (Source.ReadOnly)
                 return;
             Source.Replace(start, end, text, reason);
-            Selection.Follow();
+            selection.Follow();
             MakeVisible(Position);
         }
 
         public void Undo()
         {
             Source.Undo();
-            Selection.Follow();
+            selection.Follow();
+            OnUndoEvent(new UndoEventArgs(UpdateReason.Undo));
         }
 
         public void Redo()
         {
             Source.Redo();
-            Selection.Follow();
+            selection.Follow();
+            OnUndoEvent(new UndoEventArgs(UpdateReason.Redo));
         }
 
         /// <summary>
@@ -325,6 +380,8 @@ namespace Veldevik.Editor
             }
 
             if (completionRequested)
+                OnNeedCodeCompletion(args);
+            if (completionRequested)
                 OnNeedCompletion(args);
             completionRequested = false;
         }
@@ -341,8 +398,10 @@ namespace Veldevik.Editor
             var location = (Lexer as ISyntaxParser)?.FindDeclaration(Position);
             if (location == null || (location.InSource && location.FileName != Source.FileName))
                 return;
+            BeforeNavigateToDeclaration?.Invoke(this, EventArgs.Empty);
             Position = new Point(location.Column, location.Line);
             MakeVisible(Position, true);
+            AfterNavigateToDeclaration?.Invoke(this, EventArgs.Empty);
         }
 
         public Task<SymbolLocation> FindDeclarationAsync()
@@ -510,7 +569,7 @@ namespace Veldevik.Editor
             if (move.HasValue)
             {
                 MoveCaret(move.Value);
-                Selection.Extend(e.Shift);
+                selection.Extend(e.Shift);
                 MakeVisible(Position);
             }
 
@@ -538,14 +597,14 @@ namespace Veldevik.Editor
             if (x < Gutter.TotalWidth)
             {
                 MoveCaret(new Point(0, line));
-                Selection.Follow();
+                selection.Follow();
                 if (x < Gutter.Width && (Gutter.Options & GutterOptions.ClickableMarker) != 0)
-                    Gutter.OnClick(EventArgs.Empty);
+                    gutter.OnClick(EventArgs.Empty);
                 return;
             }
 
             MoveCaret(new Point((x - Gutter.TotalWidth) / CharWidth, line));
-            Selection.Follow();
+            selection.Follow();
         }
 
         private void Reparse()
@@ -571,7 +630,7 @@ namespace Veldevik.Editor
         {
             if ((e.State & (NotifyState.TextChanged | NotifyState.CountChanged)) != 0)
             {
-                Selection.Follow();
+                selection.Follow();
                 Reparse();
             }
 

@@ -1,9 +1,10 @@
 // The MAUI example: builds the MauiApp, creates the MAUI debugger views (DebuggerPanelsTabControlView,
 // DebuggerControlToolBarView) around the DAP Python debugger (debugpy), opens the Python file given on the
 // command line, sets the breakpoint given, starts from the toolbar, and at each stop prints what the views
-// hold (toolbar buttons enabled, call stack, locals, watches, threads, output, errors); then continues to the end.
-// The editor side is 016's DebugCodeEditContainer: 005's SyntaxEditView (and so 017's DebugCodeEditView)
-// does not compile in this build (see README).
+// hold (toolbar buttons enabled, the editor view's marked lines, call stack, locals, watches, threads, output, errors);
+// then continues to the end.
+// The editor side is 017's DebugCodeEditContainer holding a DebugCodeEditView (005's SyntaxEditView around
+// 016's DebugCodeEdit) for each file; the MauiApp is built with UseVeldevikEditor.
 // Run: MauiExample <file.py> <line> [--watch expression]...
 using System;
 using System.Collections.Concurrent;
@@ -21,6 +22,7 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Hosting;
 using MitaVo.Maui;
 using Veldevik.Common.Python;
+using Veldevik.Editor;
 using Veldevik.Maui;
 using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.Dap;
@@ -69,14 +71,15 @@ namespace Veldevik.Examples.Maui
             // Bound values need a dispatcher; there is no platform here, so the toolkit's runs them.
             DispatcherProvider.SetCurrent(new ToolkitDispatcherProvider());
             var builder = MauiApp.CreateBuilder();
-            builder.UseMauiApp<Application>();
+            builder.UseMauiApp<Application>().UseVeldevikEditor();
             using var app = builder.Build();
 
-            var container = new DebugCodeEditContainer(new global::MitaVo.TabControl());
+            var container = new Veldevik.Scripter.Integration.MAUI.DebugCodeEditContainer(new SimpleTabControlView());
             container.EditorRequested += (s, e) =>
             {
-                e.DebugEdit = new DebugCodeEdit();
-                e.DebugEdit.LoadFile(e.FileName);
+                var view = new DebugCodeEditView();
+                view.Editor.LoadFile(e.FileName);
+                e.DebugEdit = view.Editor;
             };
             var panels = new DebuggerPanelsTabControlView();
             var toolbar = new DebuggerControlToolBarView();
@@ -113,6 +116,7 @@ namespace Veldevik.Examples.Maui
                 Out.WriteLine();
                 Out.WriteLine($"== Stop {n}: {stop.StopReason} at {Path.GetFileName(stop.Position?.File)}:{stop.Position?.Line}");
                 PrintToolbar(toolbar);
+                PrintEditor(container.ActiveEditorView);
                 foreach (var (title, kind) in Panels)
                     PrintPanel(panels, title, kind);
                 Click(toolbar.ButtonIdStartDebug); // Continue
@@ -121,12 +125,28 @@ namespace Veldevik.Examples.Maui
             Out.WriteLine();
             Out.WriteLine("== Debugging ended");
             PrintToolbar(toolbar);
+            PrintEditor(container.ActiveEditorView);
             PrintPanel(panels, "Output", DebuggerPanelKinds.Output);
             PrintPanel(panels, "Errors", DebuggerPanelKinds.Errors);
             return 0;
         }
 
         private static void Click(SimpleToolBarView.IToolBarItem button) => ((SimpleToolBarView.ToolBarButton)button).PerformClick();
+
+        /// <summary>Prints the editor view's file, whether it is read-only and its marked lines.</summary>
+        private static void PrintEditor(DebugCodeEditView view)
+        {
+            var names = new Dictionary<int, string>
+            {
+                [DebugCodeEdit.TraceStyle] = "execution line",
+                [DebugCodeEdit.BreakpointStyle] = "breakpoint",
+                [DebugCodeEdit.StackStyle] = "stack frame",
+                [DebugCodeEdit.BreakpointDisabledStyle] = "disabled breakpoint",
+            };
+            Out.WriteLine($"[Editor] {Path.GetFileName(view.Editor.FileName)}, read-only: {view.ReadOnly}");
+            foreach (var style in view.Source.LineStyles.OrderBy(x => x.Line).ThenBy(x => x.Index))
+                Out.WriteLine($"  line {style.Line + 1}: {names[style.Index]} | {view.Lines[style.Line]}");
+        }
 
         private static void PrintToolbar(DebuggerControlToolBarView toolbar)
         {

@@ -185,5 +185,25 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI.Tests
             tabs.VisiblePanels = DebuggerPanelKinds.Locals | DebuggerPanelKinds.Watches;
             Assert.Equal(new[] { "Locals", "Watches" }, tabs.Tabs.Select(x => x.Text));
         }
+
+        [Fact]
+        public void SyntaxEditView_ForwardsToItsEditorAndRaisesItsEventsAsItself()
+        {
+            var view = new Veldevik.Editor.SyntaxEditView();
+            var editor = view.Editor;
+            view.Control = new Veldevik.Editor.SyntaxEdit();
+            Assert.Same(editor, view.Control);
+            view.Text = "a = 1\nb = 2";
+            view.Position = new Point(1, 1);
+            view.ReadOnly = true;
+            Assert.Equal(("a = 1", new Point(1, 1), true), (editor.Lines[0], editor.Position, editor.ReadOnly));
+            Assert.Same(editor.Selection, view.Selection);
+
+            object sender = null;
+            view.SelectionChanged += (s, e) => sender = s;
+            editor.Selection.SelectWord();
+            Assert.Same(view, sender);
+            Assert.Equal("b", view.Selection.SelectedText);
+        }
     }
 }

@@ -111,7 +111,7 @@ namespace Veldevik.Editor.TextSource
     /// <summary>
     /// The lines of a <see cref="TextSource"/>; changes made through them reach the source.
     /// </summary>
-    public class SyntaxStrings : StringList, ISyntaxStrings
+    public class SyntaxStrings : StringList, ITextStrings
     {
         private readonly TextSource owner;
 

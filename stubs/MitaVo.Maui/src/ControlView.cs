@@ -17,6 +17,14 @@ namespace MitaVo
             GestureRecognizers.Add(doubleTap);
         }
 
+        /// <summary>
+        /// Prepares the platform side of the views' handler (MitaVo.PlatformViewHandler). There is no
+        /// platform here: the handler is registered by the app builder, so nothing is left to do.
+        /// </summary>
+        protected static void InitMauiHandler()
+        {
+        }
+
         /// <summary>The frame the control is hosted in.</summary>
         public Mobile.ControlViewInterior Interior { get; } = new();
 

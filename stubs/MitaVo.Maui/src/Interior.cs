@@ -9,6 +9,9 @@ namespace MitaVo.Mobile
 
         /// <summary>Makes the interior (and its border) if it is not made yet.</summary>
         public void Required() => Border ??= new InteriorBorder();
+
+        /// <summary>Whether the interior shows its border (nothing is drawn here; the value is kept).</summary>
+        public bool HasBorder { get; set; } = true;
     }
 
     public class InteriorBorder

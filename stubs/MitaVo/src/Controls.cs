@@ -67,6 +67,7 @@ namespace MitaVo
         private int updateCount;
         private bool disposingOrDisposed;
         private double height;
+        private double width;
         private ControlCollection controls;
         private ContextMenuStrip contextMenuStrip;
         private readonly Dictionary<bool, ScrollBarInfo> scrollBars = new();
@@ -175,6 +176,18 @@ namespace MitaVo
                 SizeChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+        /// <summary>The width the layout gave the control (set by the host; nothing lays out here).</summary>
+        public double Width
+        {
+            get => width;
+            set
+            {
+                if (width == value)
+                    return;
+                width = value;
+                SizeChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public LayoutStyle Layout { get; set; }
@@ -226,6 +239,8 @@ namespace MitaVo
         }
 
         public bool InUpdates => updateCount > 0;
+        /// <summary>How many <see cref="BeginUpdate"/> calls are not ended yet.</summary>
+        protected int UpdateDepth => updateCount;
         public override bool DisposingOrDisposed => disposingOrDisposed;
 
         public bool SetFocus()
