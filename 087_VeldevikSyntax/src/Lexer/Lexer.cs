@@ -149,9 +149,10 @@ namespace Veldevik.Syntax.Lexer
         public Lexer()
         {
             strings = new StringList();
+            // The lexer comes first: a parser that forwards its Scheme to a tokenizer makes it there.
+            InitLexer();
             InitLanguage();
             InitStyles();
-            InitLexer();
         }
 
         /// <summary>
