@@ -11,5 +11,22 @@ namespace Veldevik.Common.Wpf
         {
             return new Rect(location, rect.Size);
         }
+
+        /// <summary>
+        /// The rectangle grown by the padding on each side.
+        /// </summary>
+        public static Rect InflatedWithPadding(this Rect rect, Thickness padding)
+        {
+            return new Rect(rect.X - padding.Left, rect.Y - padding.Top,
+                rect.Width + padding.Left + padding.Right, rect.Height + padding.Top + padding.Bottom);
+        }
+
+        /// <summary>
+        /// The rectangle grown by the same amount on each side.
+        /// </summary>
+        public static Rect Inflated(this Rect rect, double size)
+        {
+            return rect.InflatedWithPadding(new Thickness(size));
+        }
     }
 }
