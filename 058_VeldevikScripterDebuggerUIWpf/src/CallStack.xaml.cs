@@ -275,9 +275,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 		private string GetImageName(bool first, bool select)
 		{
 			if (first)
-				return string.Format("Images/{0}", "CurrentInstructionPointer_16x.png");
+				return string.Format("/Veldevik.Scripter.Debugger.UI.Wpf;component/Images/{0}", "CurrentInstructionPointer_16x.png");
 			else if (select)
-				return string.Format("Images/{0}", "CallReturnInstructionPointer_16x.png");
+				return string.Format("/Veldevik.Scripter.Debugger.UI.Wpf;component/Images/{0}", "CallReturnInstructionPointer_16x.png");
 			return string.Empty;
 		}
 

@@ -77,8 +77,8 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.Evaluation.CodeCompletion
 				{
 					var itemsConfiguration = new CodeCompletionPopupConfiguration(
 						imageList: CodeCompletionImages.GetImageList().ToArray(),
-						imageOpaqueList: CodeCompletionImages.GetAlphaImageList().ToArray(),
-						getImageListIndexFunc: CodeCompletionImages.GetImageListIndex);
+						alphaImageList: CodeCompletionImages.GetAlphaImageList().ToArray(),
+						getImageIndexFunc: CodeCompletionImages.GetImageListIndex);
 					codeCompletionPopup = CreateCodeCompletionPopup(itemsConfiguration);
 				}
 

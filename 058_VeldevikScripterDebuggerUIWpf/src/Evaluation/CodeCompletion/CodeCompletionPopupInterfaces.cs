@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using Veldevik.Scripter.Debugger.ExpressionEvaluation.CodeCompletion;
+
+namespace Veldevik.Scripter.Debugger.UI.Wpf.Evaluation.CodeCompletion
+{
+    /// <summary>
+    /// The list of completions shown under an expression box.
+    /// </summary>
+    public interface ICodeCompletionPopup
+    {
+        bool Visible { get; }
+
+        void SetItems(IEnumerable<Symbol> items);
+
+        IEnumerable<string> GetItems();
+
+        /// <summary>
+        /// Null when nothing is selected.
+        /// </summary>
+        string GetSelectedItem();
+
+        void ChangeSelection(ChangePopupSelectionCommand command);
+
+        /// <summary>
+        /// Shows the list at the position (in the owner control's coordinates).
+        /// </summary>
+        void Show(Control ownerControl, Point position);
+
+        void Close();
+    }
+
+    /// <summary>
+    /// The parameter info shown under an expression box.
+    /// </summary>
+    public interface IParameterInfoToolTip
+    {
+        bool Visible { get; }
+
+        Size GetPreferredSize();
+
+        /// <summary>
+        /// Shows the tip at the position (in the configuration's owner control coordinates).
+        /// </summary>
+        void ShowPopup(ParameterInfoSymbol data, Point position);
+
+        void Close();
+    }
+
+    public class ParameterInfoToolTipConfiguration
+    {
+        public ParameterInfoToolTipConfiguration(Control ownerControl, Action<int> changeCurrentSymbolAction)
+        {
+            OwnerControl = ownerControl;
+            ChangeCurrentSymbolAction = changeCurrentSymbolAction;
+        }
+
+        /// <summary>
+        /// The control the tip's position is relative to.
+        /// </summary>
+        public Control OwnerControl { get; }
+
+        /// <summary>
+        /// Moves to another overload (-1, +1).
+        /// </summary>
+        public Action<int> ChangeCurrentSymbolAction { get; }
+    }
+}
