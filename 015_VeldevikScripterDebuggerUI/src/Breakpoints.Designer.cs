@@ -75,7 +75,6 @@ namespace Veldevik.Scripter.Debugger.UI
             this.lvBreakpoints.Location = new System.Drawing.Point(0, 0);
             this.lvBreakpoints.Name = "lvBreakpoints";
             this.lvBreakpoints.Size = new System.Drawing.Size(355, 201);
-            this.lvBreakpoints.Sorting = System.Windows.Forms.SortOrder.Ascending;
             this.lvBreakpoints.TabIndex = 4;
             this.lvBreakpoints.UseCompatibleStateImageBehavior = false;
             this.lvBreakpoints.View = System.Windows.Forms.View.Details;

@@ -344,6 +344,13 @@ namespace Veldevik.Syntax.Parsers.Lsp
         }
 
         /// <inheritdoc/>
+        public override void ReparseText()
+        {
+            base.ReparseText();
+            UpdateDocument();
+        }
+
+        /// <inheritdoc/>
         public override void ResetOptions()
         {
             Options = SyntaxOptions.SimpleTextParser;
@@ -475,15 +482,15 @@ namespace Veldevik.Syntax.Parsers.Lsp
             switch (ch)
             {
                 case '.':
-                    return CodeCompletionType.Members;
+                    return CodeCompletionType.ListMembers;
                 case '(':
                 case ',':
-                    return CodeCompletionType.Params;
+                    return CodeCompletionType.ParameterInfo;
                 case '<':
                     return CodeCompletionType.Tag;
                 default:
                     if (Array.IndexOf(CodeCompletionChars, ch) >= 0)
-                        return CodeCompletionType.Members;
+                        return CodeCompletionType.ListMembers;
                     return base.GetCompletionType(ch);
             }
         }
@@ -603,7 +610,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                         e.Interval = 0;
                         break;
                     case CodeCompletionType.Qualifiers:
-                    case CodeCompletionType.Members:
+                    case CodeCompletionType.ListMembers:
                         if (e.Provider is IListMembers lm)
                         {
                             lm.ShowDescriptions = true;
@@ -627,7 +634,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
                         e.Interval = 0;
                         break;
-                    case CodeCompletionType.Params:
+                    case CodeCompletionType.ParameterInfo:
                         if (e.Provider is IListMembers slp)
                         {
                             slp.ShowParams = true;

@@ -15,6 +15,7 @@ using Markdig;
 using System.Linq;
 using Veldevik.Common;
 using System.Reflection;
+using ParameterInfo = Veldevik.Syntax.CodeCompletion.ParameterInfo;
 
 namespace Veldevik.Syntax.Parsers.Lsp
 {

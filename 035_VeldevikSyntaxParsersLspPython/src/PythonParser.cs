@@ -193,7 +193,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
             {
                 // A diagnostic without a code skips the filter and is always converted by the
                 // base.
-                if (value.Code != null)
+                if (value.Code.HasValue)
                 {
                     // The string form of the code is matched exactly, with the HashSet's default
                     // case-sensitive comparer.

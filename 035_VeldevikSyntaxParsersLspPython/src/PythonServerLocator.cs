@@ -1,9 +1,10 @@
 /*
  * Finds the Python language server executable for the two supported deployment modes and turns it
- * into a ProcessStartInfo. System mode resolves python from PATH and takes its directory.
- * Application-defined mode uses the configured directory once it is confirmed to contain
- * python.exe. In both modes GetPylsPath appends Scripts\pyls.exe, and GetProcessStartInfo starts
- * that file from its own folder. Every missing file ends in a FileNotFoundException with a
+ * into a ProcessStartInfo. System mode resolves python (outside Windows pylsp) from PATH and takes
+ * its directory. Application-defined mode uses the configured directory once it is confirmed to contain
+ * python.exe (python3 outside Windows). In both modes GetPylsPath appends Scripts\pyls.exe (outside
+ * Windows the pylsp script beside python), and GetProcessStartInfo starts that file from its own
+ * folder. Every missing file ends in a FileNotFoundException with a
  * formatted message, and embedded deployment always throws.
  */
 using Veldevik.Common;
@@ -45,7 +46,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
             // The base check runs first, and the python.exe test is made on the path it returns.
             path = base.ValidateApplicationDefinedServerDirectory(path);
 
-            if (!File.Exists(Path.Combine(path, "python.exe")))
+            if (!File.Exists(Path.Combine(path, Consts.IsWindows ? "python.exe" : "python3")))
             {
                 throw new FileNotFoundException(
                     string.Format(
@@ -75,7 +76,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
 
         private static string GetSystemPathPythonDirectory()
         {
-            var pythonPath = CommandLinePathResolver.TryGetFullPathForCommand("python");
+            // Outside Windows the pylsp script on PATH gives the directory (python on PATH may be
+            // another installation, such as a pyenv shim, that has no language server).
+            var pythonPath = CommandLinePathResolver.TryGetFullPathForCommand(Consts.IsWindows ? "python" : "pylsp");
 
             // A null result and a path to a file that does not exist are treated the same way.
             if (pythonPath == null || !File.Exists(pythonPath))
@@ -92,7 +95,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
         private static string GetPylsPath(string pythonDirectory)
         {
             // Example: a directory D:\Py gives D:\Py\Scripts\pyls.exe.
-            var result = Path.Combine(pythonDirectory, @"Scripts\pyls.exe");
+            var result = Path.Combine(pythonDirectory, Consts.IsWindows ? @"Scripts\pyls.exe" : "pylsp");
             // The message names the Scripts folder, not the full path of the file.
             if (!File.Exists(result))
             {

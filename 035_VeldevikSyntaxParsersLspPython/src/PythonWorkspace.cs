@@ -2,7 +2,7 @@
  * LSP workspace for Python that starts the server found by PythonServerLocator, with system
  * deployment as the default mode. It keeps one setting in step with the server. Whenever
  * CodeStyleChecksEnabled changes, and once after the language client initializes, it sends a
- * didChangeConfiguration notification that turns the pyls pycodestyle and pylint plugins on or off
+ * didChangeConfiguration notification that turns the pylsp pycodestyle and pylint plugins on or off
  * together.
  */
 using Veldevik.Syntax;
@@ -69,14 +69,14 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
         private void UpdateServerConfiguration()
         {
             // Sends, for example,
-            // {"pyls":{"plugins":{"pycodestyle":{"enabled":true},"pylint":{"enabled":true}}}},
+            // {"pylsp":{"plugins":{"pycodestyle":{"enabled":true},"pylint":{"enabled":true}}}},
             // with the same value for both plugins.
             bool codeStyleChecksEnabled = CodeStyleChecksEnabled;
             LanguageClient.DidChangeConfiguration(new DidChangeConfigurationParams()
             {
                 Settings = JObject.FromObject(new
                 {
-                    pyls = new
+                    pylsp = new
                     {
                         plugins = new
                         {

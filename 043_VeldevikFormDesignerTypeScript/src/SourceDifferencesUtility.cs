@@ -4,7 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using Veldevik.FormDesigner.WinForms;
-using Veldevik.FormDesigner.WinForms.FormDesignerTextSourceOperations;
+using static Veldevik.FormDesigner.WinForms.FormDesignerTextSourceOperations;
 
 namespace Veldevik.FormDesigner.TypeScript
 {

@@ -823,8 +823,7 @@ namespace Veldevik.FormDesigner.TypeScript
                     return CodeBinaryOperatorType.IdentityEquality;
                 case SyntaxKind.ExclamationEqualsToken:
                     return CodeBinaryOperatorType.IdentityInequality;
-                // The exclamation token is mapped to value equality.
-                case SyntaxKind.ExclamationToken:
+                case SyntaxKind.EqualsEqualsEqualsToken:
                     return CodeBinaryOperatorType.ValueEquality;
                 case SyntaxKind.AmpersandToken:
                     return CodeBinaryOperatorType.BitwiseAnd;
@@ -836,7 +835,7 @@ namespace Veldevik.FormDesigner.TypeScript
                     return CodeBinaryOperatorType.BooleanOr;
                 case SyntaxKind.GreaterThanToken:
                     return CodeBinaryOperatorType.GreaterThan;
-                case SyntaxKind.EqualsGreaterThanToken:
+                case SyntaxKind.GreaterThanEqualsToken:
                     return CodeBinaryOperatorType.GreaterThanOrEqual;
                 case SyntaxKind.LessThanToken:
                     return CodeBinaryOperatorType.LessThan;

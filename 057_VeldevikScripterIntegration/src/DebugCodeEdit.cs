@@ -369,7 +369,7 @@ namespace Veldevik.Scripter.Integration
         }
 
         /// <inheritdoc/>
-        protected override void PositionChanged(TextSource.UpdateReason reason, int deltaX, int deltaY)
+        protected override void PositionChanged(Editor.TextSource.UpdateReason reason, int deltaX, int deltaY)
         {
             // Only vertical movement shifts breakpoints. It happens before the base runs, while
             // Position.Y still gives the row used by BreakpointsChanged.
@@ -658,10 +658,10 @@ namespace Veldevik.Scripter.Integration
         protected virtual DataTipShowParameters GetDataTipParameters(string text)
         {
             return new DataTipShowParameters(
-                source: this,
+                ownerEditControl: this,
                 debugger: Debugger,
                 expression: text,
-                screenPosition: TextToScreen(ScreenToText(PointToClient(Cursor.Position))) + new Size(Painter.FontWidth, Painter.FontHeight));
+                popupClientPosition: TextToScreen(ScreenToText(PointToClient(Cursor.Position))) + new Size(Painter.FontWidth, Painter.FontHeight));
         }
 
         private async void Evaluate(string text)

@@ -725,7 +725,7 @@ namespace Veldevik.Scripter.Integration
         }
 
         /// <summary>
-        /// Editors are editable only while the debugger's State is Stopped; every other state makes
+        /// Editors are editable only while the debugger's State is None (no session); every other state makes
         /// all editors read-only.
         /// </summary>
         private void Debugger_StateChanged(object sender, DebuggerStateChangedEventArgs e)
@@ -736,7 +736,7 @@ namespace Veldevik.Scripter.Integration
                 foreach (IDebugEdit editor in editorContainer.Editors)
                 {
                     editor.ReadOnly =
-                        (Debugger.State != ExecutionState.Stopped);
+                        (Debugger.State != DebuggerState.None);
                 }
 
                 OnDebuggerStateChanged(e);

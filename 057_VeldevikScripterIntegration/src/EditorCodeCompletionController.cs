@@ -124,7 +124,7 @@ namespace Veldevik.Scripter.Integration
 				if (processingDoubleClick) {
 					// Runs after the base close has finished, and completes with the text carried
 					// by the closing arguments.
-					controller.CompleteExpression(args.Text);
+					controller.CompleteExpression(args.InsertText);
 				}
 			}
 

@@ -31,7 +31,7 @@ namespace Veldevik.FormDesigner.Python
         /// </summary>
         internal static ISyntaxNode FindUserFormClassDefinition(ISyntaxNode node)
         {
-            return node.FindNode(NodeKind.Class);
+            return node.FindNode((int)PythonNodeType.Class);
         }
     }
 }

@@ -12,6 +12,7 @@ using System.Text;
 using Veldevik.Common.Python;
 using Veldevik.FormDesigner.WinForms;
 using Veldevik.Syntax;
+using Veldevik.Syntax.Parsers.Python;
 
 namespace Veldevik.FormDesigner.Python
 {
@@ -97,7 +98,7 @@ namespace Veldevik.FormDesigner.Python
             {
                 foreach (ISyntaxNode child in formClass.ChildList)
                 {
-                    if (child.NodeType == NodeKind.Method)
+                    if (child.NodeType == (int)PythonNodeType.Method)
                     {
                         if (CompareTypes(delegateType, GetReturnOrParamType(child)))
                         {
@@ -229,7 +230,7 @@ namespace Veldevik.FormDesigner.Python
             {
                 foreach (ISyntaxNode child in formClass.ChildList)
                 {
-                    if (child.NodeType == NodeKind.Method)
+                    if (child.NodeType == (int)PythonNodeType.Method)
                     {
                         if (GetMethodName(child) == methodName)
                         {

@@ -8,7 +8,7 @@ namespace Veldevik.FormDesigner.Python
     {
         public static ISyntaxNode GetBaseNode(this ISyntaxNode node)
         {
-            return node.FindNode(PythonNodeType.ClassDef);
+            return node.FindNode((int)PythonNodeType.ClassDef);
         }
 
         public static string GetName(this ISyntaxNode node)
@@ -25,20 +25,20 @@ namespace Veldevik.FormDesigner.Python
 
         public static ISyntaxNode FindArgumentList(this ISyntaxNode node)
         {
-            return node.FindNode(PythonNodeType.ArgListExpr);
+            return node.FindNode((int)PythonNodeType.ArgListExpr);
         }
 
         public static ISyntaxNode FindSliceList(this ISyntaxNode node)
         {
-            var sliceNode = node.FindNode(PythonNodeType.SliceList);
+            var sliceNode = node.FindNode((int)PythonNodeType.SliceList);
             // Fall back to an expression list when the node has no slice list. Null when neither
             // is found.
-            return sliceNode ?? node.FindNode(PythonNodeType.ExpressionList);
+            return sliceNode ?? node.FindNode((int)PythonNodeType.ExpressionList);
         }
 
         public static ISyntaxNode FindParamList(this ISyntaxNode node)
         {
-            return node.FindNode(PythonNodeType.ParamList);
+            return node.FindNode((int)PythonNodeType.ParamList);
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace Veldevik.FormDesigner.Python
 			{
 				foreach (var baseTypeNode in baseNode.ChildList)
 				{
-					if (ProcessExpression(out var dest, baseTypeNode))
+					if (ProcessExpression(out CodeTypeReference dest, baseTypeNode))
 						cmpl.BaseTypes.Add(dest);
 				}
 			}
@@ -262,7 +262,7 @@ namespace Veldevik.FormDesigner.Python
 				== (int)PythonNodeType.Identifier)
 			{
 				var variableName = typeSpecifier.ChildList[0].Name;
-				if (ProcessExpression(out var initExpression, node.ChildList[1]))
+				if (ProcessExpression(out CodeExpression initExpression, node.ChildList[1]))
 				{
 					// The variable type is known only when the value is a constructor call; in any
 					// other case it is left null and may be fixed up by the caller.
@@ -313,9 +313,9 @@ namespace Veldevik.FormDesigner.Python
 						}
 
 						var assignStatement = new CodeAssignStatement();
-						if (ProcessExpression(out var left, node.ChildList[0]))
+						if (ProcessExpression(out CodeExpression left, node.ChildList[0]))
 							assignStatement.Left = left;
-						if (ProcessExpression(out var right, node.ChildList[1]))
+						if (ProcessExpression(out CodeExpression right, node.ChildList[1]))
 							assignStatement.Right = right;
 
 						if (CurrentStatement != null)
@@ -334,7 +334,7 @@ namespace Veldevik.FormDesigner.Python
 				case PythonNodeType.ExpressionStatement:
 					if (node.HasChildren)
 					{
-						ProcessExpression(out var dest, node.ChildList[0]);
+						ProcessExpression(out CodeExpression dest, node.ChildList[0]);
 						if (CurrentStatement != null)
 							CurrentStatement.Add(new CodeExpressionStatement(dest));
 
@@ -454,22 +454,13 @@ namespace Veldevik.FormDesigner.Python
 						var binExpr = new CodeBinaryOperatorExpression();
 						binExpr.Operator = GetOperatorType(expr.Name);
 
-						if (ProcessExpression(out var leftInner, expr.ChildList[0]))
+						if (ProcessExpression(out CodeExpression leftInner, expr.ChildList[0]))
 							binExpr.Left = leftInner; // evaluates left expression
 
-						if (ProcessExpression(out var rightInner, expr.ChildList[1]))
+						if (ProcessExpression(out CodeExpression rightInner, expr.ChildList[1]))
 							binExpr.Right = rightInner; // evaluates right expression
 
 						dest = binExpr;
-					}
-
-					break;
-				case PythonNodeType.InvocationExpression:
-					// Inner expression
-					if (expr.HasChildren)
-					{
-						var method = expr.ChildList[0]; // MemberExpression
-						ProcessExpression(out dest, method); // method name
 					}
 
 					break;
@@ -479,11 +470,12 @@ namespace Veldevik.FormDesigner.Python
 						dest = new CodeTypeReferenceExpression(symbol.GetDisplayName());
 					else
 					{
-						ProcessExpression(out var memberTarget, expr.HasChildren ? expr.ChildList[0] : null);
+						ProcessExpression(out CodeExpression memberTarget, expr.HasChildren ? expr.ChildList[0] : null);
 						dest = CreateReferenceExpression(symbol, expr.Name, memberTarget);
 					}
 					break;
 				case PythonNodeType.ParenthesizedExpression:
+				case PythonNodeType.ExpressionList:
 				case PythonNodeType.Argument:
 				case PythonNodeType.ArgumentList:
 					// ignore node name and process inner expression
@@ -502,6 +494,7 @@ namespace Veldevik.FormDesigner.Python
 					}
 
 					break;
+				case PythonNodeType.InvocationExpression:
 				case PythonNodeType.ObjectCreationExpression:
 					var typ = GetSymbol(expr) as IPythonTypeSymbol;
 					if (typ != null)
@@ -517,7 +510,7 @@ namespace Veldevik.FormDesigner.Python
 							foreach (var argNode in argList.ChildList)
 							{
 								// this can be Argument or NamedArgument
-								if (ProcessExpression(out var arg, argNode))
+								if (ProcessExpression(out CodeExpression arg, argNode))
 									objExpr.Parameters.Add(arg);
 							}
 						}
@@ -548,7 +541,7 @@ namespace Veldevik.FormDesigner.Python
 										{
 											invExpr.Method.MethodName = inner.ChildList[0].Name;
 											var sliceList = inner.FindSliceList();
-											if (ProcessExpression(out var target, sliceList))
+											if (ProcessExpression(out CodeExpression target, sliceList))
 												invExpr.Method.TargetObject = target;
 										}
 
@@ -556,9 +549,9 @@ namespace Veldevik.FormDesigner.Python
 									case PythonNodeType.MemberExpression:
 										// target object is the left part of the member expression.
 										if (inner.HasChildren &&
-										    ProcessExpression(out target, inner.ChildList[0]))
+										    ProcessExpression(out CodeExpression innerTarget, inner.ChildList[0]))
 										{
-											invExpr.Method.TargetObject = target;
+											invExpr.Method.TargetObject = innerTarget;
 										}
 
 										break;
@@ -571,7 +564,7 @@ namespace Veldevik.FormDesigner.Python
 						{
 							foreach (SyntaxNode argNode in argList.ChildList)
 							{
-								if (ProcessExpression(out var arg, argNode))
+								if (ProcessExpression(out CodeExpression arg, argNode))
 									invExpr.Parameters.Add(arg);
 							}
 						}
@@ -651,7 +644,7 @@ namespace Veldevik.FormDesigner.Python
 					{
 						foreach (var itemNode in expr.ChildList)
 						{
-							if (ProcessExpression(out var initExpression, itemNode))
+							if (ProcessExpression(out CodeExpression initExpression, itemNode))
 								arrExpr.Initializers.Add(initExpression);
 						}
 					}
@@ -794,13 +787,13 @@ namespace Veldevik.FormDesigner.Python
 		{
 			if (symbol != null)
 			{
-				if (symbol is IPythonEventSymbol)
+				if (symbol is IronPythonEventSymbol)
 					return new CodeEventReferenceExpression(target, name);
 
 				if (symbol is IPythonMethodSymbol)
 					return new CodeMethodReferenceExpression(target, name);
 
-				if (symbol is IPythonPropertySymbol)
+				if (symbol is IronPythonPropertySymbol)
 					return new CodePropertyReferenceExpression(target, name);
 
 				if (symbol is IPythonFieldSymbol)

@@ -1131,6 +1131,26 @@ namespace Veldevik.Syntax.Parsers.Python
 		/// <summary>Part of a dotted name as the parser names it.</summary>
 		ExpressionChild = QualifiedName,
 
+		/// <summary>Names the form designer's Python parser (061) uses.</summary>
+		ImportStatement = UsingList,
+		ClassDef = BaseType,
+		FunctionDeclaration = Method,
+		ArgListExpr = ArgumentList,
+		ParamList = ParameterList,
+		ParameterDeclaration = Parameter,
+		Statement = AssignmentStatement,
+		PredefinedType = BaseSpecifier,
+		IdentifierName = LiteralExpression,
+		OrExpression = ConditionalOrExpression,
+		SubtractExpression = MinusExpression,
+		MultiplyExpression = MultiplicativeExpression,
+		MemberExpression = MemberAccessExpression,
+		ListExpression = ListDisplayExpression,
+		DivideExpression = 109,
+		ModuloExpression = 110,
+		ArrayExpression = 111,
+		ObjectCreationExpression = 112,
+
 		#endregion
 	}
 }

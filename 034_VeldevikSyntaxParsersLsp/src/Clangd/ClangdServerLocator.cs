@@ -1,6 +1,6 @@
 /*
- * Finds clangd.exe and builds the ProcessStartInfo that launches it, taking it either from PATH or
- * from an application-defined folder. Embedded deployment always throws. The start arguments
+ * Finds clangd.exe (clangd outside Windows) and builds the ProcessStartInfo that launches it,
+ * taking it either from PATH or from an application-defined folder. Embedded deployment always throws. The start arguments
  * request bundled completion with no result limit. When a project exists, they also point clangd
  * at the compilation-database folder, which is created during that call if it is missing. A
  * missing executable raises FileNotFoundException naming the folder that was searched.
@@ -73,7 +73,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Clangd
 		private static string GetSystemPathClangdDirectory()
 		{
 			// The resolved command supplies only its folder. GetClangdPath then still requires a
-			// file named clangd.exe inside that folder.
+			// file named clangd.exe (clangd outside Windows) inside that folder.
 			var path = CommandLinePathResolver.TryGetFullPathForCommand("clangd");
 
 			if (path == null || !File.Exists(path))
@@ -87,7 +87,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Clangd
 
 		private static string GetClangdPath(string directory)
 		{
-			var path = Path.Combine(directory, "clangd.exe");
+			var path = Path.Combine(directory, Consts.IsWindows ? "clangd.exe" : "clangd");
 
 			if (!File.Exists(path))
 			{

@@ -22,5 +22,8 @@ namespace Veldevik.Syntax.Parsers.TypeScript.CodeCompletion
         public string GetDescription(int index) => string.Empty;
 
         public int GetImageIndex(int index) => -1;
+
+        /// <summary>A comment has no items to list.</summary>
+        public System.Collections.IEnumerator GetEnumerator() => System.Linq.Enumerable.Empty<IListMember>().GetEnumerator();
     }
 }

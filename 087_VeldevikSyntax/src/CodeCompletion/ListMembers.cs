@@ -7,7 +7,7 @@ namespace Veldevik.Syntax.CodeCompletion
     /// <summary>
     /// What the editor shows for a code completion: a list, a tip or a brace to insert.
     /// </summary>
-    public interface ICodeCompletionProvider
+    public interface ICodeCompletionProvider : System.Collections.IEnumerable
     {
         /// <summary>Image strip for the items (ImageList or another IDisposable image holder).</summary>
         object Images { get; set; }
@@ -466,6 +466,9 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class BraceInfo : ICodeCompletionProvider
     {
+        /// <summary>A brace has no items to list.</summary>
+        public System.Collections.IEnumerator GetEnumerator() => System.Linq.Enumerable.Empty<IListMember>().GetEnumerator();
+
         public string Brace { get; set; } = string.Empty;
 
         public object Images { get; set; }

@@ -1,0 +1,1 @@
+-- Stand-in for lua-language-server's main.lua (the stand-in server does not read it).

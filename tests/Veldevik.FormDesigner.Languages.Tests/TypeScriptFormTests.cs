@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using Veldevik.FormDesigner.WinForms;
+using Xunit;
+
+namespace Veldevik.FormDesigner.Languages.Tests
+{
+    public class TypeScriptFormTests : IDisposable
+    {
+        private const string UserCode = @"/// <reference path=""clr.d.ts"" />
+class Form1 extends Form1_Designer {
+    private button1_Click(sender: any, e: System.EventArgs): void {
+    }
+}
+";
+
+        private const string DesignerCode = @"/// <reference path=""clr.d.ts"" />
+class Form1_Designer extends System.Windows.Forms.Form {
+    private button1: System.Windows.Forms.Button;
+
+    constructor() {
+        super();
+        this.InitializeComponent();
+    }
+
+    private InitializeComponent(): void {
+        this.button1 = new System.Windows.Forms.Button();
+        this.SuspendLayout();
+        this.button1.Location = new System.Drawing.Point(12, 12);
+        this.button1.Name = ""button1"";
+        this.button1.Text = ""OK"";
+        this.ClientSize = new System.Drawing.Size(284, 261);
+        this.Controls.Add(this.button1);
+        this.Name = ""Form1"";
+        this.Text = ""Demo form"";
+        this.ResumeLayout(false);
+    }
+}
+";
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "fd-ts-" + Guid.NewGuid().ToString("N"));
+
+        public TypeScriptFormTests()
+        {
+            Directory.CreateDirectory(folder);
+            // As a host application configures its script project: the form's .NET types by their full names.
+            var project = Veldevik.Common.TypeScript.TypeScriptProject.DefaultProject;
+            project.HostItemsConfiguration = project.HostItemsConfiguration.AddAssemblies("forms",
+                new[] { "System.Windows.Forms", "System.Drawing", "System" }, Veldevik.Common.TypeScript.HostObjects.HostItemOptions.GlobalMembers);
+        }
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        [Fact(Skip = "Under Mono, 003's TsModelBuilder.Build throws NotSupportedException while generating clr.d.ts for the default project's system assemblies")]
+        public void LoadsAndSavesTypeScriptForm()
+        {
+            var code = Path.Combine(folder, "Form1.ts");
+            File.WriteAllText(code, UserCode);
+            File.WriteAllText(Path.Combine(folder, "Form1.Designer.ts"), DesignerCode);
+            var source = new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0]);
+            using (var designer = new DesignerHost(source))
+            {
+                Assert.True(designer.Surface.IsLoaded, designer.Errors);
+                var form = Assert.IsType<Form>(designer.Host.RootComponent);
+                Assert.Equal("Demo form", form.Text);
+                var button = Assert.IsType<Button>(designer.Host.Container.Components["button1"]);
+                Assert.Equal("OK", button.Text);
+                Assert.Same(form, button.Parent);
+
+                button.Text = "Apply";
+                var saved = new StringBuilder();
+                designer.Loader.Save(saved);
+                Assert.Contains("this.button1.Text = \"Apply\";", saved.ToString());
+                File.WriteAllText(source.DesignerFileName, saved.ToString());
+            }
+
+            using (var designer = new DesignerHost(new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0])))
+            {
+                Assert.True(designer.Surface.IsLoaded, designer.Errors);
+                Assert.Equal("Apply", ((Button)designer.Host.Container.Components["button1"]).Text);
+            }
+        }
+    }
+}
