@@ -107,7 +107,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Java
         /// <inheritdoc/>
         public override bool IsCodeCompletionChar(char ch, byte style, ref int interval)
         {
-            // The delay is adjusted only when the base accepts the character. For the five listed
+            // The delay is adjusted only when the base accepts the character. For the three listed
             // completion types the interval is replaced by the shared default delay; other types
             // keep whatever the base set.
             bool result = base.IsCodeCompletionChar(ch, style, ref interval);
@@ -116,11 +116,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Java
             {
                 switch (GetCompletionType(ch))
                 {
-                    case CodeCompletionType.Member:
-                    case CodeCompletionType.List:
-                    case CodeCompletionType.ListHint:
-                    case CodeCompletionType.MemberHint:
-                    case CodeCompletionType.ParameterHint:
+                    case CodeCompletionType.ListMembers:
+                    case CodeCompletionType.QuickInfo:
+                    case CodeCompletionType.ParameterInfo:
                         interval = ParserConsts.DefaultCodeCompletionDelay;
                         break;
                 }

@@ -13,7 +13,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Java
 
         /// <inheritdoc/>
         public JavaRepository(ILspDocumentProvider documentProvider, ISyntaxTree syntaxTree) : base(
-                deferElementSorting: true,
+                caseSensitive: true,
                 documentProvider,
                 syntaxTree)
         {

@@ -284,8 +284,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Lua
 
         private static string GetServerPath(string directory)
         {
-            // The server is expected in a fixed Windows\bin subfolder of the given directory.
-            var path = System.IO.Path.Combine(directory, @"Windows\bin\lua-language-server.exe");
+            // The server is expected in a fixed Windows\bin subfolder of the given directory
+            // (outside Windows, Linux/bin/lua-language-server).
+            var path = System.IO.Path.Combine(directory, Consts.IsWindows ? @"Windows\bin\lua-language-server.exe" : "Linux/bin/lua-language-server");
             if (!System.IO.File.Exists(path))
                 throw new System.IO.FileNotFoundException(string.Format(ErrorMessages.ServerNotFound, System.IO.Path.GetDirectoryName(path)));
             return path;

@@ -732,7 +732,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Lua
             // Keywords
             if (IsKeywordToken(token))
             {
-                return (int)LexerStyle.Keyword;
+                return (int)SyntaxTextStyleID.Keyword;
             }
 
             // Symbols
@@ -741,7 +741,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Lua
                 // This covers every member declared from Open_brace through Op_ne, including
                 // Ellipsis and LineContinuation, so a new symbol must be declared inside this
                 // span.
-                return (int)LexerStyle.Symbol;
+                return (int)SyntaxTextStyleID.Symbol;
             }
 
             // Numbers
@@ -749,31 +749,31 @@ namespace Veldevik.Syntax.Parsers.Lsp.Lua
             {
                 // The range Integer_Literal..Double_Literal depends on the three number members
                 // staying next to each other in the enum.
-                return (int)LexerStyle.Number;
+                return (int)SyntaxTextStyleID.Number;
             }
 
             // String
             if (token == (int)LuaLexerToken.Character_Literal ||
                 token == (int)LuaLexerToken.String_Literal)
             {
-                return (int)LexerStyle.String;
+                return (int)SyntaxTextStyleID.String;
             }
 
             // Identifier
             if (token == (int)LuaLexerToken.Identifier_Literal)
             {
-                return (int)LexerStyle.Identifier;
+                return (int)SyntaxTextStyleID.Idents;
             }
 
             // Comment
             if (token == (int)LuaLexerToken.Comment_Literal)
             {
-                return (int)LexerStyle.Comment;
+                return (int)SyntaxTextStyleID.Comment;
             }
 
             // Whitespace_Literal, and the default token LexSymbol returns for unmatched
             // characters, both end up here.
-            return (int)LexerStyle.Whitespace;
+            return (int)SyntaxTextStyleID.Whitespace;
         }
 
         /// <summary>
