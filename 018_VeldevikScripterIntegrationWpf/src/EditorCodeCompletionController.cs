@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Veldevik.Common;
-using Veldevik.Common.Winforms;
 using Veldevik.Common.Wpf;
 using Veldevik.Editor.Wpf;
 using Veldevik.Scripter.Debugger;
@@ -326,19 +325,19 @@ namespace Veldevik.Scripter.Integration.Wpf
 				int shiftAmount = 0;
 				switch (command)
 				{
-					case ChangePopupSelectionCommand.SelectPreviousItem:
+					case ChangePopupSelectionCommand.Up:
 						shiftAmount = -1;
 						break;
 
-					case ChangePopupSelectionCommand.SelectNextItem:
+					case ChangePopupSelectionCommand.Down:
 						shiftAmount = +1;
 						break;
 
-					case ChangePopupSelectionCommand.Page_Up:
+					case ChangePopupSelectionCommand.PageUp:
 						shiftAmount = -EditConsts.MaxDropDownCount;
 						break;
 
-					case ChangePopupSelectionCommand.Page_Down:
+					case ChangePopupSelectionCommand.PageDown:
 						shiftAmount = +EditConsts.MaxDropDownCount;
 						break;
 
@@ -481,7 +480,7 @@ namespace Veldevik.Scripter.Integration.Wpf
 
 				if (items.Count > 0)
 				{
-					var first = (CodeCompletionList.ItemData) items[0];
+					var first = (CodeCompletionListItem) items[0];
 
 					if (listBox.SelectedIndex == -1)
 					{
@@ -552,7 +551,7 @@ namespace Veldevik.Scripter.Integration.Wpf
 			{
 				var list = box.List;
 
-				if (list.Items.Count == 0)
+				if (list.ListBox.Items.Count == 0)
 					return;
 
 				if (list.SelectedIndex < 0)
@@ -561,7 +560,7 @@ namespace Veldevik.Scripter.Integration.Wpf
 					return;
 				}
 
-				int newSelectedIndex = MathUtilities.Clamp(list.SelectedIndex + amount, 0, list.Items.Count - 1);
+				int newSelectedIndex = MathUtilities.Clamp(list.SelectedIndex + amount, 0, list.ListBox.Items.Count - 1);
 
 				list.SelectedIndex = newSelectedIndex;
 			}

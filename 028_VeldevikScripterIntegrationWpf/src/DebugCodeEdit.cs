@@ -317,11 +317,11 @@ namespace Veldevik.Scripter.Integration.Wpf
         {
             // The styles are copied to a list before removal, because removing while enumerating
             // LineStyles would change the collection being iterated.
-            var styles = Source.LineStyles.Where(x => x.Index == BreakpointStyle || x.Index == BreakpointDisabledStyle)
+            var styles = Source.LineStyles.Items.Where(x => x.Style == BreakpointStyle || x.Style == BreakpointDisabledStyle)
                 .ToList();
 
             foreach (var style in styles)
-                Source.LineStyles.RemoveLineStyle(style.Line, style.Index);
+                Source.LineStyles.RemoveLineStyle(style.Line, style.Style);
 
             if (Debugger == null)
                 return;
@@ -333,10 +333,10 @@ namespace Veldevik.Scripter.Integration.Wpf
             foreach (var breakpoint in breakpoints)
             {
                 IRange range = null;
-                // Only engines with call stack support give statement ranges. A non-empty range is
+                // Only engines with active statement support give statement ranges. A non-empty range is
                 // styled across the whole statement; otherwise the whole line is styled.
                 if (debugger != null &&
-                    (debugger.Capabilities & ScripterEngineCapabilities.CallStack) != 0)
+                    (debugger.Capabilities & DebuggerCapabilities.ActiveStatements) != 0)
                     range = (Lexer as ISyntaxParser)?.GetActiveStatementAt(new Point(
                         0,
                         breakpoint.LineNumber - 1));
@@ -419,10 +419,10 @@ namespace Veldevik.Scripter.Integration.Wpf
 
             IRange range = null;
 
-            // On engines with call stack support, the breakpoint snaps to the start of the
+            // On engines with active statement support, the breakpoint snaps to the start of the
             // enclosing statement. For example, a caret on line 8 inside a statement that starts
             // on line 6 places the breakpoint on line 6.
-            if (debugger != null && (debugger.Capabilities & ScripterEngineCapabilities.CallStack) != 0)
+            if (debugger != null && (debugger.Capabilities & DebuggerCapabilities.ActiveStatements) != 0)
                 range = (Lexer as ISyntaxParser)?.GetActiveStatementAt(Position);
 
             if (range != null)
@@ -763,14 +763,14 @@ namespace Veldevik.Scripter.Integration.Wpf
         /// <param name="text">The data tip text.</param>
         protected virtual void ShowDataTip(CodeCompletionArgs e, string text)
         {
-            // A new tip is shown only when there is none, the current one has expired, or the
+            // A new tip is shown only when there is none, the current one is hidden, or the
             // expression differs.
-            if (dataTip == null || dataTip.State == DataTipState.Expired
+            if (dataTip == null || dataTip.State == DataTipState.Hidden
                 || dataTip.Parameters.Expression != text)
             {
                 var point = PointToScreen(Mouse.GetPosition(this));
 
-                if (dataTip != null && dataTip.State != DataTipState.Expired)
+                if (dataTip != null && dataTip.State != DataTipState.Hidden)
                 {
                     // The mouse is still within 5 pixels of the live tip, so it stays open. This
                     // lets the pointer move onto the tip.
@@ -809,8 +809,8 @@ namespace Veldevik.Scripter.Integration.Wpf
                     text,
                     TextToScreen(ScreenToText(Mouse.GetPosition(this)))
                         + new Vector(WideSpaceWidth, LineHeight),
-                    DataTipEvaluationMode.AutoDetect,
-                    painter: null);
+                    DataTipEvaluationMode.Value,
+                    customPainter: null);
         }
 
         /// <inheritdoc />
@@ -907,7 +907,7 @@ namespace Veldevik.Scripter.Integration.Wpf
         {
             var result = new Point(0, breakpoint.LineNumber - 1);
 
-            if (debugger != null && (debugger.Capabilities & ScripterEngineCapabilities.CallStack) != 0)
+            if (debugger != null && (debugger.Capabilities & DebuggerCapabilities.ActiveStatements) != 0)
             {
                 var style = Source.LineStyles.GetLineStyle(result.Y, BreakpointStyle);
                 var range = style?.Range;

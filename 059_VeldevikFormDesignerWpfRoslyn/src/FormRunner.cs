@@ -14,7 +14,7 @@ using System.Windows.Ink;
 using System.Xaml;
 using System.Runtime.InteropServices;
 using Veldevik.Common;
-using Veldevik.Common.DotNet.Projects;
+using Veldevik.Common.Projects.DotNet;
 
 using Veldevik.Common.Wpf;
 using Veldevik.FormDesigner.Wpf;

@@ -248,11 +248,11 @@ namespace Veldevik.Editor.Wpf
                 double y = row * lineHeight;
                 var styleItems = source.LineStyles.GetLineStyles(index);
                 var lineStyle = GetLineStyle(styleItems, out LineStyleItem styleItem);
-                if (lineStyle != null && !lineStyle.BackColor.IsEmpty)
+                if (lineStyle != null && !lineStyle.ForeColor.IsEmpty)
                 {
                     double x0 = styleItem.WholeLine ? textLeft : textLeft + DisplayColumn(line, styleItem.StartColumn) * charWidth;
                     double x1 = styleItem.WholeLine ? Math.Max(ActualWidth, view.Right) : textLeft + DisplayColumn(line, styleItem.EndColumn) * charWidth;
-                    dc.DrawRectangle(new SolidColorBrush(lineStyle.BackColor.ToWpfColor()), null, new Rect(x0, y, Math.Max(0, x1 - x0), lineHeight));
+                    dc.DrawRectangle(new SolidColorBrush(lineStyle.ForeColor.ToWpfColor()), null, new Rect(x0, y, Math.Max(0, x1 - x0), lineHeight));
                 }
 
                 if (!selection.IsEmpty && index >= selection.Start.Y && index <= selection.End.Y)
@@ -386,8 +386,8 @@ namespace Veldevik.Editor.Wpf
                         fontStyle = FontStyles.Italic;
                 }
 
-                if (lineStyle != null && !lineStyle.ForeColor.IsEmpty && (styleItem.WholeLine || (start >= styleItem.StartColumn && start < styleItem.EndColumn)))
-                    brush = new SolidColorBrush(lineStyle.ForeColor.ToWpfColor());
+                if (lineStyle != null && !lineStyle.BackColor.IsEmpty && (styleItem.WholeLine || (start >= styleItem.StartColumn && start < styleItem.EndColumn)))
+                    brush = new SolidColorBrush(lineStyle.BackColor.ToWpfColor());
                 var ft = Format(line.Substring(start, i - start), brush, dpi);
                 ft.SetFontWeight(weight);
                 ft.SetFontStyle(fontStyle);

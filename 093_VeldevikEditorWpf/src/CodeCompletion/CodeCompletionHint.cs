@@ -9,17 +9,18 @@ namespace Veldevik.Editor.Wpf
     /// <summary>
     /// The text of a hint: "n of m" for several overloads, the provider's row and its description.
     /// </summary>
-    public class CodeCompletionHintControl : TextBlock
+    public class CodeCompletionHintControl : ContentControl
     {
+        private readonly TextBlock text = new TextBlock { TextWrapping = TextWrapping.Wrap };
         private ICodeCompletionProvider provider;
         private int selectedIndex;
 
         public CodeCompletionHintControl()
         {
             MaxWidth = 600;
-            TextWrapping = TextWrapping.Wrap;
-            Padding = new Thickness(4, 2, 4, 2);
-            Background = SystemColors.InfoBrush;
+            Content = text;
+            text.Padding = new Thickness(4, 2, 4, 2);
+            text.Background = SystemColors.InfoBrush;
             Foreground = SystemColors.InfoTextBrush;
         }
 
@@ -34,7 +35,7 @@ namespace Veldevik.Editor.Wpf
             {
                 provider = value;
                 selectedIndex = provider != null && provider.SelIndex >= 0 ? provider.SelIndex : 0;
-                Text = HintText;
+                text.Text = HintText;
             }
         }
 
@@ -49,7 +50,7 @@ namespace Veldevik.Editor.Wpf
             {
                 int count = provider?.Count ?? 0;
                 selectedIndex = count == 0 ? 0 : ((value % count) + count) % count;
-                Text = HintText;
+                text.Text = HintText;
             }
         }
 

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Veldevik.Common.Wpf;
 using Veldevik.Syntax.CodeCompletion;
 
 namespace Veldevik.Editor.Wpf
@@ -11,8 +14,13 @@ namespace Veldevik.Editor.Wpf
     /// <summary>
     /// An item of a completion list: the provider's row <see cref="Index"/>.
     /// </summary>
-    public class CodeCompletionListItem
+    public class CodeCompletionListItem : INotifyPropertyChanged
     {
+        // GDI image lists (AlphaImageList) converted once to WPF image sources.
+        private static readonly ConditionalWeakTable<AlphaImageList, IList<ImageSource>> convertedImages = new ConditionalWeakTable<AlphaImageList, IList<ImageSource>>();
+
+        private Brush itemBorderBrush = Brushes.Transparent;
+
         public CodeCompletionListItem(ICodeCompletionProvider provider, int index)
         {
             Provider = provider;
@@ -29,12 +37,32 @@ namespace Veldevik.Editor.Wpf
 
         public int ImageIndex => Provider.GetImageIndex(Index);
 
-        /// <summary>The image of the row when the provider's Images hold WPF image sources.</summary>
-        public ImageSource Image => Provider.Images is IList<ImageSource> images && ImageIndex >= 0 && ImageIndex < images.Count ? images[ImageIndex] : null;
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>The image of the row when the provider's Images hold WPF image sources or an <see cref="AlphaImageList"/>.</summary>
+        public ImageSource Image => GetImages() is IList<ImageSource> images && ImageIndex >= 0 && ImageIndex < images.Count ? images[ImageIndex] : null;
+
+        /// <summary>Brush of the border around the row (transparent: none).</summary>
+        public Brush ItemBorderBrush
+        {
+            get => itemBorderBrush;
+            set
+            {
+                itemBorderBrush = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ItemBorderBrush)));
+            }
+        }
 
         public CodeCompletionListItemToolTip ToolTip => string.IsNullOrEmpty(Description) ? null : new CodeCompletionListItemToolTip(this);
 
         public override string ToString() => DisplayText;
+
+        private IList<ImageSource> GetImages()
+        {
+            if (Provider.Images is AlphaImageList alpha)
+                return convertedImages.GetValue(alpha, x => x.Images.Select(i => ImageUtility.FromSystemDrawingImage(i)).ToList());
+            return Provider.Images as IList<ImageSource>;
+        }
     }
 
     /// <summary>
@@ -49,6 +77,9 @@ namespace Veldevik.Editor.Wpf
             MaxWidth = 500;
             Focusable = false;
             BorderThickness = new Thickness(0);
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+            border.SetBinding(Border.BorderBrushProperty, new System.Windows.Data.Binding(nameof(CodeCompletionListItem.ItemBorderBrush)));
             var factory = new FrameworkElementFactory(typeof(StackPanel));
             factory.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
             var image = new FrameworkElementFactory(typeof(Image));
@@ -60,7 +91,8 @@ namespace Veldevik.Editor.Wpf
             text.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(nameof(CodeCompletionListItem.DisplayText)));
             factory.AppendChild(text);
             factory.SetBinding(ToolTipProperty, new System.Windows.Data.Binding(nameof(CodeCompletionListItem.ToolTip)));
-            ItemTemplate = new DataTemplate { VisualTree = factory };
+            border.AppendChild(factory);
+            ItemTemplate = new DataTemplate { VisualTree = border };
         }
     }
 

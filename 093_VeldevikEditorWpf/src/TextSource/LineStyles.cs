@@ -1,4 +1,5 @@
-// WPF flavour of 090's file of the same name (Veldevik.Editor is WinForms, net48): same logic, namespace Veldevik.Editor.Wpf.
+// WPF flavour of 090's file of the same name (Veldevik.Editor is WinForms, net48): same logic, namespace Veldevik.Editor.Wpf;
+// adds LineStyleItem.Range and GetLineStyle (028's DebugCodeEdit reads a breakpoint style's range).
 /*
  * The line styles set on a text: each entry puts one of the editor's EditLineStyles (by its index)
  * on a line, or on a column range of it. A line may carry several; the one with the lowest index
@@ -27,6 +28,9 @@ namespace Veldevik.Editor.Wpf
         public int EndColumn { get; set; } = -1;
 
         public bool WholeLine => StartColumn < 0;
+
+        /// <summary>The range the style was set on (null: set on a whole line); moves with the lines.</summary>
+        public IRange Range { get; set; }
     }
 
     /// <summary>
@@ -50,6 +54,9 @@ namespace Veldevik.Editor.Wpf
         bool HasLineStyle(int index, int style);
 
         IList<LineStyleItem> GetLineStyles(int index);
+
+        /// <summary>The entry of <paramref name="style"/> on a line, or null.</summary>
+        LineStyleItem GetLineStyle(int index, int style);
 
         IEnumerable<LineStyleItem> Items { get; }
 
@@ -87,7 +94,7 @@ namespace Veldevik.Editor.Wpf
         {
             if (range == null)
                 return;
-            var item = new LineStyleItem { Line = range.StartPoint.Y, Style = style };
+            var item = new LineStyleItem { Line = range.StartPoint.Y, Style = style, Range = new Veldevik.Common.Range(range.StartPoint, range.EndPoint) };
             if (range.StartPoint.Y == range.EndPoint.Y && range.EndPoint.X > range.StartPoint.X)
             {
                 item.StartColumn = Math.Max(0, range.StartPoint.X);
@@ -106,6 +113,11 @@ namespace Veldevik.Editor.Wpf
         public bool HasLineStyle(int index, int style)
         {
             return items.Any(x => x.Line == index && x.Style == style);
+        }
+
+        public LineStyleItem GetLineStyle(int index, int style)
+        {
+            return items.FirstOrDefault(x => x.Line == index && x.Style == style);
         }
 
         public IList<LineStyleItem> GetLineStyles(int index)
@@ -134,8 +146,12 @@ namespace Veldevik.Editor.Wpf
             int from = deltaY > 0 && start.X == 0 ? start.Y : start.Y + 1;
             foreach (var item in items)
             {
-                if (item.Line >= from)
-                    item.Line += deltaY;
+                if (item.Line < from)
+                    continue;
+                item.Line += deltaY;
+                if (item.Range != null)
+                    item.Range = new Veldevik.Common.Range(new Point(item.Range.StartPoint.X, item.Range.StartPoint.Y + deltaY),
+                        new Point(item.Range.EndPoint.X, item.Range.EndPoint.Y + deltaY));
             }
         }
 
