@@ -47,6 +47,9 @@ namespace Veldevik.Syntax
 
         void CodeCompletion(string text, StringItemInfo[] textData, Point position, CodeCompletionArgs e);
 
+        /// <summary>Code completion that may run off the main thread when <paramref name="useThread"/> is true.</summary>
+        void CodeCompletion(string text, StringItemInfo[] textData, Point position, bool useThread, CodeCompletionArgs e);
+
         CodeCompletionType GetCompletionType(char ch);
 
         bool IsCodeCompletionChar(char ch, byte style, ref int interval);

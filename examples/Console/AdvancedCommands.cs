@@ -22,6 +22,8 @@ namespace Veldevik.Examples.Console
             [".xaml"] = () => new XAMLParser(),
             [".css"] = () => new CssParser(),
             [".xml"] = () => new XmlParserWithSchema(),
+            [".tt"] = () => new HtmlTemplateParser(),
+            [".aspx"] = () => new ASPNETParser(),
         };
 
         /// <summary>
@@ -89,7 +91,7 @@ namespace Veldevik.Examples.Console
             return 0;
         }
 
-        [Command("outline", "<file>: the syntax tree an advanced parser (.xaml, .css, .xml with its schema) builds, with its syntax errors")]
+        [Command("outline", "<file>: the syntax tree an advanced parser (.xaml, .css, .xml with its schema, .tt, .aspx) builds, with its syntax errors")]
         private static int Outline(string[] args)
         {
             string file = Arg(args, 0, "<file>");

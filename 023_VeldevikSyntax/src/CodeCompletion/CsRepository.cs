@@ -93,7 +93,7 @@ namespace Veldevik.Syntax.CodeCompletion
             base.FillMembers(node, position, members, member, name, scope, ref selIndex);
             if ((scope & CodeCompletionScope.Ctrl) != 0)
             {
-                ((ICodeCompletionProvider)members).ClosePopup += CompleteBaseMember;
+                members.ClosePopup += CompleteBaseMember;
             }
         }
 

@@ -255,7 +255,7 @@ namespace Veldevik.Syntax.CodeCompletion
                         {
                             if (IsExtensionMethod(method))
                             {
-                                ParameterInfo[] ps = method.GetParameters();
+                                System.Reflection.ParameterInfo[] ps = method.GetParameters();
                                 if (ps.Length > 0)
                                 {
                                     Type fstPar = ps[0].ParameterType;

@@ -155,6 +155,24 @@ namespace Veldevik.Syntax.CodeCompletion
     }
 
     /// <summary>
+    /// What a completion item is besides its member type.
+    /// </summary>
+    [Flags]
+    public enum CodeCompletionMemberAttributes
+    {
+        None = 0,
+
+        /// <summary>The property can be read.</summary>
+        Getter = 1,
+
+        /// <summary>The property can be written.</summary>
+        Setter = 2,
+
+        /// <summary>The item shows its stored description only, no generated signature.</summary>
+        NoDescription = 4,
+    }
+
+    /// <summary>
     /// Attributes of a member a repository offers.
     /// </summary>
     [Flags]
@@ -265,6 +283,18 @@ namespace Veldevik.Syntax.CodeCompletion
         /// Gets or sets the text of the accepted item; a handler may change what is inserted.
         /// </summary>
         public string Text { get; set; }
+
+        /// <summary>The list that closed (set by <see cref="IListMembers.OnClosePopup"/>).</summary>
+        public IListMembers Provider { get; set; }
+
+        /// <summary>Start of the text the accepted item replaces.</summary>
+        public Point StartPosition { get; set; }
+
+        /// <summary>End of the text the accepted item replaces.</summary>
+        public Point EndPosition { get; set; }
+
+        /// <summary>Whether the inserted text is formatted (indented) after the insertion.</summary>
+        public bool NeedSmartFormat { get; set; }
 
         /// <summary>Whether the key that closed the popup is not typed after the insertion.</summary>
         public bool SkipKeyChar { get; set; }

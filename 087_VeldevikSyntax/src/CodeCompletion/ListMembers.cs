@@ -65,6 +65,9 @@ namespace Veldevik.Syntax.CodeCompletion
 
         CodeCompletionCategory Category { get; set; }
 
+        /// <summary>The parameter list as shown (see <see cref="GetParamText"/>), formatted when the owner uses HTML.</summary>
+        string ParamText { get; }
+
         string GetParamText(bool useFormatting);
 
         string GetTemplate(bool compact);
@@ -218,6 +221,14 @@ namespace Veldevik.Syntax.CodeCompletion
 
         public int CurrentParamIndex { get; set; }
 
+        /// <summary>What the member is besides its type (getter, setter, no generated description).</summary>
+        public CodeCompletionMemberAttributes Attributes { get; set; }
+
+        /// <summary>How many other overloads the member has.</summary>
+        public int Overloads { get; set; }
+
+        public string ParamText => GetParamText(Owner != null && Owner.UseHtmlFormatting);
+
         public virtual CodeCompletionCategory Category
         {
             get
@@ -262,6 +273,18 @@ namespace Veldevik.Syntax.CodeCompletion
         }
 
         public override string ToString() => DisplayText ?? Name;
+
+        /// <summary>
+        /// Removes the given words from a space-separated text, e.g. ("public virtual", {"virtual"}) gives "public".
+        /// </summary>
+        public static string RemoveStrings(string text, string[] strings)
+        {
+            if (string.IsNullOrEmpty(text))
+                return string.Empty;
+            var words = new List<string>(text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+            words.RemoveAll(w => Array.IndexOf(strings, w) >= 0);
+            return string.Join(" ", words);
+        }
 
         /// <summary>
         /// Joins the non-empty parts with single spaces, e.g. ("public", "", "int", "x") gives "public int x".
@@ -345,6 +368,8 @@ namespace Veldevik.Syntax.CodeCompletion
 
         public virtual void OnClosePopup(ClosingEventArgs e)
         {
+            if (e.Provider == null)
+                e.Provider = this;
             ClosePopup?.Invoke(this, e);
         }
 

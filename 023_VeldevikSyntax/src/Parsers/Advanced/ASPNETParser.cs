@@ -126,6 +126,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
             if (IsTemplate())
             {
+                // The server script's content is lexed in the code states of the page's language.
+                DefineTemplateLanguage();
                 switch (template)
                 {
                 case TemplateLanguage.Vb:

@@ -156,6 +156,37 @@ namespace Veldevik.Syntax.Parsers.Advanced
         }
 
         /// <summary>
+        /// Lexes "&lt;#" blocks: a "&lt;#@" directive names the template's language; the code of
+        /// any other block is lexed in that language's states.
+        /// </summary>
+        protected override int LexTag()
+        {
+            bool block = source[currentPos] == '#' && currentPos > 0 && source[currentPos - 1] == '<';
+            int symbol = base.LexTag();
+            if (block && symbol == (int)HtmlLexerToken.Code)
+            {
+                if (currentPos < source.Length && source[currentPos] == '@')
+                    CheckTemplate();
+                else
+                    DefineTemplateLanguage();
+            }
+
+            return symbol;
+        }
+
+        /// <summary>
+        /// Parses a block lexed in a code state with the parser of its language.
+        /// </summary>
+        protected override bool ParseBody()
+        {
+            if (State >= CsOffset)
+                return ParseTemplateBody(csParser, CsOffset, int.MaxValue, "CS");
+            if (State >= VbOffset)
+                return ParseTemplateBody(vbParser, VbOffset, CsOffset, "VB");
+            return base.ParseBody();
+        }
+
+        /// <summary>
         /// Copies the collected namespaces into a new child of the code block, with quotes removed
         /// from each name. This gives the block's completion its imported namespaces. Nothing is
         /// added when no namespace list exists yet.
@@ -163,18 +194,18 @@ namespace Veldevik.Syntax.Parsers.Advanced
         protected void GetUsingList(ISyntaxNode node)
         {
             ISyntaxNode usingList = SyntaxTree.Root.FindNode(
-                9);
+                HtmlNodeType.UsingList);
             if(usingList !=null)
             {
                 ISyntaxNode list = new SyntaxNode(Point.Empty,
-                    string.Empty, 2);
+                    string.Empty, HtmlNodeType.UsingList);
                 if(usingList.HasChildren)
                 {
                     foreach(ISyntaxNode child in usingList.ChildList)
                     {
                         list.AddChild(new SyntaxNode(Point.Empty,
                             child.Name.Replace("\"", string.Empty),
-                            3));
+                            HtmlNodeType.Using));
                     }
                 }
                 node.AddChild(list);
@@ -184,7 +215,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
         protected override bool ParseOpenTag()
         {
             ISyntaxNode node = new SyntaxNode(
-                TokenPosition, string.Empty, 2);
+                TokenPosition, string.Empty, XmlNodeType.OpenTag);
             AddNode(node);
             node.AddAttribute(new SyntaxAttribute(TokenPosition,
                 "Token", Token));
@@ -257,7 +288,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
                     s = s.Substring(pos.X);
                 parser.Strings.Add(s);
             }
-            var node = new SyntaxNode(pos, string.Empty, 8);
+            var node = new SyntaxNode(pos, string.Empty, HtmlNodeType.CodeBlock);
             node.AddAttribute(new SyntaxAttribute(Point.Empty, "language", language));
             GetUsingList(node);
             node.AddAttribute(new SyntaxAttribute(pos, SyntaxConsts.BlockScope, null));
@@ -318,36 +349,36 @@ namespace Veldevik.Syntax.Parsers.Advanced
         }
 
         /// <summary>
-        /// Collects namespace values from parsed tags into one list node of type 9 under the root.
+        /// Collects namespace values from parsed tags into one UsingList node under the root.
         /// The list is created on first use. Values are appended without checking for duplicates,
         /// and every entry gets the current token position.
         /// </summary>
         protected void UpdateUsingList(ISyntaxNode tagNode)
         {
             ISyntaxNode list = SyntaxTree.Root.FindNode(
-                9);
+                HtmlNodeType.UsingList);
             if (list == null)
             {
-                list = new SyntaxNode(Point.Empty, string.Empty, 9);
+                list = new SyntaxNode(Point.Empty, string.Empty, HtmlNodeType.UsingList);
                 SyntaxTree.Root.AddChild(list);
             }
 
-            var assemblies = tagNode.FindNode(5);
+            var assemblies = tagNode.FindNode(XmlNodeType.Attribute);
             if (assemblies != null && assemblies.HasChildren)
             {
                 foreach (var node in assemblies.ChildList)
                 {
-                    // Only type 4 nodes named "namespace" contribute. Their value is read from
-                    // attributes whose name equals the IgnorableWhitespace enum name.
-                    if (node.NodeType != 4 || node.Name != "namespace")
+                    // Only attributes named "namespace" contribute. Their value is read from
+                    // the value attribute the markup parser gives them.
+                    if (node.NodeType != XmlNodeType.AttributeValue || node.Name != "namespace")
                         continue;
                     foreach (var attr in node.AttributeList)
                     {
-                        if (attr.Name != XmlNodeType.IgnorableWhitespace.ToString())
+                        if (attr.Name != XmlNodeType.AttributeValue.ToString())
                             continue;
                         string name = attr.Value.ToString();
                         list.AddChild(new SyntaxNode(TokenPosition,
-                            name, 10));
+                            name, HtmlNodeType.Using));
                     }
                 }
             }
@@ -799,12 +830,19 @@ namespace Veldevik.Syntax.Parsers.Advanced
         {
             parser.Strings.Clear();
             
-            // Copies whole lines from the block's first row to its last row inclusive, unlike
-            // ParseTemplateBody, which trims to the block's columns. Callers must therefore shift
-            // only rows.
+            // Copies the lines from the block's first row to its last row inclusive, with the
+            // markup before the block on its first row and after it on its last row blanked, so
+            // columns stay those of the template. Callers must therefore shift only rows.
             for (int i = node.Range.StartPoint.Y; i <= node.Range.EndPoint.Y; i++)
             {
                 string s = Strings[i];
+                if (i == node.Range.EndPoint.Y)
+                    s = s.Substring(0, Math.Min(node.Range.EndPoint.X, s.Length));
+                if (i == node.Range.StartPoint.Y)
+                {
+                    int x = Math.Min(node.Range.StartPoint.X, s.Length);
+                    s = new string(' ', x) + s.Substring(x);
+                }
                 parser.Strings.Add(s);
             }
         }
@@ -918,7 +956,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
         protected virtual bool IsTemplateNode(ISyntaxNode node)
         {
-            return node.NodeType == 8;
+            return node.NodeType == HtmlNodeType.CodeBlock;
         }
 
         private void DoClosePopup(object sender, ClosingEventArgs e)

@@ -11,7 +11,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
     /// <summary>The visual basic language parser.</summary>
     [ToolboxItem(false)]
     [DesignerCategory("Code")]
-    public class VbParser : NetSyntaxParser
+    public partial class VbParser : NetSyntaxParser
     {
         /// <summary>Used to recognize the reserved words.</summary>
         protected Hashtable reswords;
@@ -382,7 +382,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
                             // IdentificatorParameterList that starts exactly where the list ends,
                             // and the open-scope check applies to that sibling.
                             if (node.Parent != null)
-                                foreach (var s in node.Parent.Childs)
+                                foreach (var s in node.Parent.ChildList)
                                     if (s.NodeType == (int)NetNodeType.IdentificatorParameterList &&
                                         node.Range.EndPoint == s.Range.StartPoint)
                                     {
