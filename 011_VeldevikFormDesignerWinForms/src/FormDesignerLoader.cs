@@ -45,6 +45,7 @@ namespace Veldevik.FormDesigner.WinForms
         private IDesignerLoaderHost host;
         private bool reloadPending;
         private bool loadedFormIsPartial;
+        private string loadedFormName;
 
         public FormDesignerLoader(
             IServiceContainer serviceContainer,
@@ -106,8 +107,9 @@ namespace Veldevik.FormDesigner.WinForms
             {
                 // The designer stream opener is swapped so Flush writes into a memory buffer
                 // instead of the real designer file; the finally block restores it even if Save
-                // throws.
-                openDesignerCodeStreamFunc = (mode, cultureInfo) => stream = new MemoryStream();
+                // throws. Reads still get the designer code (Mono's flush parses it again).
+                openDesignerCodeStreamFunc = (mode, cultureInfo) => mode == StreamAccessMode.Read
+                    ? saveOpenStreamFunc(mode, cultureInfo) : stream = new MemoryStream();
                 Save();
             }
             finally
@@ -329,6 +331,7 @@ namespace Veldevik.FormDesigner.WinForms
             // If CreateParser returns null, result is null and this line throws.
             loadedEventBindings = parser.EventBindings;
             loadedFormIsPartial = result?.Namespaces.Cast<CodeNamespace>().Any(x => x.Types.Cast<CodeTypeDeclaration>().Any(t => t.IsPartial)) == true;
+            loadedFormName = result?.Namespaces.Cast<CodeNamespace>().SelectMany(x => x.Types.Cast<CodeTypeDeclaration>()).LastOrDefault(t => t.IsClass)?.Name;
             return result;
         }
 
@@ -351,8 +354,10 @@ namespace Veldevik.FormDesigner.WinForms
             // Remove the default constructor (the one the serializer adds to call InitializeComponent;
             // Mono's serializer adds none):
             // Mono's CodeDomDesignerLoader writes the serialized type instead of merging it into the loaded
-            // one as .NET's does, which drops "partial" (the user code holds the other half).
+            // one as .NET's does, which drops "partial" (the user code holds the other half) and names the
+            // type after the root component (a designer class named otherwise, Form1_Designer, keeps its name).
             formType.IsPartial |= loadedFormIsPartial;
+            formType.Name = loadedFormName ?? formType.Name;
             var members = formType.Members;
             var ctor = members.OfType<CodeConstructor>().FirstOrDefault();
             if (ctor != null)

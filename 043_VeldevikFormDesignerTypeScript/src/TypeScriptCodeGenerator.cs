@@ -46,6 +46,9 @@ namespace Veldevik.FormDesigner.TypeScript
 
         private bool WritesTypes => FileExtension == ".ts";
 
+        // A class is exported from a named namespace only: "export" at the top of a script makes it a module.
+        private bool inNamespace;
+
         /// <summary>
         /// Gets the text of a parameter of a delegate signature, "name: Type".
         /// </summary>
@@ -202,6 +205,7 @@ namespace Veldevik.FormDesigner.TypeScript
         /// <inheritdoc />
         protected override void GenerateNamespaceStart(CodeNamespace e)
         {
+            inNamespace = !string.IsNullOrEmpty(e.Name);
             if (string.IsNullOrEmpty(e.Name))
                 return;
 
@@ -233,7 +237,7 @@ namespace Veldevik.FormDesigner.TypeScript
             if (IsCurrentDelegate)
                 return;
 
-            if (CurrentTypeName != null && (e.TypeAttributes & TypeAttributes.VisibilityMask) == TypeAttributes.Public && !e.IsEnum)
+            if (inNamespace && (e.TypeAttributes & TypeAttributes.VisibilityMask) == TypeAttributes.Public && !e.IsEnum)
                 Output.Write("export ");
             OutputTypeAttributes(e.TypeAttributes, e.IsStruct, e.IsEnum);
             OutputIdentifier(e.Name);

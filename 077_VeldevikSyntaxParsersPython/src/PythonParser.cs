@@ -1408,6 +1408,7 @@ namespace Veldevik.Syntax.Parsers.Python
             if (Stack.Count == 0)
             {
                 ISyntaxError error = new SyntaxError(TokenPosition, TokenString, ((PythonLexerToken)token).ToString() + " " + Common.StringConsts.ErrExpected);
+                error.ErrorType = SyntaxErrorType.Expected;
 
                 // When the offending token is on a later line than the previous one, the error is
                 // moved back to prevPosition with a one-character range. So a missing ':' after

@@ -4,7 +4,7 @@
  * a DebuggerUIController to a debugger chosen by the first file (.py: the DAP Python debugger, which
  * runs Debian's debugpy). Usage: WinFormsExample <file>... [--break <line>]... [--start] [--panel <kind>]
  * --break sets a breakpoint in the first file, --start debugs at once up to the first breakpoint,
- * --panel shows that debugger panel.
+ * --panel shows that debugger panel. WinFormsExample --designer <form>.cs opens the form designer window.
  */
 using System;
 using System.Collections.Generic;
@@ -32,6 +32,7 @@ namespace Veldevik.Examples.WinForms
             var breakLines = new List<int>();
             bool start = false;
             string panel = null;
+            string designed = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--break" && i + 1 < args.Length)
@@ -40,13 +41,22 @@ namespace Veldevik.Examples.WinForms
                     start = true;
                 else if (args[i] == "--panel" && i + 1 < args.Length)
                     panel = args[++i];
+                else if (args[i] == "--designer" && i + 1 < args.Length)
+                    designed = Path.GetFullPath(args[++i]);
                 else
                     files.Add(Path.GetFullPath(args[i]));
             }
 
+            if (designed != null)
+            {
+                Application.EnableVisualStyles();
+                Application.Run(new FormDesignerWindow(designed));
+                return 0;
+            }
+
             if (files.Count == 0)
             {
-                Console.Error.WriteLine("usage: WinFormsExample <file>... [--break <line>]... [--start] [--panel <Output|Breakpoints|CallStack|Locals|Watches|Threads|Errors>]");
+                Console.Error.WriteLine("usage: WinFormsExample <file>... [--break <line>]... [--start] [--panel <Output|Breakpoints|CallStack|Locals|Watches|Threads|Errors>] | --designer <form>.cs");
                 return 2;
             }
 

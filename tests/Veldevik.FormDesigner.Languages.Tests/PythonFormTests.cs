@@ -32,7 +32,7 @@ namespace Veldevik.FormDesigner.Languages.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        [Fact(Skip = "The form loads, but 077's semantic model resolves no .NET type (System.Windows.Forms.Button) in the designer code, so its components are not created")]
+        [Fact]
         public void LoadsAndSavesPythonForm()
         {
             var source = Write(DesignerCode);
@@ -44,20 +44,22 @@ namespace Veldevik.FormDesigner.Languages.Tests
                 var button = Assert.IsType<Button>(designer.Host.Container.Components["button1"]);
                 Assert.Equal("OK", button.Text);
 
-                button.Text = "Apply";
+                System.ComponentModel.TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Apply");
                 var saved = new StringBuilder();
                 designer.Loader.Save(saved);
                 Assert.Contains("self.button1.Text = \"Apply\"", saved.ToString());
             }
         }
 
-        [Fact(Skip = "077's parser records its 'X expected' errors with ErrorType Error; 061 stops only on ErrorType Expected")]
+        [Fact]
         public void SyntaxErrorStopsTheLoadWithCompilerErrors()
         {
-            using (var designer = new DesignerHost(Write(DesignerCode.Replace("(System.Windows.Forms.Form):", "(System.Windows.Forms.Form)"))))
+            // A def without its ':' ("Colon expected"; a class header without one is skipped to the next ':' without an error).
+            using (var designer = new DesignerHost(Write(DesignerCode.Replace("InitializeComponent(self):", "InitializeComponent(self)"))))
             {
                 Assert.False(designer.Surface.IsLoaded);
                 Assert.Contains("Form1.Designer.py", designer.Errors);
+                Assert.Contains("Colon expected", designer.Errors);
             }
         }
 

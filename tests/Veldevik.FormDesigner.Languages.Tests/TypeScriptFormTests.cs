@@ -45,15 +45,17 @@ class Form1_Designer extends System.Windows.Forms.Form {
         public TypeScriptFormTests()
         {
             Directory.CreateDirectory(folder);
-            // As a host application configures its script project: the form's .NET types by their full names.
+            // As a host application configures its script project: the form's .NET types by their full names
+            // (assemblies, not names: names resolve through the GAC on .NET Framework only, not under Mono).
             var project = Veldevik.Common.TypeScript.TypeScriptProject.DefaultProject;
             project.HostItemsConfiguration = project.HostItemsConfiguration.AddAssemblies("forms",
-                new[] { "System.Windows.Forms", "System.Drawing", "System" }, Veldevik.Common.TypeScript.HostObjects.HostItemOptions.GlobalMembers);
+                new[] { typeof(Form).Assembly, typeof(System.Drawing.Point).Assembly, typeof(Uri).Assembly },
+                Veldevik.Common.TypeScript.HostObjects.HostItemOptions.GlobalMembers);
         }
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        [Fact(Skip = "Under Mono, 003's TsModelBuilder.Build throws NotSupportedException while generating clr.d.ts for the default project's system assemblies")]
+        [Fact]
         public void LoadsAndSavesTypeScriptForm()
         {
             var code = Path.Combine(folder, "Form1.ts");
@@ -69,7 +71,7 @@ class Form1_Designer extends System.Windows.Forms.Form {
                 Assert.Equal("OK", button.Text);
                 Assert.Same(form, button.Parent);
 
-                button.Text = "Apply";
+                System.ComponentModel.TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Apply");
                 var saved = new StringBuilder();
                 designer.Loader.Save(saved);
                 Assert.Contains("this.button1.Text = \"Apply\";", saved.ToString());

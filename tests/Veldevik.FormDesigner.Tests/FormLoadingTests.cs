@@ -137,6 +137,31 @@ namespace Demo
         }
 
         [Fact]
+        public void SmartDiffSaveRewritesOnlyTheChangedDesignerCode()
+        {
+            var code = WriteForm().UserCodeFileName;
+            var text = new RecordingTextSource();
+            var source = new EditorFormDesignerDataSource(code, name => name.EndsWith(".Designer.cs") ? text : FormDesignerTextSource.FromFile(name), new DesignerAssemblyResources[0]);
+            text.Text = File.ReadAllText(source.DesignerFileName);
+            var generated = new StringBuilder();
+            using (var designer = new Designer(source))
+            {
+                var button = (Button)designer.Host.Container.Components["button1"];
+                TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Apply");
+                // As FormDesignerHostContext saves when the control asks for a smart diff.
+                LanguageServices.SaveDifferencesInCode(FormFilesUtility.DetectLanguageFromFileName(source.DesignerFileName), source, designer.Loader, new DesignerStub());
+                designer.Loader.Save(generated);
+            }
+
+            // The designer text becomes the generated code (its trailing line break aside) through replacements of the
+            // differing regions only; unchanged statements stay in place.
+            Assert.Equal(generated.ToString().Replace("\r\n", "\n").TrimEnd(), text.Text.Replace("\r\n", "\n"));
+            Assert.True(text.Replaced.Length > 1);
+            Assert.DoesNotContain(text.Replaced, x => x.NewText.Contains("namespace Demo") || x.NewText.Contains("this.button1 = new"));
+            Assert.True(source.IsModified);
+        }
+
+        [Fact]
         public void LoadsVisualBasicFormWithHandlesClause()
         {
             var code = Path.Combine(folder, "Form2.vb");
@@ -204,6 +229,47 @@ End Class
             Assert.NotNull(assembly.EntryPoint);
         }
 
+        [Fact]
+        public void FormRunnerStartsTheBuiltFormUnderMono()
+        {
+            var code = Path.Combine(folder, "RunForm" + Guid.NewGuid().ToString("N") + ".cs");
+            var source = new FormDesignerDataSource(code, "App", "RunForm", new DesignerAssemblyResources[0]);
+            FormFilesUtility.CreateFormFiles(source, new FormFilesUtility.CreateFormFilesOptions { GenerateMainMethod = true });
+            var before = System.Diagnostics.Process.GetProcesses().Select(x => x.Id).ToList();
+
+            Veldevik.FormDesigner.WinForms.Roslyn.FormRunner.RunDesignerForm(source, DesignerReferencedAssemblies.DefaultForCSharp);
+
+            // The new process running testForm.exe (under Mono: "mono testForm.exe"), found by its command line.
+            System.Diagnostics.Process form = null;
+            for (var i = 0; form == null && i < 100; i++, System.Threading.Thread.Sleep(100))
+                form = System.Diagnostics.Process.GetProcesses().FirstOrDefault(x => !before.Contains(x.Id) && CommandLine(x.Id).Contains("testForm.exe"));
+            Assert.NotNull(form);
+            try
+            {
+                System.Threading.Thread.Sleep(1000);
+                Assert.False(form.HasExited);
+            }
+            finally
+            {
+                form.Kill();
+                form.WaitForExit(5000);
+                Directory.Delete(Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(code)), true);
+            }
+        }
+
+        private static string CommandLine(int processId)
+        {
+            try
+            {
+                return File.ReadAllText("/proc/" + processId + "/cmdline");
+            }
+            catch (SystemException)
+            {
+                // Gone meanwhile, or not readable.
+                return string.Empty;
+            }
+        }
+
         private FormDesignerDataSource WriteForm(bool keepDesignerCode = false)
         {
             var code = Path.Combine(folder, "Form1.cs");
@@ -212,6 +278,40 @@ End Class
             if (!keepDesignerCode)
                 File.WriteAllText(Path.Combine(folder, "Form1.Designer.cs"), DesignerCode);
             return new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0]);
+        }
+
+        private class RecordingTextSource : FormDesignerTextSource, IFormDesignerTextSource
+        {
+            public FormDesignerTextSourceOperations.TextReplacementOperation[] Replaced { get; private set; }
+
+            void IFormDesignerTextSource.ReplaceText(FormDesignerTextSourceOperations.TextReplacementOperation[] operations)
+            {
+                Replaced = operations;
+                ReplaceText(operations);
+            }
+        }
+
+        /// <summary>The members of the (licensed) FormDesignerControl the smart-diff save reads.</summary>
+        private class DesignerStub : IFormDesignerControl
+        {
+            public event EventHandler SelectionChanged { add { } remove { } }
+            public event EventHandler DesignerHostChanged { add { } remove { } }
+            public event EventHandler<ComponentEventArgs> ComponentAdded { add { } remove { } }
+            public event EventHandler<ComponentEventArgs> ComponentRemoved { add { } remove { } }
+            public event EventHandler<ComponentChangedEventArgs> ComponentChanged { add { } remove { } }
+            public IDesignerHost DesignerHost => null;
+            public IServiceContainer ServiceContainer => null;
+            public IFormDesignerCommands DesignerCommands => null;
+            public IFormDesignerDataSource Source { get; set; }
+            public IToolboxControl ToolboxControl { get; set; }
+            public IComponent PrimarySelection => null;
+            public System.Collections.Generic.IEnumerable<IComponent> SelectedComponents { get; set; }
+            public DesignerReferencedAssemblies ReferencedAssemblies { get; set; } = DesignerReferencedAssemblies.DefaultForCSharp;
+            public DesignerImportedNamespaces ImportedNamespaces { get; set; } = DesignerImportedNamespaces.DefaultForVisualBasic;
+            public System.Collections.Generic.IDictionary<string, object> UserData { get; } = new System.Collections.Generic.Dictionary<string, object>();
+            public bool IsModified => false;
+            public void Save() { }
+            public void Reload() { }
         }
 
         /// <summary>

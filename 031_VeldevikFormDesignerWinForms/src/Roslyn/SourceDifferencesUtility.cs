@@ -137,9 +137,10 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                             });
                         }
 
-                        // All regions refer to the unmodified original text and are handed over
-                        // together, in the order Roslyn reported them.
-                        source.ReplaceTextInDesignerCode(operations.ToArray());
+                        // All regions refer to the unmodified original text; the data sources apply them
+                        // one after another, so they are handed over from the last one upward.
+                        source.ReplaceTextInDesignerCode(operations.OrderByDescending(x => x.OldTextRegion.Y)
+                            .ThenByDescending(x => x.OldTextRegion.X).ToArray());
                     }
                 }
             }

@@ -187,7 +187,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
                     // swallowed and leaves the assembly null.
                     Assembly loaded;
                     assembly = File.Exists(reference)
-                        ? (Assemblies.TryGetValue(Path.GetFileNameWithoutExtension(reference), out loaded) ? loaded : Assembly.LoadFile(reference))
+                        ? (Assemblies.TryGetValue(Path.GetFileNameWithoutExtension(reference), out loaded) && loaded != null ? loaded : Assembly.LoadFile(reference))
                         : Assembly.Load(reference);
                     // ReSharper disable EmptyGeneralCatchClause
                 }

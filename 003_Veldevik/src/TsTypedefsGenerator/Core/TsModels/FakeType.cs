@@ -40,6 +40,10 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels
 
 		public override Type GetElementType() => null;
 
+		// Not generic. Indexer types are named after the class declaring the indexer, so classes that inherit
+		// one make declarations of one name, which TsModelBuilder dedupes by their generic arity.
+		public override Type[] GetGenericArguments() => Type.EmptyTypes;
+
 		public override EventInfo GetEvent(string name, BindingFlags bindingAttr) => null;
 
 		public override EventInfo[] GetEvents(BindingFlags bindingAttr) => new EventInfo[0];
