@@ -146,8 +146,16 @@ namespace Veldevik.Syntax.Parsers.Lsp
             Container<Diagnostic>? fileDiagnostics;
             lock (sync)
                 diagnostics.TryGetValue(GetKey(fileName), out fileDiagnostics);
-            if (fileDiagnostics != null)
-                parser.OnPublishDiagnostics(fileDiagnostics);
+            try
+            {
+                if (fileDiagnostics != null)
+                    parser.OnPublishDiagnostics(fileDiagnostics);
+            }
+            catch (InvalidOperationException)
+            {
+                // The file name came before the text: the parser keeps the diagnostics, and the
+                // server publishes again when the text is sent.
+            }
         }
 
         /// <summary>

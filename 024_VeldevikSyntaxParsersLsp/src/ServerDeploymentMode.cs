@@ -14,7 +14,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// <summary>The server in the directory the application names is started.</summary>
         ApplicationDefined,
 
-        /// <summary>The bundled server is used when it is available.</summary>
+        /// <summary>The bundled server is deployed and used when the locator has one; otherwise the system server is started.</summary>
         UseIfAvailable,
     }
 }

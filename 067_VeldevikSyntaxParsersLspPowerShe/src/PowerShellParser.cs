@@ -139,10 +139,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
             {
                 switch (GetCompletionType(ch))
                 {
-                case CodeCompletionType.List:
-                case CodeCompletionType.MethodParameters:
-                case CodeCompletionType.Tip:
-                case CodeCompletionType.AutoTip:
+                case CodeCompletionType.ListMembers:
+                case CodeCompletionType.ParameterInfo:
+                case CodeCompletionType.QuickInfo:
                 case CodeCompletionType.TabSelectList:
                     // Only for these completion types is the delay replaced with the default;
                     // other types keep the interval the base set.

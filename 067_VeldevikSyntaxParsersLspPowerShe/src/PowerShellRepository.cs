@@ -34,11 +34,11 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
             if (result is not null)
                 return result;
 
-            result = new CodeSnippets() { Images = DisplayScaledImages.Images };
+            result = new CodeSnippets() { Images = ScaledImages };
 
             using (Stream? stream = typeof(PowerShellParser).Assembly
                 .GetManifestResourceStream("Veldevik.Syntax.Parsers.Lsp.PowerShell.Resources.CodeSnippets.xml"))
-                (result as IImport)?.LoadStream(stream!);
+                result.LoadStream(new StreamReader(stream!));
 
             codeSnippets[language] = result;
             return result;

@@ -34,7 +34,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
         {
             // The path is checked before use, and if the script is absent, a FileNotFoundException
             // names the directory where it was expected.
-            var serverPath = Path.Combine(directory, "PowerShellEditorServices\\PowerShellEditorServices\\Start-EditorServices.ps1");
+            var serverPath = Path.Combine(directory, "PowerShellEditorServices", "PowerShellEditorServices", "Start-EditorServices.ps1");
 
             if (!File.Exists(serverPath))
             {

@@ -33,7 +33,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
         {
             // This gives a clear error up front when powershell cannot be resolved as a command,
             // instead of a failed process start.
-            if (CommandLinePathResolver.TryGetFullPathForCommand("powershell") == null)
+            if (CommandLinePathResolver.TryGetFullPathForCommand(PowerShellServerProcessStarter.PowerShellCommand) == null)
             {
                 throw new InvalidOperationException(
                     "Unable to find powershell executable. PowerShell is probably not installed.");
@@ -77,7 +77,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
         private static string CreateSessionTempDirectory()
         {
             string name = Guid.NewGuid().ToString("N");
-            string rootPath = Path.Combine(Path.GetTempPath(), @"Veldevik.Syntax.Parsers.Lsp.PowerShell\Sessions", name);
+            string rootPath = Path.Combine(Path.GetTempPath(), "Veldevik.Syntax.Parsers.Lsp.PowerShell", "Sessions", name);
 
             return Directory.CreateDirectory(rootPath).FullName;
         }

@@ -19,6 +19,11 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
 {
     internal static class PowerShellServerProcessStarter
     {
+        /// <summary>
+        /// Windows PowerShell on Windows; PowerShell 7 (pwsh) elsewhere.
+        /// </summary>
+        public static readonly string PowerShellCommand = Veldevik.Common.Consts.IsWindows ? "powershell" : "pwsh";
+
         public static Result StartServerProcess(
             string mainScriptFileName,
             string sessionTempDirectory,
@@ -125,7 +130,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
 
             var startInfo = new ProcessStartInfo
             {
-                FileName = "powershell",
+                FileName = PowerShellCommand,
                 Arguments = string.Join(" ", arguments),
                 UseShellExecute = false,
                 CreateNoWindow = true,

@@ -110,8 +110,22 @@ namespace Veldevik.Syntax.Parsers.Lsp
                         this.ValidateApplicationDefinedServerDirectory(options.ApplicationDefinedServerDirectory
                             ?? throw new InvalidOperationException()));
                     break;
+                case ServerDeploymentMode.UseIfAvailable:
+                    // The embedded server is deployed and used where the locator has one; a
+                    // locator without one (its hook throws NotSupportedException) gives the
+                    // system server instead.
+                    try
+                    {
+                        result = this.DeployEmbeddedServer(options.EmbeddedDeploymentTargetDirectory);
+                    }
+                    catch (NotSupportedException)
+                    {
+                        result = this.LocateSystemServer();
+                    }
+
+                    break;
                 default:
-                    // Reached by any Mode value outside the three handled members, such as an
+                    // Reached by any Mode value outside the four handled members, such as an
                     // integer cast to the enum.
                     throw new InvalidOperationException();
             }

@@ -109,7 +109,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         /// <summary>
         /// An embedded parser deploys its bundle to the target directory, then starts the server from there.
         /// </summary>
-        internal static async Task CheckEmbedded(LspParser parser, Func<string, bool> isDeployed, Action<string> deploy, string name, string text)
+        internal static async Task CheckEmbedded(LspParser parser, Func<string, bool> isDeployed, Action<string> deploy, string name, string text, string error = "'(' is not closed.")
         {
             string root = Path.Combine(Path.GetTempPath(), "veldevik-bundle-" + Guid.NewGuid().ToString("N"));
             try
@@ -119,7 +119,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
                 Assert.True(isDeployed(root));
                 parser.Workspace.ServerDeploymentOptions.EmbeddedDeploymentTargetDirectory = root;
                 Open(parser, name, text);
-                await Task.Run(() => LspTestHelpers.WaitForError(parser, x => x.Description == "'(' is not closed."));
+                await Task.Run(() => LspTestHelpers.WaitForError(parser, x => x.Description == error));
             }
             finally
             {
@@ -135,22 +135,11 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         }
 
         [Fact]
-        public void PythonEmbeddedDeploysPylsBundle()
+        public async Task PythonEmbeddedDeploysPylsBundle()
         {
-            // The bundle's pyls runs Debian's pylsp; ServerLocator does not start UseIfAvailable mode yet.
-            string root = Path.Combine(Path.GetTempPath(), "veldevik-bundle-" + Guid.NewGuid().ToString("N"));
-            try
-            {
-                Assert.False(PythonParserEmbedded.IsServerDeployed(root));
-                PythonParserEmbedded.DeployServer(null, root);
-                Assert.True(PythonParserEmbedded.IsServerDeployed(root));
-                var script = Directory.GetFiles(root, "pyls", SearchOption.AllDirectories).Single();
-                Assert.True(File.GetUnixFileMode(script).HasFlag(UnixFileMode.UserExecute));
-            }
-            finally
-            {
-                Directory.Delete(root, true);
-            }
+            // The workspace's UseIfAvailable mode starts the deployed bundle's pyls (Debian's pylsp).
+            await CheckEmbedded(new PythonParserEmbedded(), x => PythonParserEmbedded.IsServerDeployed(x), x => PythonParserEmbedded.DeployServer(null, x),
+                "sample.py", "import os\nundefined_name\n", "undefined name 'undefined_name'");
         }
     }
 }

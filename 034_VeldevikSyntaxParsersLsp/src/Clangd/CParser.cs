@@ -141,11 +141,11 @@ namespace Veldevik.Syntax.Parsers.Lsp.Clangd
 			{
 				switch (GetCompletionType(ch))
 				{
-					case CodeCompletionType.Members:
-					case CodeCompletionType.Arguments:
-					case CodeCompletionType.StaticMembers:
+					case CodeCompletionType.ListMembers:
+					case CodeCompletionType.ParameterInfo:
+					case CodeCompletionType.StaticElement:
 					case CodeCompletionType.None:
-					case CodeCompletionType.AutoComplete:
+					case CodeCompletionType.CompleteWord:
 						interval = ParserConsts.DefaultCodeCompletionDelay;
 						break;
 						

@@ -1,6 +1,6 @@
 /*
  * C++ variant of CParser that keeps all of its behaviour and differs only by supplying a C++
- * tokenizer.
+ * tokenizer and a C++ workspace (language ID "cpp").
  */
 using System.Drawing;
 using System.ComponentModel;
@@ -36,6 +36,11 @@ namespace Veldevik.Syntax.Parsers.Lsp.Clangd
 		protected override SyntaxParser CreateTokenizer()
 		{
 			return new CPlusPlusTokenizer();
+		}
+
+		protected override LspWorkspace CreateWorkspace()
+		{
+			return new CPlusPlusWorkspace();
 		}
 	}
 }

@@ -235,6 +235,13 @@ namespace StandInLanguageServer
                     items.Add(new JObject { ["label"] = word, ["kind"] = 1 });
             }
 
+            // PowerShell Editor Services gives every item its insert text (067's repository reads it).
+            if (doc.LanguageId == "powershell")
+            {
+                foreach (JObject item in items)
+                    item["insertText"] = item["label"];
+            }
+
             return new JObject { ["isIncomplete"] = false, ["items"] = items };
         }
 
