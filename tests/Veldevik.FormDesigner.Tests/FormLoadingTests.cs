@@ -162,7 +162,7 @@ namespace Demo
         }
 
         [Fact]
-        public void LoadsVisualBasicFormWithHandlesClause()
+        public void LoadsAndSavesVisualBasicFormWithHandlesClause()
         {
             var code = Path.Combine(folder, "Form2.vb");
             File.WriteAllText(code, "Public Class Form2\r\n    Private Sub Button1_Click(sender As Object, e As System.EventArgs) Handles Button1.Click\r\n    End Sub\r\nEnd Class\r\n");
@@ -192,7 +192,13 @@ End Class
                 Assert.Equal("Go", button.Text);
                 var events = (IEventBindingService)designer.Services.GetService(typeof(IEventBindingService));
                 Assert.Equal("Button1_Click", events.GetEventProperty(TypeDescriptor.GetEvents(button)["Click"]).GetValue(button));
+                TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Stop");
+                designer.Loader.Save();
             }
+
+            Assert.Contains("Me.Button1.Text = \"Stop\"", File.ReadAllText(Path.Combine(folder, "Form2.Designer.vb")));
+            using (var designer = new Designer(new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0])))
+                Assert.Equal("Stop", ((Button)designer.Host.Container.Components["Button1"]).Text);
         }
 
         [Fact]
@@ -346,7 +352,9 @@ End Class
                 Host.RemoveService(typeof(IEventBindingService));
                 Host.AddService(typeof(IEventBindingService), events);
 
-                Loader = new FormDesignerLoader(Services, DesignerReferencedAssemblies.DefaultForCSharp, DesignerImportedNamespaces.DefaultForVisualBasic,
+                // A host gives a VB form the VB references (Microsoft.VisualBasic: the generator writes DesignerGenerated).
+                var references = source.DesignerFileName.EndsWith(".vb") ? DesignerReferencedAssemblies.DefaultForVisualBasic : DesignerReferencedAssemblies.DefaultForCSharp;
+                Loader = new FormDesignerLoader(Services, references, DesignerImportedNamespaces.DefaultForVisualBasic,
                     source.AssemblyResources, source.OpenUserCodeStreamForReading, (mode, culture) => source.OpenDesignerStream(mode), () => { },
                     source.UserCodeLanguage, source.UserCodeFileName, source.DesignerFileName, source.DesignedComponentAssembly);
                 var errors = string.Empty;
