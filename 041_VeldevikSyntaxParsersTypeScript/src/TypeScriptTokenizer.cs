@@ -129,7 +129,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                     {
                         // Removing lines: slots after y move up by -deltaY. Line y becomes its own
                         // tokens plus the tokens at or after x from the line that is joined to it.
-                        for (int i = y; i < Count + deltaY - 1; i++)
+                        for (int i = y; i < Count + deltaY; i++)
                         {
                             // The slot at y - deltaY is read here before the shift loop overwrites
                             // it, so this merge has to run on the first pass.
@@ -139,11 +139,11 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                                 this[i] = this[i - deltaY];
                         }
                         // free allocated lines at the end
-                        for (int i = 0; i <= -deltaY; i++)
+                        for (int i = 0; i < -deltaY; i++)
                         {
-                            // -deltaY + 1 slots are taken off the end. The Count check stops the
-                            // loop when the list is shorter than that.
-                            if (Count == 0)
+                            // -deltaY slots are taken off the end. The Count check keeps line y
+                            // when the joined lines had no slots.
+                            if (Count <= y + 1)
                                 break;
                             RemoveAt(Count - 1);
                         }
@@ -206,6 +206,8 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                                     lt.Length == int.MaxValue ? 0 : deltaX;
                                 lt.Length = Math.Max(lt.Length, 0);
                             }
+                            // A token running to the end of its line keeps Start + Length in range.
+                            lt.Length = Math.Min(lt.Length, int.MaxValue - lt.Start);
                         }
                 }
             }

@@ -151,4 +151,17 @@ public class PythonParserTests
         var e = Complete(p, text, CodeCompletionType.QuickInfo, new Point(4, 0));
         Assert.Equal("f()\r\nFirst line\r\n    second # not a comment", ((IQuickInfo)e.Provider).Text);
     }
+
+    [Fact]
+    public void JoiningLinesKeepsMethodColours()
+    {
+        var p = Parse<PythonParser>("def foo():\n    pass\nx = 1\nfoo()\n");
+        byte Colour(int line) { var d = new StringItemInfo[5]; p.ParseText(0, line, "foo()", ref d); return d[0].Data; }
+        byte method = Colour(3);
+        Assert.NotEqual(Colour(1), method);
+        p.PositionChanged(8, 1, 0, -1);   // Delete at the end of "    pass" joins "x = 1" to it
+        Assert.Equal(method, Colour(2));
+        p.PositionChanged(5, 2, 0, -1);   // and at the end of "foo()" the empty last line
+        Assert.Equal(method, Colour(2));
+    }
 }

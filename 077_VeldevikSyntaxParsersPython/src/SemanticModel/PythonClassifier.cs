@@ -128,7 +128,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 						// For a join, line y keeps its own tokens and gains clones of the tokens
 						// from the removed line whose Start is at or after x, and the lines below
 						// are pulled up by -deltaY.
-						for (int i = y; i < Count + deltaY - 1; i++)
+						for (int i = y; i < Count + deltaY; i++)
 						{
 							if (i == y)
 								this[i] = CopyPrevTokens(this[i],
@@ -137,11 +137,11 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 								this[i] = this[i - deltaY];
 						}
 
-						// Trailing entries are removed from the end, and the Count check stops the
-						// loop once the list is empty.
-						for (int i = 0; i <= -deltaY; i++)
+						// Trailing entries are removed from the end, and the Count check keeps line y
+						// when the joined lines had no entries.
+						for (int i = 0; i < -deltaY; i++)
 						{
-							if (Count == 0)
+							if (Count <= y + 1)
 								break;
 							RemoveAt(Count - 1);
 						}
