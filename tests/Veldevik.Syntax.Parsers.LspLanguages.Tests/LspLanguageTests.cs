@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Veldevik.Common;
 using Veldevik.Syntax.CodeCompletion;
@@ -94,6 +95,31 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             await CheckJobs(parser, "sample.lua",
                 "local function square(value)\n  return value * value\nend\nlocal result = square(3)\nprint(result, (1)\n",
                 new Point(15, 0), new Point(15, 3), 4, 1);
+        }
+
+        [Fact]
+        public void LuaNotifiesOncePerDocumentUpdate()
+        {
+            // LuaParser's filter: of the publishes after one document update only the first notifies.
+            var parser = new LuaParser();
+            parser.Workspace.ServerDeploymentOptions.ApplicationDefinedServerDirectory = Servers("lua");
+            int notified = 0;
+            parser.Notification += (s, e) => Interlocked.Add(ref notified, e is SyntaxParserEventArgs { IsAsync: true } ? 1 : 0);
+            LspTestHelpers.Open(parser, "filter.lua", "print((1)\n");
+            try
+            {
+                LspTestHelpers.WaitForError(parser, x => true);
+                Thread.Sleep(1000);
+                notified = 0;
+                parser.ReparseText();
+                parser.Workspace.PublishDiagnosticsToParser(parser);
+                Thread.Sleep(1000);
+                Assert.Equal(1, notified);
+            }
+            finally
+            {
+                LspTestHelpers.Close(parser);
+            }
         }
 
         internal const string XmlSample = "<root>\n  <square size=\"3\"/>\n  <use>square (1</use>\n</root>\n";

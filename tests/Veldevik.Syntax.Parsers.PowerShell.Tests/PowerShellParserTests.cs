@@ -42,6 +42,10 @@ namespace Veldevik.Syntax.Parsers.PowerShell.Tests
 
                 var members = (IListMembers)(await LspTestHelpers.Complete(parser, CodeCompletionType.ListMembers, new Point(15, 3))).Provider;
                 Assert.Contains(members.Cast<IListMember>(), x => x.Name == "Get-Square");
+
+                // The server ends the function's range a line early; the parser moves it back to its '}'.
+                var ranges = LspTestHelpers.WaitForNotification<OutliningEventArgs>(parser, () => parser.Outline()).Ranges;
+                Assert.Contains(ranges, x => x.StartPoint.Y == 0 && x.EndPoint.Y == 2);
             }
             finally
             {

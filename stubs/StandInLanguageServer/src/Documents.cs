@@ -3,7 +3,7 @@
  * incremental changes), publishes diagnostics of its own (unbalanced brackets), completes keywords
  * of the document's language and the document's words, gives hover, definition (first occurrence),
  * references and highlights of a word, folding ranges by brackets and indentation, and formats the
- * indentation by bracket depth.
+ * indentation by the depth of brackets, lua blocks and xml elements.
  */
 using System;
 using System.Collections.Generic;
@@ -294,7 +294,10 @@ namespace StandInLanguageServer
                     ranges[i] = end;
             }
 
-            return new JArray(ranges.Select(x => new JObject { ["startLine"] = x.Key, ["endLine"] = x.Value }));
+            // PowerShell Editor Services ends each range a line early, so its last line stays shown
+            // (067's parser moves the end back down).
+            int shown = doc.LanguageId == "powershell" ? 1 : 0;
+            return new JArray(ranges.Select(x => new JObject { ["startLine"] = x.Key, ["endLine"] = x.Value - shown }));
         }
 
         private static JToken Format(Document doc, JToken options, int firstLine, int lastLine)
@@ -322,6 +325,10 @@ namespace StandInLanguageServer
                         continue;
                     }
 
+                    var block = doc.Block(text, i);
+                    opens += block.open;
+                    closes += block.close;
+                    leadingCloses += atStart ? block.close : 0;
                     if (Open.IndexOf(text[i]) >= 0)
                         opens++;
                     else if (Close.IndexOf(text[i]) >= 0)
@@ -408,6 +415,31 @@ namespace StandInLanguageServer
 
             public bool IsWordChar(char c)
                 => char.IsLetterOrDigit(c) || c == '_' || (LanguageId == "powershell" && (c == '-' || c == '$'));
+
+            /// <summary>
+            /// The blocks a lua word or an xml tag starting at text[i] opens and closes, as brackets do.
+            /// </summary>
+            public (int open, int close) Block(string text, int i)
+            {
+                if (LanguageId == "xml")
+                {
+                    char next = i + 1 < text.Length ? text[i + 1] : '\0';
+                    return text[i] == '<' ? (char.IsLetter(next) ? 1 : 0, next == '/' ? 1 : 0) : (0, text[i] == '/' && next == '>' ? 1 : 0);
+                }
+
+                if (LanguageId != "lua" || (i > 0 && IsWordChar(text[i - 1])))
+                    return (0, 0);
+                int end = i;
+                while (end < text.Length && IsWordChar(text[end]))
+                    end++;
+                switch (text.Substring(i, end - i))
+                {
+                    case "function": case "do": case "then": case "repeat": return (1, 0);
+                    case "end": case "until": case "elseif": return (0, 1);
+                    case "else": return (1, 1);
+                    default: return (0, 0);
+                }
+            }
 
             public int Offset(JToken position)
             {
