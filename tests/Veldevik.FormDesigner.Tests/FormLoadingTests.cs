@@ -202,6 +202,16 @@ End Class
         }
 
         [Fact]
+        public void UnsupportedExpressionStopsTheLoad()
+        {
+            // The C# parser takes the expressions the serializer writes; a comparison is not one of them.
+            var source = WriteForm();
+            File.WriteAllText(source.DesignerFileName, DesignerCode.Replace("this.SuspendLayout();", "this.SuspendLayout(); this.button1.Enabled = 2 >= 3;"));
+            var error = Assert.ThrowsAny<Xunit.Sdk.XunitException>(() => new Designer(source));
+            Assert.Contains("CSharpParser.ProcessExpression", error.Message);
+        }
+
+        [Fact]
         public void CreatesNewFormFilesThatLoad()
         {
             var code = Path.Combine(folder, "NewForm.cs");
