@@ -1,11 +1,8 @@
 // Builds and debugs a one-file .vcxproj through 065's ScriptDebugger with the stand-ins in stubs/:
 // the Visual C++ installation (Debian's g++) and the CodeLLDB adapter (Debian's lldb-vscode).
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Veldevik.Scripter.Debugger.Dap.Cpp.Lldb;
 using Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Compilation;
@@ -14,7 +11,7 @@ using CppDebugger = Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.ScriptDebugger;
 
 namespace Veldevik.Scripter.Debugger.Dap.Tests
 {
-    public sealed class CppDebuggerTests : IDisposable
+    public sealed class CppDebuggerTests : DapDebuggerTests<CppDebugger>
     {
         private const string Source =
             "#include <cstdio>\n" +
@@ -30,11 +27,9 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
 
         private readonly string directory = Path.Combine(Path.GetTempPath(), "dap" + Guid.NewGuid().ToString("N"));
         private readonly CppScriptRun run = new CppScriptRun();
-        private readonly CppDebugger debugger = new CppDebugger();
-        private readonly BlockingCollection<ExecutionStoppedEventArgs> stops = new BlockingCollection<ExecutionStoppedEventArgs>();
-        private readonly TaskCompletionSource<bool> stopped = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         public CppDebuggerTests()
+            : base(new CppDebugger())
         {
             var stubs = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs"));
             VisualStudioInstallationLocator.InstallationsRoot = Path.Combine(stubs, "VisualCpp");
@@ -45,24 +40,12 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
             File.WriteAllText(Path.Combine(directory, "app.vcxproj"),
                 "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\"><ItemGroup><ClCompile Include=\"main.cpp\" /></ItemGroup></Project>");
             run.ScriptSource.FromScriptProject(Path.Combine(directory, "app.vcxproj"));
-
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            debugger.ServerPortNumber = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             debugger.ScriptRun = run;
-            debugger.ExecutionStopped += (s, e) => stops.Add(e);
-            debugger.DebuggingStopped += (s, e) => stopped.TrySetResult(true);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            if (debugger.State != DebuggerState.None)
-            {
-                debugger.StopDebuggingAsync().Wait();
-                stopped.Task.Wait(10000);
-            }
-
+            base.Dispose();
             Directory.Delete(directory, true);
         }
 
@@ -125,12 +108,6 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
             debugger.StartDebugging(new DapStartDebuggingOptions { BreakOnExceptions = false });
             var stop = NextStop();
             Assert.Equal(line, stop.Position.Line);
-            return stop;
-        }
-
-        private ExecutionStoppedEventArgs NextStop()
-        {
-            Assert.True(stops.TryTake(out var stop, 30000), "no stop");
             return stop;
         }
     }

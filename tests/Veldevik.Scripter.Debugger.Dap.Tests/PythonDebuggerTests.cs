@@ -1,11 +1,8 @@
 // Debugs a small script through 071's ScriptDebugger and Debian's debugpy adapter (python3-debugpy).
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,7 +14,7 @@ using PythonDebugger = Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger;
 
 namespace Veldevik.Scripter.Debugger.Dap.Tests
 {
-    public sealed class PythonDebuggerTests : IDisposable
+    public sealed class PythonDebuggerTests : DapDebuggerTests<PythonDebugger>
     {
         private const string Script =
             "def f(a):\n" +
@@ -32,13 +29,11 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
             "print('done')\n";
 
         private readonly string file = Path.Combine(Path.GetTempPath(), "dap" + Guid.NewGuid().ToString("N") + ".py");
-        private readonly PythonDebugger debugger = new PythonDebugger { RedirectConsoleOutput = true };
-        private readonly BlockingCollection<ExecutionStoppedEventArgs> stops = new BlockingCollection<ExecutionStoppedEventArgs>();
-        private readonly TaskCompletionSource<bool> stopped = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         private readonly StringBuilder output = new StringBuilder();
         private readonly List<DebuggerState> states = new List<DebuggerState>();
 
         public PythonDebuggerTests()
+            : base(new PythonDebugger { RedirectConsoleOutput = true })
         {
             // Debian's interpreter carries debugpy; a python3 found first on PATH may not.
             if (File.Exists("/usr/bin/python3"))
@@ -47,25 +42,14 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
             File.WriteAllText(file, Script);
             var run = new ScriptRun();
             run.ScriptSource.FromScriptFile(file);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            debugger.ServerPortNumber = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             debugger.ScriptRun = run;
-            debugger.ExecutionStopped += (s, e) => stops.Add(e);
-            debugger.DebuggingStopped += (s, e) => stopped.TrySetResult(true);
             debugger.LogMessageReceived += (s, e) => { lock (output) output.Append(e.Message); };
             debugger.StateChanged += (s, e) => { lock (states) states.Add(e.NewState); };
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            if (debugger.State != DebuggerState.None)
-            {
-                debugger.StopDebuggingAsync().Wait();
-                stopped.Task.Wait(10000);
-            }
-
+            base.Dispose();
             File.Delete(file);
         }
 
@@ -177,12 +161,6 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
             debugger.Breakpoints.AddBreakpoint(file, line);
             debugger.StartDebugging(new DapStartDebuggingOptions { BreakOnExceptions = false });
             return NextStop();
-        }
-
-        private ExecutionStoppedEventArgs NextStop()
-        {
-            Assert.True(stops.TryTake(out var stop, 30000), "no stop");
-            return stop;
         }
     }
 }

@@ -1,75 +1,29 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
+using Veldevik.Scripter.Debugger.Tests;
 using Veldevik.Scripter.Debugger.IronPython;
+using Veldevik.Scripter.Python.Tests;
 using Xunit;
 
 namespace Veldevik.Scripter.IronPython.Debugger.Tests
 {
     public class DebuggerTests
     {
-        private const string Script =
-            "class Point:\n" +                 // 1
-            "    def __init__(self, x, y):\n" +
-            "        self.x = x\n" +
-            "        self.y = y\n" +
-            "\n" +                             // 5
-            "def add(a, b):\n" +
-            "    s = a + b\n" +                // 7
-            "    return s\n" +
-            "\n" +
-            "p = Point(1, 2)\n" +              // 10
-            "total = add(p.x, p.y)\n" +        // 11
-            "print(total)\n";                  // 12
-
-        private sealed class Session
+        private static DebugSession NewSession(string code) => new DebugSession(code, "ipydbg_", file =>
         {
-            public readonly ScriptDebugger Debugger = new ScriptDebugger();
-            public readonly BlockingCollection<ExecutionStoppedEventArgs> Stops = new BlockingCollection<ExecutionStoppedEventArgs>();
-            public readonly List<DebuggerState> States = new List<DebuggerState>();
-            public readonly TaskCompletionSource<bool> Stopped = new TaskCompletionSource<bool>();
-            public readonly string File;
-
-            public Session(string code)
-            {
-                File = Path.Combine(Path.GetTempPath(), "ipydbg_" + Guid.NewGuid().ToString("N") + ".py");
-                System.IO.File.WriteAllText(File, code);
-                var run = new IronPythonRun();
-                run.ScriptSource.FromScriptFile(File);
-                Debugger.ScriptRun = run;
-                Debugger.ExecutionStopped += (s, e) => Stops.Add(e);
-                Debugger.StateChanged += (s, e) => { lock (States) States.Add(e.NewState); };
-                Debugger.DebuggingStopped += (s, e) => Stopped.TrySetResult(true);
-            }
-
-            public ExecutionStoppedEventArgs Start(StartDebuggingOptions options)
-            {
-                Debugger.StartDebugging(options);
-                return Next();
-            }
-
-            public ExecutionStoppedEventArgs Next()
-            {
-                Assert.True(Stops.TryTake(out var e, 20000), "no stop");
-                return e;
-            }
-
-            public void End()
-            {
-                Assert.True(Stopped.Task.Wait(20000), "debugging did not stop");
-                Assert.Equal(DebuggerState.None, Debugger.State);
-            }
-        }
+            var run = new IronPythonRun();
+            run.ScriptSource.FromScriptFile(file);
+            return new ScriptDebugger { ScriptRun = run };
+        });
 
         [Fact]
         public async Task BreakpointLocalsWatchStepAndContinue()
         {
-            var session = new Session(Script);
+            var session = NewSession(DebugSession.Script);
             var debugger = session.Debugger;
             debugger.Breakpoints.AddBreakpoint(session.File, 11);
 
@@ -122,7 +76,7 @@ namespace Veldevik.Scripter.IronPython.Debugger.Tests
         [Fact]
         public async Task StepIntoAndBreakOnRaisedExceptionThenStop()
         {
-            var session = new Session(Script + "raise ValueError('bad value')\n");
+            var session = NewSession(DebugSession.Script + "raise ValueError('bad value')\n");
             var debugger = session.Debugger;
             debugger.Breakpoints.AddBreakpoint(session.File, 11);
 

@@ -76,6 +76,17 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation
 
             return parentValue.Value;
         }
+
+        /// <summary>
+        /// The members of the expression's value that have the attributes, or the single row describing the error.
+        /// </summary>
+        protected IEnumerable<EvaluationResult> EvaluateMembers(string expression, EvaluatedMemberAttributes attributes)
+        {
+            var value = GetParentValue(expression, out var errorResult);
+            if (value == null)
+                return errorResult;
+            return Site.EvaluateMembersOrArrayElements(expression, value, attributes);
+        }
     }
 
     /// <summary>
@@ -110,10 +121,7 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation
 
         public override IEnumerable<EvaluationResult> EvaluateChildren(string expression)
         {
-            var value = GetParentValue(expression, out var errorResult);
-            if (value == null)
-                return errorResult;
-            return Site.EvaluateMembersOrArrayElements(expression, value, EvaluatedMemberAttributes.All);
+            return EvaluateMembers(expression, EvaluatedMemberAttributes.All);
         }
     }
 
@@ -246,11 +254,7 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation
             var expressionToEvaluate = EvaluationFormatSpecifiersService.RemoveAllSpecifiers(expression);
             // The items are those of the enumerable debug view, created in the debuggee's language.
             var itemsExpression = Site.GetObjectCreationExpression("System.Linq.SystemCore_EnumerableDebugView", expressionToEvaluate) + ".Items";
-            var value = GetParentValue(itemsExpression, out var errorResult);
-            if (value == null)
-                return errorResult;
-            return Site.EvaluateMembersOrArrayElements(itemsExpression, value,
-                EvaluatedMemberAttributes.Instance | EvaluatedMemberAttributes.Public | ValueMembers);
+            return EvaluateMembers(itemsExpression, EvaluatedMemberAttributes.Instance | EvaluatedMemberAttributes.Public | ValueMembers);
         }
     }
 
@@ -309,11 +313,7 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation
         public override IEnumerable<EvaluationResult> EvaluateChildren(string expression)
         {
             var expressionToEvaluate = EvaluationFormatSpecifiersService.RemoveAllSpecifiers(expression);
-            var value = GetParentValue(expressionToEvaluate, out var errorResult);
-            if (value == null)
-                return errorResult;
-            return Site.EvaluateMembersOrArrayElements(expressionToEvaluate, value,
-                EvaluatedMemberAttributes.Instance | EvaluatedMemberAttributes.Internal | ValueMembers);
+            return EvaluateMembers(expressionToEvaluate, EvaluatedMemberAttributes.Instance | EvaluatedMemberAttributes.Internal | ValueMembers);
         }
     }
 
@@ -387,11 +387,7 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation
         public override IEnumerable<EvaluationResult> EvaluateChildren(string expression)
         {
             var expressionToEvaluate = EvaluationFormatSpecifiersService.RemoveAllSpecifiers(expression);
-            var value = GetParentValue(expressionToEvaluate, out var errorResult);
-            if (value == null)
-                return errorResult;
-            return Site.EvaluateMembersOrArrayElements(expressionToEvaluate, value,
-                EvaluatedMemberAttributes.Static | EvaluatedMemberAttributes.Internal | ValueMembers);
+            return EvaluateMembers(expressionToEvaluate, EvaluatedMemberAttributes.Static | EvaluatedMemberAttributes.Internal | ValueMembers);
         }
     }
 }
