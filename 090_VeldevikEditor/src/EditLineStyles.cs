@@ -1,11 +1,19 @@
 /*
  * The line styles an editor knows: colours and a gutter image for lines that carry them in the
  * source's LineStyles (by their index in this list).
+ * 093 (Veldevik.Editor.Wpf) compiles this file too, with WPF defined: namespace Veldevik.Editor.Wpf.
  */
 using System.Collections.ObjectModel;
 using System.Drawing;
+#if WPF
+using ISyntaxEdit = Veldevik.Editor.Wpf.TextEditor;
+#endif
 
+#if WPF
+namespace Veldevik.Editor.Wpf
+#else
 namespace Veldevik.Editor
+#endif
 {
     /// <summary>
     /// How a line carrying the style is drawn.

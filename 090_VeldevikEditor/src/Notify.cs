@@ -1,9 +1,14 @@
 /*
  * What changed in a text source or an editor, as carried by the SourceStateChanged events.
+ * 091 (MitaVo) compiles this file too; so does 093 (Veldevik.Editor.Wpf), with WPF defined: namespace Veldevik.Editor.Wpf.
  */
 using System;
 
+#if WPF
+namespace Veldevik.Editor.Wpf
+#else
 namespace Veldevik.Editor
+#endif
 {
     /// <summary>
     /// Flags telling what changed.

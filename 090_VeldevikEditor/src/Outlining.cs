@@ -1,14 +1,22 @@
 /*
  * Folding of the text: the ranges the parser outlines, of which each may be collapsed to its
  * first line. Lines inside a collapsed range are not shown.
+ * 093 (Veldevik.Editor.Wpf) compiles this file too, with WPF defined: namespace Veldevik.Editor.Wpf.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Veldevik.Common;
 using Veldevik.Syntax;
+#if WPF
+using SyntaxEdit = Veldevik.Editor.Wpf.TextEditor;
+#endif
 
+#if WPF
+namespace Veldevik.Editor.Wpf
+#else
 namespace Veldevik.Editor
+#endif
 {
     /// <summary>
     /// Folding of an editor's text.

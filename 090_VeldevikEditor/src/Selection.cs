@@ -2,13 +2,26 @@
  * The selection of an editor: the text between its anchor and its active end. Keyboard and
  * mouse moves of the caret extend it (with Shift) or clear it; setting the caret through
  * Position leaves it as it is; a change of the text clears it.
+ * 093 (Veldevik.Editor.Wpf) compiles this file too, with WPF defined: namespace Veldevik.Editor.Wpf.
  */
 using System;
 using System.Drawing;
+#if WPF
+using System.Windows;
+using Point = System.Drawing.Point;
+using SyntaxEdit = Veldevik.Editor.Wpf.TextEditor;
+using TextSourceClass = Veldevik.Editor.Wpf.TextSource;
+#else
 using System.Windows.Forms;
 using Veldevik.Editor.TextSource;
+using TextSourceClass = Veldevik.Editor.TextSource.TextSource;
+#endif
 
+#if WPF
+namespace Veldevik.Editor.Wpf
+#else
 namespace Veldevik.Editor
+#endif
 {
     /// <summary>
     /// The selection of an editor.
@@ -37,7 +50,7 @@ namespace Veldevik.Editor
             get
             {
                 Point s = anchor, e = active;
-                TextSource.TextSource.Order(ref s, ref e);
+                TextSourceClass.Order(ref s, ref e);
                 return s;
             }
         }
@@ -48,7 +61,7 @@ namespace Veldevik.Editor
             get
             {
                 Point s = anchor, e = active;
-                TextSource.TextSource.Order(ref s, ref e);
+                TextSourceClass.Order(ref s, ref e);
                 return e;
             }
         }

@@ -3,6 +3,8 @@
  * on a line, or on a column range of it. A line may carry several; the one with the lowest index
  * paints the line, the gutter shows the image of each. Entries move with the lines when text is
  * inserted or deleted above them and go away with deleted lines.
+ * 093 (Veldevik.Editor.Wpf) compiles this file too, with WPF defined: namespace Veldevik.Editor.Wpf.
+ * LineStyleItem.Range and GetLineStyle: 028's DebugCodeEdit reads a breakpoint style's range.
  */
 using System;
 using System.Collections.Generic;
@@ -10,7 +12,11 @@ using System.Drawing;
 using System.Linq;
 using Veldevik.Common;
 
+#if WPF
+namespace Veldevik.Editor.Wpf
+#else
 namespace Veldevik.Editor.TextSource
+#endif
 {
     /// <summary>
     /// One line style set on a line (<see cref="StartColumn"/> -1: the whole line).
@@ -26,6 +32,9 @@ namespace Veldevik.Editor.TextSource
         public int EndColumn { get; set; } = -1;
 
         public bool WholeLine => StartColumn < 0;
+
+        /// <summary>The range the style was set on (null: set on a whole line); moves with the lines.</summary>
+        public IRange Range { get; set; }
     }
 
     /// <summary>
@@ -49,6 +58,9 @@ namespace Veldevik.Editor.TextSource
         bool HasLineStyle(int index, int style);
 
         IList<LineStyleItem> GetLineStyles(int index);
+
+        /// <summary>The entry of <paramref name="style"/> on a line, or null.</summary>
+        LineStyleItem GetLineStyle(int index, int style);
 
         IEnumerable<LineStyleItem> Items { get; }
 
@@ -86,7 +98,7 @@ namespace Veldevik.Editor.TextSource
         {
             if (range == null)
                 return;
-            var item = new LineStyleItem { Line = range.StartPoint.Y, Style = style };
+            var item = new LineStyleItem { Line = range.StartPoint.Y, Style = style, Range = new Veldevik.Common.Range(range.StartPoint, range.EndPoint) };
             if (range.StartPoint.Y == range.EndPoint.Y && range.EndPoint.X > range.StartPoint.X)
             {
                 item.StartColumn = Math.Max(0, range.StartPoint.X);
@@ -105,6 +117,11 @@ namespace Veldevik.Editor.TextSource
         public bool HasLineStyle(int index, int style)
         {
             return items.Any(x => x.Line == index && x.Style == style);
+        }
+
+        public LineStyleItem GetLineStyle(int index, int style)
+        {
+            return items.FirstOrDefault(x => x.Line == index && x.Style == style);
         }
 
         public IList<LineStyleItem> GetLineStyles(int index)
@@ -133,8 +150,12 @@ namespace Veldevik.Editor.TextSource
             int from = deltaY > 0 && start.X == 0 ? start.Y : start.Y + 1;
             foreach (var item in items)
             {
-                if (item.Line >= from)
-                    item.Line += deltaY;
+                if (item.Line < from)
+                    continue;
+                item.Line += deltaY;
+                if (item.Range != null)
+                    item.Range = new Veldevik.Common.Range(new Point(item.Range.StartPoint.X, item.Range.StartPoint.Y + deltaY),
+                        new Point(item.Range.EndPoint.X, item.Range.EndPoint.Y + deltaY));
             }
         }
 

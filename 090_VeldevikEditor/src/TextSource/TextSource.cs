@@ -4,6 +4,7 @@
  * before it ends in) and the line styles. Every change goes through Replace, which records one
  * undo step, drops the lexer states from the first changed line on, shifts the line styles and
  * raises StateChanged.
+ * 093 (Veldevik.Editor.Wpf) compiles this file too, with WPF defined: namespace Veldevik.Editor.Wpf.
  */
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,11 @@ using Veldevik.Common;
 using Veldevik.Syntax;
 using Veldevik.Syntax.Lexer;
 
+#if WPF
+namespace Veldevik.Editor.Wpf
+#else
 namespace Veldevik.Editor.TextSource
+#endif
 {
     /// <summary>
     /// Why the caret moved or the text changed.
@@ -132,6 +137,12 @@ namespace Veldevik.Editor.TextSource
         StringItemInfo[] GetColorData(int line);
 
         Point ValidatePosition(Point position);
+
+        /// <summary>Starts a group of changes; gives the nesting level.</summary>
+        int BeginUpdate();
+
+        /// <summary>Ends a group of changes; gives the nesting level left. Listeners hear of the group's changes once, at the end.</summary>
+        int EndUpdate();
     }
 
     /// <summary>
@@ -476,8 +487,39 @@ namespace Veldevik.Editor.TextSource
             OnStateChanged(new NotifyEventArgs(NotifyState.TextChanged | NotifyState.PositionChanged | NotifyState.CountChanged));
         }
 
+        private int updateCount;
+        private NotifyState pendingState;
+        private int pendingFirst = int.MaxValue;
+
+        public int BeginUpdate()
+        {
+            return ++updateCount;
+        }
+
+        public int EndUpdate()
+        {
+            if (updateCount == 0)
+                return 0;
+            if (--updateCount == 0 && pendingState != NotifyState.None)
+            {
+                var e = new NotifyEventArgs(pendingState, pendingFirst == int.MaxValue ? 0 : pendingFirst);
+                pendingState = NotifyState.None;
+                pendingFirst = int.MaxValue;
+                StateChanged?.Invoke(this, e);
+            }
+
+            return updateCount;
+        }
+
         protected virtual void OnStateChanged(NotifyEventArgs e)
         {
+            if (updateCount > 0)
+            {
+                pendingState |= e.State;
+                pendingFirst = Math.Min(pendingFirst, e.FirstChanged);
+                return;
+            }
+
             StateChanged?.Invoke(this, e);
         }
 
