@@ -130,17 +130,9 @@ namespace Veldevik.Syntax.Parsers.XAML
         protected override int ParseOpenTag()
         {
             Point start = TokenPosition;
-            int token = NextToken();
-            if (token != (int)XmlLexerToken.Name)
-            {
-                AddError(start, "<", XmlLexerToken.Name + " " + StringConsts.ErrExpected);
+            ISyntaxNode node = ParseTagName(out int token);
+            if (node == null)
                 return token;
-            }
-
-            var node = new SyntaxNode(start, TokenString, XmlNodeType.OpenTag);
-            node.AddAttribute(new SyntaxAttribute(TokenPosition, XmlLexerToken.Name.ToString(), TokenString) { Range = new Veldevik.Common.Range(TokenPosition, CurrentPosition) });
-            SyntaxTree.Current.AddChild(node);
-            token = NextToken();
             while (!Eof)
             {
                 if (token == (int)XmlLexerToken.Name)
@@ -155,13 +147,7 @@ namespace Veldevik.Syntax.Parsers.XAML
                         if (token == (int)XmlLexerToken.String)
                         {
                             Point valueStart = TokenPosition;
-                            string value = TokenString;
-                            while (State == StateDoubleQuote || State == StateSingleQuote)
-                            {
-                                if (NextToken() < 0)
-                                    break;
-                                value += "\r\n" + TokenString;
-                            }
+                            string value = ReadQuotedValue();
 
                             // The value's range runs from its opening quote to its closing quote.
                             bool closed = value.Length > 1 && value[value.Length - 1] == value[0];
@@ -178,11 +164,7 @@ namespace Veldevik.Syntax.Parsers.XAML
                 }
                 else if (token == (int)XmlLexerToken.Ltg)
                 {
-                    node.AddAttribute(new SyntaxAttribute(TokenPosition, XmlLexerToken.Ltg.ToString(), TokenString) { Range = new Veldevik.Common.Range(TokenPosition, CurrentPosition) });
-                    node.Range.EndPoint = CurrentPosition;
-                    if (TokenString != "/>")
-                        SyntaxTree.Push(node);
-                    return NextToken();
+                    return EndOpenTag(node);
                 }
                 else if (token == (int)XmlLexerToken.OpenTag || token == (int)XmlLexerToken.CloseTag)
                 {
@@ -237,18 +219,6 @@ namespace Veldevik.Syntax.Parsers.XAML
             }
 
             return null;
-        }
-
-        private static string Unquote(string value)
-        {
-            if (value.Length >= 2 && (value[0] == '"' || value[0] == '\'') && value[value.Length - 1] == value[0])
-                return value.Substring(1, value.Length - 2);
-            return value.Length >= 1 && (value[0] == '"' || value[0] == '\'') ? value.Substring(1) : value;
-        }
-
-        private void AddError(Point position, string name, string description)
-        {
-            SyntaxTree.Current.AddError(new SyntaxError(position, name, description) { ErrorType = SyntaxErrorType.Error });
         }
     }
 }

@@ -232,18 +232,10 @@ namespace Veldevik.Syntax
         protected virtual int ParseOpenTag()
         {
             Point start = TokenPosition;
-            int token = NextToken();
-            if (token != (int)XmlLexerToken.Name)
-            {
-                AddError(start, "<", XmlLexerToken.Name + " " + StringConsts.ErrExpected);
+            ISyntaxNode node = ParseTagName(out int token);
+            if (node == null)
                 return token;
-            }
-
-            var node = new SyntaxNode(start, TokenString, XmlNodeType.OpenTag);
-            node.AddAttribute(new SyntaxAttribute(TokenPosition, XmlLexerToken.Name.ToString(), TokenString) { Range = new Veldevik.Common.Range(TokenPosition, CurrentPosition) });
-            SyntaxTree.Current.AddChild(node);
             ISyntaxNode attributes = null;
-            token = NextToken();
             while (!Eof)
             {
                 if (token == (int)XmlLexerToken.Name)
@@ -260,15 +252,7 @@ namespace Veldevik.Syntax
                         if (token == (int)XmlLexerToken.String)
                         {
                             Point valueStart = TokenPosition;
-                            string value = TokenString;
-                            // A value may continue over lines while the lexer stays in a quote state.
-                            while (State == StateDoubleQuote || State == StateSingleQuote)
-                            {
-                                if (NextToken() < 0)
-                                    break;
-                                value += "\r\n" + TokenString;
-                            }
-
+                            string value = ReadQuotedValue();
                             attr.AddAttribute(new SyntaxAttribute(valueStart, XmlNodeType.AttributeValue.ToString(), Unquote(value))
                             {
                                 Range = new Veldevik.Common.Range(valueStart, CurrentPosition),
@@ -281,11 +265,7 @@ namespace Veldevik.Syntax
                 }
                 else if (token == (int)XmlLexerToken.Ltg)
                 {
-                    node.AddAttribute(new SyntaxAttribute(TokenPosition, XmlLexerToken.Ltg.ToString(), TokenString) { Range = new Veldevik.Common.Range(TokenPosition, CurrentPosition) });
-                    node.Range.EndPoint = CurrentPosition;
-                    if (TokenString != "/>")
-                        SyntaxTree.Push(node);
-                    return NextToken();
+                    return EndOpenTag(node);
                 }
                 else if (token == (int)XmlLexerToken.OpenTag || token == (int)XmlLexerToken.CloseTag)
                 {
@@ -301,6 +281,56 @@ namespace Veldevik.Syntax
             node.Range.EndPoint = CurrentPosition;
             AddError(start, node.Name, ">" + " " + StringConsts.ErrExpected);
             return token;
+        }
+
+        /// <summary>
+        /// Reads the tag name after '&lt;' (the current token) into an OpenTag node added to the current
+        /// node and steps past it; gives null, with an error, when no name follows.
+        /// </summary>
+        protected ISyntaxNode ParseTagName(out int token)
+        {
+            Point start = TokenPosition;
+            token = NextToken();
+            if (token != (int)XmlLexerToken.Name)
+            {
+                AddError(start, "<", XmlLexerToken.Name + " " + StringConsts.ErrExpected);
+                return null;
+            }
+
+            var node = new SyntaxNode(start, TokenString, XmlNodeType.OpenTag);
+            node.AddAttribute(new SyntaxAttribute(TokenPosition, XmlLexerToken.Name.ToString(), TokenString) { Range = new Veldevik.Common.Range(TokenPosition, CurrentPosition) });
+            SyntaxTree.Current.AddChild(node);
+            token = NextToken();
+            return node;
+        }
+
+        /// <summary>
+        /// Reads a quoted attribute value (the current String token) with the lines it continues over
+        /// while the lexer stays in a quote state.
+        /// </summary>
+        protected string ReadQuotedValue()
+        {
+            string value = TokenString;
+            while (State == StateDoubleQuote || State == StateSingleQuote)
+            {
+                if (NextToken() < 0)
+                    break;
+                value += "\r\n" + TokenString;
+            }
+
+            return value;
+        }
+
+        /// <summary>
+        /// Ends a start tag at its '&gt;' or '/&gt;' (the current token): opens the element unless it closes itself.
+        /// </summary>
+        protected int EndOpenTag(ISyntaxNode node)
+        {
+            node.AddAttribute(new SyntaxAttribute(TokenPosition, XmlLexerToken.Ltg.ToString(), TokenString) { Range = new Veldevik.Common.Range(TokenPosition, CurrentPosition) });
+            node.Range.EndPoint = CurrentPosition;
+            if (TokenString != "/>")
+                SyntaxTree.Push(node);
+            return NextToken();
         }
 
         /// <summary>
@@ -562,7 +592,7 @@ namespace Veldevik.Syntax
             return string.CompareOrdinal(source, currentPos, text, 0, text.Length) == 0;
         }
 
-        private static string Unquote(string value)
+        protected static string Unquote(string value)
         {
             if (value.Length >= 2 && (value[0] == '"' || value[0] == '\'') && value[value.Length - 1] == value[0])
                 return value.Substring(1, value.Length - 2);
@@ -586,7 +616,7 @@ namespace Veldevik.Syntax
             SyntaxTree.Current.AddChild(node);
         }
 
-        private void AddError(Point position, string name, string description)
+        protected void AddError(Point position, string name, string description)
         {
             SyntaxTree.Current.AddError(new SyntaxError(position, name, description) { ErrorType = SyntaxErrorType.Error });
         }
