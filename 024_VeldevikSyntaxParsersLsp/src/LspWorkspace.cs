@@ -146,15 +146,20 @@ namespace Veldevik.Syntax.Parsers.Lsp
             Container<Diagnostic>? fileDiagnostics;
             lock (sync)
                 diagnostics.TryGetValue(GetKey(fileName), out fileDiagnostics);
+            if (fileDiagnostics != null)
+                Deliver(parser, fileDiagnostics);
+        }
+
+        private static void Deliver(LspParser parser, Container<Diagnostic> fileDiagnostics)
+        {
             try
             {
-                if (fileDiagnostics != null)
-                    parser.OnPublishDiagnostics(fileDiagnostics);
+                parser.OnPublishDiagnostics(fileDiagnostics);
             }
             catch (InvalidOperationException)
             {
-                // The file name came before the text: the parser keeps the diagnostics, and the
-                // server publishes again when the text is sent.
+                // The parser has no text yet (its file name came first): the diagnostics stay kept,
+                // and the server publishes again when the text is sent.
             }
         }
 
@@ -231,15 +236,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             foreach (var parser in targets)
             {
-                try
-                {
-                    parser.OnPublishDiagnostics(value.Diagnostics);
-                }
-                catch (InvalidOperationException)
-                {
-                    // The parser has no text yet; it reads the kept diagnostics when its document
-                    // is opened.
-                }
+                Deliver(parser, value.Diagnostics);
             }
         }
 
