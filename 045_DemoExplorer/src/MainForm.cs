@@ -30,7 +30,7 @@ namespace DemoExplorer
                     AddPages(tree.Nodes, SampleDataLoader.LoadSampleData(stream, configuration).Pages);
                 tree.ExpandAll();
             }
-            catch (FormatException ex)
+            catch (Exception ex)
             {
                 details.Text = "The catalogue " + catalogPath + " could not be loaded: " + ex.Message;
             }

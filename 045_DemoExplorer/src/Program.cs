@@ -18,7 +18,7 @@ namespace DemoExplorer
                 args.Length > 0 ? args[0] : baseDirectory,
                 args.Length > 1 ? args[1] : Path.Combine(baseDirectory, "Examples"));
             Application.EnableVisualStyles();
-            Application.Run(new MainForm(Path.Combine(baseDirectory, "Samples.xml"), configuration));
+            Application.Run(new MainForm(Path.Combine(configuration.DemoDirectory, "Samples.xml"), configuration));
         }
     }
 }

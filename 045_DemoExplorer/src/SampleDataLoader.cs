@@ -113,6 +113,8 @@ namespace DemoExplorer
             {
                 result.ExecutablePath = string.Format(@"{0}\Lsp\{1}.exe", configuration.DataDirectory, getProperty(ItemDataNames.Executable));
             }
+            // Mono starts a managed .exe named with backslashes but resolves its folder wrongly.
+            result.ExecutablePath = result.ExecutablePath.Replace('\\', Path.DirectorySeparatorChar);
 
             // Assumes the project file is named after the sample and sits directly in its folder:
             // "C:\Demos\X" with Name "Foo" gives "C:\Demos\X\Foo.csproj".

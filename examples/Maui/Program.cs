@@ -51,6 +51,9 @@ namespace Veldevik.Examples.Maui
         public static int Main(string[] args)
         {
             Out = Console.Out;
+            // Without arguments (as DemoExplorer's Run starts it): the sample beside the program, to its breakpoint line.
+            if (args.Length == 0)
+                args = new[] { Path.Combine(AppContext.BaseDirectory, "sample.py"), "9" };
             if (args.Length < 2 || !int.TryParse(args[1], out int line))
             {
                 Console.Error.WriteLine("usage: MauiExample <file.py> <line> [--watch expression]...");

@@ -28,6 +28,9 @@ namespace Veldevik.Examples.WinForms
         [STAThread]
         private static int Main(string[] args)
         {
+            // Without arguments (as DemoExplorer's Run starts it): the sample beside the program, with a breakpoint.
+            if (args.Length == 0)
+                args = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.py"), "--break", "9" };
             var files = new List<string>();
             var breakLines = new List<int>();
             bool start = false;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Xunit;
 
 namespace DemoExplorer.Tests
@@ -23,7 +24,7 @@ namespace DemoExplorer.Tests
             Assert.NotEmpty(data.Pages);
             var item = data.Pages[0].Items[0];
             Assert.Equal("Console", data.Pages[0].Name);
-            Assert.Equal(@"data\Console\ConsoleExample.exe", item.ExecutablePath);
+            Assert.Equal(Path.Combine("data", "Console", "ConsoleExample.exe"), item.ExecutablePath);
             Assert.Equal(Path.Combine("demos", @"examples\Console"), item.SamplePath);
         }
 
@@ -41,8 +42,8 @@ namespace DemoExplorer.Tests
             Assert.True(page.PagesFirst);
             Assert.Equal("B", page.Pages.Single().Name);
             Assert.Equal(2, page.Items.Length);
-            Assert.Equal(@"data\Lsp\E.exe", page.Items[0].ExecutablePath);
-            Assert.Equal(@"data\Lsp\F.exe", page.Items[1].ExecutablePath);
+            Assert.Equal(Path.Combine("data", "Lsp", "E.exe"), page.Items[0].ExecutablePath);
+            Assert.Equal(Path.Combine("data", "Lsp", "F.exe"), page.Items[1].ExecutablePath);
             Assert.Equal(Path.Combine("demos", "p") + @"\N.csproj", page.Items[0].ProjectPath);
         }
 
@@ -51,6 +52,17 @@ namespace DemoExplorer.Tests
         {
             Assert.Throws<FormatException>(() => Load("<Configuration />"));
             Assert.Throws<FormatException>(() => Load("<Other><Pages /></Other>"));
+        }
+
+        [Fact]
+        public void CutOffOrMissingCatalogueShowsItsReasonInTheWindow()
+        {
+            var cutOff = Path.GetTempFileName();
+            File.WriteAllText(cutOff, "<Configuration><Pages><Page name='A'>");
+            foreach (var path in new[] { cutOff, cutOff + ".missing" })
+                using (var form = new MainForm(path, Configuration))
+                    Assert.StartsWith("The catalogue " + path + " could not be loaded: ", form.Controls.OfType<TextBox>().Single().Text);
+            File.Delete(cutOff);
         }
     }
 }
