@@ -531,9 +531,16 @@ namespace Veldevik.Scripter.Debugger.Dap
                 throw new InvalidOperationException("Debugging is already in progress.");
 
             // Compilation runs only when the script is not already compiled. If it fails, the
-            // method returns without starting or raising anything.
+            // error event carries the compiler's messages and debugging does not start.
             if (!ReinitializeScriptIfNeeded())
+            {
+                RaiseDebuggerErrorOccured(new DebuggerErrorOccuredEventArgs
+                {
+                    Exception = new InvalidOperationException(string.Join(Environment.NewLine,
+                        ((IScriptRun)ScriptRun).ScriptHost.CompilerErrors.Select(x => x.Message))),
+                });
                 return;
+            }
 
             if (!CanStartDebugging)
                 return;

@@ -76,6 +76,9 @@ namespace Veldevik.Examples.Console
             var finished = new System.Threading.ManualResetEventSlim();
             debugger.ExecutionStopped += (s, e) => stops.Add(e);
             debugger.DebuggingStopped += (s, e) => finished.Set();
+            // A script that does not compile (or a missing one) is reported here; the debugger does not start.
+            Exception error = null;
+            debugger.DebuggerErrorOccured += (s, e) => { error = e.Exception; finished.Set(); };
             debugger.Breakpoints.AddBreakpoint(breakpointFile, line);
             debugger.StartDebugging(engine == null ? new DapStartDebuggingOptions { BreakOnExceptions = false } : new StartDebuggingOptions());
 
@@ -92,6 +95,11 @@ namespace Veldevik.Examples.Console
                     System.Console.WriteLine("  local {0} = {1}", name, (value as ValueEvaluationResult)?.ValueString ?? (value as ErrorEvaluationResult)?.ErrorMessage);
                 }
                 debugger.Continue();
+            }
+            if (error != null)
+            {
+                System.Console.Error.WriteLine("debugger error: " + error.Message);
+                return 1;
             }
             System.Console.WriteLine("debugging stopped");
             return 0;

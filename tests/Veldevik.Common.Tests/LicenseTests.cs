@@ -68,6 +68,31 @@ namespace Veldevik.Common.Tests
         }
 
         [Fact]
+        public void Validate_KeepsStateInLocalDataFolderThatDidNotExist()
+        {
+            string data = Path.Combine(folder, "data");
+            string oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            string oldDirectory = Directory.GetCurrentDirectory();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                string file = Path.Combine(folder, "state.lic");
+                File.WriteAllText(file, LicenseXml(Guid.NewGuid().ToString(), DateTime.Now.AddDays(3).ToString("s")));
+                ExtendedLicenseManager.GetLicense(typeof(LicensedThing), null,
+                    new LicenseValidationInfo { LicenseFile = new LicenseFile(file) }).Validate();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(oldDirectory);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
+            }
+
+            Assert.Single(Directory.GetFiles(Path.Combine(data, "VeldeVikSoft", "LicenseState")));
+            Assert.False(Directory.Exists(Path.Combine(folder, "VeldeVikSoft")));
+        }
+
+        [Fact]
         public void ExtendedLicense_ReadsFileAndChecksSignatureAndTrial()
         {
             string file = Path.Combine(folder, "read.lic");

@@ -1,6 +1,7 @@
 // Builds and debugs a one-file .vcxproj through 065's ScriptDebugger with the stand-ins in stubs/:
 // the Visual C++ installation (Debian's g++) and the CodeLLDB adapter (Debian's lldb-vscode).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -58,6 +59,18 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
             File.AppendAllText(Path.Combine(directory, "main.cpp"), "int broken(");
             Assert.False(run.Compile());
             Assert.Contains("error", run.ScriptHost.CompilerErrors.Single().Message);
+        }
+
+        [Fact]
+        public void BuildErrorIsReported()
+        {
+            var errors = new List<DebuggerErrorOccuredEventArgs>();
+            debugger.DebuggerErrorOccured += (s, e) => errors.Add(e);
+            File.AppendAllText(Path.Combine(directory, "main.cpp"), "int broken(");
+
+            debugger.StartDebugging(new DapStartDebuggingOptions());
+
+            Assert.Contains("error", Assert.Single(errors).Exception.Message);
         }
 
         [Fact]

@@ -54,6 +54,20 @@ namespace Veldevik.Scripter.Debugger.Dap.Tests
         }
 
         [Fact]
+        public void MissingScriptIsReported()
+        {
+            var errors = new List<DebuggerErrorOccuredEventArgs>();
+            debugger.DebuggerErrorOccured += (s, e) => errors.Add(e);
+            var run = new ScriptRun();
+            run.ScriptSource.FromScriptFile(file + ".missing");
+            debugger.ScriptRun = run;
+
+            debugger.StartDebugging(new DapStartDebuggingOptions());
+
+            Assert.Equal("No input files.", Assert.Single(errors).Exception.Message);
+        }
+
+        [Fact]
         public void BreakpointIsHit()
         {
             var stop = Start(3);

@@ -25,7 +25,7 @@ namespace Veldevik.Common.License
             get
             {
                 string folder = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "VeldeVikSoft", "LicenseState");
+                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "VeldeVikSoft", "LicenseState");
                 return Path.Combine(folder, ToHex(Hash("file|" + license.SerialNumber)).Substring(0, 32) + ".dat");
             }
         }
