@@ -183,22 +183,27 @@ namespace Veldevik.Examples.Maui
 
         private static string[] Rows(View view)
         {
-            switch (view)
+            // The debugger's thread fills the views under the toolkit's lock (their dispatcher runs there):
+            // read them under it too.
+            lock (global::MitaVo.App.UILock)
             {
-                case CallStackView callStack:
-                    return Tree(callStack.CallStackPanel.ResultsTreeView);
-                case LocalsView locals:
-                    return Tree(locals.LocalsPanel.ResultsTreeView);
-                case WatchesView watches:
-                    return Tree(watches.WatchesPanel.ResultsTreeView);
-                case ThreadsView:
-                    return ThreadsView.ThreadList.Select(x => $"{x.Name} | {x.Id} | {x.Scope}").ToArray();
-                case ErrorsView:
-                    return ErrorsView.ErrorList.Select(x => $"{x.Code} | {x.Description} | {x.File} | {x.Line + 1}").ToArray();
-                case OutputView output:
-                    return All(output).OfType<BaseLogView>().Single().Lines.ToArray();
-                default:
-                    return Array.Empty<string>();
+                switch (view)
+                {
+                    case CallStackView callStack:
+                        return Tree(callStack.CallStackPanel.ResultsTreeView);
+                    case LocalsView locals:
+                        return Tree(locals.LocalsPanel.ResultsTreeView);
+                    case WatchesView watches:
+                        return Tree(watches.WatchesPanel.ResultsTreeView);
+                    case ThreadsView:
+                        return ThreadsView.ThreadList.Select(x => $"{x.Name} | {x.Id} | {x.Scope}").ToArray();
+                    case ErrorsView:
+                        return ErrorsView.ErrorList.Select(x => $"{x.Code} | {x.Description} | {x.File} | {x.Line + 1}").ToArray();
+                    case OutputView output:
+                        return All(output).OfType<BaseLogView>().Single().Lines.ToArray();
+                    default:
+                        return Array.Empty<string>();
+                }
             }
         }
 

@@ -147,24 +147,28 @@ namespace Veldevik.Examples.MitaVo
         private static string[] Rows(Control panel)
         {
             var rows = new List<string>();
-            foreach (var c in All(panel))
+            // The debugger's thread fills the panels under the toolkit's lock: read them under it too.
+            lock (App.UILock)
             {
-                switch (c)
+                foreach (var c in All(panel))
                 {
-                    case VirtualTreeControl tree:
-                        foreach (var item in tree.RootItem.Items)
-                        {
-                            rows.Add(item.Text);
-                            rows.AddRange(item.Items.Select(x => "  " + x.Text));
-                        }
+                    switch (c)
+                    {
+                        case VirtualTreeControl tree:
+                            foreach (var item in tree.RootItem.Items)
+                            {
+                                rows.Add(item.Text);
+                                rows.AddRange(item.Items.Select(x => "  " + x.Text));
+                            }
 
-                        break;
-                    case ListView list:
-                        rows.AddRange(list.Items.Select(x => x.ToString()));
-                        break;
-                    case Veldevik.Editor.SyntaxEdit edit:
-                        rows.AddRange(edit.Lines);
-                        break;
+                            break;
+                        case ListView list:
+                            rows.AddRange(list.Items.Select(x => x.ToString()));
+                            break;
+                        case Veldevik.Editor.SyntaxEdit edit:
+                            rows.AddRange(edit.Lines);
+                            break;
+                    }
                 }
             }
 

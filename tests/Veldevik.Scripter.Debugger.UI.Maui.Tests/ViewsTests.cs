@@ -127,7 +127,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI.Tests
             var d = new FakeDebugger();
             var view = new OutputView { Debugger = d.Api };
             var log = Find<BaseLogView>(view);
-            d.Log("hello");
+            d.Log("hello\n");
             view.WriteLineAndWait("general", OutputMessageKind.Normal);
             Assert.Equal(new[] { "hello", "general" }, log.Lines);
             view.Clear();

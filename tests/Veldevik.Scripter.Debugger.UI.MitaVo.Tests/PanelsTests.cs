@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using MitaVo;
 using Veldevik.Common;
@@ -184,7 +185,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo.Tests
             var d = new FakeDebugger();
             var panel = new OutputPanel { Debugger = d.Api };
             var box = (OutputTextBox)panel.OutputControl;
-            d.Log("hello");
+            d.Log("hello\n");
             panel.WriteLineAndWait("general", OutputMessageKind.Normal);
             Assert.Equal(new[] { "hello", "general", "" }, box.Lines);
 
@@ -193,6 +194,21 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo.Tests
 
             panel.Clear();
             Assert.False(panel.OutputTextBox.HasText);
+        }
+
+        [Fact]
+        public void OutputPanel_ShowsALineWrittenInPiecesWhole()
+        {
+            // debugpy may send the pieces of one print as separate output events.
+            var d = new FakeDebugger();
+            var panel = new OutputPanel { Debugger = d.Api };
+            var box = (OutputTextBox)panel.OutputControl;
+            d.Log("item");
+            d.Log(" 1 beta 9\n");
+            for (int i = 0; i < 200 && box.IsEmpty; i++)
+                Thread.Sleep(25);
+            lock (App.UILock)
+                Assert.Equal(new[] { "item 1 beta 9", "" }, box.Lines);
         }
 
         [Fact]

@@ -139,8 +139,11 @@ namespace Veldevik.Scripter.Integration.MitaVo.Tests
             Assert.False(Has(ed, 2, DebugCodeEdit.TraceStyle));
             Assert.True(Has(ed, 2, DebugCodeEdit.BreakpointStyle));
             Assert.False(ed.ReadOnly);
-            // debugpy may send the pieces of one print as separate output events, each on its own line.
-            Assert.Matches(@"value\s+42", ((Veldevik.Editor.SyntaxEdit)((OutputPanel)panels.Output).OutputControl).Text);
+            // The output is flushed when the toolkit is idle, the printed line whole.
+            var output = (Veldevik.Editor.SyntaxEdit)((OutputPanel)panels.Output).OutputControl;
+            for (int i = 0; i < 200 && !output.Text.Contains("42"); i++)
+                Thread.Sleep(25);
+            Assert.Contains("value 42", output.Lines);
         }
     }
 }

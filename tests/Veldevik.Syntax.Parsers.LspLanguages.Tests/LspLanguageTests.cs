@@ -38,15 +38,15 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
 
         /// <summary>
         /// Runs the jobs on a sample whose word "square" is declared at <paramref name="declaration"/>
-        /// and used at <paramref name="use"/>, with a '(' left open on line <paramref name="openLine"/>
-        /// and a fold from line 0 to <paramref name="foldEnd"/>.
+        /// and used at <paramref name="use"/>, with the error <paramref name="description"/> (a '(' left open) on line
+        /// <paramref name="openLine"/> and a fold from line 0 to <paramref name="foldEnd"/>.
         /// </summary>
-        internal static async Task CheckJobs(LspParser parser, string name, string text, Point declaration, Point use, int openLine, int foldEnd)
+        internal static async Task CheckJobs(LspParser parser, string name, string text, Point declaration, Point use, int openLine, int foldEnd, string description = "'(' is not closed.")
         {
             Open(parser, name, text);
             try
             {
-                var error = LspTestHelpers.WaitForError(parser, x => x.Description == "'(' is not closed.");
+                var error = LspTestHelpers.WaitForError(parser, x => x.Description == description);
                 Assert.Equal(openLine, error.Range.StartPoint.Y);
 
                 var members = (IListMembers)(await LspTestHelpers.Complete(parser, CodeCompletionType.ListMembers, new Point(use.X + 2, use.Y))).Provider;
@@ -122,14 +122,35 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             }
         }
 
-        internal const string XmlSample = "<root>\n  <square size=\"3\"/>\n  <use>square (1</use>\n</root>\n";
+        // In xml a bracket in the text is no syntax; the mismatched end tag is the error.
+        internal const string XmlSample = "<root>\n  <square size=\"3\"/>\n  <use>square (1</usa>\n</root>\n";
+
+        internal const string XmlError = "Unmatched '</usa>'.";
 
         [Fact]
         public async Task XmlThroughLemminxJar()
         {
             var parser = new Xml.XmlParser();
             parser.Workspace.ServerDeploymentOptions.ApplicationDefinedServerDirectory = Servers("lemminx");
-            await CheckJobs(parser, "sample.xml", XmlSample, new Point(3, 1), new Point(8, 2), 2, 2);
+            await CheckJobs(parser, "sample.xml", XmlSample, new Point(3, 1), new Point(8, 2), 2, 3, XmlError);
+        }
+
+        [Fact]
+        public void XmlFormatsByElements()
+        {
+            var parser = new Xml.XmlParser();
+            parser.Workspace.ServerDeploymentOptions.ApplicationDefinedServerDirectory = Servers("lemminx");
+            LspTestHelpers.Open(parser, "format.xml", "<root>\n<use>square (1</use>\n<b/>\n</root>\n");
+            try
+            {
+                Point start = Point.Empty, end = new Point(7, 3);
+                var changes = LspTestHelpers.WaitForNotification<TextChangesEventArgs>(parser, () => parser.SmartFormat(ref start, ref end, true, 4, false, null)).Changes;
+                Assert.Equal(new[] { (1, "    "), (2, "    ") }, changes.Select(x => (x.StartPt.Y, x.Text)));
+            }
+            finally
+            {
+                LspTestHelpers.Close(parser);
+            }
         }
 
         /// <summary>
@@ -157,7 +178,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         [Fact]
         public async Task XmlEmbeddedDeploysLemminxBundle()
         {
-            await CheckEmbedded(new XmlParserEmbedded(), x => XmlParserEmbedded.IsServerDeployed(x), x => XmlParserEmbedded.DeployServer(null, x), "sample.xml", XmlSample);
+            await CheckEmbedded(new XmlParserEmbedded(), x => XmlParserEmbedded.IsServerDeployed(x), x => XmlParserEmbedded.DeployServer(null, x), "sample.xml", XmlSample, XmlError);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the maker's MitaVo UI toolkit: base objects, application services, helpers.
-// There is no message loop: "UI thread" work runs at once, one piece at a time (under App.UILock).
+// There is no message loop: "UI thread" work runs at once, one piece at a time (under App.UILock);
+// background invoke actions wait for the idle time, as a loop runs them after its pending input.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -119,6 +120,8 @@ namespace MitaVo
     public static class App
     {
         public static readonly object UILock = new();
+        private static readonly List<Action> backgroundActions = new();
+        private static Timer idle;
         private static int busyCursor;
 
         public static UIPlatformKind PlatformKind => UIPlatformKind.Unknown;
@@ -136,8 +139,33 @@ namespace MitaVo
         /// <summary>Runs the task now (there is no idle loop).</summary>
         public static void AddIdleTask(Action task) => BaseObject.Invoke(task);
 
-        /// <summary>Runs the action now on the calling thread (there is no idle loop).</summary>
-        public static void AddBackgroundInvokeAction(Action action) => BaseObject.Invoke(action);
+        /// <summary>
+        /// Runs the action when idle: once no action was added for 100 ms, the actions added run in
+        /// order on a pool thread (under UILock). Text written in pieces (a line of console output)
+        /// is so flushed whole, as a console writer flushes it.
+        /// </summary>
+        public static void AddBackgroundInvokeAction(Action action)
+        {
+            lock (backgroundActions)
+            {
+                backgroundActions.Add(action);
+                idle ??= new Timer(_ => RunBackgroundActions());
+                idle.Change(100, Timeout.Infinite);
+            }
+        }
+
+        private static void RunBackgroundActions()
+        {
+            Action[] actions;
+            lock (backgroundActions)
+            {
+                actions = backgroundActions.ToArray();
+                backgroundActions.Clear();
+            }
+
+            foreach (var action in actions)
+                BaseObject.Invoke(action);
+        }
 
         /// <summary>Runs the action on a pool thread.</summary>
         public static Task AddBackgroundAction(Action action) => Task.Run(action);

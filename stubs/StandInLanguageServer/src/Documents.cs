@@ -1,9 +1,10 @@
 /*
  * The stand-in language server's work on the open documents: it keeps their text (full and
- * incremental changes), publishes diagnostics of its own (unbalanced brackets), completes keywords
- * of the document's language and the document's words, gives hover, definition (first occurrence),
- * references and highlights of a word, folding ranges by brackets and indentation, and formats the
- * indentation by the depth of brackets, lua blocks and xml elements.
+ * incremental changes), publishes diagnostics of its own (unbalanced brackets; in xml unclosed and
+ * mismatched tags), completes keywords of the document's language and the document's words, gives
+ * hover, definition (first occurrence), references and highlights of a word, folding ranges by
+ * brackets and indentation (xml by elements), and formats the indentation by the depth of brackets,
+ * lua blocks and xml elements.
  */
 using System;
 using System.Collections.Generic;
@@ -158,17 +159,20 @@ namespace StandInLanguageServer
         {
             var diagnostics = new JArray();
             var unclosed = new List<int>();
-            foreach (var pair in BracketPairs(doc, unclosed))
+            foreach (var pair in Pairs(doc, unclosed))
             {
                 if (pair.open < 0)
-                    diagnostics.Add(Diagnostic(doc, pair.close, "Unmatched '" + doc.Text[pair.close] + "'."));
+                    diagnostics.Add(Diagnostic(doc, pair.close, "Unmatched '" + doc.Token(pair.close) + "'."));
             }
 
             foreach (int i in unclosed)
-                diagnostics.Add(Diagnostic(doc, i, "'" + doc.Text[i] + "' is not closed."));
+                diagnostics.Add(Diagnostic(doc, i, "'" + doc.Token(i) + "' is not closed."));
 
             notify("textDocument/publishDiagnostics", new JObject { ["uri"] = doc.Uri, ["diagnostics"] = diagnostics });
         }
+
+        private static IEnumerable<(int open, int close)> Pairs(Document doc, List<int> unclosed)
+            => doc.LanguageId == "xml" ? TagPairs(doc, unclosed) : BracketPairs(doc, unclosed);
 
         /// <summary>
         /// Pairs each closing bracket with its opening one (open is -1 when there is none); an
@@ -200,13 +204,43 @@ namespace StandInLanguageServer
             unclosed.AddRange(stack);
         }
 
+        /// <summary>
+        /// Pairs each xml end tag with the start tag of its name, as BracketPairs pairs brackets.
+        /// </summary>
+        private static IEnumerable<(int open, int close)> TagPairs(Document doc, List<int> unclosed)
+        {
+            var stack = new List<(int offset, string name)>();
+            foreach (var tag in doc.Tags())
+            {
+                if (!tag.end)
+                {
+                    if (!tag.empty)
+                        stack.Add((tag.offset, tag.name));
+                    continue;
+                }
+
+                int match = stack.FindLastIndex(x => x.name == tag.name);
+                if (match < 0)
+                {
+                    yield return (-1, tag.offset);
+                    continue;
+                }
+
+                unclosed.AddRange(stack.Skip(match + 1).Select(x => x.offset));
+                yield return (stack[match].offset, tag.offset);
+                stack.RemoveRange(match, stack.Count - match);
+            }
+
+            unclosed.AddRange(stack.Select(x => x.offset));
+        }
+
         private static JObject Diagnostic(Document doc, int offset, string message)
         {
             return new JObject
             {
                 ["range"] = doc.Range(offset, offset + 1),
                 ["severity"] = 1,
-                ["code"] = "bracket",
+                ["code"] = doc.LanguageId == "xml" ? "tag" : "bracket",
                 ["source"] = "stand-in",
                 ["message"] = message,
             };
@@ -265,7 +299,7 @@ namespace StandInLanguageServer
         private static JToken FoldingRanges(Document doc)
         {
             var ranges = new SortedDictionary<int, int>();
-            foreach (var pair in BracketPairs(doc, new List<int>()).Where(x => x.open >= 0))
+            foreach (var pair in Pairs(doc, new List<int>()).Where(x => x.open >= 0))
             {
                 int startLine = doc.Position(pair.open).line;
                 int endLine = doc.Position(pair.close).line;
@@ -273,8 +307,8 @@ namespace StandInLanguageServer
                     ranges[startLine] = endLine;
             }
 
-            // A line followed by more indented lines folds them.
-            string[] lines = doc.Lines;
+            // A line followed by more indented lines folds them (xml folds by elements only).
+            string[] lines = doc.LanguageId == "xml" ? new string[0] : doc.Lines;
             for (int i = 0; i < lines.Length; i++)
             {
                 if (lines[i].Trim().Length == 0 || ranges.ContainsKey(i))
@@ -310,6 +344,8 @@ namespace StandInLanguageServer
             int depth = 0;
             int lineStart = 0;
             var code = new HashSet<int>(doc.CodeOffsets());
+            var tags = doc.LanguageId == "xml" ? doc.Tags().ToList() : null;
+            int tag = 0;
             for (int line = 0; line < lines.Length; line++)
             {
                 string text = lines[line];
@@ -317,7 +353,20 @@ namespace StandInLanguageServer
                 int leading = text.Length - trimmed.Length;
                 int opens = 0, closes = 0, leadingCloses = 0;
                 bool atStart = true;
-                for (int i = leading; i < text.Length; i++)
+
+                // Xml: start tags open an element, end tags close one (before the line when only
+                // end tags and blanks precede them).
+                for (int after = lineStart; tags != null && tag < tags.Count && tags[tag].offset < lineStart + text.Length; tag++)
+                {
+                    var t = tags[tag];
+                    opens += t.end || t.empty ? 0 : 1;
+                    closes += t.end ? 1 : 0;
+                    bool leadingClose = t.end && after >= 0 && doc.Text.Substring(after, t.offset - after).Trim().Length == 0;
+                    leadingCloses += leadingClose ? 1 : 0;
+                    after = leadingClose ? t.stop : -1;
+                }
+
+                for (int i = leading; tags == null && i < text.Length; i++)
                 {
                     if (!code.Contains(lineStart + i))
                     {
@@ -417,16 +466,10 @@ namespace StandInLanguageServer
                 => char.IsLetterOrDigit(c) || c == '_' || (LanguageId == "powershell" && (c == '-' || c == '$'));
 
             /// <summary>
-            /// The blocks a lua word or an xml tag starting at text[i] opens and closes, as brackets do.
+            /// The blocks a lua word starting at text[i] opens and closes, as brackets do.
             /// </summary>
             public (int open, int close) Block(string text, int i)
             {
-                if (LanguageId == "xml")
-                {
-                    char next = i + 1 < text.Length ? text[i + 1] : '\0';
-                    return text[i] == '<' ? (char.IsLetter(next) ? 1 : 0, next == '/' ? 1 : 0) : (0, text[i] == '/' && next == '>' ? 1 : 0);
-                }
-
                 if (LanguageId != "lua" || (i > 0 && IsWordChar(text[i - 1])))
                     return (0, 0);
                 int end = i;
@@ -439,6 +482,53 @@ namespace StandInLanguageServer
                     case "else": return (1, 1);
                     default: return (0, 0);
                 }
+            }
+
+            /// <summary>
+            /// The xml start and end tags in order (comments, CDATA sections, processing instructions
+            /// and declarations skipped); stop is the offset after the tag's '>'.
+            /// </summary>
+            public IEnumerable<(int offset, int stop, string name, bool end, bool empty)> Tags()
+            {
+                for (int i = Text.IndexOf('<'); i >= 0; i = Text.IndexOf('<', i))
+                {
+                    var tag = TagAt(i);
+                    if (tag.name != null)
+                        yield return tag;
+                    i = tag.stop;
+                }
+            }
+
+            public (int offset, int stop, string name, bool end, bool empty) TagAt(int i)
+            {
+                foreach (var (open, close) in new[] { ("<!--", "-->"), ("<![CDATA[", "]]>") })
+                {
+                    if (string.CompareOrdinal(Text, i, open, 0, open.Length) == 0)
+                    {
+                        int stop = Text.IndexOf(close, i + open.Length, StringComparison.Ordinal);
+                        return (i, stop < 0 ? Text.Length : stop + close.Length, null, false, false);
+                    }
+                }
+
+                bool end = i + 1 < Text.Length && Text[i + 1] == '/';
+                int start = i + (end ? 2 : 1), nameEnd = start;
+                while (nameEnd < Text.Length && (IsWordChar(Text[nameEnd]) || ":-.".IndexOf(Text[nameEnd]) >= 0))
+                    nameEnd++;
+                if (nameEnd == start)
+                    return (i, i + 1, null, false, false);
+                int gt = Text.IndexOf('>', nameEnd);
+                return (i, gt < 0 ? Text.Length : gt + 1, Text.Substring(start, nameEnd - start), end, gt > 0 && Text[gt - 1] == '/');
+            }
+
+            /// <summary>
+            /// The bracket at offset i, or in xml the tag's name in its start or end tag's brackets.
+            /// </summary>
+            public string Token(int i)
+            {
+                if (LanguageId != "xml")
+                    return Text[i].ToString();
+                var tag = TagAt(i);
+                return (tag.end ? "</" : "<") + tag.name + ">";
             }
 
             public int Offset(JToken position)
