@@ -60,10 +60,11 @@ namespace Veldevik.Examples.WinForms
                 return 2;
             }
 
-            // A Generic scheme parser colours the languages it knows (as in the console example);
+            // As in the console example, .py gets the Python parser and .cs the Roslyn parser (colouring,
+            // folding and completion); a Generic scheme parser colours the languages it knows, and
             // TextMate grammars colour a few more.
-            ScriptCodeEdit.Parsers[".py"] = typeof(Python_SchemeParser);
-            ScriptCodeEdit.Parsers[".cs"] = typeof(Cs_SchemeParser);
+            ScriptCodeEdit.Parsers[".py"] = typeof(Veldevik.Syntax.Parsers.Python.PythonParser);
+            ScriptCodeEdit.Parsers[".cs"] = typeof(Veldevik.Syntax.Parsers.Roslyn.CsParser);
             ScriptCodeEdit.Parsers[".c"] = typeof(C_SchemeParser);
             ScriptCodeEdit.Parsers[".h"] = typeof(C_SchemeParser);
             ScriptCodeEdit.Parsers[".cpp"] = typeof(CBuilderParser);

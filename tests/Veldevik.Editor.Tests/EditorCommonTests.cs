@@ -93,6 +93,23 @@ namespace Veldevik.Editor.Tests
             }
         }
 
+        [Fact]
+        public void ScriptCodeEditColoursTextMateFile()
+        {
+            // As the WinForms example opens a .json file: under Mono Oniguruma's linux-x64 native must load.
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "editor-test.json");
+            System.IO.File.WriteAllText(file, "{\n  \"name\": 1\n}\n");
+            ScriptCodeEdit.Parsers[".json"] = typeof(Veldevik.Syntax.Parsers.TextMate.TextMateParser);
+            using (var edit = new ScriptCodeEdit())
+            {
+                edit.LoadFile(file);
+                var line = edit.Source.GetColorData(1);
+                Assert.NotEqual(0, line[2].Data);
+                Assert.NotEqual(0, line[10].Data);
+                Assert.NotEqual(line[2].Data, line[10].Data);
+            }
+        }
+
         private static IEnumerable<Control> FindControls(Control parent)
         {
             foreach (Control c in parent.Controls)

@@ -457,11 +457,12 @@ namespace Veldevik.Editor.TextSource
             while (states.Count <= line)
             {
                 int i = states.Count - 1;
-                colorData = null;
+                colorData = new StringItemInfo[lines[i].Length];
                 states.Add(lexer.ParseText(states[i], i, lines[i], ref colorData));
             }
 
-            StringItemInfo[] data = null;
+            // Parsers fill an array the length of the line (TextMate's and TypeScript's do not make one).
+            StringItemInfo[] data = new StringItemInfo[lines[line].Length];
             int next = lexer.ParseText(states[line], line, lines[line], ref data);
             if (states.Count == line + 1)
                 states.Add(next);
