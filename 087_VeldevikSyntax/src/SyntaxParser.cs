@@ -425,11 +425,13 @@ namespace Veldevik.Syntax
 
         /// <summary>
         /// Gives the node code completion at the position works on: the node of the character
-        /// before the caret, else the node at the caret.
+        /// before the caret when that character belongs to a name (the caret inside or at the end
+        /// of it), else the node at the caret.
         /// </summary>
         protected virtual ISyntaxNode GetNodeForCodeCompletion(ref Point position)
         {
-            ISyntaxNode node = position.X > 0 ? GetNodeAt(new Point(position.X - 1, position.Y)) : null;
+            string line = position.Y < Strings.Count ? Strings[position.Y] : string.Empty;
+            ISyntaxNode node = position.X > 0 && position.X <= line.Length && IsIdentChar(line[position.X - 1]) ? GetNodeAt(new Point(position.X - 1, position.Y)) : null;
             return node ?? GetNodeAt(position);
         }
 

@@ -92,6 +92,26 @@ public class PythonParserTests
     }
 
     [Fact]
+    public void ParameterInfoAndQuickInfoAtTheEdgesOfAName()
+    {
+        var p = Parse<PythonParser>(Src);
+        // Right after 'add(' the first argument is current; on 'Shape', after a space, its quick info shows.
+        var e = Complete(p, Src, CodeCompletionType.ParameterInfo, new Point(4, 10));
+        Assert.Equal(0, ((IListMember)((IParameterInfo)e.Provider)[0]).CurrentParamIndex);
+        e = Complete(p, Src, CodeCompletionType.QuickInfo, new Point(5, 9));
+        Assert.Equal("Shape", ((IQuickInfo)e.Provider).Symbol);
+    }
+
+    [Fact]
+    public void ParameterInfoOfMethodCalledThroughInstanceSkipsSelf()
+    {
+        var text = "class C:\n    def scale(self, factor, offset):\n        pass\nc = C()\nc.scale(3, 4)\n";
+        var p = Parse<PythonParser>(text);
+        var e = Complete(p, text, CodeCompletionType.ParameterInfo, new Point(11, 4));   // c.scale(3, |4): offset
+        Assert.Equal(2, ((IListMember)((IParameterInfo)e.Provider)[0]).CurrentParamIndex);
+    }
+
+    [Fact]
     public void DeclarationAndReferencesOfFunctionAndVariable()
     {
         var p = Parse<PythonParser>(Src);

@@ -144,6 +144,13 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 			if (symbols == null)
 				return null;
 
+			// A def of a script's class takes the instance first (self), which a call through an
+			// instance, or of the class for its __init__, passes itself: the arguments begin at the
+			// next parameter (through the class the model finds only static methods).
+			if (symbols.Count > 0 && symbols[0] is IPythonMethodSymbol method && !method.IsStatic && method.ContainingModule != null &&
+				method.ContainingSymbol is IPythonClassSymbol && !(method.ContainingSymbol is IPythonModuleSymbol))
+				argumentIndex++;
+
 			ClearListMembers();
 			var members = new PythonParameterInfo();
 			// Every candidate gets the same argumentIndex, so all signatures highlight the same
