@@ -8,9 +8,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using Veldevik.Common.TypeScript;
 using Veldevik.Syntax;
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Parsers.Advanced;
+using Veldevik.Syntax.Parsers.TypeScript;
 using Veldevik.Syntax.Parsers.XAML;
 
 namespace Veldevik.Examples.Console
@@ -65,7 +67,7 @@ namespace Veldevik.Examples.Console
             col = Math.Max(0, Math.Min(col, text.Length));
             var e = new CodeCompletionArgs { KeyChar = col > 0 ? text[col - 1] : '\0' };
             if (char.IsLetterOrDigit(e.KeyChar) || e.KeyChar == '-')
-                e.CompletionType = parser is XAMLParser ? CodeCompletionType.ListMembers : CodeCompletionType.CompleteWord;
+                e.CompletionType = parser is XAMLParser || parser is TypeScriptParser ? CodeCompletionType.ListMembers : CodeCompletionType.CompleteWord;
             parser.CodeCompletion(text, new StringItemInfo[text.Length], new Point(col, line), e);
             System.Console.WriteLine("# {0} {1}:{2}: {3} ({4})", Path.GetFileName(file), line + 1, col + 1, e.CompletionType, parser.GetType().Name);
             var members = e.Provider as IListMembers;
@@ -91,13 +93,16 @@ namespace Veldevik.Examples.Console
             return 0;
         }
 
-        [Command("outline", "<file>: the syntax tree an advanced parser (.xaml, .css, .xml with its schema, .tt, .aspx) builds, with its syntax errors")]
+        [Command("outline", "<file>: the syntax tree an advanced parser (.xaml, .css, .xml with its schema, .tt, .aspx) builds, or the navigation tree of a .ts/.js file, with its syntax errors")]
         private static int Outline(string[] args)
         {
             string file = Arg(args, 0, "<file>");
             SyntaxParser parser = LoadAdvanced(file) ?? throw new UsageException("no advanced parser for " + Path.GetExtension(file) + "; known: " + string.Join(", ", AdvancedParsers.Keys));
             System.Console.WriteLine("# {0} ({1})", Path.GetFileName(file), parser.GetType().Name);
-            PrintNode(parser.SyntaxTree.Root, 0);
+            if (parser is TypeScriptParser typeScript)
+                PrintNavigationTree(typeScript, TypeScriptProject.DefaultProject.Parser.GetNavigationTree(typeScript.Repository.FileName), 0);
+            else
+                PrintNode(parser.SyntaxTree.Root, 0);
             var errors = new List<ISyntaxError>();
             parser.GetSyntaxErrors(errors);
             foreach (var error in errors)

@@ -3,9 +3,11 @@
  * TypeScript compiler's diagnostics of a .ts/.js file, a TypeScript project (.json) compiled to
  * .js + .js.map, and running or debugging a script with the TypeScript scripter (V8) and its
  * debugger (Chrome DevTools Protocol). ScriptRun is licensed: without a licence it refuses, and
- * the refusal is printed.
+ * the refusal is printed. tokens, complete, fold and outline pick the TypeScript parser (041) for
+ * .ts and its JavaScript parser for .js files.
  */
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -16,12 +18,23 @@ using Veldevik.Common.TypeScript.HostObjects;
 using Veldevik.Common.TypeScript.Types;
 using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.TypeScript;
+using Veldevik.Syntax.Parsers.TypeScript;
 using Ts = Veldevik.Scripter.TypeScript;
 
 namespace Veldevik.Examples.Console
 {
     public static partial class Program
     {
+        /// <summary>
+        /// tokens, complete, fold and outline pick the TypeScript parsers for .ts and .js files.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RegisterTypeScriptParsers()
+        {
+            AdvancedParsers[".ts"] = () => new TypeScriptParser();
+            AdvancedParsers[".js"] = () => new JavaScriptParser();
+        }
+
         [Command("ts-check", "<file.ts|file.js>: the TypeScript compiler's diagnostics of a file")]
         static int TsCheck(string[] args)
         {
@@ -35,6 +48,12 @@ namespace Veldevik.Examples.Console
             string projectFile = Path.GetFullPath(Arg(args, 0, "project.json"));
             string directory = Path.GetDirectoryName(projectFile);
             var project = ProjectSerializer.LoadProject(projectFile);
+            if (project == null)
+            {
+                System.Console.Error.WriteLine("project file not found: " + projectFile);
+                return 1;
+            }
+
             string output = args.Length > 1 ? Path.GetFullPath(args[1]) : Path.Combine(directory, "out");
             var files = (project.Files ?? new string[0]).Select(x => Path.GetFullPath(Path.Combine(directory, x))).ToArray();
             // As the script source does: host assemblies only when the project names some.
@@ -104,27 +123,50 @@ namespace Veldevik.Examples.Console
             }
         }
 
+        private static void PrintNavigationTree(TypeScriptParser parser, NavigationTree tree, int depth)
+        {
+            foreach (var child in tree.ChildItems ?? new NavigationTree[0])
+            {
+                var span = child.Spans[0];
+                System.Console.WriteLine("{0}{1} [{2}] lines {3}-{4}", new string(' ', 2 * depth), child.Text, child.Kind,
+                    parser.Repository.GetLineAndCharacterOfPosition(span.Start).Y + 1, parser.Repository.GetLineAndCharacterOfPosition(span.End).Y + 1);
+                PrintNavigationTree(parser, child, depth + 1);
+            }
+        }
+
         private static int TsCompile(string[] files, HostItemsConfiguration hostItems, string projectDirectory, string output)
         {
             var locator = new TypeScriptProject { ProjectDirectory = projectDirectory };
+            var printed = new HashSet<string>();
+            // Prints the diagnostics not printed yet (Compile repeats CheckErrors' warnings); true when one is an error.
+            bool Print(Diagnostic[] diagnostics)
+            {
+                diagnostics = TsCompilationDiagnosticsService.ProcessTypeCheckErrors(diagnostics).ToArray();
+                foreach (var d in diagnostics)
+                {
+                    string line = string.Format("{0}({1},{2}): {3} TS{4}: {5}", d.FilePath, d.LineIndex + 1, d.ColumnIndex + 1, d.Category, d.Code, d.Message);
+                    if (printed.Add(line))
+                        System.Console.WriteLine(line);
+                }
+                return diagnostics.Any(x => x.Category == DiagnosticCategory.Error);
+            }
+
             using (var compiler = new TsCompiler(locator, hostItems, null))
             {
-                var diagnostics = TsCompilationDiagnosticsService.ProcessTypeCheckErrors(compiler.CheckErrors(files, output ?? Path.GetTempPath())).ToArray();
-                foreach (var d in diagnostics)
-                    System.Console.WriteLine("{0}({1},{2}): {3} TS{4}: {5}", d.FilePath, d.LineIndex + 1, d.ColumnIndex + 1, d.Category, d.Code, d.Message);
-                if (diagnostics.Any(x => x.Category == DiagnosticCategory.Error))
+                if (Print(compiler.CheckErrors(files, output ?? Path.GetTempPath())))
                     return 1;
 
+                bool failed = false;
                 if (output != null)
                 {
                     foreach (var file in files)
                     {
-                        compiler.Compile(file, output);
+                        failed |= Print(compiler.Compile(file, output));
                         System.Console.WriteLine("{0} -> {1}", file, Path.Combine(output, Path.ChangeExtension(Path.GetFileName(file), ".js")));
                     }
                 }
 
-                return 0;
+                return failed ? 1 : 0;
             }
         }
     }
