@@ -5,6 +5,8 @@
  * runs Debian's debugpy). Usage: WinFormsExample <file>... [--break <line>]... [--start] [--panel <kind>]
  * --break sets a breakpoint in the first file, --start debugs at once up to the first breakpoint,
  * --panel shows that debugger panel. WinFormsExample --designer <form>.cs opens the form designer window.
+ * A .ts file opens with the TypeScript parser and a code explorer beside the editors: its tree
+ * follows each parse, and a double click on a node moves the caret there.
  */
 using System;
 using System.Collections.Generic;
@@ -16,10 +18,14 @@ using System.Net.Sockets;
 using System.Windows.Forms;
 using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.UI;
+using Veldevik.Common.TypeScript;
 using Veldevik.Editor.Common;
+using Veldevik.Editor.TypeScript;
 using Veldevik.Scripter.Integration;
+using Veldevik.Syntax;
 using Veldevik.Syntax.Parsers.Generic;
 using Veldevik.Syntax.Parsers.TextMate;
+using Veldevik.Syntax.Parsers.TypeScript;
 
 namespace Veldevik.Examples.WinForms
 {
@@ -68,8 +74,10 @@ namespace Veldevik.Examples.WinForms
             ScriptCodeEdit.Parsers[".h"] = typeof(C_SchemeParser);
             ScriptCodeEdit.Parsers[".cpp"] = typeof(CBuilderParser);
             ScriptCodeEdit.Parsers[".js"] = typeof(JScriptParser);
-            foreach (var extension in new[] { ".ts", ".json", ".md", ".go", ".rs", ".rb", ".lua", ".java" })
+            foreach (var extension in new[] { ".json", ".md", ".go", ".rs", ".rb", ".lua", ".java" })
                 ScriptCodeEdit.Parsers[extension] = typeof(TextMateParser);
+            // TypeScript's own parser (041), with the code explorer (079) beside the editors.
+            ScriptCodeEdit.Parsers[".ts"] = typeof(TypeScriptParser);
 
             Application.EnableVisualStyles();
             Application.Run(new MainForm(files, breakLines, start, panel));
@@ -85,6 +93,8 @@ namespace Veldevik.Examples.WinForms
         private readonly DebugMenu debugMenu = new DebugMenu();
         private readonly DebuggerUIController controller;
         private readonly IScriptDebuggerBase debugger;
+        private readonly CodeExplorer codeExplorer = new CodeExplorer();
+        private string explored;
 
         public MainForm(IList<string> files, IList<int> breakLines, bool start, string panel)
         {
@@ -94,6 +104,12 @@ namespace Veldevik.Examples.WinForms
             var editorTabs = new TabControl { Dock = DockStyle.Fill };
             var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 430 };
             split.Panel1.Controls.Add(editorTabs);
+            if (files.Any(f => string.Equals(Path.GetExtension(f), ".ts", StringComparison.OrdinalIgnoreCase)))
+            {
+                codeExplorer.ExplorerTree = new TreeView { Dock = DockStyle.Right, Width = 240, HideSelection = false };
+                codeExplorer.NavigateToNodeRequested += CodeExplorer_NavigateToNodeRequested;
+                split.Panel1.Controls.Add(codeExplorer.ExplorerTree);
+            }
             split.Panel2.Controls.Add(panels);
 
             var menu = new MenuStrip();
@@ -183,6 +199,29 @@ namespace Veldevik.Examples.WinForms
             edit.LoadFile(e.FileName);
             edit.AddToWatchClick += (s, a) => panels.Watches.AddWatch(a.Expression, true, true);
             e.DebugEdit = edit;
+
+            // The explorer shows the .ts file parsed last.
+            if (edit.Lexer is TypeScriptParser parser && codeExplorer.ExplorerTree != null)
+            {
+                string file = e.FileName;
+                parser.Options |= SyntaxOptions.NotifyOnParse;
+                parser.Notification += (s, a) =>
+                {
+                    if (a is SyntaxParserEventArgs)
+                        BeginInvoke(new Action(async () => await codeExplorer.UpdateExplorerAsync(explored = file, TypeScriptProject.DefaultProject.Parser)));
+                };
+            }
+        }
+
+        private void CodeExplorer_NavigateToNodeRequested(object sender, NavigateToNodeRequestedEventArgs e)
+        {
+            if (CodeUtils.GetPosition(e.Node, explored, out Point point, TypeScriptProject.DefaultProject.Parser)
+                && editors.TryActivateEditor(explored) is DebugCodeEdit edit)
+            {
+                edit.Position = point;
+                edit.MakeVisible(point, true);
+                edit.Focus();
+            }
         }
     }
 }

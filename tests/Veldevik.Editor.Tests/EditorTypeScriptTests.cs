@@ -96,6 +96,20 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void EditorColoursLinesByTypeScriptParser()
+        {
+            using (var edit = new SyntaxEdit())
+            {
+                var parser = new TypeScriptParser(project) { FileName = file };
+                edit.Lexer = parser;
+                edit.Text = Code;
+                parser.ReparseText();
+                var line0 = edit.Source.GetColorData(0);   // the parser colours the array the editor gives it
+                Assert.Equal(StringConsts.ReswordsInternalName, parser.Scheme.Styles[line0[0].Data - 1].Name);
+            }
+        }
+
+        [Fact]
         public void ScriptCodeEditUsesTypeScriptParserOfDefaultProject()
         {
             var oldFunc = ScriptCodeEdit.CreateParserFunc;

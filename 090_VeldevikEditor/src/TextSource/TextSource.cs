@@ -453,15 +453,15 @@ namespace Veldevik.Editor.TextSource
             if (lexer == null || line < 0 || line >= lines.Count)
                 return null;
             // States are computed line by line up to the one asked for; each line starts in the
-            // state the line before it ended in.
+            // state the line before it ended in. The lexer colours an array of the line's length.
             while (states.Count <= line)
             {
                 int i = states.Count - 1;
-                colorData = null;
+                colorData = new StringItemInfo[lines[i].Length];
                 states.Add(lexer.ParseText(states[i], i, lines[i], ref colorData));
             }
 
-            StringItemInfo[] data = null;
+            StringItemInfo[] data = new StringItemInfo[lines[line].Length];
             int next = lexer.ParseText(states[line], line, lines[line], ref data);
             if (states.Count == line + 1)
                 states.Add(next);
