@@ -863,8 +863,11 @@ namespace Veldevik.Editor.Wpf
         private string GetIndent(Point p)
         {
             string line = Lines[p.Y];
-            string own = line.Substring(0, line.Length - line.TrimStart().Length);
-            return own.Length > p.X ? own.Substring(0, p.X) : own;
+            string indent = Lexer is ISyntaxParser parser && (parser.Options & SyntaxOptions.SmartIndent) != 0
+                ? parser.GetSmartIndentString(p.Y + 1, true, Lines.UseSpaces, Lines.TabSize) ?? string.Empty
+                : line.Substring(0, line.Length - line.TrimStart().Length);
+            // A break inside the leading whitespace keeps only the part before the caret.
+            return indent.Length > p.X && line.Substring(0, p.X).Trim().Length == 0 ? indent.Substring(0, p.X) : indent;
         }
 
         private void AfterUndo()
