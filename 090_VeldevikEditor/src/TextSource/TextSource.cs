@@ -453,7 +453,7 @@ namespace Veldevik.Editor.TextSource
             if (lexer == null || line < 0 || line >= lines.Count)
                 return null;
             // States are computed line by line up to the one asked for; each line starts in the
-            // state the line before it ended in.
+            // state the line before it ended in. The lexer colours an array of the line's length.
             while (states.Count <= line)
             {
                 int i = states.Count - 1;
