@@ -1,10 +1,11 @@
 /*
  * Syntax commands: colour a file line by line (tokens), complete at a position (complete), list
  * its foldable regions (fold) and the indentation of a new line (indent). The parser is chosen
- * by the file's extension: a Generic scheme parser when one knows the extension, else the
- * TextMate parser; --parser generic:<Name> or --parser textmate chooses one. complete, fold and
- * indent use the TextMate parser (the scheme parsers only colour). xml prints the element tree,
- * outline and syntax errors the core XmlParser builds.
+ * by the file's extension: the file's own parser (.py, .cs, .vb, .ts, .js, .css, .xml, .xaml ...),
+ * else a Generic scheme parser when one knows the extension, else the TextMate parser;
+ * --parser generic:<Name> or --parser textmate chooses one. complete and fold use the file's own
+ * parser or the TextMate parser (the scheme parsers only colour); indent the TextMate parser.
+ * xml prints the element tree, outline and syntax errors the core XmlParser builds.
  */
 using System;
 using System.Collections.Generic;
@@ -82,7 +83,7 @@ namespace Veldevik.Examples.Console
             return 0;
         }
 
-        [Command("complete", "<file> <line> <col>: word, snippet or brace completion at a position (1-based), by the TextMate parser")]
+        [Command("complete", "<file> <line> <col>: word, snippet or brace completion at a position (1-based), by the file's own parser or the TextMate parser")]
         private static int Complete(string[] args)
         {
             string file = Arg(args, 0, "<file>");
@@ -131,7 +132,7 @@ namespace Veldevik.Examples.Console
             return 0;
         }
 
-        [Command("fold", "<file>: the foldable regions (TextMate folding markers and indentation)")]
+        [Command("fold", "<file>: the foldable regions, by the file's own parser or the TextMate parser (folding markers and indentation)")]
         private static int Fold(string[] args)
         {
             string file = Arg(args, 0, "<file>");

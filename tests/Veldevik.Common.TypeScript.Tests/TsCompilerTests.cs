@@ -89,6 +89,26 @@ namespace Veldevik.Common.TypeScript.Tests
         }
 
         [Fact]
+        public void FilesUsingEachOthersDeclarationsCompileOneByOneWithoutDiagnostics()
+        {
+            var shapes = Path.Combine(folder, "shapes.ts");
+            var main = Path.Combine(folder, "main.ts");
+            File.WriteAllText(shapes, "enum Kind { Round, Square }\nclass Shape { constructor(public kind: Kind) { } }\n");
+            File.WriteAllText(main, "var shape: Shape = new Shape(Kind.Square);\nvar kind: Kind = shape.kind;\n");
+            var output = Path.Combine(folder, "out");
+
+            using (var compiler = new TsCompiler(new TypeScriptProject { ProjectDirectory = folder }, new HostObjects.HostItemsConfiguration(), null))
+            {
+                Assert.Empty(compiler.CheckErrors(new[] { shapes, main }, output));
+                Assert.Empty(compiler.Compile(shapes, output));
+                Assert.Empty(compiler.Compile(main, output));
+            }
+
+            foreach (var name in new[] { "shapes.js", "shapes.js.map", "main.js", "main.js.map" })
+                Assert.True(File.Exists(Path.Combine(output, name)), name);
+        }
+
+        [Fact]
         public void DiagnosticsOfDeclarationsAndSupportCodeAreDropped()
         {
             Diagnostic Make(string file, int code, DiagnosticCategory category) => new Diagnostic(file, code, "m", 0, 1, category, 0, 0);

@@ -448,9 +448,11 @@ var veldevikTsParser = (function () {
             });
         }
 
+        // Checking gives the type check of all the files; emitting gives only the diagnostics of
+        // emitting, since a file compiled alone does not see the other files' declarations.
         function run(fileNames, compilerOptions, emit) {
             var program = ts.createProgram(fileNames.map(normalize), compilerOptions, createCompilerHost(site, compilerOptions));
-            var diagnostics = ts.getPreEmitDiagnostics(program).slice();
+            var diagnostics = emit ? [] : ts.getPreEmitDiagnostics(program).slice();
             if (emit) {
                 var files = fileNames.map(function (x) {
                     return program.getSourceFile(normalize(x));
