@@ -1886,6 +1886,22 @@ namespace Veldevik.Syntax.Parsers.Python
         }
 
         /// <summary>
+        /// Sets the <see cref="SyntaxParser.CodeCompletionChars"/> property to its default value.
+        /// </summary>
+        public override void ResetCodeCompletionChars()
+        {
+            CodeCompletionChars = SyntaxParserConsts.DefaultPythonCodeCompletionChars.ToCharArray();
+        }
+
+        /// <summary>
+        /// Returns whether the <see cref="SyntaxParser.CodeCompletionChars"/> property should be persisted.
+        /// </summary>
+        public override bool ShouldSerializeCodeCompletionChars()
+        {
+            return new string(CodeCompletionChars) != SyntaxParserConsts.DefaultPythonCodeCompletionChars;
+        }
+
+        /// <summary>
         /// Parses syntax.
         /// </summary>
         protected virtual void ParseSyntax()

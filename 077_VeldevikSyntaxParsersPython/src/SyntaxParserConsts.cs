@@ -147,5 +147,10 @@ namespace Veldevik.Syntax.Parsers.Python
         /// Default Python syntax options.
         /// </summary>
         public static SyntaxOptions DefaultPythonSyntaxOptions = SyntaxOptions.PythonParserOptions;
+
+        /// <summary>
+        /// Default Python code completion characters: '.' lists members, '(' and ',' ask for parameter info.
+        /// </summary>
+        public static string DefaultPythonCodeCompletionChars = ".(,";
     }
 }

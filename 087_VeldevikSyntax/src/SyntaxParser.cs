@@ -130,9 +130,12 @@ namespace Veldevik.Syntax
         private int updateCount;
         private int disableCount;
 
+        /// <summary>
+        /// Creates the parser with the defaults its Reset methods give.
+        /// </summary>
         public SyntaxParser()
         {
-            ResetOptions();
+            ResetDefaults();
         }
 
         /// <summary>
@@ -141,7 +144,15 @@ namespace Veldevik.Syntax
         public SyntaxParser(IContainer container)
             : base(container)
         {
+            ResetDefaults();
+        }
+
+        private void ResetDefaults()
+        {
             ResetOptions();
+            ResetCodeCompletionChars();
+            ResetAutoIndentChars();
+            ResetSmartFormatChars();
         }
 
         /// <summary>

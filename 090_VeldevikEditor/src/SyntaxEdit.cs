@@ -371,6 +371,8 @@ namespace Veldevik.Editor
             if (Lexer is ISyntaxParser parser)
             {
                 Point p = Source.ValidatePosition(args.StartPosition);
+                // An edit whose reparse is still pending is parsed first, so the parser sees the text typed.
+                args.NeedReparse |= reparseTimer.Enabled;
                 var sp = parser as SyntaxParser;
                 if (sp != null && args.CompletionType == CodeCompletionType.None)
                     args.CompletionType = sp.GetCompletionType(args);
@@ -378,7 +380,8 @@ namespace Veldevik.Editor
                     parser.CodeCompletion(Lines[p.Y], Source.GetColorData(p.Y), p, args);
             }
 
-            OnNeedCompletion(args);
+            if (!OnNeedCompletion(args) && args.CompletionType == CodeCompletionType.ParameterInfo)
+                completionHint?.Close(false);
         }
 
         /// <summary>Finds <paramref name="text"/> from the caret on and selects it.</summary>
@@ -558,6 +561,9 @@ namespace Veldevik.Editor
             else
             {
                 CodeCompletionHint.Close(false);
+                // The item the parser chose (such as the one the typed word begins) is selected.
+                if (e.SelIndex >= 0)
+                    e.Provider.SelIndex = e.SelIndex;
                 CodeCompletionBox.Provider = e.Provider;
                 if (e.SelIndex < 0)
                     CodeCompletionBox.SelectItem(GetText(e.StartPosition, Position), Lexer?.CaseSensitive ?? false);
@@ -1021,21 +1027,26 @@ namespace Veldevik.Editor
             }
 
             if (completionHint != null && completionHint.IsVisible && (ch == ')' || ch == ';'))
+            {
+                DisableCodeCompletionTimer();
                 completionHint.Close(false);
+            }
             if (!(Lexer is ISyntaxParser parser) || (parser.Options & SyntaxOptions.CodeCompletion) == 0)
                 return;
             Point p = Position;
             var data = Source.GetColorData(p.Y);
             byte style = data != null && p.X - 1 >= 0 && p.X - 1 < data.Length ? data[p.X - 1].Data : (byte)0;
             int interval = EditConsts.DefaultCompletionInterval;
-            if (!parser.IsCodeCompletionChar(ch, style, ref interval))
-                return;
+            bool completionChar = parser.IsCodeCompletionChar(ch, style, ref interval);
             var args = new CodeCompletionArgs();
             args.Init(CodeCompletionType.None, p);
             args.KeyChar = ch;
             args.Interval = interval;
             args.Notify = true;
-            args.CompletionType = parser.GetCompletionType(ch);
+            args.CompletionType = completionChar ? parser.GetCompletionType(ch) : CodeCompletionType.None;
+            // While a parameter tip shows, typing in the call asks for it again, so it marks the parameter typed.
+            if (args.CompletionType == CodeCompletionType.None && !char.IsWhiteSpace(ch) && completionHint != null && completionHint.IsVisible && completionHint.Provider is IParameterInfo)
+                args.CompletionType = CodeCompletionType.ParameterInfo;
             if (args.CompletionType == CodeCompletionType.None)
                 return;
             StartCompletion(args);
@@ -1061,7 +1072,8 @@ namespace Veldevik.Editor
             completionTimer.Stop();
             var args = pendingCompletion;
             pendingCompletion = null;
-            if (args != null && Position == args.StartPosition)
+            // A list needs the caret where it was asked for; a parameter tip may show while the line is typed on.
+            if (args != null && (Position == args.StartPosition || args.CompletionType == CodeCompletionType.ParameterInfo && Position.Y == args.StartPosition.Y))
                 ExecuteCodeCompletion(args);
         }
 

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Veldevik.Common;
 using Veldevik.Editor;
@@ -8,6 +10,7 @@ using Veldevik.Editor.TextSource;
 using Veldevik.Syntax;
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Parsers.Generic;
+using Veldevik.Syntax.Parsers.Python;
 using Xunit;
 
 namespace Veldevik.Editor.Tests
@@ -205,6 +208,46 @@ namespace Veldevik.Editor.Tests
                 Assert.False(edit.CodeCompletionBox.IsVisible);
                 Assert.Equal("counter", edit.Lines[2]);
             }
+        }
+
+        [Fact]
+        public void PythonParameterTipFollowsTheTypedArgumentsAndWordCompletionTakesTheTypedName()
+        {
+            using (var form = new Form { ClientSize = new Size(400, 200) })
+            {
+                var edit = new TestEdit { Dock = DockStyle.Fill, Lexer = new PythonParser() };
+                form.Controls.Add(edit);
+                form.Show();
+                edit.Text = "def add_scaled(total, value, factor):\r\n    return total\r\n";
+                edit.Position = new Point(0, 2);
+                string Tip() => edit.CodeCompletionHint.IsVisible ? ((IParameterInfo)edit.CodeCompletionHint.Provider).GetColumnText(0, 0) : null;
+                foreach (char ch in "x = add_scaled(")
+                    edit.ProcessChar(ch);
+                Assert.True(WaitFor(() => Tip() == "add_scaled(<b>total</b>, value, factor)", 3000), Tip());
+                foreach (char ch in "1, ") // the comma's tip shows although a space follows it
+                    edit.ProcessChar(ch);
+                Assert.True(WaitFor(() => Tip() == "add_scaled(total, <b>value</b>, factor)", 3000), Tip());
+                edit.ProcessChar(')');
+                Assert.False(WaitFor(() => edit.CodeCompletionHint.IsVisible, 800));
+
+                edit.Selection.InsertText("\r\n");
+                foreach (char ch in "pri")
+                    edit.ProcessChar(ch);
+                edit.Key(Keys.Control | Keys.Space);
+                edit.CodeCompletionBox.ProcessOwnerKey(Keys.Enter);
+                Assert.Equal("print", edit.Lines[3]);
+            }
+        }
+
+        private static bool WaitFor(Func<bool> condition, int milliseconds)
+        {
+            for (int waited = 0; waited < milliseconds && !condition(); waited += 10)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+
+            return condition();
         }
     }
 }

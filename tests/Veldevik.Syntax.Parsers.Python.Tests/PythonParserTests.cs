@@ -84,6 +84,32 @@ public class PythonParserTests
     }
 
     [Fact]
+    public void TypedParenthesisAndCommaAskForParameterInfoThatMarksTheArgument()
+    {
+        var p = Parse<PythonParser>(Src);
+        foreach (char ch in "(,")
+        {
+            int interval = 0;
+            Assert.True(p.IsCodeCompletionChar(ch, 0, ref interval));
+            Assert.Equal(CodeCompletionType.ParameterInfo, p.GetCompletionType(ch));
+        }
+        var info = (IParameterInfo)Complete(p, Src, CodeCompletionType.ParameterInfo, new Point(11, 10)).Provider;   // add(count, |2)
+        info.UseHtmlFormatting = true;
+        Assert.Equal("add(a, <b>b</b>)", info.GetColumnText(0, 0));
+    }
+
+    [Fact]
+    public void WordCompletionListsBuiltinFunctionsAndSelectsTheTypedOne()
+    {
+        var text = Src + "pri";
+        var p = Parse<PythonParser>(text);
+        var e = Complete(p, text, CodeCompletionType.CompleteWord, new Point(3, 14));
+        var members = (IListMembers)e.Provider;
+        Assert.Equal("print", members[e.SelIndex].Name);
+        Assert.Contains("enumerate", members.Cast<IListMember>().Select(m => m.Name));
+    }
+
+    [Fact]
     public void QuickInfoOnName()
     {
         var p = Parse<PythonParser>(Src);

@@ -1,8 +1,8 @@
 /*
  * Finds the symbols a completion request lists from the semantic model. After 'x.' it lists the
  * members of x's type (with its base classes); elsewhere it lists what is visible at the node:
- * block variables, parameters, class members, the module's members, imports and globals, and the
- * built-in types. For a call it gives the called function (or the class's __init__) with the
+ * block variables, parameters, class members, the module's members, imports and globals, the
+ * built-in types and the built-in functions. For a call it gives the called function (or the class's __init__) with the
  * overloads of the same name.
  */
 using System.Collections.Generic;
@@ -14,6 +14,8 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 {
     public class PythonCodeCompletionService
     {
+        private static IPythonSymbol[] builtinFunctions;
+
         /// <summary>
         /// The symbols to list at <paramref name="position"/>, or null.
         /// </summary>
@@ -125,8 +127,15 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
                 PythonObjectTypeSymbol.DictType, PythonObjectTypeSymbol.TupleType,
                 PythonObjectTypeSymbol.SetType, PythonObjectTypeSymbol.RangeType,
             });
+            AddSymbols(result, names, BuiltinFunctions);
             return result;
         }
+
+        /// <summary>
+        /// Python's built-in functions (print, len, enumerate ...): the names the classifier colours as functions.
+        /// </summary>
+        private static IPythonSymbol[] BuiltinFunctions =>
+            builtinFunctions ?? (builtinFunctions = PythonClassifier.KnownFunctions.Keys.Select(name => (IPythonSymbol)new PythonMethodSymbol(name, null)).ToArray());
 
         private static void AddSymbols<T>(IList<IPythonSymbol> result, ISet<string> names, IEnumerable<T> symbols)
             where T : IPythonSymbol

@@ -444,7 +444,6 @@ namespace Veldevik.Syntax.CodeCompletion
             if (column == 0 && index >= 0 && index < Count)
             {
                 var member = this[index];
-                member.CurrentParamIndex = CurrentParamIndex;
                 return member.Name + member.GetParamText(UseHtmlFormatting);
             }
 
