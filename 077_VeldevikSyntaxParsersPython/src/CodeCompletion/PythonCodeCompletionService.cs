@@ -2,8 +2,8 @@
  * Finds the symbols a completion request lists from the semantic model. After 'x.' it lists the
  * members of x's type (with its base classes); elsewhere it lists what is visible at the node:
  * block variables, parameters, class members, the module's members, imports and globals, the
- * built-in types and the built-in functions. For a call it gives the called function (or the class's __init__) with the
- * overloads of the same name.
+ * built-in types and the built-in functions. For a call it gives the called function (or the
+ * class's __init__) with the overloads of the same name.
  */
 using System.Collections.Generic;
 using System.Linq;

@@ -90,11 +90,12 @@ namespace Veldevik.Editor.CodeCompletion
             {
                 if (provider is IParameterInfo && provider.Count > 0)
                 {
-                    var description = TextRenderer.MeasureText(Description, Font, new Size(600, 0), TextFormatFlags.WordBreak);
+                    string description = Description;
+                    var descriptionSize = TextRenderer.MeasureText(description, Font, new Size(600, 0), TextFormatFlags.WordBreak);
                     int width = 0;
                     foreach (var run in SignatureRuns())
                         width += RunWidth(run);
-                    return new Size(Math.Max(width, description.Width) + 8, Font.Height + (Description.Length > 0 ? description.Height : 0) + 6);
+                    return new Size(Math.Max(width, descriptionSize.Width) + 8, Font.Height + (description.Length > 0 ? descriptionSize.Height : 0) + 6);
                 }
 
                 var size = TextRenderer.MeasureText(HintText, Font, new Size(600, 0), TextFormatFlags.WordBreak);
@@ -131,6 +132,7 @@ namespace Veldevik.Editor.CodeCompletion
 
         protected override void OnFontChanged(EventArgs e)
         {
+            boldFont?.Dispose();
             boldFont = null;
             base.OnFontChanged(e);
         }
