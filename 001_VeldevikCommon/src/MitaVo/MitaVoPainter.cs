@@ -336,7 +336,7 @@ namespace Veldevik.Common.MitaVo
                             color = color2;
                         // A segment is drawn only when the color changes, so each run becomes one
                         // solid line.
-                        if (i != 0 && color != lastcolor)
+                        if (i == 0 || color != lastcolor)
                         {
                             if (lastcolor != Color.Empty)
                                 DrawLine(x1, lastp + y1, x1, i + y1, lastcolor, 1, DashStyle.Solid);
@@ -370,13 +370,13 @@ namespace Veldevik.Common.MitaVo
 
                     for (int i = 0; i < x2 - x1; i++)
                     {
-                        // This horizontal branch takes its phase from y1 rather than the x
+                        // This horizontal branch takes its phase from the absolute x
                         // position.
-                        if ((i + y1) % (size * 2) < size)
+                        if ((i + x1) % (size * 2) < size)
                             color = color1;
                         else
                             color = color2;
-                        if (i != 0 && color != lastcolor)
+                        if (i == 0 || color != lastcolor)
                         {
                             if (lastcolor != Color.Empty)
                                 DrawLine(lastp + x1, y1, i + x1, y1, lastcolor, 1, DashStyle.Solid);
@@ -392,7 +392,7 @@ namespace Veldevik.Common.MitaVo
                 {
                     for (int i = 0; i < x2 - x1; i++)
                     {
-                        if ((i + y1) % (size * 2) < size)
+                        if ((i + x1) % (size * 2) < size)
                             dc.SetPixel(i + x1, y1, color1);
                         else if (!empty2)
                             dc.SetPixel(i + x1, y1, color2);
@@ -626,8 +626,8 @@ namespace Veldevik.Common.MitaVo
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public double StringWidth(string text, double width, out int count, bool exact)
         {
-            // The exact argument is not passed on; this overload always measures with rounding.
-            return StringWidth(text, 0, text.Length, width, out count, false);
+            // The exact argument is passed on to the full overload.
+            return StringWidth(text, 0, text.Length, width, out count, exact);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
