@@ -115,9 +115,10 @@ namespace Veldevik.Common.Python
                 // The executable name on Windows.
                 if (Consts.IsWindows)
                 {
-                    // ChangeExtension replaces any existing extension, so a name of "python3.11"
-                    // becomes "python3.exe".
-                    result = Path.ChangeExtension(result, ".exe");
+                    // The extension is appended unless the name already ends with it, so a name
+                    // of "python3.11" becomes "python3.11.exe".
+                    if (!result.EndsWith(".exe", System.StringComparison.OrdinalIgnoreCase))
+                        result += ".exe";
                 }
 
                 return result;
@@ -287,7 +288,7 @@ namespace Veldevik.Common.Python
         /// <summary>
         /// Get a list of full file paths of referenced assemblies (DLL).
         /// </summary>
-        public IList<string> ReferencedAssemblyPaths { get; }
+        public IList<string> ReferencedAssemblyPaths { get; } = new List<string>();
 
         /// <inheritdoc/>
         public IList<string> ModulesSearchPaths { get; }
