@@ -76,9 +76,11 @@ namespace Veldevik.Common.TypeScript.Compiler
 			if (!targetTypeText.StartsWith("Array<"))
 				return null;
 
-			// TrimEnd strips every trailing '>', so "Array<List<int>>" gives "List<int" with the
-			// closing bracket of the inner generic lost as well.
-			string type = targetTypeText.Substring("Array<".Length).TrimEnd(new[] { '>' });
+			// Only the single closing '>' of Array is stripped, so "Array<List<int>>" gives
+			// "List<int>" with the inner generic kept intact.
+			string type = targetTypeText.Substring("Array<".Length);
+			if (type.EndsWith(">"))
+				type = type.Substring(0, type.Length - 1);
 
 			return $"_ToClrArray({type}, {objectText})";
 		}
