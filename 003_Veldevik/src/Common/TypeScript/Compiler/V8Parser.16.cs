@@ -53,8 +53,9 @@ namespace Veldevik.Common.TypeScript.Compiler
             public string[] readDirectory(string path, string[] extensions, string[] exclude, string[] include,
                 int? depth)
             {
-                // Only the path and include arguments are honoured; any filter on extensions,
-                // exclusions or depth throws rather than returning an unfiltered list.
+                // Only the path and include arguments are tolerated, and include is ignored; any
+                // filter on extensions, exclusions or depth throws rather than returning an
+                // unfiltered list.
                 if (extensions != null || exclude != null || depth != null)
                 {
                     throw new NotImplementedException();
