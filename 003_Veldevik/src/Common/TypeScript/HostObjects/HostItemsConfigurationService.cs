@@ -24,8 +24,8 @@ namespace Veldevik.Common.TypeScript.HostObjects
 			if (!Consts.IsNetFramework)
 			{
 				// Add system assemblies if one of the assemblies is mscorlib
-				if (project.HostAssemblies.SelectMany(x => x.Names ?? Enumerable.Empty<string>()).Any(
-					x => x.Equals("mscorlib", StringComparison.OrdinalIgnoreCase)))
+				if (project.HostAssemblies.SelectMany(x => x.Names ?? new[] { x.Name }).Any(
+					x => string.Equals(x, "mscorlib", StringComparison.OrdinalIgnoreCase)))
 				{
 					hostItemsConfiguration.AddSystemAssemblies(
 						TechnologyEnvironment.NetCore, HostItemOptions.GlobalMembers);
