@@ -68,8 +68,9 @@ public static class ProjectSerializer
         try
         {
 #pragma warning disable CA2000 // Dispose objects before losing scope. No, it do dispose.
-            // FileMode.Create truncates an existing file before anything is written.
-            using var fs = File.Open(projectFileName, FileMode.Create);
+            // The JSON is built in memory and written to a temporary file, which replaces an
+            // existing file only once it has been written completely.
+            using var fs = new MemoryStream();
 #pragma warning restore CA2000 // Dispose objects before losing scope
 
             var oldCulture = Thread.CurrentThread.CurrentCulture;
@@ -91,9 +92,16 @@ public static class ProjectSerializer
 
                 var serializer = new DataContractJsonSerializer(typeof(ProjectData), Settings);
                 serializer.WriteObject(writer, project);
-                // Flush pushes the buffered JSON to the file before the writer and the stream are
-                // disposed.
+                // Flush pushes the buffered JSON to the memory stream before it is copied out, and
+                // before the writer and the stream are disposed.
                 writer.Flush();
+
+                var tempFileName = projectFileName + ".tmp";
+                File.WriteAllBytes(tempFileName, fs.ToArray());
+                if (File.Exists(projectFileName))
+                    File.Replace(tempFileName, projectFileName, null);
+                else
+                    File.Move(tempFileName, projectFileName);
             }
             catch (Exception)
             {
