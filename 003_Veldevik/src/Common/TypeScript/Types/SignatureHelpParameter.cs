@@ -145,14 +145,19 @@ namespace Veldevik.Common.TypeScript.Types
 			{
 				result = result.Skip(1);
 
-				// First assumes a part follows the name; a parameter made of its name alone makes
-				// this throw.
-				if (result.First().Kind == SymbolDisplayPartKinds.Punctuation)
+				// A parameter made of its name alone has no further parts to strip.
+				if (result.Any() && result.First().Kind == SymbolDisplayPartKinds.Punctuation)
 				{
 					result = result.Skip(1);
 
-					// Same assumption after the punctuation part.
-					if (result.First().Kind == SymbolDisplayPartKinds.Space)
+					// An optional parameter has a question mark before the colon.
+					if (result.Any() && result.First().Kind == SymbolDisplayPartKinds.Punctuation)
+					{
+						result = result.Skip(1);
+					}
+
+					// The same holds after the punctuation parts.
+					if (result.Any() && result.First().Kind == SymbolDisplayPartKinds.Space)
 					{
 						result = result.Skip(1);
 					}
