@@ -233,9 +233,9 @@ namespace Veldevik.TsTypedefsGenerator.Core.Net4
                     for (int i = 0; i < genericArgTypes.Length; i++)
                     {
                         Type genericArgType = genericArgTypes[i];
-                        // Arguments that are themselves generic or generic parameters become "`"
-                        // plus their index in this type's argument list.
-                        string genericTypeName = (genericArgType.IsGenericType || genericArgType.IsGenericParameter) ? string.Format("`{0}", i) : genericArgType.ToString();
+                        // Arguments that are generic parameters become "`" (or "``" for method
+                        // parameters) plus their position; generic arguments are written recursively.
+                        string genericTypeName = GetGenericArgumentName(genericArgType);
 
                         genericTypeNames = genericTypeNames == string.Empty ? genericTypeName : genericTypeNames + "," + genericTypeName;
                     }
@@ -259,17 +259,17 @@ namespace Veldevik.TsTypedefsGenerator.Core.Net4
             {
             }
 
-            if (paramType.IsPointer)
+            if (paramType.IsPointer && !paramTypeName.EndsWith("*"))
             {
                 paramTypeName = paramTypeName + "*";
             }
 
-            if (paramType.IsArray)
+            if (paramType.IsArray && !paramTypeName.EndsWith("]"))
             {
                 paramTypeName = paramTypeName + "[]";
             }
 
-            if (paramInfo.IsOut)
+            if (paramInfo.IsOut && !paramTypeName.EndsWith("@"))
             {
                 paramTypeName = paramTypeName + "@";
             }
@@ -294,6 +294,24 @@ namespace Veldevik.TsTypedefsGenerator.Core.Net4
             }
 
             return typeName.Substring(0, index);
+        }
+
+        /// <summary>
+        /// Member ID form of a generic argument type.
+        /// </summary>
+        private static string GetGenericArgumentName(Type type)
+        {
+            if (type.IsGenericParameter)
+            {
+                return (type.DeclaringMethod != null ? "``" : "`") + type.GenericParameterPosition;
+            }
+
+            if (!type.IsGenericType)
+            {
+                return type.ToString();
+            }
+
+            return StripGenericTypeName(GetTypeName(type)) + "{" + string.Join(",", type.GetGenericArguments().Select(t => GetGenericArgumentName(t))) + "}";
         }
 
         /// <summary>
@@ -361,9 +379,9 @@ namespace Veldevik.TsTypedefsGenerator.Core.Net4
                 {
                     if (attribute.Name == "name")
                     {
-                        // The first "name" attribute is used, and '#' is stored as '.'. Nodes
-                        // without a name attribute yield an empty string.
-                        return attribute.InnerText.Replace("#", ".");
+                        // The first "name" attribute is used, and '#' is stored as '.', except in
+                        // "#ctor". Nodes without a name attribute yield an empty string.
+                        return attribute.InnerText.Replace("#", ".").Replace("..ctor", ".#ctor");
                     }
                 }
             }
@@ -379,10 +397,10 @@ namespace Veldevik.TsTypedefsGenerator.Core.Net4
             {
                 text = node.InnerText;
 
-                // Keeps only the text after the first colon, which removes a member-kind prefix
-                // such as "T:".
+                // Removes a member-kind prefix such as "T:"; a colon elsewhere in the text is
+                // kept.
                 int n = text.IndexOf(":");
-                if (n >= 0)
+                if (n == 1 && "TMNPFE".IndexOf(text[0]) >= 0)
                 {
                     text = text.Substring(n + 1);
                 }
