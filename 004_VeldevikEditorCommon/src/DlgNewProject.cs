@@ -87,7 +87,7 @@ public class DlgNewProject : Form
             if ((cbProjectType.SelectedIndex >= 0) &&
                 cbProjectType.SelectedIndex < cbProjectType.Items.Count)
             {
-                return projectItems[cbProjectType.SelectedIndex];
+                return projectItems.Where(x => x.Description == (cbProjectType.SelectedItem as string)).FirstOrDefault();
             }
 
             return default(ProjectCreationData);
@@ -126,14 +126,14 @@ public class DlgNewProject : Form
             tbLocation.Text = projectData.ProjectLocation;
         }
 
+        if (!string.IsNullOrEmpty(projectData.ProjectType))
+        {
+            cbProjectType.SelectedIndex = cbProjectType.Items.IndexOf(projectItems.Where(x => x.ProjectType == projectData.ProjectType).Select(x => x.Description).FirstOrDefault() ?? string.Empty);
+        }
+
         if (!string.IsNullOrEmpty(projectData.ProjectName))
         {
             tbProjectName.Text = projectData.ProjectName;
-        }
-
-        if (!string.IsNullOrEmpty(projectData.ProjectType))
-        {
-            cbProjectType.SelectedIndex = projectItems.IndexOf(projectItems.Where(x => x.ProjectType == projectData.ProjectType).FirstOrDefault());
         }
     }
 
@@ -233,9 +233,8 @@ public class DlgNewProject : Form
         {
             foreach (var item in directoryNames)
             {
-                // Matches on the end of the full path, so a folder MyApp1 also makes App1 count as
-                // taken.
-                if (item.EndsWith(name))
+                // Compares the folder name itself, ignoring case as the file system does.
+                if (string.Equals(Path.GetFileName(item), name, StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
