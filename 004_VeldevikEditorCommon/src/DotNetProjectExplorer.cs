@@ -228,10 +228,10 @@ namespace Veldevik.Editor.Common
 
             // Outside WPF and MAUI, ProcessResourcesNode may supply the node itself, and then
             // nothing else runs.
-            if (!Project.IsWpf && !Project.IsMaui && ProcessResourcesNode(nodes, nodeName, ref node))
+            if (!(Project?.IsWpf ?? false) && !(Project?.IsMaui ?? false) && ProcessResourcesNode(nodes, nodeName, ref node))
                 return node;
 
-            if (Project.IsWpf || Project.IsMaui)
+            if ((Project?.IsWpf ?? false) || (Project?.IsMaui ?? false))
             {
                 // Code-behind such as "MainWindow.xaml.cs" is nested under "MainWindow.xaml" when
                 // that node already exists.
