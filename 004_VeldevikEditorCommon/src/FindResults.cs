@@ -181,6 +181,7 @@ namespace Veldevik.Editor.Common
             {
                 references.Add(range);
                 AddFindResultCore(range);
+                UpdateButtonText(references.Count);
             }
         }
 
@@ -191,6 +192,7 @@ namespace Veldevik.Editor.Common
         {
             references.Clear();
             lvFindResults.Items.Clear();
+            UpdateButtonText(references.Count);
         }
 
         /// <summary>
@@ -343,7 +345,7 @@ namespace Veldevik.Editor.Common
                             string.Format(
                                 "Code File: {0} \r\n Line: {1} \r\n Source Text: {2}",
                                 range.FileName,
-                                range.StartPoint.Y,
+                                range.StartPoint.Y + 1,
                                 range.SourceText.Trim()));
                     }
                 }
