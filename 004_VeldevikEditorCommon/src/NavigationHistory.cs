@@ -212,7 +212,7 @@ namespace Veldevik.Editor.Common
                 if (items.Count > 0)
                 {
                     // The menu is also rebuilt when its first item no longer matches
-                    // history[offset]; only line and column are compared.
+                    // history[offset]; line, column and file name are compared.
                     KeyValuePair<string, Veldevik.Common.SymbolLocation> pair = history[offset];
 
                     if (items.Count > 0)
@@ -221,7 +221,7 @@ namespace Veldevik.Editor.Common
 
                         if (loc1 is not null)
                         {
-                            if ((pair.Value.Line != loc1.Line) || (pair.Value.Column != loc1.Column))
+                            if ((pair.Value.Line != loc1.Line) || (pair.Value.Column != loc1.Column) || (pair.Value.FileName != loc1.FileName))
                             {
                                 refresh = true;
                             }
