@@ -234,6 +234,7 @@ namespace Veldevik.Editor.Common
 					{
 						Icon icon = Icon.ExtractAssociatedIcon(file);
 						result.TreeView.ImageList.Images.Add(icon);
+						icon.Dispose();
 						index = result.TreeView.ImageList.Images.Count - 1;
 						standardIcons.Add(extension, index);
 					}
@@ -330,7 +331,7 @@ namespace Veldevik.Editor.Common
 
 			if (topNode != null)
 			{
-				topNode.EnsureVisible();
+				explorer.TopNode = topNode;
 			}
 		}
 
