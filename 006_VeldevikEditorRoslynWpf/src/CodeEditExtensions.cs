@@ -288,10 +288,11 @@ namespace Veldevik.Editor.Roslyn.Wpf
         public static TechnologyEnvironment DetectTechnologyEnvironmentFromReferences(TargetFramework? targetFramework, string[] references)
         {
             // Only the file name part of each reference is compared, case-insensitively and in
-            // full. "System.Drawing" matches a bare "System.Drawing" or "C:\lib\System.Drawing",
-            // but not "System.Drawing.dll", because the extension is kept.
+            // full. "System.Drawing" matches a bare "System.Drawing", "C:\lib\System.Drawing"
+            // or "C:\lib\System.Drawing.dll", where a ".dll" extension is also accepted.
             bool HaveReference(string reference) => references.Any(
-                ar => Path.GetFileName(ar).Equals(reference, StringComparison.OrdinalIgnoreCase));
+                ar => Path.GetFileName(ar).Equals(reference, StringComparison.OrdinalIgnoreCase)
+                    || Path.GetFileName(ar).Equals(reference + ".dll", StringComparison.OrdinalIgnoreCase));
 
             // Check if WinForms is used by checking for specific assemblies
             var hasWinForms = HaveReference("System.Windows.Forms") || HaveReference("System.Drawing");
@@ -661,7 +662,7 @@ namespace Veldevik.Editor.Roslyn.Wpf
             }
         }
 
-        public class VbScriptParser : CsParser
+        public class VbScriptParser : VbParser
         {
             public VbScriptParser()
                 : base(VbSolution.DefaultScriptSolution)
