@@ -14,7 +14,7 @@ namespace Veldevik.Editor.Wpf.Design
 	public partial class FlagsListControl : UserControl
 	{
 		/// <summary>
-		/// Each new Value rebuilds the checkbox list, except the write made by ApplyValue.
+		/// Each new Value rebuilds the checkbox list; the write made by ApplyValue rebuilds it after the toggle completes.
 		/// </summary>
 		public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(FlagsListControl), new PropertyMetadata(null, (o, e) =>
 		{
@@ -95,7 +95,7 @@ namespace Veldevik.Editor.Wpf.Design
 			// Ticked names are joined as "A,B", which Enum.Parse combines into one flags value.
 			foreach (Item item in List.ItemsSource)
 			{
-				if (item.IsChecked)
+				if (item.IsChecked && !ContainsUntickedFlag(item))
 					sb.Append(item.Value?.ToString() + ",");
 			}
 
@@ -106,6 +106,17 @@ namespace Veldevik.Editor.Wpf.Design
 			else
 				this.Value = Enum.Parse(this.Value.GetType(), sb.ToString().TrimEnd(','));
 			skipValueChange = false;
+			Dispatcher.BeginInvoke(new Action(OnValueChanged));
+		}
+
+		bool ContainsUntickedFlag(Item item)
+		{
+			foreach (Item other in List.ItemsSource)
+			{
+				if (!other.IsChecked && ((Enum)this.Value).HasFlag((Enum)other.Value) && ((Enum)item.Value).HasFlag((Enum)other.Value))
+					return true;
+			}
+			return false;
 		}
 	}
 }
