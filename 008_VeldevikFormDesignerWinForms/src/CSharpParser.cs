@@ -120,11 +120,15 @@ namespace Veldevik.FormDesigner.WinForms
                 }
                 else if (token.Kind() == SyntaxKind.ProtectedKeyword)
                 {
-                    attributes |= MemberAttributes.Family;
+                    attributes = (attributes & MemberAttributes.AccessMask) == MemberAttributes.Assembly
+                        ? (attributes & ~MemberAttributes.AccessMask) | MemberAttributes.FamilyOrAssembly
+                        : attributes | MemberAttributes.Family;
                 }
                 else if (token.Kind() == SyntaxKind.InternalKeyword)
                 {
-                    attributes |= MemberAttributes.Assembly;
+                    attributes = (attributes & MemberAttributes.AccessMask) == MemberAttributes.Family
+                        ? (attributes & ~MemberAttributes.AccessMask) | MemberAttributes.FamilyOrAssembly
+                        : attributes | MemberAttributes.Assembly;
                 }
                 else if (token.Kind() == SyntaxKind.OverrideKeyword)
                 {
@@ -401,9 +405,9 @@ namespace Veldevik.FormDesigner.WinForms
                                 ((CodeArrayCreateExpression)dest).SizeExpression = rankExpr;
                             }
                         }
-                        // Initializer is read without a null check, so an array creation written
-                        // without an initializer list throws here.
-                        foreach (var item in syntax.Initializer.Expressions)
+                        // An array creation written without an initializer list adds no
+                        // initializers.
+                        foreach (var item in syntax.Initializer?.Expressions ?? Enumerable.Empty<ExpressionSyntax>())
                         {
                             if (ProcessExpression(out CodeExpression init, item))
                             {
@@ -902,13 +906,13 @@ namespace Veldevik.FormDesigner.WinForms
                         var declaration = (LocalDeclarationStatementSyntax)syntax;
                         string localType = CSharpUtils.GetIdentifierName(declaration.Declaration.Type);
                         // "var" as a type gives a CodeDOM type named "var". A local without an
-                        // initializer throws, because its initializer is read with the
-                        // null-forgiving operator.
+                        // initializer gets no init expression.
                         foreach (var var in declaration.Declaration.Variables)
                         {
                             string localName = var.Identifier.Text;
                             var localVariable = new CodeVariableDeclarationStatement(localType, localName);
-                            if (ProcessExpression(out CodeExpression localInit, var.Initializer!.Value))
+                            if (var.Initializer is not null &&
+                                ProcessExpression(out CodeExpression localInit, var.Initializer.Value))
                             {
                                 localVariable.InitExpression = localInit;
                             }
@@ -943,12 +947,11 @@ namespace Veldevik.FormDesigner.WinForms
                             StatementsPop();
                         }
                         // When there is no else, ProcessStatements gets null and FalseStatements
-                        // stays empty. An else clause arrives as an ElseClause node, a kind not
-                        // handled below.
+                        // stays empty. An else clause passes on its inner statement.
                         StatementsPush(statement.FalseStatements);
                         try
                         {
-                            ProcessStatements(syntaxIf.Else);
+                            ProcessStatements(syntaxIf.Else?.Statement);
                         }
                         finally
                         {
