@@ -84,10 +84,9 @@ namespace Veldevik.FormDesigner.TypeScript
                         && CompareTypes(eventReturnType, GetReturnOrParamType(member)))
                     {
                         var memberParamTypes = GetParameterTypes(member);
-                        // SequenceEqual needs the same count and order. Untyped parameters were
-                        // dropped by GetParameterTypes, so a method like (sender, e: EventArgs)
-                        // yields one type against two and never matches.
-                        var paramTypesMatch = eventParamTypes.SequenceEqual(memberParamTypes, CompareTypes);
+                        // SequenceEqual needs the same count and order. Untyped parameters are
+                        // kept as null by GetParameterTypes and accept any event parameter type.
+                        var paramTypesMatch = eventParamTypes.SequenceEqual(memberParamTypes, (t, n) => n == null || CompareTypes(t, n));
                         if (paramTypesMatch)
                             result.Add(GetMethodName(member));
                     }
@@ -269,9 +268,8 @@ namespace Veldevik.FormDesigner.TypeScript
                 return params1;
             foreach (var param in list.Children)
             {
-                var type = GetReturnOrParamType(param);
-                if (type != null)
-                    params1.Add(type);
+                if (param.Kind == SyntaxKind.Parameter)
+                    params1.Add(GetReturnOrParamType(param));
             }
             return params1;
         }
