@@ -142,9 +142,9 @@ namespace Veldevik.FormDesigner.TypeScript
         }
 
         /// <summary>
-        /// Turns host.toArray(T, [...]) back into an array creation with element type T, the
-        /// reverse of GenerateArrayCreateExpression. Returns null when the second argument is not
-        /// an array literal, so the call is kept as written.
+        /// Turns host.toArray(T, [...]) or host.toArray(T, new Array(n)) back into an array
+        /// creation with element type T, the reverse of GenerateArrayCreateExpression. Returns null
+        /// when the second argument is neither, so the call is kept as written.
         /// </summary>
         protected CodeArrayCreateExpression TryDetectHostArray(CodeMethodInvokeExpression invocationExpression)
         {
@@ -169,8 +169,21 @@ namespace Veldevik.FormDesigner.TypeScript
             // Check first parameter: it must be type reference
             CodeTypeReference refType = (invocationExpression.Parameters[0] as CodeTypeReferenceExpression)?.Type;
             if (refType == null)
+            {
+                CodePropertyReferenceExpression propRef = invocationExpression.Parameters[0] as CodePropertyReferenceExpression;
+                CodeTypeReferenceExpression targetRef = propRef?.TargetObject as CodeTypeReferenceExpression;
+                if (targetRef != null)
+                    refType = new CodeTypeReference(targetRef.Type.BaseType + "." + propRef.PropertyName);
+            }
+            if (refType == null)
                 return null;
             CodeArrayCreateExpression arrayCreateExpression = invocationExpression.Parameters[1] as CodeArrayCreateExpression;
+            // "new Array(n)", written for an array given only by its size, gives an array of that
+            // size.
+            CodeObjectCreateExpression sizedArray = invocationExpression.Parameters[1] as CodeObjectCreateExpression;
+            if (arrayCreateExpression == null && sizedArray != null && sizedArray.CreateType.BaseType == "Array" &&
+                sizedArray.Parameters.Count == 1)
+                arrayCreateExpression = new CodeArrayCreateExpression { SizeExpression = sizedArray.Parameters[0] };
             if (arrayCreateExpression != null)
                 arrayCreateExpression.CreateType = refType;
 
