@@ -3,6 +3,8 @@ using System.CodeDom;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
+using System.Text.RegularExpressions;
 
 using Veldevik.FormDesigner.WinForms;
 using System.Linq;
@@ -48,17 +50,23 @@ namespace Veldevik.FormDesigner.TypeScript
                 // No referenced assemblies are passed, so CreateSymbolLoader adds no host
                 // assemblies to the project for this lookup.
                 var parser = new TypeScriptParser(null, null, project);
-
-                var classNode = parser.GetSyntaxTree(userCodeFilePath, userCode).FindNode(SyntaxKind.ClassDeclaration, true);
-                if (classNode != null)
+                try
                 {
-                    var classNameNode = classNode.FindNode(new[] { SyntaxKind.QualifiedName, SyntaxKind.Identifier }, true);
-                    if (classNameNode != null)
+                    var classNode = parser.GetSyntaxTree(userCodeFilePath, userCode).FindNode(SyntaxKind.ClassDeclaration, true);
+                    if (classNode != null)
                     {
-                        return classNameNode.Text;
+                        var classNameNode = classNode.FindNode(new[] { SyntaxKind.QualifiedName, SyntaxKind.Identifier }, true);
+                        if (classNameNode != null)
+                        {
+                            return classNameNode.Text;
+                        }
                     }
+                    return string.Empty;
                 }
-                return string.Empty;
+                finally
+                {
+                    parser.symbolLoader?.Dispose();
+                }
             }
         }
 
@@ -298,7 +306,7 @@ namespace Veldevik.FormDesigner.TypeScript
                                 var callExpression = argumentList.FindNode(SyntaxKind.CallExpression, true);
                                 var eventHandlerObjCreateExpr = new CodeObjectCreateExpression();
                                 eventHandlerObjCreateExpr.CreateType = new CodeTypeReference("System.EventHandler");
-                                var eventHandlerTypeNode = callExpression.FindNode(
+                                var eventHandlerTypeNode = callExpression?.FindNode(
                                     new[] { SyntaxKind.PropertyAccessExpression, SyntaxKind.Identifier }, false);
                                 if(eventHandlerTypeNode != null && 
                                     ProcessExpression(out CodeExpression newExprRight, eventHandlerTypeNode))
@@ -321,12 +329,20 @@ namespace Veldevik.FormDesigner.TypeScript
                         return true;
                     }
                 case SyntaxKind.BinaryExpression:
-                    // A "+=" also attaches an event, but only the right side becomes the listener
-                    // and the Event stays unset. Anything else is treated as a plain assignment.
+                    // A "+=" also attaches an event: the member on the left becomes the event and
+                    // the right side the listener. Anything else is treated as a plain assignment.
                     var eqToken = node.FindNode(new[] { SyntaxKind.FirstAssignment, SyntaxKind.PlusEqualsToken }, true);
                     if(eqToken != null && eqToken.Kind == SyntaxKind.PlusEqualsToken)
                     {
                         var attachEventStatement = new CodeAttachEventStatement();
+                        var eventNode = node.Children.Count > 0 ? node.Children.ElementAt(0) : null;
+                        if (eventNode != null && eventNode.Kind == SyntaxKind.PropertyAccessExpression &&
+                            ProcessExpression(out CodeExpression eventTarget,
+                                eventNode.Children.Count > 0 ? eventNode.Children.ElementAt(0) : null))
+                        {
+                            attachEventStatement.Event = new CodeEventReferenceExpression(eventTarget,
+                                eventNode.FindMemberName()?.Text ?? string.Empty);
+                        }
                         if (ProcessExpression(out CodeExpression eventExpressionLeft,
                             node.Children.Count > 2 ? node.Children.ElementAt(2) : null))
                         {
@@ -623,13 +639,13 @@ namespace Veldevik.FormDesigner.TypeScript
 				// not a number.
 				case SyntaxKind.PrefixUnaryExpression:
 					dest = new CodePrimitiveExpression();
-					if (int.TryParse(expr.Text, out int resInt))
+					if (int.TryParse(expr.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int resInt))
 					{
 						((CodePrimitiveExpression)dest).Value = resInt;
 					}
 					else
 					{
-						((CodePrimitiveExpression)dest).Value = double.Parse(expr.Text);
+						((CodePrimitiveExpression)dest).Value = double.Parse(expr.Text, CultureInfo.InvariantCulture);
 					}
 					break;
 				case SyntaxKind.TrueKeyword:
@@ -742,9 +758,9 @@ namespace Veldevik.FormDesigner.TypeScript
             if (!castType.StartsWith("Array<"))
                 return null;
 
-            // "Array<Point>" gives "Point". Only closing brackets at the end are trimmed, so
-            // "Array<List<int>>" gives "List<int".
-            var arrayType = castType.Substring("Array<".Length).TrimEnd('>');
+            // "Array<Point>" gives "Point". Only the last closing bracket is removed, so
+            // "Array<List<int>>" gives "List<int>".
+            var arrayType = castType.Substring("Array<".Length, castType.Length - "Array<".Length - 1);
             var arrayCreateExpression = castExpression.Expression as CodeArrayCreateExpression;
             if (arrayCreateExpression == null)
                 return null;
@@ -937,9 +953,9 @@ namespace Veldevik.FormDesigner.TypeScript
 		protected string RemoveQuotes(string expression)
 		{
 			if (expression.Length >= 2 &&
-				expression[0] == '"' && expression[expression.Length - 1] == '"')
+				(expression[0] == '"' || expression[0] == '\'') && expression[expression.Length - 1] == expression[0])
 			{
-				return expression.Substring(1, expression.Length - 2);
+				return Regex.Unescape(expression.Substring(1, expression.Length - 2));
 			}
 			return expression;
 		}
