@@ -161,11 +161,13 @@ namespace Veldevik.FormDesigner.WinForms
                 {
                     e.Graphics.FillRectangle(SystemBrushes.Highlight, e.Bounds);
                 }
-                Brush brush = new SolidBrush(cb.ForeColor);
+                Brush brush;
                 if (disabled)
                     brush = Brushes.Gray;
                 else if (selected)
                     brush = SystemBrushes.HighlightText;
+                else
+                    brush = new SolidBrush(cb.ForeColor);
 
                 string componentName = GetComponentName(component);
                 string componentTypeName = GetComponentTypeName(component);
@@ -178,12 +180,16 @@ namespace Veldevik.FormDesigner.WinForms
                     // Moves the bounds right past the bold name so the type name is drawn after
                     // it.
                     bounds.Offset((int)e.Graphics.MeasureString(componentName, font).Width, 0);
+                    font.Dispose();
                 }
 
                 if (!string.IsNullOrEmpty(componentTypeName))
                 {
                     e.Graphics.DrawString(string.IsNullOrEmpty(componentName) ? componentTypeName : " " + componentTypeName, cb.Font, brush, bounds);
                 }
+
+                if (!disabled && !selected)
+                    brush.Dispose();
             }
         }
     }
