@@ -65,8 +65,21 @@ namespace Veldevik.FormDesigner.WinForms
                 var assembly = Assembly.ReflectionOnlyLoad(assemblyName);
                 // Resolving the type and its attribute data makes the runtime resolve the
                 // referenced assemblies. Return values are ignored; only the side effect matters.
-                assembly.GetType(typeName, false /* do not throw */);
-                assembly.GetCustomAttributesData();
+                try
+                {
+                    assembly.GetType(typeName, false /* do not throw */);
+                }
+                catch (IOException)
+                {
+                }
+
+                try
+                {
+                    assembly.GetCustomAttributesData();
+                }
+                catch (IOException)
+                {
+                }
             }
 
             /// <summary>
@@ -80,9 +93,15 @@ namespace Veldevik.FormDesigner.WinForms
             private Assembly Domain_AssemblyResolve(object sender, ResolveEventArgs args)
             {
                 result.Add(args.Name);
-                // A reference that cannot be loaded throws out of GetDependentAssemblyNames, and
-                // the handler is then never removed.
-                return Assembly.ReflectionOnlyLoad(args.Name);
+                // A reference that cannot be loaded is recorded but left unresolved.
+                try
+                {
+                    return Assembly.ReflectionOnlyLoad(args.Name);
+                }
+                catch (IOException)
+                {
+                    return null;
+                }
             }
         }
 
