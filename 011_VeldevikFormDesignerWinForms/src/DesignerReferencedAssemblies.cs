@@ -227,10 +227,9 @@ namespace Veldevik.FormDesigner.WinForms
         /// </returns>
         public DesignerReferencedAssemblies WithAssemblyNames(IEnumerable<string> assemblyNames)
         {
-            // FrameworkPath is read through its getter, so when no explicit path was given the
-            // copy receives the resolved reference-assemblies path as a fixed value. Changing
-            // TargetFrameworkVersion on the copy later no longer moves its FrameworkPath.
-            return new DesignerReferencedAssemblies(SearchPaths, FrameworkPath, BaseDirectory, 
+            // The stored framework path is passed on, so when no explicit path was given the
+            // copy still derives its FrameworkPath from its own TargetFrameworkVersion.
+            return new DesignerReferencedAssemblies(SearchPaths, frameworkPath, BaseDirectory, 
                 assemblyNames, TargetFrameworkVersion, TargetFramework);
         }
 
@@ -283,11 +282,10 @@ namespace Veldevik.FormDesigner.WinForms
         /// </returns>
         public DesignerReferencedAssemblies WithSearchPaths(IEnumerable<string> searchPaths)
         {
-            // Same as WithAssemblyNames: the resolved FrameworkPath is passed on, so the copy
-            // keeps the path computed for the current TargetFrameworkVersion rather than following
-            // later version changes.
+            // Same as WithAssemblyNames: the stored framework path is passed on, so the copy
+            // follows later TargetFrameworkVersion changes when no explicit path was given.
             return new DesignerReferencedAssemblies(searchPaths, 
-                FrameworkPath, BaseDirectory, AssemblyNames, TargetFrameworkVersion, TargetFramework);
+                frameworkPath, BaseDirectory, AssemblyNames, TargetFrameworkVersion, TargetFramework);
         }
 
         /// <summary>
