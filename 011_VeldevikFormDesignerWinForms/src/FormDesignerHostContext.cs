@@ -395,7 +395,8 @@ namespace Veldevik.FormDesigner.WinForms
 			// receives the forced change.
 			if (!(changedComponent is Control))
 			{
-				SimulateComponentChangeTransaction(designerHost.RootComponent);
+				if (designerHost.RootComponent is Control)
+					SimulateComponentChangeTransaction(designerHost.RootComponent);
 				return;
 			}
 
