@@ -113,10 +113,10 @@ namespace Veldevik.FormDesigner.WinForms
         /// </summary>
         public static string GetResourceFileName(string defaultResourceFileName, CultureInfo cultureInfo)
         {
-            // Reference comparison: only the InvariantCulture instance itself returns the default
+            // The invariant culture (any instance with an empty name) returns the default
             // name; other cultures insert their name: "Form1.resx" with "de-DE" gives
             // "Form1.de-DE.resx".
-            if (cultureInfo == CultureInfo.InvariantCulture)
+            if (cultureInfo == CultureInfo.InvariantCulture || string.IsNullOrEmpty(cultureInfo.Name))
                 return defaultResourceFileName;
 
             var fileName = string.Concat(
@@ -334,13 +334,13 @@ namespace Veldevik.FormDesigner.WinForms
                 shouldCloseCreateValidIdentifier = true;
             }
             // Falls back to an identifier built from "namespace.name", using the file name when no
-            // class name is given; with an empty namespace the text starts with a dot before
+            // class name is given; with an empty namespace only the name is used before
             // CreateValidIdentifier processes it.
             if (shouldCloseCreateValidIdentifier)
                 using (var codeProvider = CreateCodeProvider(language, null))
                 {
                     designedClassName =
-                    codeProvider.CreateValidIdentifier("{0}.{1}".FormatInvariant(
+                    codeProvider.CreateValidIdentifier((string.IsNullOrEmpty(namespaceName) ? "{1}" : "{0}.{1}").FormatInvariant(
                         namespaceName, !string.IsNullOrEmpty(className) ? className : pseudoName));
                 }
         }
@@ -382,9 +382,16 @@ namespace Veldevik.FormDesigner.WinForms
             specificLine = specificLine.Insert(columnIndex, text);
             lines[lineIndex] = specificLine;
 
-            // Lines are rejoined with CRLF whatever the original line endings, and a trailing line
-            // break is lost.
-            return string.Join("\r\n", lines);
+            // The text is inserted into the original code, so its line endings and any trailing
+            // line break are kept.
+            var offset = 0;
+            for (int i = 0; i < lineIndex; i++)
+            {
+                var next = code.IndexOfAny(new[] { '\r', '\n' }, offset);
+                offset = next + (code[next] == '\r' && next + 1 < code.Length && code[next + 1] == '\n' ? 2 : 1);
+            }
+
+            return code.Insert(offset + columnIndex, text);
         }
 
         internal static string ReplaceTextInCode(string code, string text, int startLineIndex, int startColumnIndex, int endLineIndex, int endColumnIndex)
@@ -753,11 +760,13 @@ namespace Veldevik.FormDesigner.WinForms
                 return null;
 
             var namespaceNameTextStartIndex = namespaceKeywordIndex + "namespace ".Length;
+            while (namespaceNameTextStartIndex < code.Length && char.IsWhiteSpace(code[namespaceNameTextStartIndex]))
+                namespaceNameTextStartIndex++;
             // Only the first occurrence of "namespace " in the file is used, and the name ends at
             // whitespace or an opening brace: "namespace App.Properties {" gives "App.Properties".
             var namespaceNameTextEndIndex = code.IndexOfAny(new[] { ' ', '\t', '\r', '\n', '{' }, namespaceNameTextStartIndex);
 
-            if (namespaceNameTextEndIndex == -1 || namespaceKeywordIndex == namespaceNameTextEndIndex)
+            if (namespaceNameTextEndIndex == -1 || namespaceNameTextStartIndex == namespaceNameTextEndIndex)
                 return null;
 
             var namespaceName = code.Substring(namespaceNameTextStartIndex, namespaceNameTextEndIndex - namespaceNameTextStartIndex).Trim();
