@@ -22,6 +22,13 @@ namespace Veldevik.FormDesigner.WinForms.Outline
             // All changes go in one transaction so the move undoes in one step.
             using(DesignerTransaction transaction = serviceProvider.Resolve<IDesignerHost>().CreateTransaction("Move component to new parent"))
             {
+                var changeService = serviceProvider.Resolve<IComponentChangeService>();
+                var oldParent = controlToMove.Parent;
+                changeService.OnComponentChanging(newParent, TypeDescriptor.GetProperties(newParent)["Controls"]);
+                if(oldParent != null && oldParent != newParent)
+                {
+                    changeService.OnComponentChanging(oldParent, TypeDescriptor.GetProperties(oldParent)["Controls"]);
+                }
                 // Adding only when the parent changes avoids re-adding a control already in that
                 // collection.
                 if(newParent != controlToMove.Parent)
@@ -31,8 +38,13 @@ namespace Veldevik.FormDesigner.WinForms.Outline
                 newParent.Controls.SetChildIndex(controlToMove, newIndex);
                 // The change event on Controls lets undo and serialization record the new child
                 // order.
-                serviceProvider.Resolve<IComponentChangeService>().OnComponentChanged(
+                changeService.OnComponentChanged(
                     newParent, TypeDescriptor.GetProperties(newParent)["Controls"], null, null);
+                if(oldParent != null && oldParent != newParent)
+                {
+                    changeService.OnComponentChanged(
+                        oldParent, TypeDescriptor.GetProperties(oldParent)["Controls"], null, null);
+                }
                 transaction.Commit();
             }
 
