@@ -55,6 +55,13 @@ namespace Veldevik.FormDesigner.WinForms
 		/// </summary>
 		private System.ComponentModel.IContainer components;
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && components != null)
+				components.Dispose();
+			base.Dispose(disposing);
+		}
+
 		/// <summary>
 		/// Gets the context menu
 		/// </summary>
@@ -105,6 +112,9 @@ namespace Veldevik.FormDesigner.WinForms
 			miMoveUp.Enabled = OutlineControl.CanMoveUp();
 			miMoveIn.Enabled = OutlineControl.CanMoveIn();
 			miMoveOut.Enabled = OutlineControl.CanMoveOut();
+			miDisplayStyleNone.Checked = OutlineControl.TypeNameDisplayStyle == OutlineControlTypeNameDisplayStyle.None;
+			miDisplayStyleShort.Checked = OutlineControl.TypeNameDisplayStyle == OutlineControlTypeNameDisplayStyle.Short;
+			miDisplayStyleFull.Checked = OutlineControl.TypeNameDisplayStyle == OutlineControlTypeNameDisplayStyle.Full;
 		}
 
 		protected void CutItem_Click(object sender, EventArgs e)
@@ -169,8 +179,8 @@ namespace Veldevik.FormDesigner.WinForms
 		}
 
 		/// <summary>
-		/// The display style check marks are set from the outline's style only here, so they show
-		/// the style as it was when the menu was built.
+		/// The display style check marks are set here from the outline's style and are refreshed
+		/// by UpdateMenu each time the menu is shown.
 		/// </summary>
 		private void InitializeComponent()
 		{
