@@ -376,7 +376,10 @@ namespace Veldevik.FormDesigner.WinForms
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
+                FormDesignerControl = null;
                 Utilities.Dispose(ref treeViewDragAndDropManager);
+            }
             base.Dispose(disposing);
         }
 
@@ -563,6 +566,8 @@ namespace Veldevik.FormDesigner.WinForms
 
         private void AddRootNodes(IFormDesignerControl designer)
         {
+            if (designer.DesignerHost == null)
+                return;
             var rootComponent = designer.DesignerHost.RootComponent;
             if (rootComponent != null)
                 AddRootNode(rootComponent);
