@@ -58,8 +58,8 @@ namespace Veldevik.FormDesigner.WinForms
             try
             {
                 var compileResult = codeProvider.CompileAssemblyFromFile(compilerParameters, patchedSourceFiles);
-                // Any entry in Errors counts as failure, including warnings.
-                if (compileResult.Errors.Count > 0)
+                // Only entries that are errors count as failure; warnings are ignored.
+                if (compileResult.Errors.HasErrors)
                 {
                     throw new Exception(@"Errors occured while compiling temporary resource assembly:" +
                         GetStringCollectionText(compileResult.Output));
