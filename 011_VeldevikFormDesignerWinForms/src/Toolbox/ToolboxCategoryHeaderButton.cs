@@ -125,7 +125,7 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
 			{
 				// The collapse toggle depends on the site's setting, but selection always moves to
 				// this category with no item selected.
-				contentControl.SetCategoryCollapsed(CategoryName, !IsCollapsed);
+				contentControl.SetCategoryCollapsed(categoryName, !IsCollapsed);
 			}
 
 			contentControl.ContentControlSite.ToolboxControl.SetSelectedItem(CategoryName, item: null);
