@@ -209,9 +209,9 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         }
 
         /// <summary>
-        /// Height sums each header plus each expanded items list, margins included; width is the
-        /// widest of them. Example: headers 20 high with margin 2, one expanded list 100 high with
-        /// margin 4, gives 22 + 22 + 104 = 148 plus padding.
+        /// Height sums each visible header plus each expanded items list, margins included; width
+        /// is the widest of them. Example: headers 20 high with margin 2, one expanded list 100
+        /// high with margin 4, gives 22 + 22 + 104 = 148 plus padding.
         /// </summary>
         public override Size GetPreferredSize(Size proposedSize)
         {
@@ -221,12 +221,15 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
             foreach(Category category in categories)
             {
                 var headerButton = category.HeaderButton;
-                var headerButtonPreferredSize = headerButton.PreferredSize;
-                var headerButtonMargin = headerButton.Margin;
-                requiredHeight += headerButtonPreferredSize.Height + headerButtonMargin.Vertical;
-                requiredWidth = Math.Max(
-                    requiredWidth,
-                    headerButtonPreferredSize.Width + headerButtonMargin.Horizontal);
+                if(headerButton.Visible)
+                {
+                    var headerButtonPreferredSize = headerButton.PreferredSize;
+                    var headerButtonMargin = headerButton.Margin;
+                    requiredHeight += headerButtonPreferredSize.Height + headerButtonMargin.Vertical;
+                    requiredWidth = Math.Max(
+                        requiredWidth,
+                        headerButtonPreferredSize.Width + headerButtonMargin.Horizontal);
+                }
 
                 // Collapsed categories add only their header.
                 if(!IsCategoryCollapsed(category.Name))
@@ -262,11 +265,12 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
 
             foreach(var category in categories)
             {
-                // Each item is shown only if its display name contains the filter, ignoring case.
+                // Each item is shown when there is no filter or its display name contains the
+                // filter, ignoring case.
                 ToolboxCategoryItemsListBox.ToolboxItemWithVisibility[] items = category.ItemsControl.ToolboxItems
                     .Select(x => new ToolboxCategoryItemsListBox.ToolboxItemWithVisibility(
                         x,
-                        visible: x.DisplayName.Contains(searchFilter, StringComparison.OrdinalIgnoreCase)))
+                        visible: searchFilter is null || x.DisplayName.Contains(searchFilter, StringComparison.OrdinalIgnoreCase)))
                     .ToArray();
 
                 // A category with no visible item loses its header, so it takes no space in
@@ -300,6 +304,7 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
             if(selectedCategoryName == categoryName)
             {
                 selectedCategoryName = null;
+                SelectedItem = null;
             }
 
             OnPreferredSizeChanged();
@@ -466,9 +471,13 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         {
             if(sender is ToolboxCategoryHeaderButton button)
             {
-                // The rename uses the selected category's name as the old name, so it assumes the
-                // edited header belongs to the selected category.
-                RenameCategory(selectedCategoryName, button.Text);
+                // The rename uses the name of the category that owns the edited header as the old
+                // name.
+                var category = categories.FirstOrDefault(x => x.HeaderButton == button);
+                if(category is not null && category.Name != button.Text)
+                {
+                    RenameCategory(category.Name, button.Text);
+                }
             }
         }
 
