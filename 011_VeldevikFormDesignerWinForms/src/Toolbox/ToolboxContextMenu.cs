@@ -162,18 +162,20 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
 
 		protected virtual void OnAddLibrary()
 		{
-			OpenFileDialog dialog = new OpenFileDialog();
-			dialog.Filter = ".NET assembly files (*.dll)|*.dll|All files (*.*)|*.*";
-			// Several assemblies can be picked; each is loaded and reported on separately, so one
-			// failure does not stop the rest.
-			dialog.Multiselect = true;
-
-			if (dialog.ShowDialog() != DialogResult.OK)
-				return;
-
-			foreach (string assemblyFileName in dialog.FileNames)
+			using (OpenFileDialog dialog = new OpenFileDialog())
 			{
-				AddAssembly(assemblyFileName, ToolboxControl.SelectedCategory);
+				dialog.Filter = ".NET assembly files (*.dll)|*.dll|All files (*.*)|*.*";
+				// Several assemblies can be picked; each is loaded and reported on separately, so one
+				// failure does not stop the rest.
+				dialog.Multiselect = true;
+
+				if (dialog.ShowDialog() != DialogResult.OK)
+					return;
+
+				foreach (string assemblyFileName in dialog.FileNames)
+				{
+					AddAssembly(assemblyFileName, ToolboxControl.SelectedCategory);
+				}
 			}
 		}
 
