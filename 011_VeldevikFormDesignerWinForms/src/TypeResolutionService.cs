@@ -221,14 +221,14 @@ namespace Veldevik.FormDesigner.WinForms
             {
                 // Type.GetType gets the full name, so an assembly-qualified name can load its own
                 // assembly.
-                type = Type.GetType(name, throwOnError, ignoreCase);
+                type = Type.GetType(name, false, ignoreCase);
             }
 
             if (type == null)
             {
                 foreach (var asm in SearchAssemblies)
                 {
-                    type = asm.GetType(nameWithoutAsm, throwOnError, ignoreCase);
+                    type = asm.GetType(nameWithoutAsm, false, ignoreCase);
 
                     if (type != null)
                     {
@@ -300,7 +300,9 @@ namespace Veldevik.FormDesigner.WinForms
             int len = components.Length;
             for (int i = 0; i < len; i++)
             {
-                string component = components[i].TrimStart('[').TrimEnd(']');
+                string component = components[i].StartsWith("[") && components[i].EndsWith("]")
+                    ? components[i].Substring(1, components[i].Length - 2)
+                    : components[i];
                 sb.Append(component);
                 if (i != len - 1)
                 {
