@@ -117,7 +117,7 @@ namespace Veldevik.FormDesigner
 		private static readonly XmlDictionary Dictionary = new XmlDictionary();
 
 		private static readonly Regex RestoreEscapedTypeNamePattern =
-			new Regex("_(?<hex>[0-9A-Fa-f]{2})_", RegexOptions.Compiled);
+			new Regex("_(?<hex>[0-9A-Fa-f]{2,4})_", RegexOptions.Compiled);
 
 		static XmlSerialization()
 		{
@@ -658,6 +658,9 @@ namespace Veldevik.FormDesigner
 			/// </returns>
 			public override object AsDataObject(ITypeResolutionService typeResolutionService)
 			{
+				if (DelegateTypeName == null)
+					return new CodeAttachEventStatement();
+
 				// 获取被删除的_符号标志
 				var typeName = RestoreEscapedTypeName(DelegateTypeName);
 
