@@ -378,7 +378,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             // Otherwise the full frame name is kept as the method name.
             if (indexOfParen >= 0 && indexOfParen < indexOfCloseParen)
             {
-                methodName = frame.Name.Substring(0, indexOfParen - 1).Trim();
+                methodName = frame.Name.Substring(0, indexOfParen).Trim();
             }
 
             string line = frame.Line is not null ? frame.Line.ToString()! : string.Empty;
