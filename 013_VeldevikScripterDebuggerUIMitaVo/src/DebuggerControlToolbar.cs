@@ -238,7 +238,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         /// </summary>
         /// <returns>The unique identifier of the button.</returns>
         public ObjectUniqueId AddButtonCompile()
-            => AddButton(StringConsts.DebuggerCompile, "debug-compile.svg", Keys.Control | Keys.F5,
+            => AddButton(StringConsts.DebuggerCompile, "debug-compile.svg", Keys.F6,
                 () => Controller?.Compile(), DebugMenu.StartButtonColor);
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         /// </summary>
         /// <returns>The unique identifier of the button.</returns>
         public ObjectUniqueId AddButtonEvaluate()
-            => AddButton(StringConsts.DebuggerEvaluate, "evaluate.svg", Keys.Shift | Keys.F11,
+            => AddButton(StringConsts.DebuggerEvaluate, "evaluate.svg", Keys.Shift | Keys.F9,
                 () => Controller?.EvalExpression(), LightDarkColors.Blue);
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             => AddButton(
                 StringConsts.RunToCursor,
                 string.Empty,
-                Keys.Shift | Keys.F11,
+                Keys.Control | Keys.F10,
                 () => Controller?.RunToCursor(),
                 LightDarkColors.Blue);
 
