@@ -374,7 +374,13 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             // without a reset, and debugging is not stopped.
             if (updateCount > 0)
             {
-                AddCompilerErrors(e.Errors);
+                Invoke(() =>
+                {
+                    if (e.Errors != null)
+                    {
+                        AddCompilerErrors(e.Errors);
+                    }
+                });
                 return;
             }
 
