@@ -202,6 +202,8 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 {
                     debugger = value;
 
+                    BaseObject.SafeDispose(ref treeController);
+
                     if (debugger != null)
                     {
                         treeController = new EvaluationResultsTreeController(
