@@ -53,10 +53,15 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             GetNodeData(result, isRootNode, out string text, out int imageIndex, out bool childsCanBeAdded);
             node.Text = text;
             node.Tag = result;
+            node.ImageIndex = imageIndex;
 
             if (childsCanBeAdded)
             {
                 MakeNodeToBeEvaluatedOnExpand(node);
+            }
+            else
+            {
+                node.Clear();
             }
         }
 
