@@ -204,9 +204,10 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         {
             if (range.Clone() is IFileRange rangeClone)
             {
-                references.Add(range);
+                references.Add(rangeClone);
 
-                AddFindResultCore(range);
+                AddFindResultCore(rangeClone);
+                UpdateButtonText(references.Count);
             }
         }
 
@@ -214,6 +215,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         {
             references.Clear();
             findResultsListView.Items.Clear();
+            UpdateButtonText(references.Count);
         }
 
         public void Localize()
