@@ -263,13 +263,12 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             return true;
         }
 
-        private void WatchesTreeView_KeyDown(object? sender, KeyEventArgs e)
+        private async void WatchesTreeView_KeyDown(object? sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Delete)
             {
-                // The delete is waited on synchronously, which blocks the key handler until
-                // evaluation finishes.
-                DeleteSelectedWatch().Wait();
+                // The delete is awaited, so the key handler returns while evaluation runs.
+                await DeleteSelectedWatch();
             }
         }
 
