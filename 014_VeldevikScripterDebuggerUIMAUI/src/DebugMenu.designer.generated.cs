@@ -32,6 +32,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             Add(StepIntoMenuItem);
             Add(StepOverMenuIem);
             Add(StepOutMenuIem);
+            Add(EvaluateMenuItem);
             Add(RunToCursorMenuItem);
 
 			Text = "Debug";
