@@ -107,11 +107,18 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
 
             Grid grid = new Grid
             {
+                RowDefinitions =
+                {
+                    new RowDefinition(GridLength.Auto),
+                    new RowDefinition(GridLength.Star),
+                },
                 Children =
                 {
+                    toolBar,
                     outputListBox,
                 },
             };
+            Grid.SetRow(outputListBox, 1);
 
             Content = grid;
 
