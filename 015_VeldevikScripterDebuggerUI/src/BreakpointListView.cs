@@ -28,6 +28,8 @@ namespace Veldevik.Scripter.Debugger.UI
                 // OnItemCheck keep the current value, so double-click only navigates.
                 this.checkFromDoubleClick = true;
             }
+            else
+                this.checkFromDoubleClick = false;
 
             base.OnMouseDown(e);
         }
