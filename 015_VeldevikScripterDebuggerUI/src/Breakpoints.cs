@@ -57,6 +57,9 @@ namespace Veldevik.Scripter.Debugger.UI
                 debugger = value;
                 if (debugger != null)
                     debugger.Breakpoints.Changed += Breakpoints_Changed;
+                else
+                    lvBreakpoints.Items.Clear();
+                UpdateList();
                 OnDebuggerChanged(oldValue, debugger);
             }
         }
@@ -355,6 +358,8 @@ namespace Veldevik.Scripter.Debugger.UI
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && debugger != null)
+                debugger.Breakpoints.Changed -= Breakpoints_Changed;
             if (disposing && components != null)
                 components.Dispose();
             base.Dispose(disposing);
