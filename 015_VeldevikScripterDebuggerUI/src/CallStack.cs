@@ -202,13 +202,13 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             string result = string.Empty;
             string name = frame.Name;
-            // A name with a parameter list is cut before the opening bracket, dropping one
-            // character and trimming. For example, "Run (int a)" has the bracket at 4, so
-            // Substring(0, 3) gives "Run".
+            // A name with a parameter list is cut before the opening bracket and trimmed. For
+            // example, "Run (int a)" has the bracket at 4, so Substring(0, 4) trimmed gives
+            // "Run".
             int bracket = frame.Name.IndexOf('(');
             int bracket1 = frame.Name.IndexOf(')');
             if (bracket >= 0 && bracket < bracket1)
-                name = frame.Name.Substring(0, bracket - 1).Trim();
+                name = frame.Name.Substring(0, bracket).Trim();
 
             string lineNum = frame.Line.HasValue ? frame.Line.ToString() : string.Empty;
             result = name;
