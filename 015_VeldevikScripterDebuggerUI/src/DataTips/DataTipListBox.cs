@@ -183,6 +183,7 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
         {
             base.OnMouseLeave(e);
             hoveredItemIndex = -1;
+            Refresh();
         }
 
         protected override void OnPaintBackgroundRegion(Graphics g, Region region)
@@ -238,7 +239,7 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
             x += painter.GetColumnSeparatorWidth() + painter.ItemValueTextPadding.Left;
 
             // Draw Value
-            Size itemValueSize = painter.MeasureItemNameText(item.Data, item.Value);
+            Size itemValueSize = painter.MeasureItemValueText(item.Data, item.Value);
             painter.PaintItemValueText(g, getItemElementRectangle(x, itemValueSize), dataTip, item.Data, item.Value);
         }
 
