@@ -52,9 +52,9 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
             set
             {
                 int itemsInPage = ItemsInScrollPage;
-                // Clamped from above only. For example, 20 items with 5 per page give a maximum of
-                // 14.
-                int newValue = Math.Min(value, items.Count - itemsInPage - 1);
+                // Clamped to the valid range. For example, 20 items with 5 per page give a maximum of
+                // 15.
+                int newValue = Math.Max(0, Math.Min(value, items.Count - itemsInPage));
                 topIndex = newValue;
                 // The scroll position is in pixels: the row index times ItemHeight.
                 VerticalScroll.Value = newValue * ItemHeight;
@@ -108,13 +108,19 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
             if (Items.Count > 0)
             {
                 e.DrawBackground();
-                e.Graphics.DrawString(Items[e.Index].ToString(), e.Font, new SolidBrush(ForeColor), e.Bounds.X, e.Bounds.Y);
+                using (var brush = new SolidBrush(ForeColor))
+                {
+                    e.Graphics.DrawString(Items[e.Index].ToString(), e.Font, brush, e.Bounds.X, e.Bounds.Y);
+                }
             }
         }
 
         protected virtual void OnPaintBackgroundRegion(Graphics g, Region region)
         {
-            g.FillRegion(new SolidBrush(BackColor), region);
+            using (var brush = new SolidBrush(BackColor))
+            {
+                g.FillRegion(brush, region);
+            }
         }
 
         protected Rectangle GetItemRectangle(int index)
@@ -159,6 +165,7 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
                 }
             }
 
+            region.Dispose();
             base.OnPaint(e);
         }
 
