@@ -159,8 +159,7 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
         }
 
         /// <summary>
-        /// Scrolling down stops when the last item is the top item, not when the last item comes
-        /// into view. Each call moves by one item.
+        /// Scrolling down stops when the last item comes into view. Each call moves by one item.
         /// </summary>
         void IDataTipInternal.Scroll(bool up)
         {
@@ -169,7 +168,7 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
                 if (this.Content.TopItemIndex > 0)
                     this.Content.TopItemIndex--;
             }
-            else if (this.Content.TopItemIndex < this.Content.ItemsCount - 1)
+            else if (this.Content.CanScroll(false))
             {
                 this.Content.TopItemIndex++;
             }
