@@ -125,9 +125,8 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
                 .DeflatedWithPadding(new Padding(painter.PopupBorderThickness))
                 .DeflatedWithPadding(painter.PopupPadding);
             
-            // Any difference between preferred and actual height, even a taller popup, turns
-            // scroll buttons on.
-            bool verticalScrollNeeded = this.PreferredSize.Height != this.Height;
+            // A popup shorter than its preferred height turns scroll buttons on.
+            bool verticalScrollNeeded = this.PreferredSize.Height > this.Height;
 
             this.UpScrollButton.Visible = this.DownScrollButton.Visible = verticalScrollNeeded;
 
