@@ -84,8 +84,9 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
         protected override void OnMouseLeave(EventArgs e)
         {
             base.OnMouseLeave(e);
-            // Only the repeating timer is stopped, so a starter still pending when the mouse
-            // leaves will begin scrolling anyway.
+            // Both timers are stopped, so a starter still pending when the mouse
+            // leaves does not begin scrolling.
+            this.ScrollingStarterTimer.Stop();
             this.ScrollingTimer.Stop();
         }
 
