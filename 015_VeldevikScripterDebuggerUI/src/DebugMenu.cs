@@ -430,14 +430,14 @@ namespace Veldevik.Scripter.Debugger.UI
         {            
             // When a session is already running, F5 continues it. During Startup the click is
             // ignored, so a second start cannot overlap a pending one.
-            if(Debugger.IsStarted)
+            if(Debugger != null && Debugger.IsStarted)
             {
                 if(CommandsListener != null && CommandsListener.Continue())
                     return;
 
                 defaultCommands.Continue();
             }
-            else if(Debugger.State == DebuggerState.Startup)
+            else if(Debugger != null && Debugger.State == DebuggerState.Startup)
             {
                 return;    
             }
@@ -455,7 +455,7 @@ namespace Veldevik.Scripter.Debugger.UI
 
         void StartWithoutDebugMenuItem_Click(object sender, EventArgs e)
         {
-            if(Debugger.State == DebuggerState.Startup)
+            if(Debugger != null && Debugger.State == DebuggerState.Startup)
             {
                 return;
             }
@@ -488,7 +488,7 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             // Stepping when no session is running starts one, so pre-startup runs just as it does
             // for Start.
-            if (!Debugger.IsStarted)
+            if (Debugger == null || !Debugger.IsStarted)
             {
                 InvokePreStartup();
             }
@@ -509,7 +509,7 @@ namespace Veldevik.Scripter.Debugger.UI
 
         private void StepOverMenuItem_Click(object sender, EventArgs e)
         {
-            if (!Debugger.IsStarted)
+            if (Debugger == null || !Debugger.IsStarted)
             {
                 InvokePreStartup();
             }
@@ -544,6 +544,7 @@ namespace Veldevik.Scripter.Debugger.UI
             miStopDebug.Text = StringConsts.DebuggerStop;
             miStepInto.Text = StringConsts.DebuggerStepInto;
             miStepOver.Text = StringConsts.DebuggerStepOver;
+            miStepOut.Text = StringConsts.DebuggerStepOut;
             miEvaluate.Text = StringConsts.DebuggerEvaluate;
             miRunToCursor.Text = StringConsts.RunToCursor;
             miDebugBreak.Text = StringConsts.DebuggerBreak;
