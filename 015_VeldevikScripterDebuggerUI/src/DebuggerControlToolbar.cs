@@ -499,7 +499,8 @@ namespace Veldevik.Scripter.Debugger.UI
 
         void LoadFromResource()
         {
-            tsbStartDebug.ToolTipText = StringConsts.DebuggerStart;
+            tsbStartDebug.ToolTipText = (Debugger is not null ? Debugger.State : DebuggerState.None) ==
+                DebuggerState.None ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
             tsbStartWithoutDebug.ToolTipText = StringConsts.StartWithoutDebugging;
             tsbCompile.ToolTipText = StringConsts.DebuggerCompile;
             tsbStopDebug.ToolTipText = StringConsts.DebuggerStop;
