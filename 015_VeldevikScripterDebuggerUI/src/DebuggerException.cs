@@ -59,7 +59,7 @@ namespace Veldevik.Scripter.Debugger.UI
             set
             {
                 exceptionEvaluationExpression = value;
-                ExceptionMessageLabel.Visible = !string.IsNullOrEmpty(value);
+                EvaluateExceptionLabel.Visible = !string.IsNullOrEmpty(value);
             }
         }
 
