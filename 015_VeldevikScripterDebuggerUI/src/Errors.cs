@@ -346,12 +346,15 @@ namespace Veldevik.Scripter.Debugger.UI
 
         private void ScriptRun_ScriptError(object sender, ScriptErrorEventArgs e)
         {
-            // While updates are suspended, the diagnostics are appended on the raising thread
-            // without Invoke, without Reset and without stopping the debugger; they appear on the
-            // final EndUpdate.
+            // While updates are suspended, the diagnostics are appended on the control's thread
+            // without Reset and without stopping the debugger; they appear on the final EndUpdate.
             if (updateCount > 0)
             {
-                AddCompilerErrors(e.Errors);
+                if (e.Errors != null)
+                {
+                    Invoke(new Action(() => AddCompilerErrors(e.Errors)));
+                }
+
                 return;
             }
 
