@@ -59,6 +59,7 @@ namespace Veldevik.Scripter.Debugger.UI
                     // unhooks its tree view handlers and stops adding nodes for the previous
                     // debugger.
                     Utilities.Dispose(ref treeController);
+                    Utilities.Dispose(ref codeCompletionController);
                     debugger = value;
 
                     if (debugger != null)
@@ -78,9 +79,8 @@ namespace Veldevik.Scripter.Debugger.UI
                         }
                         else
                         {
-                            // Assigning null leaves treeController and codeCompletionController
-                            // untouched here; they are only released when a new non-null debugger
-                            // replaces this one.
+                            // Both controllers are released above whenever the debugger changes,
+                            // including when it is cleared.
                             Utilities.Dispose(ref codeCompletionController);
                         }
                     }
@@ -103,11 +103,11 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             get
             {
-                return expression;
+                return expressionTextBox.Text;
             }
             set
             {
-                if (expression != value)
+                if (expressionTextBox.Text != value)
                 {
                     expression = value;
                     expressionTextBox.Text = expression;
@@ -174,17 +174,19 @@ namespace Veldevik.Scripter.Debugger.UI
         }
 
         /// <summary>
-        /// Because this override is async void, base.OnClosing runs only after cancellation
-        /// finishes, so e.Cancel set by other handlers is not seen before the form starts closing.
+        /// While an evaluation runs, closing is held back until cancellation finishes, and the
+        /// form is then closed again.
         /// </summary>
         protected override async void OnClosing(CancelEventArgs e)
         {
-            if (treeController != null && treeController.IsEvaluationInProgress)
-            {
-                await treeController.CancelEvaluationAsync();
-            }
-
             base.OnClosing(e);
+
+            if (!e.Cancel && treeController != null && treeController.IsEvaluationInProgress)
+            {
+                e.Cancel = true;
+                await treeController.CancelEvaluationAsync();
+                Close();
+            }
         }
 
         protected Task EvaluateCurrentExpressionAsync(ExpressionBoxState state)
