@@ -84,7 +84,7 @@ namespace Veldevik.Scripter.Debugger.UI
                 {
                     await EvaluateRecursivelyAsync(GetResultsAsync,
                         treeView.Nodes,
-                        preserveExpandedNodes ? expandedNodePaths : new HashSet<string>(), true);
+                        preserveExpandedNodes ? new HashSet<string>(expandedNodePaths) : new HashSet<string>(), true);
                 }
                 );
             }
