@@ -5,6 +5,7 @@ namespace Veldevik.Scripter.Debugger.UI
     using System.ComponentModel;
     using System.Drawing;
     using System.Text;
+    using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
 
@@ -62,6 +63,8 @@ namespace Veldevik.Scripter.Debugger.UI
 
         private ConsoleWriter consoleOut;
 
+        private static ConsoleWriter activeConsoleOut;
+
         /// <summary>
         /// Text waiting for the UI thread. Writers on any thread append to it under a lock on the
         /// builder itself.
@@ -89,6 +92,8 @@ namespace Veldevik.Scripter.Debugger.UI
             // Console output is process-wide. Every Console write now lands in the instance
             // constructed last.
             Console.SetOut(this.consoleOut);
+            activeConsoleOut = this.consoleOut;
+            this.Disposed += this.Output_Disposed;
         }
 
         /// <inheritdoc />
@@ -96,8 +101,9 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             // Runs on the finalizer thread at a time chosen by the garbage collector, not when the
             // control is disposed.
-            Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput())
-            { AutoFlush = true });
+            if (Interlocked.CompareExchange(ref activeConsoleOut, null, this.consoleOut) == this.consoleOut)
+                Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput())
+                { AutoFlush = true });
         }
 
         /// <summary>
@@ -227,6 +233,14 @@ namespace Veldevik.Scripter.Debugger.UI
             ConsoleWriterEventArgs e)
         {
             this.ReceiveText(e.Value);
+        }
+
+        private void Output_Disposed(object sender, EventArgs e)
+        {
+            this.consoleOut.WriteEvent -= this.Debugger_ConsoleMessageReceived;
+            if (Interlocked.CompareExchange(ref activeConsoleOut, null, this.consoleOut) == this.consoleOut)
+                Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput())
+                { AutoFlush = true });
         }
 
         private void DebugStatusLabel_Click(object sender, EventArgs e)
