@@ -282,6 +282,14 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             if (disposing)
             {
+                Debugger = null;
+
+                if (boldFont != null)
+                {
+                    boldFont.Dispose();
+                    boldFont = null;
+                }
+
                 if (components != null)
                 {
                     components.Dispose();
