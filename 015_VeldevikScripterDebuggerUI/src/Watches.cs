@@ -235,7 +235,10 @@ namespace Veldevik.Scripter.Debugger.UI
             // -1 means oldExpression is not in the list. With duplicates only the first occurrence
             // is replaced.
             if (index == -1)
-                throw new Exception();
+            {
+                this.watches.Add(newExpression);
+                return;
+            }
 
             // Does not re-evaluate. Callers must call EvaluateWatchExpressions afterwards.
             this.watches[index] = newExpression;
