@@ -930,7 +930,12 @@ namespace Veldevik.Scripter.Integration.MitaVo
                     default) as ValueEvaluationResult;
 
                 if (data is null)
+                {
+                    if (quickInfoExpression == text)
+                        quickInfoExpression = string.Empty;
                     return;
+                }
+
                 result = new ExpressionEvaluationResult
                 {
                     Expression = text,
@@ -942,6 +947,8 @@ namespace Veldevik.Scripter.Integration.MitaVo
             }
             catch (Exception)
             {
+                if (quickInfoExpression == text)
+                    quickInfoExpression = string.Empty;
                 return;
             }
 
