@@ -64,6 +64,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                 page = CreatePage(editor);
                 tabControl.Pages.Add(page);
                 pagesByEditors.Add(editor, page);
+                editor.ModifiedChanged += Editor_ModifiedChanged;
             }
 
             tabControl.SelectedPage = page;
@@ -107,6 +108,10 @@ namespace Veldevik.Scripter.Integration.MitaVo
             if (pagesByEditors.TryGetValue(editor, out var page))
                 tabControl.Pages.Remove(page);
             editor.Debugger = null;
+            editor.ModifiedChanged -= Editor_ModifiedChanged;
+            editor.GotoDefinition -= Editor_GotoDefinition;
+            editor.FindAllReferences -= Editor_FindAllReferences;
+            editor.FindAllImplementations -= Editor_FindAllImplementations;
             pagesByEditors.Remove(editor);
             editorsByFileNames.Remove(fileName);
             editors.Remove(editor);
