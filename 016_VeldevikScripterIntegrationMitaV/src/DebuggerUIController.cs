@@ -343,6 +343,8 @@ namespace Veldevik.Scripter.Integration.MitaVo
                             else
                                 NavigateToRange(references[0] as IFileRange);
                         }
+                        else
+                            NavigateToRange(references[0] as IFileRange);
                     }
                     else
                     {
@@ -538,7 +540,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                     panels.Watches?.EvaluateWatchExpressions();
                 if (panels.IsPanelActive(DebuggerPanelKinds.Threads))
                 {
-                    if (DebuggerPanels?.Threads != null)
+                    if (panels.Threads != null)
                     {
                         // The threads panel is filled only when the debugger reports the Threads
                         // capability.
@@ -550,7 +552,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                                 var thr = Debugger.GetThreadsAsync().Result;
                                 Invoke(() =>
                                 {
-                                    DebuggerPanels.Threads?.SetThreads(thr.Threads);
+                                    panels.Threads?.SetThreads(thr.Threads);
                                 });
                             });
                         }
@@ -658,9 +660,6 @@ namespace Veldevik.Scripter.Integration.MitaVo
             Invoke(() =>
             {
                 ClearExecutionPosition();
-                // The stack frame is cleared while executionPosition is still needed to find its
-                // editor; ClearExecutionPosition runs first in this order, so that lookup is
-                // skipped when it has already been nulled.
                 ClearStackFrame();
                 OnDebuggingStopped(e);
             });
@@ -670,10 +669,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
         {
             if (stackFrame != null)
             {
-                if (executionPosition != null)
-                {
-                    TryGetEditorByFileName(executionPosition.File)?.ClearStackFrame(stackFrame);
-                }
+                TryGetEditorByFileName(stackFrame.File)?.ClearStackFrame(stackFrame);
                 stackFrame = null;
             }
         }
