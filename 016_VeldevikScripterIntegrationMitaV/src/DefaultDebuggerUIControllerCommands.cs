@@ -23,15 +23,13 @@ namespace Veldevik.Scripter.Integration.MitaVo
         {
             if (Debugger == null)
                 return false;
-            using (var dlg = new EvaluateDialog())
-            {
-                dlg.Debugger = Debugger;
-                dlg.EvaluateCurrentException = evaluateCurrentException;
-                dlg.WatchAdded += Dialog_WatchAdded;
-                // Not awaited: the dialog's using block ends as soon as this call returns.
-                dlg.ShowDialogAsync();
-                return true;
-            }
+            var dlg = new EvaluateDialog();
+            dlg.Debugger = Debugger;
+            dlg.EvaluateCurrentException = evaluateCurrentException;
+            dlg.WatchAdded += Dialog_WatchAdded;
+            // Shown without blocking; the dialog is disposed once it has closed.
+            dlg.ShowDialogAsync(null, _ => dlg.Dispose());
+            return true;
         }
 
         private void Dialog_WatchAdded(object? sender, WatchAddedEventArgs e)
