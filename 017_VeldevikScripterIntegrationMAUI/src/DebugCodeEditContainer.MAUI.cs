@@ -202,6 +202,9 @@ namespace Veldevik.Scripter.Integration.MAUI
             // The debugger is detached before the editor is dropped from the collections.
             editor.Debugger = null;
             editor.ModifiedChanged -= Editor_ModifiedChanged;
+            editor.GotoDefinition -= Editor_GotoDefinition;
+            editor.FindAllReferences -= Editor_FindAllReferences;
+            editor.FindAllImplementations -= Editor_FindAllImplementations;
 
             pagesByEditors.Remove(control);
             editorsByFileNames.Remove(fileName);
@@ -257,11 +260,13 @@ namespace Veldevik.Scripter.Integration.MAUI
 
         private void Editor_ModifiedChanged(object? sender, EventArgs e)
         {
-            // Only a DebugCodeEditView sender can update a tab title. Other senders are ignored.
-            var item = sender as DebugCodeEditView;
-            if (item is null)
+            // Only a DebugCodeEdit sender with a view can update a tab title. Other senders are ignored.
+            if (sender is not DebugCodeEdit editor)
                 return;
-            var page = pagesByEditors[item] as IToolBarItem;
+            var item = GetContainer(editor);
+            if (item is null || !pagesByEditors.TryGetValue(item, out var tab))
+                return;
+            var page = tab as IToolBarItem;
             if (page is not null)
                 page.Text = GetPageTitle(item);
         }
