@@ -163,6 +163,9 @@ namespace Veldevik.Scripter.Integration.Wpf
 			editor.Debugger = null;
 
 			editor.ModifiedChanged -= this.Editor_ModifiedChanged;
+			editor.GotoDefinition -= this.Editor_GotoDefinition;
+			editor.FindAllReferences -= this.Editor_FindAllReferences;
+			editor.FindAllImplementations -= this.Editor_FindAllImplementations;
 
 			this.pagesByEditors.Remove(editor);
 			this.editorsByFileNames.Remove(fileName);
@@ -198,7 +201,10 @@ namespace Veldevik.Scripter.Integration.Wpf
 			var editor = (IDebugEdit)sender;
 
 			// Change page header, displays * on modified files
-			this.pagesByEditors[editor].Header = this.GetPageTitle(editor);
+			TabItem page;
+
+			if (this.pagesByEditors.TryGetValue(editor, out page))
+				page.Header = this.GetPageTitle(editor);
 		}
 
 		private void Editor_FindAllReferences(object sender, EventArgs e)
