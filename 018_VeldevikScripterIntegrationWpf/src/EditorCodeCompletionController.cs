@@ -505,6 +505,7 @@ namespace Veldevik.Scripter.Integration.Wpf
 				encoder.Frames.Add(BitmapFrame.Create(image as BitmapSource));
 				encoder.Save(stream);
 				stream.Flush();
+				stream.Position = 0;
 
 				// ReSharper disable once AssignNullToNotNullAttribute
 				return System.Drawing.Image.FromStream(stream);
