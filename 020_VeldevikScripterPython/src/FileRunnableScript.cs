@@ -110,10 +110,10 @@ namespace Veldevik.Scripter.Python
         /// <inheritdoc />
         public override int RunProcess(ScriptEngine engine, object[] args, bool wait)
         {
-            // Only the last path is started as the process, unlike ScriptFile, which takes the
-            // first. An empty list starts nothing and returns 0.
+            // Only the first (main) path, ScriptFile, is started as the process.
+            // An empty list starts nothing and returns 0.
             return FilePaths.Any()
-                ? engine.RunFileInProcess(FilePaths.Last(), args, wait)
+                ? engine.RunFileInProcess(ScriptFile, args, wait)
                 : 0;
         }
     }
