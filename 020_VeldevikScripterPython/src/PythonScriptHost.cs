@@ -89,15 +89,19 @@ namespace Veldevik.Scripter.Python
             get
             {
                 // The engine is created and initialized on first access and again after
-                // ResetEngine has set the field to null; this check takes no lock, unlike
+                // ResetEngine has set the field to null; this check takes the same lock as
                 // RunnableScript.
-                if (engine == null)
+                lock (syncObject)
                 {
-                    engine = CreateEngine();
-                    InitializeEngine(engine);
-                }
+                    if (engine == null)
+                    {
+                        var newEngine = CreateEngine();
+                        InitializeEngine(newEngine);
+                        engine = newEngine;
+                    }
 
-                return engine;
+                    return engine;
+                }
             }
         }
 
@@ -221,6 +225,7 @@ namespace Veldevik.Scripter.Python
             if (!Consts.IsWindows)
                 return false;
             ScriptEngine.InitializeRuntime();
+            bool succeeded = true;
             using (var gil = Engine.Gil)
             {
                 dynamic threading = Py.Import("threading");
@@ -234,17 +239,25 @@ namespace Veldevik.Scripter.Python
                     {
                         if (PythonEngine.GetPythonThreadID() != nativeId)
                         {
-                            // The handle returned by OpenThread is not closed here, and the result
-                            // of TerminateThread is not checked, so true is returned even if a
-                            // thread could not be stopped.
+                            // The handle returned by OpenThread is closed after use, and false is
+                            // returned if a thread could not be opened or stopped.
                             var hThread = OpenThread(0x0001, false, nativeId);
-                            TerminateThread(hThread, 1);
+                            if (hThread == IntPtr.Zero)
+                            {
+                                succeeded = false;
+                            }
+                            else
+                            {
+                                if (!TerminateThread(hThread, 1))
+                                    succeeded = false;
+                                CloseHandle(hThread);
+                            }
                         }
                     }
                 }
             }
 
-            return true;
+            return succeeded;
         }
 
         /// <summary>
@@ -934,6 +947,9 @@ sys.stderr = textOutputCatcher", scope, RunFlagType.File);
 
         [DllImport("kernel32.dll")]
         private static extern bool TerminateThread(IntPtr hThread, uint dwExitCode);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
     }
 
 }
