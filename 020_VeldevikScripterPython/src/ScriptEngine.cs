@@ -165,9 +165,8 @@ namespace Veldevik.Scripter.Python
             using (Py.GIL())
             {
                 dynamic sys = Py.Import("sys");
-                // sys.prefix is replaced by a one-element list holding the venv path, not by a
-                // string.
-                sys.prefix = new PyList(new PyObject[] { new PyString(venvPath) });
+                // sys.prefix is replaced by the venv path as a string.
+                sys.prefix = new PyString(venvPath);
                 var path = sys.path;
                 // The loop walks backwards so that popping an entry does not shift the indexes
                 // still to be visited. For example, with 5 entries, removing index 3 leaves
@@ -465,7 +464,7 @@ namespace Veldevik.Scripter.Python
                 RedirectStandardInput = true,
             };
 
-            Process process = RunProcessFunc != null ? RunProcessFunc(pi) : Process.Start(pi);
+            using Process process = RunProcessFunc != null ? RunProcessFunc(pi) : Process.Start(pi);
 
             // Closing the input ends the script text, and Python then runs it.
             process.StandardInput.Write(code);
@@ -502,7 +501,7 @@ namespace Veldevik.Scripter.Python
             var pi = new ProcessStartInfo
             {
                 FileName = PythonExePath,
-                Arguments = GetArgumentsString(filePath, args),
+                Arguments = GetArgumentsString("\"" + filePath + "\"", args),
                 UseShellExecute = false,
             };
 
@@ -519,13 +518,17 @@ namespace Veldevik.Scripter.Python
             }
 
             // Without wait the process is left running, and 0 is returned whatever the outcome.
-            if (wait)
+            // Either way the Process object is disposed; that does not stop the process.
+            using (process)
             {
-                process.WaitForExit();
-                return process.ExitCode;
-            }
+                if (wait)
+                {
+                    process.WaitForExit();
+                    return process.ExitCode;
+                }
 
-            return 0;
+                return 0;
+            }
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
