@@ -228,7 +228,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                 return;
             }
 
-            await AddBreakpointImplAsync(breakpoint);
+            if (IsStarted) await AddBreakpointImplAsync(breakpoint);
         }
 
         public async Task RemoveBreakpointAsync(Breakpoint breakpoint)
@@ -240,7 +240,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                 return;
             }
 
-            await RemoveBreakpointImplAsync(breakpoint);
+            if (IsStarted) await RemoveBreakpointImplAsync(breakpoint);
         }
 
         public void ActivateThread(int threadId)
@@ -364,6 +364,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             // no events.
             if (ScriptRun.ScriptHost.CompileFailed)
             {
+                ScriptRun.WaitForDebuggerOnStart = false;
                 return;
             }
 
@@ -375,7 +376,19 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             // sets, and SetBreakpointsOnAttach sends them later.
             State = DebuggerState.Starting;
 
-            await Attach(DebugPort);
+            try
+            {
+                await Attach(DebugPort);
+            }
+            catch (Exception e)
+            {
+                session?.Dispose();
+                session = null;
+                ScriptRun.WaitForDebuggerOnStart = false;
+                State = DebuggerState.NotStarted;
+                RaiseDebuggerErrorOccurred(new DebuggerErrorOccurredEventArgs { Exception = e });
+                return;
+            }
 
             // With RunSynchronously the script runs on the calling thread. Otherwise it runs on
             // the thread pool. Either way the returned task completes only when the script has
@@ -927,9 +940,10 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                     RaiseDebuggingStarted(new DebuggingStartedEventArgs());
                     break;
                 default:
+                    var notYetStarted = State == DebuggerState.Starting;
                     State = DebuggerState.Stopped;
 
-                    RaiseDebuggingStarted(new DebuggingStartedEventArgs());
+                    if (notYetStarted) RaiseDebuggingStarted(new DebuggingStartedEventArgs());
 
                     var frame = e.CallFrames.First();
                     currentFrameId = frame.CallFrameId;
@@ -1169,7 +1183,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                     Index = index++,
                     IsManaged = true,
                     IsMyCode = true,
-                    IsTop = input.Length == index + 1,
+                    IsTop = index == 1,
                     Line = line,
                     Name = frame.FunctionName
                 };
