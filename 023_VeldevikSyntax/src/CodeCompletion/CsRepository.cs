@@ -88,9 +88,10 @@ namespace Veldevik.Syntax.CodeCompletion
             IListMembers members, object? member, string name,
             CodeCompletionScope scope, ref int selIndex)
         {
-            // The handler is attached each time a Ctrl-scoped list is filled and is never detached
-            // here.
+            // The handler is detached on every fill and attached again only when a Ctrl-scoped
+            // list is filled.
             base.FillMembers(node, position, members, member, name, scope, ref selIndex);
+            members.ClosePopup -= CompleteBaseMember;
             if ((scope & CodeCompletionScope.Ctrl) != 0)
             {
                 members.ClosePopup += CompleteBaseMember;
