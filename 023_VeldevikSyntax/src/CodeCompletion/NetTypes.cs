@@ -329,6 +329,10 @@ namespace Veldevik.Syntax.CodeCompletion
                     forwardedTypes.Remove(type);
                 if (globalTypes.Contains(type))
                     globalTypes.Remove(type);
+                foreach (IList<MethodInfo> methodInfo in extensionMethods.Values)
+                    for (int i = methodInfo.Count - 1; i >= 0; i--)
+                        if (methodInfo[i].DeclaringType == type)
+                            methodInfo.RemoveAt(i);
             }
         }
 
@@ -377,6 +381,7 @@ namespace Veldevik.Syntax.CodeCompletion
                 type.IsNestedAssembly ||
                 type.IsNestedFamily ||
                 type.IsNestedFamANDAssem ||
+                type.IsNestedFamORAssem ||
                 type.Name.StartsWith("$$") ||
                 type.Name.StartsWith("<") ||
                 type.Name.StartsWith("__");
@@ -408,6 +413,11 @@ namespace Veldevik.Syntax.CodeCompletion
                         catch (ReflectionTypeLoadException e)
                         {
                             forwardedTypes = e.Types;
+                        }
+                        catch (TargetInvocationException e)
+                            when (e.InnerException is ReflectionTypeLoadException)
+                        {
+                            forwardedTypes = ((ReflectionTypeLoadException)e.InnerException).Types;
                         }
 
                         // Types that loaded before a ReflectionTypeLoadException are still
