@@ -16,8 +16,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
         /// <summary>Used to recognize the reserved words.</summary>
         protected Hashtable reswords;
 
-        /// <summary>Indicates that parser is case sensitive.</summary>
-        public override bool CaseSensitive => true;
+        /// <summary>Indicates that parser is not case sensitive.</summary>
+        public override bool CaseSensitive => false;
 
         /// <summary>
         /// Default create repository method.
