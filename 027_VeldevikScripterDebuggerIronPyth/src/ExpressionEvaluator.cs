@@ -51,7 +51,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
                     }
                 });
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is OperationCanceledException))
             {
                 return new ErrorEvaluationResult(expression, null, e.Message);
             }
@@ -74,6 +74,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 
             AutoResetEvent evaluationCompleteEvent = new AutoResetEvent(false);
             Exception exception = null;
+            bool resultStored = false;
             debugger.ExecuteCommand(() =>
             {
                 try
@@ -86,13 +87,15 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
                     // Signal comes before WaitForCommand so the caller resumes while the debugger
                     // thread goes back to waiting for further commands.
                     result = func();
+                    resultStored = true;
                     evaluationCompleteEvent.Set();
                     debugger.WaitForCommand();
                 }
                 catch (Exception e)
                 {
                     exception = e;
-                    evaluationCompleteEvent.Set();
+                    if (!resultStored)
+                        evaluationCompleteEvent.Set();
                 }
             });
 
@@ -106,6 +109,11 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
                 }
                 await Task.Delay(10);
             }
+
+            // After a timeout the command may still set the event, so it is only disposed here
+            // when the command has finished with it.
+            if (attempts < 100)
+                evaluationCompleteEvent.Dispose();
 
             if (exception != null)
             {
