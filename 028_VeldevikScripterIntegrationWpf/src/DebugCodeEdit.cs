@@ -864,6 +864,11 @@ namespace Veldevik.Scripter.Integration.Wpf
             }
             catch (Exception)
             {
+                Dispatcher.Invoke(() =>
+                {
+                    if (quickInfoExpression == text)
+                        quickInfoExpression = string.Empty;
+                });
                 return;
             }
 
