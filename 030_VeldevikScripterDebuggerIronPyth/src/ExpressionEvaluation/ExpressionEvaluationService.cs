@@ -86,7 +86,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			scope.SetVariable("__globals", frame.f_globals);
 			scope.SetVariable("__expression", expression);
 
-			var result = engine.Execute("eval(__expression, __locals, __globals)", scope);
+			var result = engine.Execute("eval(__expression, __globals, __locals)", scope);
 			// The result is named by the expression text after any $exception rewrite.
 			return Result.Ok<DebuggerValue>(new ObjectValue(result, expression));
 		}
@@ -125,7 +125,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			finally
 			{
 				evaluationInProgress = false;
-				cancellationToken = CancellationToken.None;
+				this.cancellationToken = CancellationToken.None;
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			finally
 			{
 				evaluationInProgress = false;
-				cancellationToken = CancellationToken.None;
+				this.cancellationToken = CancellationToken.None;
 			}
 		}
 
