@@ -59,6 +59,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			T result = default(T);
 			AutoResetEvent evaluationCompleteEvent = new AutoResetEvent(false);
 			Exception exception = null;
+			bool resultStored = false;
 			debugger.ExecuteCommand(() =>
 			{
 				try
@@ -71,6 +72,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 					}
 
 					result = func();
+					resultStored = true;
 					// The event is set before WaitForCommand, so the caller resumes as soon as the
 					// result is stored, not when the command returns.
 					evaluationCompleteEvent.Set();
@@ -79,7 +81,8 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 				catch (Exception e)
 				{
 					exception = e;
-					evaluationCompleteEvent.Set();
+					if (!resultStored)
+						evaluationCompleteEvent.Set();
 				}
 			});
 
@@ -88,6 +91,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			{
 				await Task.Delay(10);
 			}
+			evaluationCompleteEvent.Dispose();
 
 			if (exception != null)
 			{
