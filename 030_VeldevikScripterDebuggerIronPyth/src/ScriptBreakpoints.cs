@@ -121,15 +121,16 @@ namespace Veldevik.Scripter.Debugger.IronPython
             // Matches by location, not by reference, so a new Breakpoint with the same file and
             // line removes the stored one. The path comparison is ordinal and case-sensitive, and
             // only the first match goes, so duplicates need one call each.
-            var target = breakpoints.FirstOrDefault(
-                x => x.LineNumber == breakpoint.LineNumber && x.FilePath == breakpoint.FilePath);
-            if (target == null)
-            {
-                return false;
-            }
-
+            Breakpoint target;
             lock (this)
             {
+                target = breakpoints.FirstOrDefault(
+                    x => x.LineNumber == breakpoint.LineNumber && x.FilePath == breakpoint.FilePath);
+                if (target == null)
+                {
+                    return false;
+                }
+
                 breakpoints.Remove(target);
             }
 
