@@ -245,6 +245,7 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
             this.References = references;
 
             this.compiled = false;
+            this.assembly = null;
 
             try
             {
