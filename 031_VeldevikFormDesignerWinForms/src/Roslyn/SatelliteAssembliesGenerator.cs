@@ -33,7 +33,7 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
             foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.AllCultures))
             {
                 // The invariant culture is never given a satellite here.
-                if (culture != CultureInfo.InvariantCulture)
+                if (!CultureInfo.InvariantCulture.Equals(culture))
                 {                    
                     string resourcesFilePath = source.GetResourceFileName(culture);
                     if (File.Exists(resourcesFilePath))
@@ -79,10 +79,11 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                 // Runs while the culture folder is current.
                 InitializeEmbeddedResources(source, culture, compilerParameters);
 
-                CSharpCodeProvider compiler = new CSharpCodeProvider();
+                CompilerResults results;
+                using (CSharpCodeProvider compiler = new CSharpCodeProvider())
                 // The only source is the culture attribute, so the assembly holds the resources
                 // and no types.
-                CompilerResults results = compiler.CompileAssemblyFromSource(compilerParameters, new[]
+                results = compiler.CompileAssemblyFromSource(compilerParameters, new[]
                 {
                     String.Format("[assembly:System.Reflection.AssemblyCulture(\"{0}\")]", culture.Name)
                 });
