@@ -35,6 +35,9 @@ namespace Veldevik.Scripter.Python
         [DllImport("kernel32.dll")]
         static extern bool TerminateThread(IntPtr hThread, uint dwExitCode);
 
+        [DllImport("kernel32.dll")]
+        static extern bool CloseHandle(IntPtr hObject);
+
         /// <summary>
         /// Initializes a new instance of the <see cref="PythonScriptHost"/>.
         /// </summary>
@@ -72,13 +75,17 @@ namespace Veldevik.Scripter.Python
         {
             get
             {
-                if(engine == null)
+                lock (syncObject)
                 {
-                    engine = CreateEngine();
-                    InitializeEngine(engine);
-                }
+                    if(engine == null)
+                    {
+                        var newEngine = CreateEngine();
+                        InitializeEngine(newEngine);
+                        engine = newEngine;
+                    }
 
-                return engine;
+                    return engine;
+                }
             }
         }
 
@@ -236,6 +243,7 @@ namespace Veldevik.Scripter.Python
                         // Access right 0x1 is the one TerminateThread needs.
                         var handle = OpenThread(0x1, false, threadId);
                         TerminateThread(handle, 1);
+                        CloseHandle(handle);
                     }
                 }
             }
