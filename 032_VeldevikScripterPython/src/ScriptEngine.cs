@@ -40,6 +40,11 @@ namespace Veldevik.Scripter.Python
         {
             if (!PythonEngine.IsInitialized)
                 return;
+            if (threadState != IntPtr.Zero)
+            {
+                PythonEngine.EndAllowThreads(threadState);
+                threadState = IntPtr.Zero;
+            }
             // The flag is read through reflection because it is not public; when absent, shutdown
             // runs plainly.
             FieldInfo fi = typeof(global::Python.Runtime.Runtime).GetField(
@@ -162,16 +167,17 @@ namespace Veldevik.Scripter.Python
                 UseShellExecute = false,
             };
 
-            Process process = Process.Start(pi);
-
-            if (wait)
+            using (Process process = Process.Start(pi))
             {
-                process.WaitForExit();
-                return process.ExitCode;
-            }
+                if (wait)
+                {
+                    process.WaitForExit();
+                    return process.ExitCode;
+                }
 
-            // Without waiting the process keeps running and 0 is returned, not its exit code.
-            return 0;
+                // Without waiting the process keeps running and 0 is returned, not its exit code.
+                return 0;
+            }
         }
     }
 }
