@@ -24,7 +24,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             Members.Add(new PythonMethodSymbol("update", this, PythonPrimitiveTypeSymbol.VoidType, new string [] { "set" }, new IPythonTypeSymbol[] { PythonObjectTypeSymbol.SetType}));
             Members.Add(new PythonMethodSymbol("pop", this, PythonPrimitiveTypeSymbol.VoidType));
             Members.Add(new PythonMethodSymbol("clear", this, PythonPrimitiveTypeSymbol.VoidType));
-            Members.Add(new PythonMethodSymbol("copy", this, PythonPrimitiveTypeSymbol.VoidType));
+            Members.Add(new PythonMethodSymbol("copy", this, PythonObjectTypeSymbol.SetType));
 
             // The non-updating forms return a set type and the "_update" forms return void,
             // matching Python, where the update forms change the set in place.
