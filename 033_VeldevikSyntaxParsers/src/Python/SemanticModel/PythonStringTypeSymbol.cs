@@ -52,7 +52,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             // differs per method: 2 for replace, 1 for center, count and find, and 0 for split and
             // encode.
             Members.Add(new PythonMethodSymbol("replace", this, PythonPrimitiveTypeSymbol.StringType   , new string[] { "oldvalue", "newvalue", "count" }, new IPythonTypeSymbol[] { PythonPrimitiveTypeSymbol.StringType, PythonPrimitiveTypeSymbol.StringType, PythonPrimitiveTypeSymbol.IntType }, 2));
-            Members.Add(new PythonMethodSymbol("split", this, PythonPrimitiveTypeSymbol.StringType   , new string[] { "separator", "maxsplit" }, new IPythonTypeSymbol[] { PythonPrimitiveTypeSymbol.StringType, PythonPrimitiveTypeSymbol.IntType }, 0));
+            Members.Add(new PythonMethodSymbol("split", this, PythonObjectTypeSymbol.ListType        , new string[] { "separator", "maxsplit" }, new IPythonTypeSymbol[] { PythonPrimitiveTypeSymbol.StringType, PythonPrimitiveTypeSymbol.IntType }, 0));
             Members.Add(new PythonMethodSymbol("center", this, PythonPrimitiveTypeSymbol.StringType   , new string[] { "length", "character" }, new IPythonTypeSymbol[] { PythonPrimitiveTypeSymbol.IntType, PythonPrimitiveTypeSymbol.StringType }, 1));
             // count, endswith, find, index, rfind, rindex and startswith share the value, start,
             // end shape with types string, int, int and a trailing 1.
@@ -63,7 +63,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             Members.Add(new PythonMethodSymbol("find", this, PythonPrimitiveTypeSymbol.IntType      , new string[] { "value", "start", "end" }, new IPythonTypeSymbol[] { PythonPrimitiveTypeSymbol.StringType, PythonPrimitiveTypeSymbol.IntType, PythonPrimitiveTypeSymbol.IntType}, 1));
             Members.Add(new PythonMethodSymbol("index", this, PythonPrimitiveTypeSymbol.IntType      , new string[] { "value", "start", "end" }, new IPythonTypeSymbol[] { PythonPrimitiveTypeSymbol.StringType, PythonPrimitiveTypeSymbol.IntType, PythonPrimitiveTypeSymbol.IntType}, 1));
             Members.Add(new PythonMethodSymbol("ljust", this, PythonPrimitiveTypeSymbol.StringType   , new string[] { "length", "character" }, new IPythonTypeSymbol[] { PythonPrimitiveTypeSymbol.IntType, PythonPrimitiveTypeSymbol.StringType }, 1));
-            Members.Add(new PythonMethodSymbol("lstrip", this, PythonPrimitiveTypeSymbol.StringType   , new string[] { "characters" }, new IPythonTypeSymbol [] { PythonPrimitiveTypeSymbol.StringType, PythonPrimitiveTypeSymbol.StringType }, 0));
+            Members.Add(new PythonMethodSymbol("lstrip", this, PythonPrimitiveTypeSymbol.StringType   , new string[] { "characters" }, new IPythonTypeSymbol [] { PythonPrimitiveTypeSymbol.StringType }, 0));
             // maketrans is added twice with different parameter lists, one taking a dict and one
             // taking three strings, so both call shapes appear in completion.
             Members.Add(new PythonMethodSymbol("maketrans", this, PythonObjectTypeSymbol.DictType      , new string[] { "x" }, new IPythonTypeSymbol[] { PythonObjectTypeSymbol.DictType }));
