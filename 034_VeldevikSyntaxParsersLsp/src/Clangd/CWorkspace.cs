@@ -47,6 +47,8 @@ namespace Veldevik.Syntax.Parsers.Lsp.Clangd
 				{
 					project.Changed += Project_Changed;
 				}
+
+				ReloadServerConfiguration();
 			}
 		}
 
