@@ -62,8 +62,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
         /// </summary>
         private int charCount;
         /// <summary>
-        /// True for text strings and false for byte strings; only LexIdentifier changes it, when it
-        /// recognises a prefix, and both string lexers read it to choose the token.
+        /// True for text strings and false for byte strings; LexIdentifier sets it when it
+        /// recognises a prefix, an unprefixed quote sets it to true, and both string lexers read
+        /// it to choose the token.
         /// </summary>
         private bool isString = true;
 
@@ -789,13 +790,15 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
             {
                 var sSourceLen = source.Length;
                 // When nothing follows the opening quotes, the token ends here without a call to
-                // LexStringEnd, so State stays as it was.
+                // LexStringEnd, so a triple opening sets StateString here.
                 if (currentPos < sSourceLen)
                 {
                     return LexStringEnd();
                 }
                 else
                 {
+                    if (charCount == 3)
+                        State = StateString;
                     return (int)PythonLexerToken.String_Literal;
                 }
             }
@@ -824,11 +827,12 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
             int sSourceLen = source.Length;
             char c;
             int count = 0;
+            var isEscape = false;
 
             while (currentPos < sSourceLen)
             {
                 c = source[currentPos];
-                if (c == '"')
+                if (c == '"' && !isEscape)
                 {
                     currentPos++;
                     count++;
@@ -850,6 +854,8 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
                     currentPos++;
                     count = 0;
                 }
+
+                isEscape = c == '\\' && !isEscape;
             }
 
             // The line ended first, so the literal stays open and the next line starts in
@@ -992,7 +998,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
             lexSymbolProc = new LexerProc(LexSymbol);
             lexIdentifierProc = new LexerProc(LexIdentifier);
             lexNumberProc = new LexerProc(LexNumber);
-            lexStringProc = new LexerProc(LexString);
+            lexStringProc = new LexerProc(() => { isString = true; return LexString(); });
             lexStringEndProc = new LexerProc(LexStringEnd);
             lexCommentProc = new LexerProc(LexComment);
 
