@@ -29,13 +29,22 @@ namespace Veldevik.Common.Wpf
         {
             ImageSource ConvertImage(Image inputImage)
             {
-                var hBitmap = new System.Drawing.Bitmap(inputImage).GetHbitmap();
-
-                return Imaging.CreateBitmapSourceFromHBitmap(
-                    hBitmap,
-                    IntPtr.Zero,
-                    Int32Rect.Empty,
-                    BitmapSizeOptions.FromEmptyOptions());
+                using (var bitmap = new System.Drawing.Bitmap(inputImage))
+                {
+                    var hBitmap = bitmap.GetHbitmap();
+                    try
+                    {
+                        return Imaging.CreateBitmapSourceFromHBitmap(
+                            hBitmap,
+                            IntPtr.Zero,
+                            Int32Rect.Empty,
+                            BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        OSUtils.DeleteObject(hBitmap);
+                    }
+                }
             }
 
             Image LoadImage(string imageName)
@@ -48,7 +57,10 @@ namespace Veldevik.Common.Wpf
                 {
                     if (str == null)
                         return null;
-                    return Image.FromStream(str);
+                    var ms = new MemoryStream();
+                    str.CopyTo(ms);
+                    ms.Position = 0;
+                    return Image.FromStream(ms);
                 }
             }
 
