@@ -35,8 +35,7 @@ namespace Veldevik.Common.Wpf
         /// <returns>Child that has the specified parameters or null if not found.</returns>
         public static T FindChild<T>(this DependencyObject reference, string childName) where T : DependencyObject
         {
-            // Depth-first search that matches on exact type only, so an element of a type derived
-            // from T is searched into but never returned.
+            // Depth-first search that matches elements of type T or of a type derived from T.
             T childControl = null;
             if (reference != null)
             {
@@ -47,7 +46,7 @@ namespace Veldevik.Common.Wpf
 
                     // A child whose type is not T is searched into, and the first match found
                     // below it ends the whole search.
-                    if (child.GetType() != typeof(T))
+                    if (!(child is T))
                     {
                         // recursively drill down the tree
                         childControl = FindChild<T>(child, childName);
@@ -57,11 +56,16 @@ namespace Veldevik.Common.Wpf
                     else if (!string.IsNullOrEmpty(childName))
                     {
                         // A child of type T whose name differs is passed over, and its own subtree
-                        // is not searched.
+                        // is searched.
                         FrameworkElement frameworkElement = child as FrameworkElement;
                         // If the child's name is set for search
                         if (frameworkElement == null || frameworkElement.Name != childName)
+                        {
+                            childControl = FindChild<T>(child, childName);
+                            if (childControl != null)
+                                break;
                             continue;
+                        }
                         // if the child's name is of the request name
                         childControl = (T)child;
                         break;
