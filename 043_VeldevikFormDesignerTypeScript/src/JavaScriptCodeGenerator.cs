@@ -48,9 +48,9 @@ namespace Veldevik.FormDesigner.TypeScript
             }
             else
             {
-                // With no initializers the size goes inside the brackets; a size of 3 yields
-                // "[3]".
-                Output.Write("[");
+                // With no initializers the size is passed to the Array constructor; a size of 3
+                // yields "new Array(3)".
+                Output.Write("new Array(");
                 if (e.SizeExpression != null)
                 {
                     GenerateExpression(e.SizeExpression);
@@ -60,7 +60,7 @@ namespace Veldevik.FormDesigner.TypeScript
                     Output.Write(e.Size.ToString(CultureInfo.InvariantCulture));
                 }
 
-                Output.Write("]");
+                Output.Write(")");
             }
 
             if (e.CreateType != null)
