@@ -149,9 +149,9 @@ namespace Veldevik.FormDesigner.TypeScript
         /// </returns>
         public static Node? FindLast(this Node node, SyntaxKind syntaxKind)
         {
-            // Children must not be null here, unlike the other finders; the loop runs from the end
+            // Null children yield no match, as in the other finders; the loop runs from the end
             // so the first match is the last of that kind.
-            for (int i = node.Children!.Count - 1; i >= 0; i--)
+            for (int i = (node.Children?.Count ?? 0) - 1; i >= 0; i--)
             {
                 var item = node.Children!.ElementAt(i);
                 if (item.Kind == syntaxKind)
