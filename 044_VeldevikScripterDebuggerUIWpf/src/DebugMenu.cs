@@ -305,6 +305,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         /// </summary>
         private void StartDebugMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (this.Debugger == null)
+                return;
+
             if (this.Debugger.IsStarted)
             {
                 if ((this.CommandsListener != null) && this.CommandsListener.Continue())
@@ -348,6 +351,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         /// </summary>
         private void StepIntoMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (this.Debugger == null)
+                return;
+
             if (!this.Debugger.IsStarted)
                 this.InvokePreStartup();
 
@@ -359,6 +365,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
         private void StepOverMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (this.Debugger == null)
+                return;
+
             if (!this.Debugger.IsStarted)
                 this.InvokePreStartup();
 
