@@ -719,6 +719,8 @@ namespace Veldevik.Scripter.IronPython
             }
 
             ScriptScope scope;
+            ScriptEngine currentEngine;
+            RunnableScript currentScript;
 
             // Scope creation, the builtins setup and the startup script run as one step, so a
             // concurrent reset cannot replace the engine in between.
@@ -729,15 +731,18 @@ namespace Veldevik.Scripter.IronPython
                 SetResourceManager();
 
                 RunStartupScript(scope);
+
+                currentEngine = Engine;
+                currentScript = RunnableScript;
             }
 
             if (TextOutputCallback != null)
             {
-                SetTextOutputCallback(Engine);
+                SetTextOutputCallback(currentEngine);
             }
 
             // The scripts run outside the lock, so a long script does not block other callers.
-            object result = RunnableScript.Execute(Engine, scope);
+            object result = currentScript.Execute(currentEngine, scope);
 
             lock (syncObject)
             {
