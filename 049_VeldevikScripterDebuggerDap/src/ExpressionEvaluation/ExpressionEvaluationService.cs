@@ -30,6 +30,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
         /// instead of sharing the cancellation token field.
         /// </summary>
         private volatile bool evaluationInProgress;
+        private readonly object evaluationLock = new object();
         private CancellationToken cancellationToken;
         private EvaluationProviderFactory evaluationProviderFactory;
         public EvaluationProviderFactory EvaluationProviderFactory
@@ -58,12 +59,16 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
 
         public EvaluationResult EvaluateExpression(string expression, CancellationToken cancellationToken)
         {
-            if (evaluationInProgress)
+            lock (evaluationLock)
             {
-                throw new AgentException();
+                if (evaluationInProgress)
+                {
+                    throw new AgentException();
+                }
+
+                evaluationInProgress = true;
             }
 
-            evaluationInProgress = true;
             this.cancellationToken = cancellationToken;
             try
             {
@@ -86,19 +91,23 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             finally
             {
                 // Cleared on every exit path, failures included, so the next evaluation can start.
+                this.cancellationToken = default(CancellationToken);
                 evaluationInProgress = false;
-                cancellationToken = default(CancellationToken);
             }
         }
 
         public IEnumerable<EvaluationResult> EvaluateChildren(string expression, EvaluationOptions options, CancellationToken cancellationToken)
         {
-            if (evaluationInProgress)
+            lock (evaluationLock)
             {
-                throw new AgentException();
+                if (evaluationInProgress)
+                {
+                    throw new AgentException();
+                }
+
+                evaluationInProgress = true;
             }
 
-            evaluationInProgress = true;
             this.cancellationToken = cancellationToken;
             try
             {
@@ -108,8 +117,8 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             }
             finally
             {
+                this.cancellationToken = default(CancellationToken);
                 evaluationInProgress = false;
-                cancellationToken = default(CancellationToken);
             }
         }
 
