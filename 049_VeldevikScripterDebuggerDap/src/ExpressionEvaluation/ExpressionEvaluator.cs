@@ -71,6 +71,19 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             AutoResetEvent evaluationCompleteEvent = new AutoResetEvent(false);
             Exception exception = null;
 
+            try
+            {
+                result = func();
+            }
+            catch (Exception e)
+            {
+                exception = e;
+            }
+            finally
+            {
+                evaluationCompleteEvent.Set();
+            }
+
             while (!evaluationCompleteEvent.WaitOne(0))
             {
                 await Task.Delay(10);
