@@ -47,10 +47,13 @@ namespace Veldevik.Scripter.Debugger.Dap
             {
                 // A new path closes the current file, and the next write opens the new one.
                 // Assigning the same path keeps the open file.
-                if (logFile != value)
+                lock (this)
                 {
-                    CloseLogFile();
-                    logFile = value;
+                    if (logFile != value)
+                    {
+                        CloseLogFile();
+                        logFile = value;
+                    }
                 }
             }
         }
@@ -62,7 +65,10 @@ namespace Veldevik.Scripter.Debugger.Dap
 
         public void Dispose()
         {
-            CloseLogFile();
+            lock (this)
+            {
+                CloseLogFile();
+            }
         }
 
         public void WriteLine(string logEvent)
