@@ -287,6 +287,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             var ignoreCase = false;
 
             return
+                other != null &&
                 other.Files.EqualsTo(Files, true) &&
                 other.ReferencesSearchPaths.EqualsTo(ReferencesSearchPaths, true) &&
                 other.ModulesSearchPaths.EqualsTo(ModulesSearchPaths, true) &&
