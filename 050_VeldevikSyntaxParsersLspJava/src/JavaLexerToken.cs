@@ -2,7 +2,8 @@
  * Token numbers the Java tokenizer's lexing procedures return. The numbering follows the ranges
  * JavaTokenizer tests in GetLexerStyle and IsKeywordToken: keywords from 1 (up to 107), symbols
  * 108 to 155, literals, comments and other tokens 156 to 168, and the extra keyword range from 169
- * (up to 182), which holds the annotation marker '@' (Op_xor, as LexString returns it).
+ * (up to 182), which holds the annotation marker '@' (Op_xor, as LexString returns it). The
+ * single '>' and '>=' come after these ranges.
  */
 namespace Veldevik.Syntax.Parsers.Lsp.Java
 {
@@ -243,5 +244,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Java
         Preprocessor = 168,
         /// <summary>Annotation marker '@'.</summary>
         Op_xor = 169,
+        /// <summary>Symbol, numbered after the extra keyword range and styled by GetLexerStyle's switch.</summary>
+        Op_ge = 183,
+        /// <summary>Symbol, numbered after the extra keyword range and styled by GetLexerStyle's switch.</summary>
+        Op_gt = 184,
     }
 }

@@ -515,6 +515,15 @@ namespace Veldevik.Syntax.Parsers.Lsp.Java
                         }
                         return (int)JavaLexerToken.Op_shift_right;
                     }
+                    else if (CurChar() == '=')
+                    {
+                        currentPos++;
+                        result = JavaLexerToken.Op_ge;
+                    }
+                    else
+                    {
+                        result = JavaLexerToken.Op_gt;
+                    }
                     break;
                 case '=':
                     {
@@ -940,6 +949,10 @@ namespace Veldevik.Syntax.Parsers.Lsp.Java
 
                 case (int)JavaLexerToken.Identifier:
                     return IdentifierStyle;
+
+                case (int)JavaLexerToken.Op_ge:
+                case (int)JavaLexerToken.Op_gt:
+                    return SymbolStyle;
 
                 // Attr_Literal, the text between tags, shares the comment colour, while the tags
                 // themselves use XmlCommentStyle.
