@@ -78,8 +78,8 @@ namespace Veldevik.Editor.Common.Wpf
                 // one passed in.
                 this.projectData = new ProjectCreationData();
                 this.projectData.Language = this.ProjectLanguage;
-                // Matched by description text; if no item matches, selectedProjectData is null and
-                // the next line throws.
+                // Matched by description text; if no item matches, the default item leaves the
+                // project type null.
                 var selectedProjectData = this.projectItems.Where(x => x.Description == this.cbProjectType.Text).FirstOrDefault();
                 this.projectData.ProjectType = selectedProjectData.ProjectType;
                 this.projectData.ProjectName = this.tbProjectName.Text;
@@ -137,11 +137,6 @@ namespace Veldevik.Editor.Common.Wpf
                 this.tbLocation.Text = this.projectData.ProjectLocation;
             }
 
-            if (!string.IsNullOrEmpty(this.projectData.ProjectName))
-            {
-                this.tbProjectName.Text = this.projectData.ProjectName;
-            }
-
             if (!string.IsNullOrEmpty(this.projectData.ProjectType))
             {
                 var dataItem = this.projectItems.Where(x => x.ProjectType == this.projectData.ProjectType).FirstOrDefault();
@@ -149,6 +144,11 @@ namespace Veldevik.Editor.Common.Wpf
                 // Setting the index raises SelectionChanged, which regenerates the project name
                 // from the type's base name.
                 this.cbProjectType.SelectedIndex = index;
+            }
+
+            if (!string.IsNullOrEmpty(this.projectData.ProjectName))
+            {
+                this.tbProjectName.Text = this.projectData.ProjectName;
             }
         }
 
@@ -205,9 +205,8 @@ namespace Veldevik.Editor.Common.Wpf
                 var list = Directory.GetDirectories(path);
                 foreach (var item in list)
                 {
-                    // Suffix match on the full path, so "MyApp1" also counts as taken when the
-                    // name is "App1".
-                    if (item.EndsWith(name))
+                    // Compares the folder name itself, ignoring case as the file system does.
+                    if (string.Equals(Path.GetFileName(item), name, StringComparison.OrdinalIgnoreCase))
                         return false;
                 }
             }
