@@ -47,8 +47,8 @@ namespace Veldevik.Editor.Common.Wpf
             // Create dependencies item.
             var dependenciesNode = this.BuildNode(root.Items, string.Empty, Dependencies, DependenciesImageName);
 
-            // Read before the null check below, so a null Project throws here.
-            var references = this.Project.References.Concat(this.Project.AutoReferences).ToArray();
+            // Read before the null check below; null when Project is null.
+            var references = this.Project?.References.Concat(this.Project.AutoReferences).ToArray();
 
             // Build project tree.
             base.BuildSyntaxTree(root);
@@ -156,11 +156,11 @@ namespace Veldevik.Editor.Common.Wpf
             TreeViewItem node = null;
             // For non-WPF projects "Resources.resx" is grouped with an existing Resources designer
             // node and returned early.
-            if (!this.Project.IsWpf && this.ProcessResourcesNode(nodes, nodeName, ref node))
+            if (!(this.Project?.IsWpf ?? false) && this.ProcessResourcesNode(nodes, nodeName, ref node))
                 return node;
 
             node = this.CreateNewNode(nodeName, imageName);
-            if (this.Project.IsWpf)
+            if (this.Project?.IsWpf ?? false)
             {
                 // A code-behind node such as "MainWindow.xaml.cs" is nested under its
                 // "MainWindow.xaml" node.
