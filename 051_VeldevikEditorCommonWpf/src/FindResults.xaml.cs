@@ -117,8 +117,7 @@ namespace Veldevik.Editor.Common.Wpf
         }
 
         /// <summary>
-        /// Counts rows on display rather than stored references, so it reads false after Clear even
-        /// though the references remain.
+        /// Counts rows on display rather than stored references, so it reads false after Clear.
         /// </summary>
         public bool ResultsAvailable
         {
@@ -129,12 +128,14 @@ namespace Veldevik.Editor.Common.Wpf
         }
 
         /// <summary>
-        /// Only detaches the list view; the stored references and the row collection stay, and the
-        /// next add or column change shows them again.
+        /// Removes the stored references and the rows, and detaches the list view.
         /// </summary>
         public void Clear()
         {
+            references.Clear();
+            source.Clear();
             lvFindResults.ItemsSource = null;
+            UpdateButtonText(references.Count);
         }
 
         public void Localize()
@@ -154,6 +155,7 @@ namespace Veldevik.Editor.Common.Wpf
                 references.Add(range);
                 AddFindResultCore(range);
                 lvFindResults.ItemsSource = source;
+                UpdateButtonText(references.Count);
             }
         }
 
@@ -273,11 +275,11 @@ namespace Veldevik.Editor.Common.Wpf
                         {
                             if (sb.Length > 0)
                                 sb.AppendLine();
-                            // Unlike the list, this copies the zero-based line, so a row shown as
-                            // line 5 is copied as 4.
+                            // Like the list, this copies the one-based line, so a row shown as
+                            // line 5 is copied as 5.
                             sb.Append(string.Format("Code File: {0} \r\n Line: {1} \r\n Source Text: {2}",
                                 range.FileName,
-                                range.StartPoint.Y,
+                                range.StartPoint.Y + 1,
                                 range.SourceText.Trim()));
                         }
                     }
