@@ -151,7 +151,8 @@ namespace Veldevik.Editor.Common.Wpf
                 if (menuTag != null)
                 {
                     if (pair.Value.Line != menuTag.Line || pair.Value.Column !=
-                        menuTag.Column) needUpdate = true;
+                        menuTag.Column || pair.Value.FileName != menuTag.FileName)
+                        needUpdate = true;
                 }
             }                
 
