@@ -497,6 +497,13 @@ namespace Veldevik.Editor.Common.Wpf
                 nodeName = nodeName.Substring(0, nodeName.IndexOf(','));
             }
 
+            // Any other character that Name rejects is removed, and a leading digit gets "_".
+            nodeName = new string(nodeName.Where(c => char.IsLetterOrDigit(c) || c == '_').ToArray());
+            if (nodeName.Length > 0 && char.IsDigit(nodeName[0]))
+            {
+                nodeName = "_" + nodeName;
+            }
+
             node.Name = nodeName;
             if (imageName != string.Empty)
             {
