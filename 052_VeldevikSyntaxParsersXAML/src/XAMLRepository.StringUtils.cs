@@ -118,11 +118,11 @@ namespace Veldevik.Syntax.Parsers.XAML
 					{
 						// Left
 						left = pos;
-						while ((left > 0) && (!IsDelimiter(s[left - 1], delimiters)))
+						while ((left > 0) && (!IsDelimiter(s[left - 1], delimiters)) && (!IsWhitespace(s, left - 1)))
 							left--;
 						// Right
 						right = pos;
-						while ((right < (length - 1)) && (!IsDelimiter(s[right + 1], delimiters)))
+						while ((right < (length - 1)) && (!IsDelimiter(s[right + 1], delimiters)) && (!IsWhitespace(s, right + 1)))
 							right++;
 					}
 
