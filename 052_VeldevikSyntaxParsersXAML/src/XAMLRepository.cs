@@ -430,11 +430,11 @@ namespace Veldevik.Syntax.Parsers.XAML
 		public void LoadNameSpaceTypesFromAssemby(string fullName)
 		{
 			var nameSpaceInfo = new NameSpaceInfo();
-			// The entry is stored only on a successful load; Dictionary.Add throws if fullName is
-			// already present.
+			// The entry is stored only on a successful load; an entry already stored under
+			// fullName is replaced.
 			if (XAMLTypeLoader.LoadNameSpaceTypesFromAssemby(nameSpaceInfo, fullName))
 			{
-				this.nameSpaces.Add(fullName, nameSpaceInfo);
+				this.nameSpaces[fullName] = nameSpaceInfo;
 			}
 		}
 
