@@ -130,7 +130,7 @@ namespace Veldevik.Common.TypeScript.Compiler {
       var generator = new TsGenerator();
       generator.ResolveGeneratedAssemblyTypedefFileName += (o, e) => {
         var fileName = e.Assembly.GetName().Name + ".d.ts";
-        e.FileName = fileName;
+        e.FileName = GeneratedFileDirectoryName + "\\" + fileName;
         e.FileNameReferencedFromRoot = GeneratedFileDirectoryName + "\\" + fileName;
         e.Handled = true;
       };
