@@ -159,6 +159,9 @@ namespace Veldevik.Common.TypeScript.Compiler
         /// <returns>Diagnostics.</returns>
         public Diagnostic[] Compile(string fileName, string outputDirectoryPath)
         {
+            FileSystemUtility.EnsureDirectoryExists(outputDirectoryPath);
+            outputDirectoryPath = PathUtilities.GetExactPath(outputDirectoryPath);
+
             var loader = new TypeDefinitionsLoader(
                 typeDefinitionsLocator,
                 hostItemsConfiguration);
