@@ -68,9 +68,9 @@ namespace Veldevik.Common.TypeScript {
             // returns normally whether or not the file was written.
             try
             {
-                // FileMode.Create replaces any existing file, truncating it before the new JSON is
-                // written.
-                using (var stream = File.Open(projectFileName, FileMode.Create))
+                // The JSON is built in memory and written to a temporary file, which replaces any
+                // existing file only once it has been written completely.
+                using (var stream = new MemoryStream())
                 {
                     var oldCulture = Thread.CurrentThread.CurrentCulture;
                     // The thread culture is switched to invariant for the duration of
@@ -89,6 +89,12 @@ namespace Veldevik.Common.TypeScript {
                             serializer.WriteObject(writer, project);
                             writer.Flush();
                         }
+                        var tempFileName = projectFileName + ".tmp";
+                        File.WriteAllBytes(tempFileName, stream.ToArray());
+                        if (File.Exists(projectFileName))
+                            File.Replace(tempFileName, projectFileName, null);
+                        else
+                            File.Move(tempFileName, projectFileName);
                     }
                     catch (Exception)
                     {
