@@ -75,9 +75,13 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels {
                     if (baseField != null) {
                         if (baseField.FieldType.IsGenericParameter)
                             PropertyType = TsType.Any;
-                        else
-                            PropertyType = memberInfo.FieldType.IsEnum ? (TsType)new TsEnum(memberInfo.FieldType, additionalInfo)
-                                                                   : new TsType(memberInfo.FieldType, additionalInfo);
+                        else {
+                            var baseFieldType = memberInfo.FieldType;
+                            if (baseFieldType.IsNullable())
+                                baseFieldType = baseFieldType.GetNullableValueType();
+                            PropertyType = baseFieldType.IsEnum ? (TsType)new TsEnum(baseFieldType, additionalInfo)
+                                                                : new TsType(baseFieldType, additionalInfo);
+                        }
                     } else {
                         // Construction fails when the generic definition has neither a property
                         // nor a field of this name.
