@@ -302,7 +302,7 @@ namespace Veldevik.Scripter.Debugger.UI
         /// </summary>
         private void StartDebugMenuItem_Click(object sender, EventArgs e)
         {
-            if (this.Debugger.IsStarted)
+            if (this.Debugger != null && this.Debugger.IsStarted)
             {
                 if (this.CommandsListener != null)
                 {
@@ -314,7 +314,7 @@ namespace Veldevik.Scripter.Debugger.UI
                 return;
             }
 
-            if (this.Debugger.State == DebuggerState.Started)
+            if (this.Debugger != null && this.Debugger.State == DebuggerState.Started)
                 return;
 
             InvokePreStartup();
@@ -354,7 +354,7 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             // A step taken while not started gets the same DebuggerPreStartup event and PreStartup
             // hooks as a normal start.
-            if (!this.Debugger.IsStarted)
+            if (this.Debugger == null || !this.Debugger.IsStarted)
                 this.InvokePreStartup();
 
             if (this.CommandsListener != null)
@@ -368,7 +368,7 @@ namespace Veldevik.Scripter.Debugger.UI
 
         private void StepOverMenuItem_Click(object sender, EventArgs e)
         {
-            if (!this.Debugger.IsStarted)
+            if (this.Debugger == null || !this.Debugger.IsStarted)
                 this.InvokePreStartup();
 
             if (this.CommandsListener != null)
