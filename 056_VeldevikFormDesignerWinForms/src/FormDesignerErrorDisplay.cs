@@ -29,6 +29,12 @@ namespace Veldevik.FormDesigner.WinForms
 			var descriptionFont = new Font("Segoe UI", 14, FontStyle.Bold);
 			var controlFont = new Font("Segoe UI", 9);
 
+			errorControl.Disposed += (s, e) =>
+			{
+				descriptionFont.Dispose();
+				controlFont.Dispose();
+			};
+
 			var backColor = ColorHelper.FromRgb(0xFFFFDE);
 			var borderColor = ColorHelper.FromRgb(0xCCC7BA);
 
