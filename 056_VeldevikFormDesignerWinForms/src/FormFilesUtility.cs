@@ -138,7 +138,7 @@ namespace Veldevik.FormDesigner.WinForms
         {
             // The invariant culture maps to the default file itself, which holds the neutral
             // resources.
-            if (cultureInfo == CultureInfo.InvariantCulture)
+            if (cultureInfo.Equals(CultureInfo.InvariantCulture))
             {
                 return defaultResourceFileName;
             }
@@ -326,31 +326,35 @@ namespace Veldevik.FormDesigner.WinForms
                 using (var provider = CreateCodeProvider(language, null))
                 {
                     designedClassName = provider.CreateValidIdentifier(
-                        string.Format("{0}.{1}",
+                        string.Format(string.IsNullOrEmpty(namespaceName) ? "{1}" : "{0}.{1}",
                             namespaceName, !string.IsNullOrEmpty(className) ? className : codeFileBaseName));
                 }
             }
         }
 
         /// <summary>
-        /// Inserts text at a zero-based line and column; line endings of the result are always
-        /// "\r\n".
+        /// Inserts text at a zero-based line and column; the line endings of the code and any
+        /// trailing line break are kept.
         /// </summary>
         internal static string InsertTextIntoCode(string code, string text, int lineIndex, int columnIndex)
         {
-            // StringReader splits on "\r", "\n" and "\r\n" and yields no final empty line, so a
-            // trailing newline in the input is not kept in the output.
+            // StringReader splits on "\r", "\n" and "\r\n"; the split only checks that the line
+            // and column exist.
             var lines = SplitTextIntoLines(code).ToArray();
 
             var newText = lines[lineIndex];
 
             newText = newText.Insert(columnIndex, text);
 
-            lines[lineIndex] = newText;
+            // The text is inserted into the original code at the start of the line plus the column.
+            var offset = 0;
+            for (int i = 0; i < lineIndex; i++)
+            {
+                var next = code.IndexOfAny(new[] { '\r', '\n' }, offset);
+                offset = next + (code[next] == '\r' && next + 1 < code.Length && code[next + 1] == '\n' ? 2 : 1);
+            }
 
-            // Joining after the edit means one inserted text with its own line breaks ends up
-            // spanning several lines.
-            var res = string.Join("\r\n", lines);
+            var res = code.Insert(offset + columnIndex, text);
 
             return res;
         }
@@ -859,12 +863,14 @@ namespace Veldevik.FormDesigner.WinForms
             }
 
             var substringIndex = indexOfNamepace + "namespace ".Length;
+            while (substringIndex < src.Length && char.IsWhiteSpace(src[substringIndex]))
+                substringIndex++;
 
             // find next white space after namespace (can be also '{')
             var indexOfWhiteSpace = src.IndexOfAny(new char[] { ' ', '\t', '\r', '\n', '{' }, substringIndex);
 
             // No terminator after the namespace name means no name could be read.
-            if (indexOfWhiteSpace == -1 || indexOfNamepace == indexOfWhiteSpace)
+            if (indexOfWhiteSpace == -1 || substringIndex == indexOfWhiteSpace)
             {
                 return null;
             }
