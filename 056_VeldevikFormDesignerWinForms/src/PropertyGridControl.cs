@@ -392,7 +392,7 @@ namespace Veldevik.FormDesigner.WinForms
 		{
 			// The new selection is read from the raising designer and goes through SelectedObjects
 			// so the grid and events tab refresh.
-			var control = (FormDesignerControl)sender;
+			var control = (IFormDesignerControl)sender;
 
 			object[] selectedObjects = control.SelectedComponents.ToArray();
 			this.SelectedObjects = selectedObjects;
@@ -429,7 +429,7 @@ namespace Veldevik.FormDesigner.WinForms
 			else
 			{
 				this.propertyGrid.Site = null;
-				this.propertyGrid.PropertyTabs.RemoveTabType(typeof(EventsTab));
+				this.propertyGrid.PropertyTabs.RemoveTabType(typeof(FilteredEventsTab));
 				this.propertyGrid.ShowEventsButton(false);
 			}
 		}
