@@ -645,7 +645,8 @@ namespace Veldevik.Scripter.Integration
                     if (dataTip.ScreenBounds.Inflated(5).Contains(Cursor.Position))
                         return;
                 }
-                dataTip?.Close();
+                if (dataTip != null && dataTip.State != DataTipState.Pinned)
+                    dataTip.Close();
                 dataTip = DataTip.Show(GetDataTipParameters(text));
                 dataTip.AddWatchRequested += DataTip_AddWatchRequested;
             }
@@ -674,6 +675,8 @@ namespace Veldevik.Scripter.Integration
             }
             catch (Exception)
             {
+                if (quickInfoExpression == text)
+                    quickInfoExpression = string.Empty;
                 return;
             }
             if (isQuickInfo)
