@@ -158,7 +158,11 @@ namespace Veldevik.Scripter.Integration
             // Detaches the debugger and unparents the control before the map entries are removed.
             editor.Debugger = null;
             editor.Parent = null;
+            page?.Dispose();
             editor.ModifiedChanged -= Editor_ModifiedChanged;
+            editor.GotoDefinition -= Editor_GotoDefinition;
+            editor.FindAllReferences -= Editor_FindAllReferences;
+            editor.FindAllImplementations -= Editor_FindAllImplementations;
             
             pagesByEditors.Remove(editor);
             editorsByFileNames.Remove(fileName);
@@ -186,14 +190,16 @@ namespace Veldevik.Scripter.Integration
         }
 
         /// <summary>
-        /// Indexes pagesByEditors directly, so this assumes the editor already has a page when its
-        /// Modified state changes.
+        /// Updates the page title only when the editor already has a page; an editor without a
+        /// page is skipped.
         /// </summary>
         private void Editor_ModifiedChanged(object sender, EventArgs e)
         {
             var editor = (IDebugEdit)sender;
-            var page = pagesByEditors[editor];
-            page.Text = GetPageTitle(editor);
+            if (pagesByEditors.TryGetValue(editor, out var page))
+            {
+                page.Text = GetPageTitle(editor);
+            }
         }
 
         private void Editor_FindAllReferences(object sender, EventArgs e)
