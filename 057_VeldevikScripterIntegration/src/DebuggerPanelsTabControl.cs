@@ -178,13 +178,18 @@ namespace Veldevik.Scripter.Integration
                 // Controls.Clear detaches the panel control from the old page so it can be placed
                 // on a new one, and the control itself is kept. TabPages is cleared only after the
                 // loop, so the collection is not changed while it is being enumerated.
-                foreach (var page in TabPages.Cast<TabPage>())
+                var oldPages = TabPages.Cast<TabPage>().ToArray();
+                foreach (var page in oldPages)
                 {
                     ((Panel)page.Tag).TabPage = null;
                     page.Controls.Clear();
                 }
 
                 TabPages.Clear();
+                foreach (var page in oldPages)
+                {
+                    page.Dispose();
+                }
             }
 
             void AddPagesForVisiblePanels()
