@@ -402,6 +402,7 @@ namespace Veldevik.Scripter.Integration
                             }
                             else NavigateToRange(implementations[0] as IFileRange);
                         }
+                        else NavigateToRange(implementations[0] as IFileRange);
                     }
                     else
                     {
@@ -609,7 +610,7 @@ namespace Veldevik.Scripter.Integration
 			try
 			{
 				if (panels.IsPanelActive(DebuggerPanelKinds.CallStack) &&
-						Debugger.IsStarted == true)
+						Debugger?.IsStarted == true)
 				{
 					var callStack = panels.CallStack;
 					// When the refresh starts on the UI thread, the continuation after each await
@@ -620,7 +621,7 @@ namespace Veldevik.Scripter.Integration
 				}
 
 				if (panels.IsPanelActive(DebuggerPanelKinds.Locals) &&
-						Debugger.IsStarted == true)
+						Debugger?.IsStarted == true)
 				{
 					var locals = panels.Locals;
 					var result = await Debugger.GetVariablesInScopeAsync();
@@ -635,10 +636,10 @@ namespace Veldevik.Scripter.Integration
 				}
 
 				if (panels.IsPanelActive(DebuggerPanelKinds.Threads) &&
-						Debugger.IsStarted == true &&
+						Debugger?.IsStarted == true &&
 						(Debugger.Capabilities & DebuggerCapabilities.Threads) != 0)
 				{
-					var threads = DebuggerPanels.Threads;
+					var threads = panels.Threads;
 					var result = await Debugger.GetThreadsAsync();
 
 					threads.SetThreads(result.Threads);
@@ -661,7 +662,7 @@ namespace Veldevik.Scripter.Integration
             var editor = editorContainer.TryActivateEditor(e.StackFrame.File);
             if (editor != null)
             {
-                editor.MakeVisible(new Point(0, e.StackFrame.Line.Value - 1), true);
+                editor.MakeVisible(new Point(0, (e.StackFrame.Line ?? 1) - 1), true);
                 editor.Focus();
             }
         }
