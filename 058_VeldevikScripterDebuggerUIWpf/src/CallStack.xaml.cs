@@ -188,7 +188,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 			int left = frame.Name.IndexOf('(');
 			int right = frame.Name.IndexOf(')');
 			if (left >= 0 && left < right)
-				text = frame.Name.Substring(0, left - 1).Trim();
+				text = frame.Name.Substring(0, left).Trim();
 			string lineText = frame.Line == null ? string.Empty : frame.Line.ToString();
 
 			callStackItemText = text;
