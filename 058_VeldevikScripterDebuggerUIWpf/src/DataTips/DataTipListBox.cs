@@ -61,7 +61,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.DataTips {
                     valueColumnNonEmpty = !string.IsNullOrWhiteSpace(listBoxItem.Value);
                 }
 
-                if(i == 0) {
+                if(Items.Count == 0) {
                     listBoxItem.IsFirst = true;
                 }
 
@@ -70,6 +70,10 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.DataTips {
                 }
 
                 Items.Add(listBoxItem);
+            }
+
+            if(Items.Count > 0) {
+                ((DataTipListBoxItem)Items[Items.Count - 1]).IsLast = true;
             }
 
             EndInit();
@@ -107,7 +111,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.DataTips {
                 return false;
             }
 
-            if(scrollViewer.ScrollableHeight <= scrollViewer.ViewportHeight) {
+            if(scrollViewer.ScrollableHeight <= 0) {
                 return false;
             }
 
