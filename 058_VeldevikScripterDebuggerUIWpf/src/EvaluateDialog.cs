@@ -108,8 +108,11 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
                         // A new tree controller is made for each non-null debugger; setting null
                         // keeps the old tree controller and only disposes the completion
                         // controller.
+                        Utilities.Dispose(ref treeController);
                         treeController = new EvaluationResultsTreeController(
                             debugger.ExpressionEvaluator, resultsTreeView, this);
+
+                        Utilities.Dispose(ref codeCompletionController);
 
                         if (codeCompletionOptions.CodeCompletionEnabled)
                         {
