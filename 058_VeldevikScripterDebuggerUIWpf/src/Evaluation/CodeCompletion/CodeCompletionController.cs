@@ -120,6 +120,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.Evaluation.CodeCompletion
 			{
 				ExpressionTextBox.TextChanged -= ExpressionTextBox_TextChanged;
 				ExpressionTextBox.PreviewKeyDown -= ExpressionTextBox_PreviewKeyDown;
+				completionDelayTimer.Stop();
 			}
 		}
 
@@ -230,6 +231,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.Evaluation.CodeCompletion
 		{
 			// Each text change restarts the delay, so completion runs once typing pauses for
 			// CompletionDelay.
+			completionDelayTimer.Stop();
 			completionDelayTimer.Start();
 		}
 
