@@ -37,11 +37,15 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
             public override void Write(char[] buffer, int index, int count)
             {
-                // Raises the event with only the written slice of the buffer, before the base call
-                // runs.
+                // Raises the event with only the written slice of the buffer. The base call is
+                // left out: it passes each character on to Write(char), which would raise it again.
                 WriteEvent?.Invoke(this, new ConsoleWriterEventArgs(
                     new string(buffer, index, count)));
-                base.Write(buffer, index, count);
+            }
+
+            public override void Write(char value)
+            {
+                WriteEvent?.Invoke(this, new ConsoleWriterEventArgs(value.ToString()));
             }
         }
 
