@@ -65,12 +65,16 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
 
 			var sourceFiles = new List<string>();
 			var resourceFiles = new List<Tuple<string, string>>();
-			XAMLExtensions.GetIntermediateFilesAndResourcesForSeparateXamlFiles(
+			if(!XAMLExtensions.GetIntermediateFilesAndResourcesForSeparateXamlFiles(
 				new[] { source.XamlFileName },
 				outputPath,
 				Path.GetFileNameWithoutExtension(outputAssemblyName),
 				language,
-				sourceFiles, resourceFiles);
+				sourceFiles, resourceFiles))
+			{
+				MessageBoxWpfHandler.Show("XAML partial class generation failed for:\n" + source.XamlFileName);
+				return string.Empty;
+			}
 
 			string wpfResourceFileName = Path.Combine(outputPath,
 				Path.GetFileNameWithoutExtension(outputAssemblyName) + ".g.resources");
