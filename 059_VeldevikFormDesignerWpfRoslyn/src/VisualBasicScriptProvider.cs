@@ -58,7 +58,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
                  null,
                  default(System.Collections.Immutable.ImmutableArray<byte>),
                  null,
-                 Platform.AnyCpu32BitPreferred,
+                 GetOutputKind() == OutputKind.ConsoleApplication || GetOutputKind() == OutputKind.WindowsApplication || GetOutputKind() == OutputKind.WindowsRuntimeApplication ? Platform.AnyCpu32BitPreferred : Platform.AnyCpu,
                  Microsoft.CodeAnalysis.ReportDiagnostic.Default,
                  null,
                  true,
