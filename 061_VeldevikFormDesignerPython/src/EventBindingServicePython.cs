@@ -144,7 +144,7 @@ namespace Veldevik.FormDesigner.Python
             // Gives a blank line, the 4-space def line, then an 8-space body line. For
             // EventHandler and "button1_Click" the def line is "def button1_Click(self, sender,
             // e):".
-            string handlerCode = $"\r\n{classTabs}{sb}\r\n\r\n{classTabs}{methodTabs}\r\n";
+            string handlerCode = $"\r\n{classTabs}{sb}\r\n\r\n{classTabs}{methodTabs}pass\r\n";
 
             AddEmptyEventHandlerToClass(csCode, formClass, handlerCode);
         }
