@@ -102,7 +102,7 @@ namespace Veldevik.FormDesigner.Python
                         deleteOperation.NewText = string.Empty;
                         // Width is the column distance and height is the number of lines spanned.
                         deleteOperation.OldTextRegion = new Rectangle(startPostion.X, startPostion.Y,
-                            Math.Abs(endPosition.X - startPostion.X), endPosition.Y - startPostion.Y);
+                            endPosition.X - startPostion.X, endPosition.Y - startPostion.Y);
                         resultOperations.Add(deleteOperation);
                         visitedPatchLength += text.Length;
                         break;
