@@ -862,7 +862,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Debugger.Dap.Cpp.Lldb.Embedded",
             version,
             "VeldeVik Studio DAP Debugger for C++ with embedded DAP server payload.",
-            [debuggerDapCommmon, new("Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Bundle", "1.7.0")],
+            [debuggerDapCpp, new("Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Bundle", "1.7.0")],
             [
                 new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Embedded." + v1 + ".dll"),
                 new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Embedded." + v1 + ".xml"),
