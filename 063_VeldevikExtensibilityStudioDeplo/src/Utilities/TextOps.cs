@@ -58,8 +58,9 @@ namespace Veldevik.ExtensibilityStudio.Deployment.Utilities
 
 			// check if it is a one-line element
 			string startLineValue = lines[startLine.Value];
-			// A start line ending in "/>" is taken as a self-closing element spanning one line.
-			if(startLineValue.TrimEnd().EndsWith("/>"))
+			// A start line ending in "/>", or holding its own closing tag, is taken as an element
+			// spanning one line.
+			if(startLineValue.TrimEnd().EndsWith("/>") || startLineValue.Contains("</" + tagName))
 				return new Element(startLine.Value, 1);
 
 			// if not - try to find end line
