@@ -90,21 +90,22 @@ namespace Veldevik.Scripter.Debugger.Dap.Cpp.Lldb
         /// </summary>
         protected override int RunProcessCore(IScriptRun scriptRun, string assemblyLocation, object[] args, bool wait)
         {
-            var process = Process.Start(new ProcessStartInfo
+            using (var process = Process.Start(new ProcessStartInfo
             {
                 UseShellExecute = false,
                 FileName = assemblyLocation,
                 Arguments = args == null ? null : string.Join(" ", args),
-            });
-
-            if (wait)
+            }))
             {
-                process.WaitForExit();
-                return process.ExitCode;
-            }
-            else
-            {
-                return 0;
+                if (wait)
+                {
+                    process.WaitForExit();
+                    return process.ExitCode;
+                }
+                else
+                {
+                    return 0;
+                }
             }
         }
 
