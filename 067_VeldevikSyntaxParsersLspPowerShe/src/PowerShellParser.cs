@@ -220,6 +220,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
 
         protected async Task ReparseTextAsync()
         {
+            parseTokenSource?.Cancel();
             parseTokenSource = new CancellationTokenSource();
             CancellationToken cancellationToken = parseTokenSource.Token;
             try
