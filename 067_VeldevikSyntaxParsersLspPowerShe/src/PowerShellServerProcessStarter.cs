@@ -45,11 +45,20 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
 
             var process = StartPowerShellProcess(commandLineArguments);
 
-            var sessionDetails = WaitForSessionDetails(
-                sessionDetailsFilePath,
-                process);
+            try
+            {
+                var sessionDetails = WaitForSessionDetails(
+                    sessionDetailsFilePath,
+                    process);
 
-            return new Result(process, GetServerPipeName(sessionDetails));
+                return new Result(process, GetServerPipeName(sessionDetails));
+            }
+            catch
+            {
+                try { process.Kill(); } catch (System.Exception) { }
+                process.Dispose();
+                throw;
+            }
         }
 
         private static string GetServerPipeName(JObject sessionDetails)
