@@ -405,7 +405,7 @@ namespace Veldevik.Scripter.IronPython
         {
             static bool ContainsPathSeparators(string value)
             {
-                return value.Contains(Path.PathSeparator) || value.Contains(Path.AltDirectorySeparatorChar);
+                return value.Contains(Path.DirectorySeparatorChar) || value.Contains(Path.AltDirectorySeparatorChar);
             }
 
             var result = new List<Reference>();
@@ -551,15 +551,19 @@ namespace Veldevik.Scripter.IronPython
             }
 
             ScriptScope executionScope;
+            ScriptEngine currentEngine;
+            RunnableScript currentScript;
             // Scope setup and the startup script run under the lock, but the script body runs
             // outside it, so the lock is not held while the script runs.
             lock (this.syncObject)
             {
                 executionScope = this.GetExecutionScope();
                 this.RunStartupScript(executionScope);
+                currentEngine = this.Engine;
+                currentScript = this.RunnableScript;
             }
 
-            var result = this.RunnableScript.Execute(this.Engine, executionScope);
+            var result = currentScript.Execute(currentEngine, executionScope);
             lock (this.syncObject)
             {
                 // The scope is stored only after the body returns. If the body throws,
