@@ -35,7 +35,7 @@ namespace Veldevik.Editor.Roslyn.Wpf
         /// <summary>
         /// This class allows to parse VB.NET scripts.
         /// </summary>
-        public class VbScriptParser : CsParser
+        public class VbScriptParser : VbParser
         {
             /// <summary>
             /// Initializes a new instance of the <see cref="VbScriptParser"/> class.
@@ -334,10 +334,11 @@ namespace Veldevik.Editor.Roslyn.Wpf
         public static TechnologyEnvironment DetectTechnologyEnvironmentFromReferences(string[] references)
         {
             // References are compared by file name only, ignoring case, so "System.Drawing"
-            // matches a bare name or a path ending in it, but not "System.Drawing.dll".
+            // matches a bare name, "System.Drawing.dll", or a path ending in either.
             bool HaveReference(string reference)
             {
-                return references.Any(x => Path.GetFileName(x).Equals(reference, StringComparison.OrdinalIgnoreCase));
+                return references.Any(x => Path.GetFileName(x).Equals(reference, StringComparison.OrdinalIgnoreCase)
+                    || Path.GetFileName(x).Equals(reference + ".dll", StringComparison.OrdinalIgnoreCase));
             }
 
             // Either of these two references is enough to mark the project as WinForms.
