@@ -242,7 +242,7 @@ namespace Veldevik.Editor.Roslyn.Wpf
                     GetNodePath(node) : parentPath + "." + GetNodePath(node);
                 // The first match wins; duplicate headers at the same path will resolve to the
                 // earlier item.
-                if (selNode == null && path == selectedNode)
+                if (selNode == null && GetFullPath(node) == selectedNode)
                     selNode = node;
                 if (treeNode == null && path == topNode)
                     treeNode = node;
