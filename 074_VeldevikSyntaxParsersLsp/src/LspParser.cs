@@ -327,7 +327,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (completionTokenSource != null)
                 completionTokenSource.Cancel();
             completionTokenSource = new CancellationTokenSource();
-            // The token is checked once, after TryCodeCompletion and before the repository call.
+            // The token is checked after TryCodeCompletion and again after the repository call.
             await DoCodeCompletionAsync(position, e, completionTokenSource.Token, e.AllowAsync);
         }
 
@@ -360,12 +360,14 @@ namespace Veldevik.Syntax.Parsers.Lsp
                     TryCodeCompletion(position, e, cancellationToken);
                     cancellationToken.ThrowIfCancellationRequested();
                     await Repository.CodeCompletionAsync(position, e);
+                    cancellationToken.ThrowIfCancellationRequested();
                 }
                 else
                 {
                     TryCodeCompletion(position, e, cancellationToken);
                     cancellationToken.ThrowIfCancellationRequested();
                     await Repository.CodeCompletionAsync(position, e);
+                    cancellationToken.ThrowIfCancellationRequested();
                 }
 
                 switch (e.CompletionType)
