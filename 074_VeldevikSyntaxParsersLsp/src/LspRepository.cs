@@ -12,6 +12,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -147,14 +148,14 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
                 switch (e.CompletionType)
                 {
-                    // CompleteWord is served by signature help here, not by the completion list.
                     case CodeCompletionType.ParameterInfo:
-                    case CodeCompletionType.CompleteWord:
                         await ParameterInfoAsync(position, e, document);
                         break;
 
-                    // GotoDefinition is served by the completion list, the same as ListMembers.
+                    // CompleteWord and GotoDefinition are served by the completion list, the same
+                    // as ListMembers.
                     case CodeCompletionType.ListMembers:
+                    case CodeCompletionType.CompleteWord:
                     case CodeCompletionType.GotoDefinition:
                         await ListMembersAsync(position, e, document);
                         break;
@@ -500,9 +501,9 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// <returns></returns>
         protected virtual string PlainTextToHtml(string text)
         {
-            // Only line feeds become breaks and the rest of the text passes through unchanged, so
-            // a "\r\n" pair becomes "\r<br/>"; null input returns null.
-            return text?.Replace("\n", "<br/>");
+            // The text is HTML-encoded and only line feeds become breaks, so a "\r\n" pair
+            // becomes "\r<br/>"; null input returns null.
+            return WebUtility.HtmlEncode(text)?.Replace("\n", "<br/>");
         }
 
         /// <summary>
