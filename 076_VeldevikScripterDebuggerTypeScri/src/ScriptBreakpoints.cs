@@ -30,9 +30,9 @@ namespace Veldevik.Scripter.Debugger.TypeScript
         /// <inheritdoc/>
         protected override void RemoveBreakpointInternal(Breakpoint breakpoint)
         {
-            // Removal only reaches the debugger when it is the concrete ScriptDebugger type, not
-            // merely IScriptDebugger. For any other debugger, nothing is forwarded.
-            var task = (Debugger as ScriptDebugger)?
+            // Removal reaches the debugger when it implements IScriptDebugger.
+            // For any other debugger, nothing is forwarded.
+            var task = (Debugger as IScriptDebugger)?
                 .RemoveBreakpointAsync(breakpoint);
         }
 
