@@ -284,7 +284,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             // Disabled breakpoints are only recorded locally and never sent to the engine.
             if (!breakpoint.Enabled)
                 disabledBreakpoints.Add(breakpoint);
-            else
+            else if (IsStarted)
             {
                 await AddBreakpointImplAsync(breakpoint);
             }
@@ -296,7 +296,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             // locally.
             if (disabledBreakpoints.Contains(breakpoint))
                 disabledBreakpoints.Remove(breakpoint);
-            else
+            else if (IsStarted)
             {
                 await RemoveBreakpointImplAsync(breakpoint);
             }
@@ -472,14 +472,33 @@ namespace Veldevik.Scripter.Debugger.TypeScript
 
             var scriptHost = ScriptRun.ScriptHost;
             // On a compile failure the method returns before Initialize and Attach. State stays
-            // NotStarted and DebuggingStopped is not raised.
+            // None and DebuggingStopped is not raised; the wait flag is cleared so a later plain
+            // run does not wait for a debugger.
             if (scriptHost.CompileFailed)
+            {
+                ScriptRun.WaitForDebuggerOnStart = false;
                 return;
+            }
             // Per-session data is cleared before attaching. The ScriptParsed events of the new
             // session then fill scriptInfos from empty.
             Initialize();
             State = DebuggerState.Startup;
-            await Attach(4545, options.BreakOnStart);
+            try
+            {
+                await Attach(4545, options.BreakOnStart);
+            }
+            catch (Exception e)
+            {
+                session?.Dispose();
+                session = null;
+                ScriptRun.WaitForDebuggerOnStart = false;
+                State = DebuggerState.None;
+                RaiseDebuggerErrorOccured(new DebuggerErrorOccuredEventArgs
+                {
+                    Exception = e
+                });
+                return;
+            }
 
             try
             {
@@ -1348,7 +1367,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                         Index = index++,
                         IsManaged = true,
                         IsMyCode = true,
-                        IsTop = input.Length == index + 1,
+                        IsTop = index == 1,
                         Line = ln,
                         Name = inputFrame.FunctionName
                     };
