@@ -203,6 +203,8 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 		{
 			var memberIndex = symbol == null ? -1 : GetMemberIndex(symbol);
 			IQuickInfo quickInfo = new QuickInfo(memberIndex);
+			if (symbol == null)
+				return quickInfo;
 			// Formatting follows the new QuickInfo's own default setting.
 			var useFormatting = quickInfo.UseHtmlFormatting;
 
