@@ -18,7 +18,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 	public static class IronPythonModuleLoader
 	{
 		/// <summary>
-		/// Keyed by the lowercased module name; Clear empties only this map, not the symbol cache
+		/// Keyed by the module name as given; Clear empties only this map, not the symbol cache
 		/// inside IronPythonModuleSymbol.
 		/// </summary>
 		static IDictionary<string, IPythonModuleSymbol> importedModules =
@@ -41,10 +41,9 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 		/// </summary>
 		public static IPythonModuleSymbol LoadModule(Veldevik.Common.Python.ICodeEnvironment codeEnvironment, string moduleName)
 		{
-			// The cache key is lowercased but the type lookup below uses the name as given. So
-			// "CLR" misses the "clr" type and is cached as a namespace symbol, and "clr" then
-			// returns that same cached symbol.
-			string moduleKey = moduleName.ToLower();
+			// The cache key and the type lookup below both use the name as given, so "CLR" and
+			// "clr" are cached separately.
+			string moduleKey = moduleName;
 			IPythonModuleSymbol module;
 			if (importedModules.TryGetValue(moduleKey, out module))
 				return module;
