@@ -157,7 +157,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             // The test runs on FullName, so types from deeper namespaces such as
             // System.Drawing.Imaging are included too.
             string nspace = nameSpace + ".";
-            foreach (Type type in typeCache.Values)
+            foreach (Type type in typeCache.Values.Distinct())
             {
                 string typeNamespace = type.FullName;
                 if (typeNamespace.StartsWith(nspace))
