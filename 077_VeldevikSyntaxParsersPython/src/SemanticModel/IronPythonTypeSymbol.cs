@@ -116,8 +116,10 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 		public IPythonSymbol FindMember(string name)
 		{
 			IPythonSymbol member;
-			// Sees only fastMembers, which stays empty until Members has been read once; a list
+			// Reading Members first runs the reflection load, which fills fastMembers; a list
 			// assigned through the Members setter is not indexed.
+			if (members == null)
+				members = Members;
 			if (fastMembers.TryGetValue(name, out member))
 				return member;
 			return null;
