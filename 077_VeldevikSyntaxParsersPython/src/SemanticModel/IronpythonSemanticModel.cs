@@ -146,10 +146,14 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 			if (ironTypeSymbol != null)
 			{
 				var type = ironTypeSymbol.Type;
-				// A generic .NET type is returned as its own element type instead of taking the
-				// base rule.
+				// A generic .NET type with a single type argument yields that argument as its
+				// element type instead of taking the base rule.
 				if (type != null && type.IsGenericType)
-					return typeSymbol;
+				{
+					var arguments = type.GetGenericArguments();
+					if (arguments.Length == 1)
+						return IronPythonTypeSymbol.CreateFrom(arguments[0]);
+				}
 			}
 
 			return base.GetElementSymbolType(typeSymbol);
