@@ -273,13 +273,13 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             // longer resolve.
             symbols.Clear();
             symbolReferences.Clear();
+            if (parser == null)
+                return;
             // The environment and module symbol are set before any binding, because LoadModule
             // reads CodeEnvironment and the root module context reads ModuleSymbol.
             CodeEnvironment = GetCodeEnvironment(parser);
             ModuleSymbol = CreateModuleSymbol(parser);
             ModuleSymbol.IsGlobal = IsGlobal;
-            if (parser == null)
-                return;
             // A fresh scope stack for this build. Every binder pops what it pushes, so the stack
             // is empty again when binding ends.
             IList<PythonContext> contexts = new List<PythonContext>();
@@ -625,7 +625,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
                     // In def f(self) inside class A, self gets type A, which lets self.x resolve
                     // through BindMemberAccess.
                     var methodSym = GetContainingSymbol(contexts) as IPythonMethodSymbol;
-                    if (!methodSym.IsStatic)
+                    if (methodSym != null && !methodSym.IsStatic)
                     {
                         var classSym = methodSym?.ContainingSymbol as IPythonClassSymbol;
                         if (classSym != null && !(classSym is IPythonModuleSymbol))
