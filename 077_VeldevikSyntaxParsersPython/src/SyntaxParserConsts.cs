@@ -46,7 +46,7 @@ namespace Veldevik.Syntax.Parsers.Python
         /// <summary>
         /// Local index in the Declarations array.
         /// </summary>
-        public const int LocalIndex = 48;
+        public const int LocalIndex = 9;
 
         /// <summary>
         /// Method index in the Declarations array.
