@@ -456,7 +456,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Lua
                     // '[' '['
                     if (pos < end && source[pos - 1] == '[' && source[pos] == '[')
                     {
-                        currentPos = pos + 2;
+                        currentPos = pos + 1;
                         // A block comment is scanned by the same procedure that resumes a comment
                         // on later lines.
                         return LexCommentEnd();
@@ -600,10 +600,17 @@ namespace Veldevik.Syntax.Parsers.Lsp.Lua
                 var ch = source[currentPos];
 
                 // a doubled quote continues the string, a single one closes it
-                if (ch == '"')
+                if (ch == '\\')
+                {
+                    // A backslash escapes the character that follows it.
+                    currentPos++;
+                    if (currentPos < end)
+                        currentPos++;
+                }
+                else if (ch == '"')
                 {
                     // A doubled quote stays inside the string, so "say ""hi""" is one literal. A
-                    // backslash has no special meaning on this path.
+                    // backslash escapes the next character on this path.
                     currentPos++;
                     if (currentPos < end && source[currentPos] == '"')
                     {
