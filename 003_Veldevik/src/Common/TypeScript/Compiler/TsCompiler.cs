@@ -54,6 +54,9 @@ namespace Veldevik.Common.TypeScript.Compiler
 
         public Veldevik.Common.TypeScript.Types.Diagnostic[] Compile(string fileName, string outputDirectoryPath)
         {
+            Veldevik.Common.TypeScript.Compiler.FileSystemUtility.EnsureDirectoryExists(outputDirectoryPath);
+            outputDirectoryPath = PathUtilities.GetExactPath(outputDirectoryPath);
+
             var loader = new TypeDefinitionsLoader(this.typeDefinitionsLocator, this.hostItemsConfiguration);
             var preprocessors = new ITsPreprocessor[]
                 {
@@ -69,8 +72,8 @@ namespace Veldevik.Common.TypeScript.Compiler
                 dynamic jsParser = engine.Script.veldevikTsParser;
                 dynamic jsCompiler = jsParser.createCompiler(site);
 
-                // Unlike CheckErrors, neither the output path nor the file name is resolved to an
-                // exact path here, and the directory is not created first.
+                // As in CheckErrors, the output directory was created and resolved to an exact
+                // path above; unlike CheckErrors, the file name is passed on as given.
                 dynamic diagnosticsJs = jsCompiler.compile(fileName, outputDirectoryPath);
                 Veldevik.Common.TypeScript.Types.Diagnostic[] diagnostics = ((IEnumerable<Veldevik.Common.TypeScript.Types.Diagnostic>)Veldevik.Common.TypeScript.Native.ParserProxyHelpers.JsArrayToEnumerable(diagnosticsJs, (Func<dynamic, Veldevik.Common.TypeScript.Types.Diagnostic>)(x => Veldevik.Common.TypeScript.Types.Diagnostic.FromJs(x)))).ToArray();
 
