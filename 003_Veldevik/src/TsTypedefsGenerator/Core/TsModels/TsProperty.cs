@@ -76,9 +76,15 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels
 						}
 						else
 						{
-							PropertyType = memberInfo.FieldType.IsEnum
-								? new TsEnum(memberInfo.FieldType, additionalInfo)
-								: new TsType(memberInfo.FieldType, additionalInfo);
+							Type type = memberInfo.FieldType;
+							if (type.IsNullable())
+							{
+								type = type.GetNullableValueType();
+							}
+
+							PropertyType = type.IsEnum
+								? new TsEnum(type, additionalInfo)
+								: new TsType(type, additionalInfo);
 						}
 					}
 					else
