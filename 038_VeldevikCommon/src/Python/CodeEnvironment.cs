@@ -27,7 +27,7 @@ namespace Veldevik.Common.Python
 
         public IEnumerable<IScriptGlobalItem> GlobalItems { get; }
 
-        public IList<string> ReferencedAssemblyPaths { get; }
+        public IList<string> ReferencedAssemblyPaths { get; } = new List<string>();
 
         public IList<string> ModulesSearchPaths { get; }
 
