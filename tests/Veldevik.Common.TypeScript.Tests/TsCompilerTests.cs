@@ -109,6 +109,19 @@ namespace Veldevik.Common.TypeScript.Tests
         }
 
         [Fact]
+        public void CompileCreatesAnOutputFolderThatDoesNotExistYet()
+        {
+            var main = Path.Combine(folder, "main.ts");
+            File.WriteAllText(main, "var total: number = 1 + 2;\n");
+            var output = Path.Combine(folder, "out", "js");
+
+            using (var compiler = new TsCompiler(new TypeScriptProject { ProjectDirectory = folder }, new HostObjects.HostItemsConfiguration(), null))
+                Assert.Empty(compiler.Compile(main, output));
+
+            Assert.Contains("var total = 1 + 2;", File.ReadAllText(Path.Combine(output, "main.js")));
+        }
+
+        [Fact]
         public void DiagnosticsOfDeclarationsAndSupportCodeAreDropped()
         {
             Diagnostic Make(string file, int code, DiagnosticCategory category) => new Diagnostic(file, code, "m", 0, 1, category, 0, 0);

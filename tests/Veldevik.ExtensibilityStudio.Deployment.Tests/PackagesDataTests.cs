@@ -35,6 +35,16 @@ namespace Veldevik.ExtensibilityStudio.Deployment.Tests
         }
 
         [Fact]
+        public void Full_EmbeddedCppDebuggerPullsInThePlainCppDebugger()
+        {
+            var packages = PackagesData.GetPackages("24.1.3", false);
+
+            var cpp = packages.Single(p => p.Name == "Veldevik.Studio.Scripter.Debugger.Dap.Cpp.Lldb");
+            var embedded = packages.Single(p => p.Name == "Veldevik.Studio.Scripter.Debugger.Dap.Cpp.Lldb.Embedded");
+            Assert.Contains(embedded.Dependencies, d => ReferenceEquals(d.Reference, cpp));
+        }
+
+        [Fact]
         public void Full_UnparsableVersionThrows()
         {
             Assert.Throws<ArgumentException>(() => PackagesData.GetPackages("abc", false));
