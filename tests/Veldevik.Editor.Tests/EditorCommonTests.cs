@@ -37,6 +37,26 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void NavigationHistoryMenuShowsNewEntryInOtherFile()
+        {
+            var history = new NavigationHistory();
+            var items = new ToolStrip().Items;
+            var back = new ToolStripButton();
+            var forward = new ToolStripButton();
+            for (int i = 0; i < 14; i++)
+            {
+                history.SaveCurrentLocationToHistory(new Point(3, i), "a.py", "line" + i);
+                history.UpdateHistory(items, 0, back, forward);
+            }
+
+            // Newest entry: another file at the same line and column as the menu's first item.
+            history.SaveCurrentLocationToHistory(new Point(3, 13), "b.py", "other");
+            history.UpdateHistory(items, 0, back, forward);
+            Assert.Equal("b.py:13 - other", items[0].Text);
+            Assert.True(((ToolStripMenuItem)items[0]).Checked);
+        }
+
+        [Fact]
         public void FindResultsListsFileRanges()
         {
             using (var results = new FindResults())
@@ -69,6 +89,36 @@ namespace Veldevik.Editor.Tests
             string Dump(TreeNodeCollection nodes, string indent) => string.Concat(nodes.Cast<TreeNode>().Select(n => indent + n.Text + "\n" + Dump(n.Nodes, indent + " ")));
             Assert.Equal("App\n Dependencies\n  References\n   System.Xml\n Lib\n  Util.cs\n Form1.cs\n  Form1\n  Form1.Designer.cs\n Program.cs\n",
                 Dump(explorer.ExplorerTree.Nodes, ""));
+        }
+
+        private class PlainProject : Veldevik.Common.Projects.Project
+        {
+            public override string DefaultExtension => "py";
+        }
+
+        [Fact]
+        public void DotNetProjectExplorerListsProjectOfOtherKind()
+        {
+            var project = new PlainProject { ProjectFileName = "/p/App.pyproj" };
+            project.Files.Add("/p/main.py");
+            project.Files.Add("/p/Lib/util.py");
+            var explorer = new DotNetProjectExplorer { ExplorerTree = new TreeView() };
+            explorer.UpdateExplorer(project);
+            string Dump(TreeNodeCollection nodes, string indent) => string.Concat(nodes.Cast<TreeNode>().Select(n => indent + n.Text + "\n" + Dump(n.Nodes, indent + " ")));
+            Assert.Equal("App\n Dependencies\n Lib\n  util.py\n main.py\n", Dump(explorer.ExplorerTree.Nodes, ""));
+        }
+
+        [Fact]
+        public void NewProjectDialogKeepsGivenNameAndType()
+        {
+            var data = new Veldevik.Common.Projects.ProjectCreationData("C#", "ConsoleApp", "MyTool", string.Empty, string.Empty, string.Empty);
+            using (var dlg = new DlgNewProject(data, ProjectTypes.SupportedLanguages, ProjectTypes.SupportedProjectTypes))
+            {
+                dlg.Show();
+                var result = dlg.ProjectData;
+                dlg.Close();
+                Assert.Equal(new[] { "ConsoleApp", "MyTool" }, new[] { result.ProjectType, result.ProjectName });
+            }
         }
 
         [Fact]
