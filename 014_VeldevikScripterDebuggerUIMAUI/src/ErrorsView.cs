@@ -421,7 +421,8 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             // and earlier errors are kept.
             if (updateCount > 0)
             {
-                AddCompilerErrors(e.Errors);
+                if (e.Errors is not null)
+                    AddCompilerErrors(e.Errors);
                 return;
             }
 
