@@ -80,8 +80,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         public IDebuggerUICommands CommandsListener { get; set; }
 
         /// <summary>
-        /// Rewrites all tooltips with the plain texts, so the start button shows the start text
-        /// even in Break until the next state change calls UpdateDebugButtons.
+        /// Rewrites all tooltips from StringConsts; the start button keeps Continue while in Break.
         /// </summary>
         public void Localize()
         {
@@ -241,7 +240,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
         private void LoadFromResource()
         {
-            this.tsbStartDebug.ToolTip = StringConsts.DebuggerStart;
+            this.tsbStartDebug.ToolTip = this.Debugger == null || this.Debugger.State == DebuggerState.None ? StringConsts.DebuggerStart : StringConsts.DebuggerContinue;
             this.tsbStopDebug.ToolTip = StringConsts.DebuggerStop;
             this.tsbStepInto.ToolTip = StringConsts.DebuggerStepInto;
             this.tsbStepOver.ToolTip = StringConsts.DebuggerStepOver;
