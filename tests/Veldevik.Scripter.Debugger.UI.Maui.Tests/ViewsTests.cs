@@ -127,6 +127,9 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI.Tests
             var d = new FakeDebugger();
             var view = new OutputView { Debugger = d.Api };
             var log = Find<BaseLogView>(view);
+            // The Debug and General filter buttons sit in a toolbar above the log.
+            Assert.Equal(0, Grid.GetRow(Find<SimpleToolBarView>(view)));
+            Assert.Equal(1, Grid.GetRow(log));
             d.Log("hello\n");
             view.WriteLineAndWait("general", OutputMessageKind.Normal);
             Assert.Equal(new[] { "hello", "general" }, log.Lines);

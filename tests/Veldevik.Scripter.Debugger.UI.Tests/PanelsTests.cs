@@ -85,6 +85,33 @@ namespace Veldevik.Scripter.Debugger.UI.Tests
         });
 
         [Fact]
+        public void Breakpoints_DebuggerAssignedAfterShownListsItsBreakpoints() => Ui.Run(() =>
+        {
+            var first = new FakeDebugger();
+            first.Breakpoints.AddBreakpoint("a.py", 3);
+            var second = new FakeDebugger();
+            second.Breakpoints.AddBreakpoint("b.py", 5);
+            var panel = Show(new Breakpoints());
+
+            panel.Debugger = first.Api;
+            Assert.Equal(new[] { "file: a.py line: 3" }, panel.lvBreakpoints.Items.Cast<ListViewItem>().Select(i => i.Text));
+            panel.Debugger = second.Api;
+            Assert.Equal(new[] { "file: b.py line: 5" }, panel.lvBreakpoints.Items.Cast<ListViewItem>().Select(i => i.Text));
+        });
+
+        [Fact]
+        public void CallStack_NameWithParameterListKeepsWholeMethodName() => Ui.Run(() =>
+        {
+            var callStack = Show(new CallStack { Debugger = Paused().Api });
+            callStack.SetFrames(new[]
+            {
+                new StackFrame { Name = "Run(int a)", Line = 3, IsManaged = true, IsMyCode = true },
+                new StackFrame { Name = "main (string[] args)", Line = 9, IsManaged = true, IsMyCode = true },
+            });
+            Assert.Equal(new[] { "Run", "main" }, callStack.lvCallStack.Items.Cast<ListViewItem>().Select(i => i.Text));
+        });
+
+        [Fact]
         public void CallStackAndThreads_RowsAndSwitchToUserFrame() => Ui.Run(() =>
         {
             var d = Paused();
