@@ -29,8 +29,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
 
         /// <summary>
         /// This writer captures console text and raises WriteEvent for each chunk written through
-        /// the char-array overload. The base call passes the characters on to Write(char), which
-        /// TextWriter discards, so no text is kept here.
+        /// the char-array overload and for each single character, so no text is kept here.
         /// </summary>
         public class ConsoleWriter : TextWriter
         {
@@ -43,7 +42,12 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             {
                 if (WriteEvent != null)
                     WriteEvent(this, new ConsoleWriterEventArgs(new string(buffer, index, count)));
-                base.Write(buffer, index, count);
+            }
+
+            public override void Write(char value)
+            {
+                if (WriteEvent != null)
+                    WriteEvent(this, new ConsoleWriterEventArgs(value.ToString()));
             }
 
             public event EventHandler<ConsoleWriterEventArgs> WriteEvent;
