@@ -95,6 +95,14 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo.Tests
         }
 
         [Fact]
+        public void CallStackPanel_KeepsTheWholeMethodNameBeforeItsParameters()
+        {
+            var panel = new CallStackPanel { Debugger = new FakeDebugger { State = DebuggerState.Break }.Api };
+            panel.SetFrames(new[] { new StackFrame { Name = "run(x)", IsManaged = true } });
+            Assert.Equal(new[] { "run" }, Rows(panel.ResultsTreeView));
+        }
+
+        [Fact]
         public async Task LocalsAndWatches_EvaluateExpandAndSetValue()
         {
             var d = BrokenDebugger();
@@ -132,6 +140,29 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo.Tests
 
             d.State = DebuggerState.None;
             Assert.Empty(watches.ResultsTreeView.RootItem.Items);
+        }
+
+        [Fact]
+        public async Task LocalsPanel_SetValueDropsChildrenTheNewValueHasNot()
+        {
+            var d = BrokenDebugger();
+            var locals = new LocalsPanel { Debugger = d.Api, Parent = new Window() };
+            var tree = locals.ResultsTreeView;
+            await locals.EvaluateVariables(new[] { "p" });
+            var p = tree.RootItem.Items[0];
+            p.Expand();
+            Assert.Equal("X (int) = 1", p.Items.Single().Text);
+
+            d.Evaluator.Children.Remove("p"); // the new value has no members
+            tree.SelectedItem = p;
+            locals.RunSetValueCommand();
+            var dialog = App.Windows.OfType<EditValueDialog>().Single();
+            dialog.RightSideExpression = "7";
+            dialog.ModalResult = ModalResult.OK;
+            for (int i = 0; i < 200 && Rows(tree)[0] != "p (int) = 7"; i++)
+                await Task.Delay(25);
+            Assert.Equal("p (int) = 7", Rows(tree)[0]);
+            Assert.Empty(p.Items);
         }
 
         [Fact]
@@ -209,6 +240,20 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo.Tests
                 Thread.Sleep(25);
             lock (App.UILock)
                 Assert.Equal(new[] { "item 1 beta 9", "" }, box.Lines);
+        }
+
+        [Fact]
+        public void OutputPanel_ShowsConsoleTextOnceWithItsSingleCharacters()
+        {
+            var panel = new OutputPanel();
+            var box = (OutputTextBox)panel.OutputControl;
+            Console.Write("ab");
+            Console.Write('c');
+            Console.WriteLine();
+            for (int i = 0; i < 200 && box.IsEmpty; i++)
+                Thread.Sleep(25);
+            lock (App.UILock)
+                Assert.Equal(new[] { "abc", "" }, box.Lines);
         }
 
         [Fact]
