@@ -22,11 +22,11 @@ namespace Veldevik.Scripter.Debugger.TypeScript
         }
 
         /// <summary>
-        /// Does nothing unless the debugger is a ScriptDebugger.
+        /// If the debugger is not an IScriptDebugger, the removal is silently dropped.
         /// </summary>
         protected override void RemoveBreakpointInternal(Breakpoint breakpoint)
         {
-            (Debugger as ScriptDebugger)?.RemoveBreakpointAsync(breakpoint);
+            (Debugger as IScriptDebugger)?.RemoveBreakpointAsync(breakpoint);
         }
 
         /// <summary>
