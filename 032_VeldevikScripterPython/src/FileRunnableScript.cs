@@ -69,9 +69,9 @@ namespace Veldevik.Scripter.Python
             if (!FilePaths.Any())
                 return 0;
 
-            // Only the last path is launched; earlier files are not passed to the separate
+            // Only the first (main) path is launched; other files are not passed to the separate
             // process.
-            return engine.RunFileInProcess(FilePaths.Last(), args, wait);
+            return engine.RunFileInProcess(ScriptFile, args, wait);
         }
     }
 }
