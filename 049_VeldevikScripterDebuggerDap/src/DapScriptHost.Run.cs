@@ -44,7 +44,7 @@ namespace Veldevik.Scripter.Debugger.Dap
         /// </summary>
         protected override int RunProcessCore(IScriptRun scriptRun, string assemblyLocation, object[] args, bool wait)
         {
-            var process = Process.Start(new ProcessStartInfo
+            using var process = Process.Start(new ProcessStartInfo
             {
                 UseShellExecute = false,
                 FileName = assemblyLocation,
