@@ -74,6 +74,21 @@ namespace Veldevik.Scripter.IronPython.Debugger.Tests
         }
 
         [Fact]
+        public async Task WatchShowsLocalOverGlobalOfTheSameName()
+        {
+            var session = NewSession("n = 1\ndef f():\n    n = 2\n    return n\nf()\n");
+            var debugger = session.Debugger;
+            debugger.Breakpoints.AddBreakpoint(session.File, 4);
+
+            var stop = session.Start(new StartDebuggingOptions());
+            Assert.Equal(4, stop.Position.Line);
+            Assert.Equal("2", ((ValueEvaluationResult)await debugger.ExpressionEvaluator.EvaluateExpressionAsync("n")).ValueString);
+
+            debugger.Continue();
+            session.End();
+        }
+
+        [Fact]
         public async Task StepIntoAndBreakOnRaisedExceptionThenStop()
         {
             var session = NewSession(DebugSession.Script + "raise ValueError('bad value')\n");

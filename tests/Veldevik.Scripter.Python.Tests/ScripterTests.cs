@@ -121,6 +121,19 @@ namespace Veldevik.Scripter.Python.Tests
         }
 
         [Fact]
+        public void RunsMainFileOfProjectInAnotherProcessFromFolderWithSpace()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "py proj " + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(dir, "main.py"), "import sys\nsys.exit(5)\n");
+            File.WriteAllText(Path.Combine(dir, "helper.py"), "import sys\nsys.exit(6)\n");
+            var project = Path.Combine(dir, "demo.pyproj");
+            File.WriteAllText(project, "<Project><PropertyGroup><Name>demo</Name></PropertyGroup><ItemGroup><Compile Include=\"main.py\" /><Compile Include=\"helper.py\" /></ItemGroup></Project>");
+            var run = new PythonRun();
+            run.ScriptSource.FromScriptProject(project);
+            Assert.Equal(5, run.RunProcess());
+        }
+
+        [Fact]
         public void EngineReadsVersionAndErrorIndicator()
         {
             Assert.Equal(3, Py.ScriptEngine.PythonVersion.Major);

@@ -72,6 +72,24 @@ namespace Veldevik.Scripter.TypeScript.Tests
         }
 
         [Fact]
+        public async Task PlainRunAfterDebugStartFailedToCompileDoesNotWaitForDebugger()
+        {
+            using var run = new TestRun(folder);
+            File.WriteAllText(file, "var n: number = \"text\";\n");
+            run.ScriptSource.FromScriptFile(file);
+            var debugger = new ScriptDebugger { ScriptRun = run };
+            debugger.StartDebugging(new TypeScriptStartDebuggingOptions());
+            Assert.True(run.ScriptHost.CompileFailed);
+            Assert.Equal(DebuggerState.None, debugger.State);
+
+            // The fixed script is then run without the debugger.
+            File.WriteAllText(file, "var total = 6 * 7;\n");
+            var running = Task.Run(() => run.Run());
+            Assert.Same(running, await Task.WhenAny(running, Task.Delay(Timeout)));
+            Assert.Equal(42, run.ScriptHost.Evaluate("total"));
+        }
+
+        [Fact]
         public void SourceMapMapsBothWays()
         {
             using var run = new TestRun(folder);
