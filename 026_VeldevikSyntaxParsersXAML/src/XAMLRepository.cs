@@ -317,10 +317,10 @@ namespace Veldevik.Syntax.Parsers.XAML
         public void LoadNameSpaceTypesFromAssemby(string fullName)
         {
             var info = new NameSpaceInfo();
-            // Only a successful load is stored. Dictionary.Add throws if the same full name is
-            // added twice.
+            // Only a successful load is stored; an entry already stored under the same full name
+            // is replaced.
             if (XAMLTypeLoader.LoadNameSpaceTypesFromAssemby(info, fullName))
-                nameSpaces.Add(fullName, info);
+                nameSpaces[fullName] = info;
         }
 
         /// <summary>
