@@ -91,6 +91,27 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
     public class PythonServerTests
     {
         [Fact]
+        public void TokenizerColoursEscapedQuotesByteLiteralsAndDocstrings()
+        {
+            var parser = new PythonParser();
+            (byte[] Styles, int State) Colour(string line, int state = 0)
+            {
+                var data = new StringItemInfo[line.Length];
+                state = parser.ParseText(state, 0, line, ref data);
+                return (data.Select(x => x.Data).ToArray(), state);
+            }
+
+            byte name = Colour("x").Styles[0], text = Colour("\"a\"").Styles[0];
+            // An escaped quote stays inside the string, so the name after it is code.
+            Assert.Equal((name, 0), (Colour("\"a\\\"b\" + x").Styles[9], Colour("\"a\\\"b\" + x").State));
+            // A plain string after a byte literal is a text string again.
+            Assert.Equal(text, Colour("b\"a\" + \"b\"").Styles[7]);
+            // Quotes that open a docstring at the end of the line carry it on to the next line.
+            var (_, state) = Colour("    \"\"\"");
+            Assert.Equal(text, Colour("docs", state).Styles[0]);
+        }
+
+        [Fact]
         public void CodeStyleDiagnosticsAreFilteredUnlessEnabled()
         {
             var parser = new PythonParser();

@@ -97,6 +97,33 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
                 new Point(15, 0), new Point(15, 3), 4, 1);
         }
 
+        /// <summary>Styles of one line and the lexer state it hands to the next.</summary>
+        internal static (byte[] Styles, int State) Colour(SyntaxParser parser, string line, int state = 0)
+        {
+            var data = new StringItemInfo[line.Length];
+            state = parser.ParseText(state, 0, line, ref data);
+            return (data.Select(x => x.Data).ToArray(), state);
+        }
+
+        [Fact]
+        public void TokenizersColourOperatorsAndCloseCommentsAndEscapedStrings()
+        {
+            // Java: a single '>' and '>=' are symbols, like '<'.
+            var java = new JavaParser();
+            byte lessThan = Colour(java, "a < b").Styles[2];
+            Assert.Equal(lessThan, Colour(java, "a > b").Styles[2]);
+            Assert.Equal(lessThan, Colour(java, "a >= b").Styles[2]);
+
+            // Lua: a block comment closed on its own line, and a string with an escaped quote, end
+            // there, and the code after them keeps its own colour.
+            var lua = new LuaParser();
+            var (code, _) = Colour(lua, "x y");
+            var (comment, state) = Colour(lua, "--[[--]] y");
+            Assert.Equal((code[2], 0), (comment[9], state));
+            var (text, stringState) = Colour(lua, "\"a\\\"b\" y");
+            Assert.Equal((code[2], 0), (text[7], stringState));
+        }
+
         [Fact]
         public void LuaNotifiesOncePerDocumentUpdate()
         {

@@ -171,6 +171,14 @@ public class PythonParserTests
     }
 
     [Fact]
+    public void MembersOfCallResultsComeFromTheReturnedType()
+    {
+        // str.split gives a list.
+        var text = Src + "name.split().\n";
+        Assert.Contains("append", Names(Parse<PythonParser>(text), text, new Point(13, 14)));
+    }
+
+    [Fact]
     public void ScopeResolutionClassMethodLocalShadowing()
     {
         var text = "x = 1\nclass C:\n    x = 'c'\n    def m(self, x):\n        y = x\n        x = [1]\n        return x\nz = x\n";
