@@ -55,7 +55,12 @@ namespace Veldevik.Scripter.Debugger.UI
             {
                 // Subscribers get each chunk exactly as written, with no line splitting.
                 this.WriteEvent?.Invoke(this, new ConsoleWriterEventArgs(new string(buffer, index, count)));
-                base.Write(buffer, index, count);
+            }
+
+            /// <inheritdoc />
+            public override void Write(char value)
+            {
+                this.WriteEvent?.Invoke(this, new ConsoleWriterEventArgs(value.ToString()));
             }
         }
 
