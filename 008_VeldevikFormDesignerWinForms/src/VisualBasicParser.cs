@@ -207,10 +207,14 @@ namespace Veldevik.FormDesigner.WinForms
                         result |= MemberAttributes.Private;
                         break;
                     case SyntaxKind.ProtectedKeyword:
-                        result |= MemberAttributes.Family;
+                        result = (result & MemberAttributes.AccessMask) == MemberAttributes.Assembly
+                            ? (result & ~MemberAttributes.AccessMask) | MemberAttributes.FamilyOrAssembly
+                            : result | MemberAttributes.Family;
                         break;
                     case SyntaxKind.FriendKeyword:
-                        result |= MemberAttributes.Assembly;
+                        result = (result & MemberAttributes.AccessMask) == MemberAttributes.Family
+                            ? (result & ~MemberAttributes.AccessMask) | MemberAttributes.FamilyOrAssembly
+                            : result | MemberAttributes.Assembly;
                         break;
                     case SyntaxKind.OverridesKeyword:
                         result |= MemberAttributes.Override;
