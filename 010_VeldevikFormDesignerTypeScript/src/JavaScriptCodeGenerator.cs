@@ -26,7 +26,7 @@ namespace Veldevik.FormDesigner.TypeScript
         /// <summary>
         /// Arrays with an element type are written as host.toArray(T, [...]) so the parser can
         /// recover that type. Arrays without one stay plain literals. With no initializers, the
-        /// size goes between the brackets, e.g. Size 3 gives host.toArray(T, [3]).
+        /// size goes to the Array constructor, e.g. Size 3 gives host.toArray(T, new Array(3)).
         /// </summary>
         protected override void GenerateArrayCreateExpression(CodeArrayCreateExpression e)
         {
@@ -49,7 +49,7 @@ namespace Veldevik.FormDesigner.TypeScript
             }
             else
             {
-                Output.Write("[");
+                Output.Write("new Array(");
 
                 if (e.SizeExpression != null)
                 {
@@ -60,7 +60,7 @@ namespace Veldevik.FormDesigner.TypeScript
                     Output.Write(e.Size.ToString(CultureInfo.InvariantCulture));
                 }
 
-                Output.Write("]");
+                Output.Write(")");
             }
             if (e.CreateType != null)
             {
