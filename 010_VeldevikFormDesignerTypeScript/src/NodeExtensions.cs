@@ -128,9 +128,9 @@ namespace Veldevik.FormDesigner.TypeScript
         public static Node FindLast(this Node node, SyntaxKind syntaxKind)
         {
             Node result;
-            // Scans children from the end so the last match of the kind is returned; Children is
-            // used without a null check.
-            for (var i = node.Children.Count - 1; i >= 0; i--)
+            // Scans children from the end so the last match of the kind is returned; null
+            // children yield no match.
+            for (var i = (node.Children?.Count ?? 0) - 1; i >= 0; i--)
             {
                 result = node.Children.ElementAt(i);
                 if (result.Kind == syntaxKind)
