@@ -129,10 +129,9 @@ namespace Veldevik.FormDesigner.TypeScript
                             && CompareTypes(returnType, GetReturnOrParamType(member)))
                     {
                         var memberParamTypes = GetParameterTypes(member);
-                        // Parameters without a type annotation are left out of the list. So a
-                        // method whose parameters are all untyped matches only a delegate with no
-                        // parameters.
-                        if (paramTypes.SequenceEqual(memberParamTypes, CompareTypes))
+                        // Parameters without a type annotation are kept as null and accept any
+                        // parameter type of the delegate.
+                        if (paramTypes.SequenceEqual(memberParamTypes, (t, n) => n == null || CompareTypes(t, n)))
                         {
                             list.Add(GetMethodName(member));
                         }
@@ -377,10 +376,9 @@ namespace Veldevik.FormDesigner.TypeScript
             }
             foreach (var param in @params.Children)
             {
-                var type = GetReturnOrParamType(param);
-                if (type != null)
+                if (param.Kind == SyntaxKind.Parameter)
                 {
-                    list.Add(type);
+                    list.Add(GetReturnOrParamType(param));
                 }
             }
             return list;
