@@ -168,8 +168,9 @@ namespace Veldevik.FormDesigner.TypeScript
         /// <returns>Host array maker expression.</returns>
         protected CodeArrayCreateExpression TryDetectHostArray(CodeMethodInvokeExpression invocationExpression)
         {
-            // Turns host.toArray(Type, [...]) back into a typed array creation. Returns null when
-            // the first argument is not a type reference or the second is not an array literal.
+            // Turns host.toArray(Type, [...]) or host.toArray(Type, new Array(n)) back into a typed
+            // array creation. Returns null when the first argument is not a type reference or the
+            // second is neither.
             if (invocationExpression == null) return null;
             var name = invocationExpression.Method.MethodName;
             if (name != "toArray") return null;
@@ -185,8 +186,22 @@ namespace Veldevik.FormDesigner.TypeScript
             CodeTypeReference itemType;
             itemType = (invocationExpression.Parameters[0] as CodeTypeReferenceExpression)?.Type;
             if (itemType == null)
+            {
+                var property = invocationExpression.Parameters[0] as CodePropertyReferenceExpression;
+                var propertyTypeReference = property?.TargetObject as CodeTypeReferenceExpression;
+                if (propertyTypeReference != null)
+                    itemType = new CodeTypeReference(propertyTypeReference.Type.BaseType + "." + property.PropertyName);
+            }
+
+            if (itemType == null)
                 return null;
             var arrayExpr = invocationExpression.Parameters[1] as CodeArrayCreateExpression;
+            // "new Array(n)", written for an array given only by its size, gives an array of that
+            // size.
+            var sizedArray = invocationExpression.Parameters[1] as CodeObjectCreateExpression;
+            if (arrayExpr == null && sizedArray != null && sizedArray.CreateType.BaseType == "Array" &&
+                sizedArray.Parameters.Count == 1)
+                arrayExpr = new CodeArrayCreateExpression { SizeExpression = sizedArray.Parameters[0] };
             if (arrayExpr != null)
                 arrayExpr.CreateType = itemType;
             return arrayExpr;
