@@ -9,6 +9,8 @@ using System.Reflection;
 using System.Linq;
 using Veldevik.Common.TypeScript.HostObjects;
 using System.Collections;
+using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Veldevik.FormDesigner.TypeScript
 {
@@ -37,19 +39,26 @@ namespace Veldevik.FormDesigner.TypeScript
             using (var project = new TypeScriptProject())
             {
                 TypeScriptParser parser = new TypeScriptParser(null, null, project);
-                Node sourceFile = parser.GetSyntaxTree(userCodeFilePath, userCode);
-                // A class may declare its name as a qualified name or a plain identifier;
-                // whichever comes first is taken.
-                Node classDeclaration = sourceFile.FindNode(SyntaxKind.ClassDeclaration, true);
-                if (classDeclaration != null)
+                try
                 {
-                    Node classDeclarationName = classDeclaration.FindNode(new SyntaxKind[]
+                    Node sourceFile = parser.GetSyntaxTree(userCodeFilePath, userCode);
+                    // A class may declare its name as a qualified name or a plain identifier;
+                    // whichever comes first is taken.
+                    Node classDeclaration = sourceFile.FindNode(SyntaxKind.ClassDeclaration, true);
+                    if (classDeclaration != null)
                     {
-                        SyntaxKind.QualifiedName,
-                        SyntaxKind.Identifier
-                    }, true);
-                    if (classDeclarationName != null)
-                        return classDeclarationName.Text;
+                        Node classDeclarationName = classDeclaration.FindNode(new SyntaxKind[]
+                        {
+                            SyntaxKind.QualifiedName,
+                            SyntaxKind.Identifier
+                        }, true);
+                        if (classDeclarationName != null)
+                            return classDeclarationName.Text;
+                    }
+                }
+                finally
+                {
+                    parser.symbolLoader?.Dispose();
                 }
             }
 
@@ -293,7 +302,7 @@ namespace Veldevik.FormDesigner.TypeScript
                                 // The listener is always wrapped as a System.EventHandler,
                                 // whatever delegate type the event has.
                                 handlerCreateExpression.CreateType = new CodeTypeReference("System.EventHandler");
-                                var handler = handlerCall.FindNode(new SyntaxKind[]
+                                var handler = handlerCall?.FindNode(new SyntaxKind[]
                                 {
                                     SyntaxKind.PropertyAccessExpression,
                                     SyntaxKind.Identifier
@@ -374,9 +383,19 @@ namespace Veldevik.FormDesigner.TypeScript
 
                         if (expressionList != null && expressionList.Kind == SyntaxKind.PlusEqualsToken)
                         {
-                            // For a += statement only the right side becomes the listener; the
-                            // left side is not converted and the event stays unset.
+                            // For a += statement the member on the left becomes the event and the
+                            // right side the listener.
                             var codeBinaryStatement = new CodeAttachEventStatement();
+
+                            var eventNode = node.Children.Count > 0 ? node.Children.ElementAt(0) : null;
+                            CodeExpression eventTarget;
+                            if (eventNode != null && eventNode.Kind == SyntaxKind.PropertyAccessExpression &&
+                                ProcessExpression(out eventTarget, eventNode.Children.Count > 0 ?
+                                    eventNode.Children.ElementAt(0) : null))
+                            {
+                                codeBinaryStatement.Event = new CodeEventReferenceExpression(eventTarget,
+                                    eventNode.FindMemberName()?.Text ?? string.Empty);
+                            }
 
                             CodeExpression expression;
 
@@ -581,13 +600,13 @@ namespace Veldevik.FormDesigner.TypeScript
                 case SyntaxKind.PrefixUnaryExpression:
                     dest = new CodePrimitiveExpression();
                     int num;
-                    if (int.TryParse(expr.Text, out num))
+                    if (int.TryParse(expr.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out num))
                     {
                         ((CodePrimitiveExpression)dest).Value = num;
                     }
                     else
                     {
-                        ((CodePrimitiveExpression)dest).Value = double.Parse(expr.Text);
+                        ((CodePrimitiveExpression)dest).Value = double.Parse(expr.Text, CultureInfo.InvariantCulture);
                     }
                     break;
                 case SyntaxKind.TrueKeyword:
@@ -859,10 +878,10 @@ namespace Veldevik.FormDesigner.TypeScript
                 return null;
             }
 
-            // "Array<System.String>" gives the element type "System.String"; TrimEnd removes every
-            // trailing '>', so nested generics lose their closing brackets too.
-            string elementType = arrayType.Substring("Array<".Length).
-                TrimEnd(new char[] { '>' });
+            // "Array<System.String>" gives the element type "System.String"; only the last '>' is
+            // removed, so nested generics keep their own closing brackets.
+            string elementType = arrayType.Substring("Array<".Length,
+                arrayType.Length - "Array<".Length - 1);
 
             // Returns null unless the cast operand is an array literal, so the caller keeps the
             // plain cast.
@@ -1075,12 +1094,12 @@ namespace Veldevik.FormDesigner.TypeScript
 
         protected string RemoveQuotes(string expression)
         {
-            // A single '"' is shorter than two characters and is returned unchanged.
+            // A single quote character is shorter than two characters and is returned unchanged.
             if (expression.Length >= 2 &&
-                expression[0] == '"' &&
-                expression[expression.Length - 1] == '"')
+                (expression[0] == '"' || expression[0] == '\'') &&
+                expression[expression.Length - 1] == expression[0])
             {
-                return expression.Substring(1, expression.Length - 2);
+                return Regex.Unescape(expression.Substring(1, expression.Length - 2));
             }
 
             return expression;
