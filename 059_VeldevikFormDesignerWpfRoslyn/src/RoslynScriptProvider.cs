@@ -96,7 +96,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
 
         /// <summary>
         /// Loaded lazily, and only after a successful emit. The first read fixes the instance until
-        /// Dispose, so a later Compile does not replace an assembly that has already been loaded.
+        /// the next Compile or Dispose.
         /// </summary>
         public Assembly Assembly
         {
@@ -126,7 +126,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
 
         /// <summary>
         /// Resets state first so a failed compile leaves compiled false and the Assembly getter
-        /// returns null unless an assembly was already loaded. Any exception, including missing
+        /// returns null. Any exception, including missing
         /// reference files, is returned in the result instead of being thrown.
         /// </summary>
         public CompileResult Compile(
@@ -146,6 +146,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
             AssemblyFileName = assemblyFileName;
             References = references;
             compiled = false;
+            assembly = null;
 
             try
             {
