@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Veldevik.FormDesigner.WinForms;
@@ -82,6 +83,47 @@ class Form1_Designer extends System.Windows.Forms.Form {
             {
                 Assert.True(designer.Surface.IsLoaded, designer.Errors);
                 Assert.Equal("Apply", ((Button)designer.Host.Container.Components["button1"]).Text);
+            }
+        }
+
+        [Fact]
+        public void ReadsQuotedStringsAndFractionsAsWrittenUnderAnyCulture()
+        {
+            var code = Path.Combine(folder, "Form1.ts");
+            File.WriteAllText(code, UserCode.Replace("sender: any", "sender"));
+            File.WriteAllText(Path.Combine(folder, "Form1.Designer.ts"), DesignerCode
+                .Replace("this.Text = \"Demo form\";", "this.Text = 'Demo form';\n        this.Opacity = 0.75;")
+                .Replace("this.button1.Text = \"OK\";", "this.button1.Text = \"C:\\\\temp \\\"x\\\"\";"));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (var designer = new DesignerHost(new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0])))
+                {
+                    Assert.True(designer.Surface.IsLoaded, designer.Errors);
+                    var form = (Form)designer.Host.RootComponent;
+                    Assert.Equal("Demo form", form.Text);
+                    Assert.Equal(0.75, form.Opacity);
+                    var button = (Button)designer.Host.Container.Components["button1"];
+                    Assert.Equal("C:\\temp \"x\"", button.Text);
+                    // A handler whose parameters carry no type annotation is offered for the event.
+                    var events = (System.ComponentModel.Design.IEventBindingService)designer.Services.GetService(typeof(System.ComponentModel.Design.IEventBindingService));
+                    Assert.Contains("button1_Click", events.GetCompatibleMethods(System.ComponentModel.TypeDescriptor.GetEvents(button)["Click"]).Cast<string>());
+                    System.ComponentModel.TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "D:\\new \"y\"");
+                    designer.Loader.Save();
+                }
+
+                // The generated code reads back the same.
+                using (var designer = new DesignerHost(new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0])))
+                {
+                    Assert.True(designer.Surface.IsLoaded, designer.Errors);
+                    Assert.Equal(0.75, ((Form)designer.Host.RootComponent).Opacity);
+                    Assert.Equal("D:\\new \"y\"", ((Button)designer.Host.Container.Components["button1"]).Text);
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
         }
     }

@@ -202,6 +202,23 @@ End Class
         }
 
         [Fact]
+        public void LoadsDesignerCodeWithUninitializedLocalElseBranchAndSizedArray()
+        {
+            // Statements a user may write into InitializeComponent: a local declared without a value, an if with an else
+            // and an array created by its size.
+            var source = WriteForm();
+            File.WriteAllText(source.DesignerFileName, DesignerCode.Replace("this.SuspendLayout();",
+                "System.Windows.Forms.ToolTip tip; if (this.components != null) { this.button1.Hide(); } else { this.button1.Show(); } this.SuspendLayout();")
+                .Replace("this.button1.Text = \"OK\";", "this.button1.Text = \"OK\"; this.button1.Tag = new string[2];"));
+            using (var designer = new Designer(source))
+            {
+                var button = (Button)designer.Host.Container.Components["button1"];
+                Assert.Equal("OK", button.Text);
+                Assert.IsType<string[]>(button.Tag);
+            }
+        }
+
+        [Fact]
         public void UnsupportedExpressionStopsTheLoad()
         {
             // The C# parser takes the expressions the serializer writes; a comparison is not one of them.
