@@ -85,7 +85,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         void StartDebugMenuItem_Click()
         {
             // Once started, this item acts as Continue, so pre-startup is not raised again.
-            if (Debugger.IsStarted)
+            if (Debugger?.IsStarted == true)
             {
                 if (!(CommandsListener?.Continue() == true))
                     defaultCommands.Continue();
@@ -94,7 +94,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             {
                 // A start requested during Setup is ignored, which keeps pre-startup from firing
                 // twice.
-                if (Debugger.State == DebuggerState.Startup)
+                if (Debugger?.State == DebuggerState.Startup)
                     return;
 
                 InvokePreStartup();
@@ -106,7 +106,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
 
         void StartWithoutDebugMenuItem_Click()
         {
-            if (Debugger.State == DebuggerState.Startup)
+            if (Debugger?.State == DebuggerState.Startup)
                 return;
 
             InvokePreStartup();
@@ -131,7 +131,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         {
             // A step while not started begins a session, so pre-startup runs first, as it does for
             // Start.
-            if(!Debugger.IsStarted)
+            if(Debugger?.IsStarted != true)
                 InvokePreStartup();
 
             if (!(CommandsListener?.StepInto() == true))
@@ -140,7 +140,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
 
         void StepOverMenuItem_Click()
         {
-            if (!Debugger.IsStarted)
+            if (Debugger?.IsStarted != true)
                 InvokePreStartup();
 
             if (!(CommandsListener?.StepOver() == true))
@@ -179,6 +179,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             StopDebugMenuItem.Text = StringConsts.DebuggerStop;
             StepIntoMenuItem.Text = StringConsts.DebuggerStepInto;
             StepOverMenuIem.Text = StringConsts.DebuggerStepOver;
+            StepOutMenuIem.Text = StringConsts.DebuggerStepOut;
             EvaluateMenuItem.Text = StringConsts.DebuggerEvaluate;
             RunToCursorMenuItem.Text = StringConsts.RunToCursor;
             DebugBreakMenuItem.Text = StringConsts.DebuggerBreak;
