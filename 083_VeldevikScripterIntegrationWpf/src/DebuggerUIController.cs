@@ -237,6 +237,7 @@ namespace Veldevik.Scripter.Integration.Wpf
                                 else
                                     NavigateToRange(references[0] as IFileRange);
                             }
+                            else NavigateToRange(references[0] as IFileRange);
                         }else GoToDefinition(e.DebugEdit);
                     }
                     break;
@@ -413,7 +414,7 @@ namespace Veldevik.Scripter.Integration.Wpf
             try
             {
                 if (panels.IsPanelActive(DebuggerPanelKinds.CallStack)
-                    && this.Debugger.IsStarted)
+                    && this.Debugger?.IsStarted == true)
                 {
                     var callStack = panels.CallStack;
                     var result = await this.Debugger.GetStackFramesAsync();
@@ -421,7 +422,7 @@ namespace Veldevik.Scripter.Integration.Wpf
                 }
 
                 if (panels.IsPanelActive(DebuggerPanelKinds.Locals)
-                    && this.Debugger.IsStarted)
+                    && this.Debugger?.IsStarted == true)
                 {
                     var locals = panels.Locals;
                     var result = await this.Debugger.GetVariablesInScopeAsync();
@@ -432,10 +433,10 @@ namespace Veldevik.Scripter.Integration.Wpf
                     panels.Watches.EvaluateWatchExpressions();
                 }
                 if (panels.IsPanelActive(DebuggerPanelKinds.Threads)
-                    && this.Debugger.IsStarted
+                    && this.Debugger?.IsStarted == true
                     && (Debugger.Capabilities & DebuggerCapabilities.Threads) != 0)
                 {
-                    var threads = DebuggerPanels.Threads;
+                    var threads = panels.Threads;
                     var result = await this.Debugger.GetThreadsAsync();
                     threads.SetThreads(result.Threads);
                 }
@@ -453,7 +454,7 @@ namespace Veldevik.Scripter.Integration.Wpf
             IDebugEdit editor = editorContainer.TryActivateEditor(e.StackFrame.File);
             if (editor == null)
                 return;
-            editor.MakeVisible(new System.Drawing.Point(0, e.StackFrame.Line.Value - 1),
+            editor.MakeVisible(new System.Drawing.Point(0, (e.StackFrame.Line ?? 1) - 1),
                 true);
 
             editor.Focus();
