@@ -190,6 +190,36 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI.Tests
         }
 
         [Fact]
+        public void EditContainer_MarksTheTabOfAModifiedFileUntilUndone()
+        {
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mt" + Guid.NewGuid().ToString("N") + ".py");
+            System.IO.File.WriteAllText(file, "a = 1\n");
+            try
+            {
+                var tabs = new SimpleTabControlView();
+                var container = new Veldevik.Scripter.Integration.MAUI.DebugCodeEditContainer(tabs);
+                container.EditorRequested += (s, e) =>
+                {
+                    var view = new DebugCodeEditView();
+                    view.Editor.LoadFile(e.FileName);
+                    e.DebugEdit = view.Editor;
+                };
+                var editor = container.TryActivateEditor(file);
+                var title = System.IO.Path.GetFileName(file);
+                Assert.Equal(title, tabs.SelectedTab.Text);
+
+                editor.Selection.InsertText("# ");
+                Assert.Equal(title + "*", tabs.SelectedTab.Text);
+                editor.Undo();
+                Assert.Equal(title, tabs.SelectedTab.Text);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SyntaxEditView_ForwardsToItsEditorAndRaisesItsEventsAsItself()
         {
             var view = new Veldevik.Editor.SyntaxEditView();

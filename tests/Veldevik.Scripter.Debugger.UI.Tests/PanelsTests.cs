@@ -238,6 +238,20 @@ namespace Veldevik.Scripter.Debugger.UI.Tests
         });
 
         [Fact]
+        public void DebugMenu_ClicksBeforeADebuggerIsAssignedGoToTheListener() => Ui.Run(() =>
+        {
+            var menu = new DebugMenu();
+            var listener = new Listener();
+            menu.CommandsListener = listener;
+            int preStartups = 0;
+            menu.DebuggerPreStartup += (s, e) => preStartups++;
+            foreach (var name in new[] { "miStartDebug", "miStartWithoutDebug", "miStepInto", "miStepOver" })
+                menu.DropDownItems[name].PerformClick();
+            Assert.Equal(new[] { "Start", "StartWithoutDebug", "StepInto", "StepOver" }, listener.Calls);
+            Assert.Equal(4, preStartups);
+        });
+
+        [Fact]
         public void EvaluateDialogAndDataTip_EvaluateThroughTheDebugger() => Ui.Run(() =>
         {
             var d = Paused();

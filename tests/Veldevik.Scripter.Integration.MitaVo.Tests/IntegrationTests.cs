@@ -19,16 +19,74 @@ using PythonDebugger = Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger;
 
 namespace Veldevik.Scripter.Integration.MitaVo.Tests
 {
+    /// <summary>
+    /// A debugger that stops and switches frames when the test says so.
+    /// </summary>
+    public sealed class FrameDebugger
+    {
+        public FrameDebugger()
+        {
+            Api = Forward.Create<IScriptDebuggerBase>(this);
+            Breakpoints = new FakeBreakpoints(Api);
+            ScriptRun = Forward.Create<IScriptRunBase>(new FakeScriptRun());
+        }
+
+        public event EventHandler<DebuggerStateChangedEventArgs> StateChanged;
+        public event EventHandler<ExecutionStoppedEventArgs> ExecutionStopped;
+        public event EventHandler<ExecutionResumedEventArgs> ExecutionResumed;
+        public event EventHandler<DebuggingStoppedEventArgs> DebuggingStopped;
+        public event EventHandler<StackFrameSwitchedEventArgs> StackFrameSwitched;
+
+        public IScriptDebuggerBase Api { get; }
+        public IScriptBreakpoints Breakpoints { get; }
+        public IScriptRunBase ScriptRun { get; }
+        public DebuggerState State { get; private set; }
+        public bool IsStarted => State is DebuggerState.Running or DebuggerState.Break;
+
+        private void SetState(DebuggerState value)
+        {
+            var old = State;
+            State = value;
+            StateChanged?.Invoke(this, new DebuggerStateChangedEventArgs { OldState = old, NewState = value });
+        }
+
+        public void Stop(string file, int line)
+        {
+            SetState(DebuggerState.Break);
+            ExecutionStopped?.Invoke(this, new ExecutionStoppedEventArgs
+            {
+                StopReason = ExecutionStopReason.Breakpoint,
+                Position = new ExecutionPosition { File = file, Line = line, StartLine = line, EndLine = line },
+            });
+        }
+
+        public void Switch(StackFrame frame) => StackFrameSwitched?.Invoke(this, new StackFrameSwitchedEventArgs { Frame = frame });
+
+        public void Resume()
+        {
+            SetState(DebuggerState.Running);
+            ExecutionResumed?.Invoke(this, new ExecutionResumedEventArgs());
+        }
+
+        public void End()
+        {
+            SetState(DebuggerState.None);
+            DebuggingStopped?.Invoke(this, new DebuggingStoppedEventArgs());
+        }
+    }
+
     public sealed class IntegrationTests : IDisposable
     {
         private readonly string file = Path.Combine(Path.GetTempPath(), "mv" + Guid.NewGuid().ToString("N") + ".py");
-        private readonly DebugCodeEditContainer container = new DebugCodeEditContainer(new TabControl());
+        private readonly TabControl tabs = new TabControl();
+        private readonly DebugCodeEditContainer container;
         private readonly DebuggerPanelsTabControl panels = new DebuggerPanelsTabControl();
         private readonly DebuggerUIController controller;
 
         public IntegrationTests()
         {
             File.WriteAllText(file, "def f(a):\n    b = a * 2\n    return b\nx = f(21)\nprint('value', x)\n");
+            container = new DebugCodeEditContainer(tabs);
             container.EditorRequested += (s, e) =>
             {
                 e.DebugEdit = new DebugCodeEdit();
@@ -85,6 +143,40 @@ namespace Veldevik.Scripter.Integration.MitaVo.Tests
             Assert.Equal(new[] { 2 }, ed.Source.LineStyles.Select(x => x.Line));
             Assert.Equal("def f(a):", ed.Lines[0]);
             Assert.False(ed.Modified);
+        }
+
+        [Fact]
+        public void EditingAnOpenFileMarksItsTabTitleUntilUndone()
+        {
+            var ed = container.TryActivateEditor(file);
+            var title = Path.GetFileName(file);
+            Assert.Equal(title, tabs.SelectedPage.Text);
+
+            ed.Selection.InsertText("# ");
+            Assert.Equal(title + "*", tabs.SelectedPage.Text);
+            ed.Undo();
+            Assert.Equal(title, tabs.SelectedPage.Text);
+        }
+
+        [Fact]
+        public void SwitchedFrameHighlightIsClearedWhenDebuggingEnds()
+        {
+            var d = new FrameDebugger();
+            var ed = Attach(d.Api);
+            var caller = new StackFrame { Index = 1, Name = "<module>", File = file, Line = 4 };
+
+            // Stopped while paused, and stopped after a resume.
+            foreach (var resume in new[] { false, true })
+            {
+                d.Stop(file, 2);
+                d.Switch(caller);
+                Assert.True(Has(ed, 3, DebugCodeEdit.StackStyle));
+                if (resume)
+                    d.Resume();
+                d.End();
+                Assert.False(Has(ed, 3, DebugCodeEdit.StackStyle));
+                Assert.False(Has(ed, 1, DebugCodeEdit.TraceStyle));
+            }
         }
 
         [Fact]
