@@ -34,6 +34,12 @@ namespace Veldevik.FormDesigner.WinForms
             var headFont = new Font("Segoe UI", 14.0f, FontStyle.Bold);
             var font = new Font("Segoe UI", 9.0f);
 
+            panel.Disposed += (s, e) =>
+            {
+                headFont.Dispose();
+                font.Dispose();
+            };
+
             var headerLabelBackground = ColorHelper.FromRgb(0xFFFFDE);
             var headerLabelForeground = ColorHelper.FromRgb(0xCCC7BA);
 
