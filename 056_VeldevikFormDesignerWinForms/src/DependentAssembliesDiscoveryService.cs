@@ -82,20 +82,40 @@ namespace Veldevik.FormDesigner.WinForms
 			{
 				var assembly = Assembly.ReflectionOnlyLoad(assemblyName);
 				
-				var type = assembly.GetType(typeName, false);
+				try
+				{
+					var type = assembly.GetType(typeName, false);
+				}
+				catch (IOException)
+				{
+				}
 
 				// Reading the attribute data makes the loader resolve the assemblies needed to
 				// describe the custom attributes, and each one it cannot find passes through
 				// Domain_AssemblyResolve into result.
-				assembly.GetCustomAttributesData();
+				try
+				{
+					assembly.GetCustomAttributesData();
+				}
+				catch (IOException)
+				{
+				}
 			}
 
 			private Assembly Domain_AssemblyResolve(object sender, ResolveEventArgs args)
 			{
 				result.Add(args.Name);
 				// Records the requested display name, then loads it reflection-only so resolution
-				// can continue; any nested references raise the event again.
-				return Assembly.ReflectionOnlyLoad(args.Name);
+				// can continue; any nested references raise the event again. A reference that
+				// cannot be loaded is recorded but left unresolved.
+				try
+				{
+					return Assembly.ReflectionOnlyLoad(args.Name);
+				}
+				catch (IOException)
+				{
+					return null;
+				}
 			}
 		}
 
