@@ -173,7 +173,7 @@ namespace Veldevik.FormDesigner.WinForms
 
                 // Precedence: a disabled item is gray, a selected item uses the highlight text
                 // color, and otherwise the item uses the combo box's fore color.
-                Brush brush = new SolidBrush(comboBox.ForeColor);
+                Brush brush;
                 if (disabled)
                 {
                     brush = System.Drawing.Brushes.Gray;
@@ -181,6 +181,10 @@ namespace Veldevik.FormDesigner.WinForms
                 else if (selected)
                 {
                     brush = System.Drawing.SystemBrushes.HighlightText;
+                }
+                else
+                {
+                    brush = new SolidBrush(comboBox.ForeColor);
                 }
 
                 string name = GetComponentName(component);
@@ -193,6 +197,7 @@ namespace Veldevik.FormDesigner.WinForms
                     var nameFont = new Font(comboBox.Font, FontStyle.Bold);
                     e.Graphics.DrawString(name, nameFont, brush, itemBounds);
                     itemBounds.Offset((int)e.Graphics.MeasureString(name, nameFont).Width, 0);
+                    nameFont.Dispose();
                 }
 
                 if (!string.IsNullOrEmpty(type))
@@ -200,6 +205,11 @@ namespace Veldevik.FormDesigner.WinForms
                     // The space before the type name is added only when a name was drawn before
                     // it.
                     e.Graphics.DrawString(string.IsNullOrEmpty(name) ? type : " " + type, comboBox.Font, brush, itemBounds);
+                }
+
+                if (!disabled && !selected)
+                {
+                    brush.Dispose();
                 }
             }
         }
