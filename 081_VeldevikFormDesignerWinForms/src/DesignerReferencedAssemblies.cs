@@ -240,11 +240,11 @@ public class DesignerReferencedAssemblies
     public DesignerReferencedAssemblies WithAssemblyNames(
         IEnumerable<string> assemblyNames)
     {
-        // FrameworkPath is read through the getter, so a computed path is copied into the new
-        // instance as a fixed value and no longer follows a later TargetFrameworkVersion change.
+        // The stored framework path is passed on, so when no explicit path was given the copy
+        // still derives its FrameworkPath from its own TargetFrameworkVersion.
         return new DesignerReferencedAssemblies(
             SearchPaths,
-            FrameworkPath,
+            this.frameworkPath,
             BaseDirectory,
             assemblyNames,
             TargetFrameworkVersion,
@@ -293,10 +293,10 @@ public class DesignerReferencedAssemblies
     public DesignerReferencedAssemblies WithSearchPaths(
         IEnumerable<string> searchPaths)
     {
-        // As with WithAssemblyNames, the computed framework path is fixed in the copy.
+        // As with WithAssemblyNames, the stored framework path is passed on to the copy.
         return new DesignerReferencedAssemblies(
             searchPaths,
-            FrameworkPath,
+            this.frameworkPath,
             BaseDirectory,
             AssemblyNames,
             TargetFrameworkVersion,
