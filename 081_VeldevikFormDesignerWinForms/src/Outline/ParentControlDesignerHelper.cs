@@ -21,6 +21,14 @@ namespace Veldevik.FormDesigner.WinForms.Outline
             // All changes share one transaction so the move is undone as one step.
             using (var tran = host.CreateTransaction("Move component to new parent"))
             {
+                var changeService = serviceProvider.Resolve<IComponentChangeService>();
+                var oldParent = controlToMove.Parent;
+                changeService.OnComponentChanging(newParent, System.ComponentModel.TypeDescriptor.GetProperties(newParent)["Controls"]);
+                if (oldParent != null && oldParent != newParent)
+                {
+                    changeService.OnComponentChanging(oldParent, System.ComponentModel.TypeDescriptor.GetProperties(oldParent)["Controls"]);
+                }
+
                 if (newParent != controlToMove.Parent)
                 {
                     // Adding to another collection also removes the control from its old parent.
@@ -30,8 +38,13 @@ namespace Veldevik.FormDesigner.WinForms.Outline
                 newParent.Controls.SetChildIndex(controlToMove, newIndex);
                 // Reports the Controls property change so serialization and undo see the new
                 // order.
-                serviceProvider.Resolve<IComponentChangeService>().OnComponentChanged(
+                changeService.OnComponentChanged(
                     newParent, System.ComponentModel.TypeDescriptor.GetProperties(newParent)["Controls"], null, null);
+                if (oldParent != null && oldParent != newParent)
+                {
+                    changeService.OnComponentChanged(
+                        oldParent, System.ComponentModel.TypeDescriptor.GetProperties(oldParent)["Controls"], null, null);
+                }
 
                 tran.Commit();
             }
