@@ -34,6 +34,13 @@ public class OutlineContextMenu : UserControl
     private System.Windows.Forms.ToolStripSeparator toolStripSeparator4;
     private System.ComponentModel.IContainer components;
 
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && components != null)
+            components.Dispose();
+        base.Dispose(disposing);
+    }
+
     /// <summary>
     /// Initializes a new instance of the
     /// <see cref="OutlineContextMenu"/> class.
@@ -103,6 +110,9 @@ public class OutlineContextMenu : UserControl
         this.miMoveUp.Enabled = OutlineControl.CanMoveUp();
         this.miMoveIn.Enabled = OutlineControl.CanMoveIn();
         this.miMoveOut.Enabled = OutlineControl.CanMoveOut();
+        this.miDisplayStyleNone.Checked = OutlineControl.TypeNameDisplayStyle == OutlineControlTypeNameDisplayStyle.None;
+        this.miDisplayStyleShort.Checked = OutlineControl.TypeNameDisplayStyle == OutlineControlTypeNameDisplayStyle.Short;
+        this.miDisplayStyleFull.Checked = OutlineControl.TypeNameDisplayStyle == OutlineControlTypeNameDisplayStyle.Full;
     }
 
     /// <summary>
