@@ -76,9 +76,9 @@ namespace Veldevik.FormDesigner.WinForms
                     compilerParams,
                     sourceFiles);
                 
-                // Any entry in Errors aborts the build, warnings included, and the exception
+                // Only entries that are errors abort the build; warnings are ignored. The exception
                 // carries the full compiler output.
-                if (results.Errors.Count > 0)
+                if (results.Errors.HasErrors)
                 {
                     throw new System.Exception(
                         "Errors occured while compiling temporary resource assembly:" +
