@@ -213,7 +213,9 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
                 var header = category.HeaderButton;
                 var items = category.ItemsControl;
 
-                // Figure out spacing required for the header button control.
+                // Figure out spacing required for the header button control; a header hidden by
+                // the search filter takes no space, matching OnLayout.
+                if (header.Visible)
                 {
                     var headerSize = header.PreferredSize;
                     var margin = header.Margin;
@@ -240,8 +242,8 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
 
         public void ApplySearchFilter(string searchFilter)
         {
-            // A null filter is stored and also passed to Contains below; an empty filter matches
-            // every item, and OnPaint shows no message for either.
+            // A null filter shows every item, as does an empty filter; OnPaint shows no message
+            // for either.
             this.searchFilter = searchFilter;
 
             // Reset collapsed state if search filter is not null.
@@ -260,7 +262,7 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
                     category.ItemsControl.ToolboxItems
                     .Select(x => new ToolboxCategoryItemsListBox.ToolboxItemWithVisibility(
                         x,
-                        x.DisplayName.Contains(searchFilter, StringComparison.OrdinalIgnoreCase)))
+                        searchFilter == null || x.DisplayName.Contains(searchFilter, StringComparison.OrdinalIgnoreCase)))
                     .ToArray();
 
                 // Set the category header visibility based on whether there are any visible items.
@@ -291,7 +293,10 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
             categories.Remove(category);
             categoriesByName.Remove(categoryName);
             if (selectedCategoryName == categoryName)
+            {
                 selectedCategoryName = null;
+                SelectedItem = null;
+            }
             OnPreferredSizeChanged();
         }
 
@@ -444,16 +449,14 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         }
 
         /// <summary>
-        /// The rename goes to the selected category, not to the category of the sending button.
+        /// The rename goes to the category that owns the sending button.
         /// </summary>
         private void CategoryName_TextChanged(object sender, EventArgs e)
         {
-            // Sometimes, when the user is clicking on Button B, there's a concurrent rename
-            // occurring with Text Area A associated with a different button A.
-            // Hence sender will always refer to B.
             var button = sender as ToolboxCategoryHeaderButton;
-            if (button != null)
-                RenameCategory(selectedCategoryName, button.Text);
+            var category = button != null ? categories.FirstOrDefault(x => x.HeaderButton == button) : null;
+            if (category != null && category.Name != button.Text)
+                RenameCategory(category.Name, button.Text);
         }
 
         private Category GetCategoryByName(string categoryName)
