@@ -70,8 +70,7 @@ namespace Veldevik.FormDesigner.WinForms
                 // through this handler, and that is how the names are collected.
                 AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += this.Domain_AssemblyResolve;
                 GetDependentAssembliesForType(assemblyName, typeName);
-                // The handler is not removed if loading throws, because there is no finally here.
-                // Unloading the sandbox discards it anyway.
+                // Unloading the sandbox discards the handler anyway.
                 AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= this.Domain_AssemblyResolve;
                 return this.result.ToArray();
             }
@@ -79,10 +78,23 @@ namespace Veldevik.FormDesigner.WinForms
             private void GetDependentAssembliesForType(string assemblyName, string typeName)
             {
                 var assembly = Assembly.ReflectionOnlyLoad(assemblyName);
-                var type = assembly.GetType(typeName, false);
+                try
+                {
+                    var type = assembly.GetType(typeName, false);
+                }
+                catch (IOException)
+                {
+                }
+
                 // Reading attribute data forces the assemblies of the attribute types to be
                 // resolved, which fires the resolve handler for each of them.
-                assembly.GetCustomAttributesData();
+                try
+                {
+                    assembly.GetCustomAttributesData();
+                }
+                catch (IOException)
+                {
+                }
             }
 
             private Assembly Domain_AssemblyResolve(object sender, ResolveEventArgs args)
@@ -90,7 +102,15 @@ namespace Veldevik.FormDesigner.WinForms
                 // Names are recorded in the order they are resolved, and a name that is resolved
                 // more than once is recorded more than once.
                 this.result.Add(args.Name);
-                return Assembly.ReflectionOnlyLoad(args.Name);
+                // A reference that cannot be loaded is recorded but left unresolved.
+                try
+                {
+                    return Assembly.ReflectionOnlyLoad(args.Name);
+                }
+                catch (IOException)
+                {
+                    return null;
+                }
             }
         }
     }
