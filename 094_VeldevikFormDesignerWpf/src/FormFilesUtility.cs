@@ -64,13 +64,20 @@ namespace Veldevik.FormDesigner.Wpf
         }
 
         /// <summary>
-        /// Inserts text at a zero-based line and column; lines are rejoined with CRLF.
+        /// Inserts text at a zero-based line and column; the code's line endings and any trailing
+        /// line break are kept.
         /// </summary>
         internal static string InsertTextIntoCode(string code, string text, int lineIndex, int columnIndex)
         {
             var lines = SplitTextIntoLines(code).ToArray();
             lines[lineIndex] = lines[lineIndex].Insert(columnIndex, text);
-            return string.Join("\r\n", lines);
+            var offset = 0;
+            for (int i = 0; i < lineIndex; i++)
+            {
+                var next = code.IndexOfAny(new[] { '\r', '\n' }, offset);
+                offset = next + (code[next] == '\r' && next + 1 < code.Length && code[next + 1] == '\n' ? 2 : 1);
+            }
+            return code.Insert(offset + columnIndex, text);
         }
 
         static IEnumerable<string> SplitTextIntoLines(string text)
