@@ -117,6 +117,41 @@ namespace Demo
         }
 
         [Fact]
+        public void NewHandlerKeepsTheUserCodeLineBreaks()
+        {
+            // User code with LF line breaks and a final line break, as on Linux.
+            var source = WriteForm();
+            var userCode = UserCode.Replace("\r\n", "\n");
+            File.WriteAllText(source.UserCodeFileName, userCode);
+            using (var designer = new Designer(source))
+            {
+                var button = (Button)designer.Host.Container.Components["button1"];
+                var events = (IEventBindingService)designer.Services.GetService(typeof(IEventBindingService));
+                var doubleClick = TypeDescriptor.GetEvents(button)["DoubleClick"];
+                events.GetEventProperty(doubleClick).SetValue(button, events.CreateUniqueMethodName(button, doubleClick));
+            }
+
+            // The handler goes before the class's closing brace; the lines around it stay as they were.
+            var saved = File.ReadAllText(source.UserCodeFileName);
+            Assert.Contains("private void button1_DoubleClick(", saved);
+            Assert.StartsWith(userCode.Substring(0, userCode.LastIndexOf("    }\n}")), saved);
+            Assert.EndsWith("    }\n}\n", saved);
+        }
+
+        [Fact]
+        public void TypeResolutionFindsArrayTypesAndReferencedTypesWhenAskedToThrow()
+        {
+            using (var designer = new Designer(WriteForm()))
+            {
+                var types = (ITypeResolutionService)designer.Services.GetService(typeof(ITypeResolutionService));
+                Assert.Equal(typeof(string[]), types.GetType("System.String[]"));
+                Assert.Equal(typeof(Button[]), types.GetType("System.Windows.Forms.Button[]"));
+                Assert.Equal(typeof(Button), types.GetType("System.Windows.Forms.Button", true));
+                Assert.ThrowsAny<Exception>(() => types.GetType("Demo.NoSuchType", true));
+            }
+        }
+
+        [Fact]
         public void EditorDataSourceKeepsChangesInTextSourcesUntilSaved()
         {
             var code = WriteForm().UserCodeFileName;
