@@ -317,7 +317,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
         /// </summary>
         public virtual void RunSetValueCommand()
         {
-            var node = NodeOrFallback(ResultsTreeView.ContextMenu.Tag, ResultsTreeView.GetNodeAtMouseCursor());
+            var node = ResultsTreeView.ContextMenu.Tag as TreeControlItem ?? ResultsTreeView.GetNodeAtMouseCursor();
 
             // Needs a parent window for the dialog and a tree controller to apply the value; if
             // either is missing it does nothing.
@@ -420,12 +420,6 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             // The command parameter is ignored; both delegates act on the current selection or
             // mouse position.
             return new Command(parameter => execute(), parameter => canExecute());
-        }
-
-        private static T? NodeOrFallback<T>(object? remembered, T? fallback)
-            where T : class
-        {
-            return remembered as T ?? fallback;
         }
     }
 }

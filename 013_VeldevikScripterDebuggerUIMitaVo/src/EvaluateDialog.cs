@@ -211,10 +211,6 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                             ResultsTreeView,
                             UpdateControlsState);
                     }
-                    else
-                    {
-                        BaseObject.SafeDispose(ref treeController);
-                    }
                 }
             }
         }

@@ -55,9 +55,9 @@ namespace Veldevik.Scripter.Debugger.UI
             {
                 if (debugger != value)
                 {
-                    // The old tree controller is disposed before the debugger is swapped, so it
-                    // unhooks its tree view handlers and stops adding nodes for the previous
-                    // debugger.
+                    // The old controllers are disposed before the debugger is swapped, also when
+                    // it is cleared, so the tree controller unhooks its tree view handlers and
+                    // stops adding nodes for the previous debugger.
                     Utilities.Dispose(ref treeController);
                     Utilities.Dispose(ref codeCompletionController);
                     debugger = value;
@@ -76,12 +76,6 @@ namespace Veldevik.Scripter.Debugger.UI
                             var createCodeCompletionController = codeCompletionOptions.CreateCustomControllerFunc
                                 ?? CreateDefaultCodeCompletionController;
                             codeCompletionController = createCodeCompletionController(this, debugger, expressionTextBox);
-                        }
-                        else
-                        {
-                            // Both controllers are released above whenever the debugger changes,
-                            // including when it is cleared.
-                            Utilities.Dispose(ref codeCompletionController);
                         }
                     }
                 }

@@ -106,6 +106,14 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             // Runs on the finalizer thread at a time chosen by the garbage collector, not when the
             // control is disposed.
+            this.ReleaseConsole();
+        }
+
+        /// <summary>
+        /// Gives the console back to standard output, unless another instance has taken it since.
+        /// </summary>
+        private void ReleaseConsole()
+        {
             if (Interlocked.CompareExchange(ref activeConsoleOut, null, this.consoleOut) == this.consoleOut)
                 Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput())
                 { AutoFlush = true });
@@ -243,9 +251,7 @@ namespace Veldevik.Scripter.Debugger.UI
         private void Output_Disposed(object sender, EventArgs e)
         {
             this.consoleOut.WriteEvent -= this.Debugger_ConsoleMessageReceived;
-            if (Interlocked.CompareExchange(ref activeConsoleOut, null, this.consoleOut) == this.consoleOut)
-                Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput())
-                { AutoFlush = true });
+            this.ReleaseConsole();
         }
 
         private void DebugStatusLabel_Click(object sender, EventArgs e)

@@ -40,6 +40,13 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels
 		{
 			MemberInfo = memberInfo;
 			Name = GetName(memberInfo);
+
+			// A nullable field is described by its value type.
+			Type fieldType = memberInfo.FieldType;
+			if (fieldType.IsNullable())
+			{
+				fieldType = fieldType.GetNullableValueType();
+			}
 			
 			//Generic type with constant field.
 			//Must use genetric type definition.
@@ -76,15 +83,9 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels
 						}
 						else
 						{
-							Type type = memberInfo.FieldType;
-							if (type.IsNullable())
-							{
-								type = type.GetNullableValueType();
-							}
-
-							PropertyType = type.IsEnum
-								? new TsEnum(type, additionalInfo)
-								: new TsType(type, additionalInfo);
+							PropertyType = fieldType.IsEnum
+								? new TsEnum(fieldType, additionalInfo)
+								: new TsType(fieldType, additionalInfo);
 						}
 					}
 					else
@@ -95,15 +96,9 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels
 			}
 			else
 			{
-				Type type = memberInfo.FieldType;
-				if (type.IsNullable())
-				{
-					type = type.GetNullableValueType();
-				}
-
-				PropertyType = type.IsEnum
-					? new TsEnum(type, additionalInfo)
-					: new TsType(type, additionalInfo);
+				PropertyType = fieldType.IsEnum
+					? new TsEnum(fieldType, additionalInfo)
+					: new TsType(fieldType, additionalInfo);
 			}
 			IsIgnored = false;
 			// Only const fields (literal and not readonly) get a ConstantValue. GetValue(null)
