@@ -107,6 +107,8 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo.Tests
         public event EventHandler<ExecutionResumedEventArgs> ExecutionResumed;
         public event EventHandler<LogMessageReceivedEventArgs> LogMessageReceived;
         public event EventHandler<DebuggerStateChangedEventArgs> StateChanged;
+        public event EventHandler<ExecutionStoppedEventArgs> ExecutionStopped;
+        public event EventHandler<StackFrameSwitchedEventArgs> StackFrameSwitched;
 
         /// <summary>What the panels are given.</summary>
         public IScriptDebuggerBase Api { get; }
@@ -135,6 +137,18 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo.Tests
         }
 
         public void Log(string message) => LogMessageReceived?.Invoke(this, new LogMessageReceivedEventArgs { Message = message });
+
+        public void Stop(string file, int line)
+        {
+            State = DebuggerState.Break;
+            ExecutionStopped?.Invoke(this, new ExecutionStoppedEventArgs
+            {
+                StopReason = ExecutionStopReason.Breakpoint,
+                Position = new ExecutionPosition { File = file, Line = line, StartLine = line, EndLine = line },
+            });
+        }
+
+        public void Switch(StackFrame frame) => StackFrameSwitched?.Invoke(this, new StackFrameSwitchedEventArgs { Frame = frame });
 
         public Task StopDebuggingAsync(CancellationToken cancellationToken) { Calls.Add("Stop"); return Task.CompletedTask; }
         public void ActivateThread(int threadId) => Calls.Add("ActivateThread " + threadId);

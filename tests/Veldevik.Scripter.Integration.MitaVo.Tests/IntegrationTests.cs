@@ -19,62 +19,6 @@ using PythonDebugger = Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger;
 
 namespace Veldevik.Scripter.Integration.MitaVo.Tests
 {
-    /// <summary>
-    /// A debugger that stops and switches frames when the test says so.
-    /// </summary>
-    public sealed class FrameDebugger
-    {
-        public FrameDebugger()
-        {
-            Api = Forward.Create<IScriptDebuggerBase>(this);
-            Breakpoints = new FakeBreakpoints(Api);
-            ScriptRun = Forward.Create<IScriptRunBase>(new FakeScriptRun());
-        }
-
-        public event EventHandler<DebuggerStateChangedEventArgs> StateChanged;
-        public event EventHandler<ExecutionStoppedEventArgs> ExecutionStopped;
-        public event EventHandler<ExecutionResumedEventArgs> ExecutionResumed;
-        public event EventHandler<DebuggingStoppedEventArgs> DebuggingStopped;
-        public event EventHandler<StackFrameSwitchedEventArgs> StackFrameSwitched;
-
-        public IScriptDebuggerBase Api { get; }
-        public IScriptBreakpoints Breakpoints { get; }
-        public IScriptRunBase ScriptRun { get; }
-        public DebuggerState State { get; private set; }
-        public bool IsStarted => State is DebuggerState.Running or DebuggerState.Break;
-
-        private void SetState(DebuggerState value)
-        {
-            var old = State;
-            State = value;
-            StateChanged?.Invoke(this, new DebuggerStateChangedEventArgs { OldState = old, NewState = value });
-        }
-
-        public void Stop(string file, int line)
-        {
-            SetState(DebuggerState.Break);
-            ExecutionStopped?.Invoke(this, new ExecutionStoppedEventArgs
-            {
-                StopReason = ExecutionStopReason.Breakpoint,
-                Position = new ExecutionPosition { File = file, Line = line, StartLine = line, EndLine = line },
-            });
-        }
-
-        public void Switch(StackFrame frame) => StackFrameSwitched?.Invoke(this, new StackFrameSwitchedEventArgs { Frame = frame });
-
-        public void Resume()
-        {
-            SetState(DebuggerState.Running);
-            ExecutionResumed?.Invoke(this, new ExecutionResumedEventArgs());
-        }
-
-        public void End()
-        {
-            SetState(DebuggerState.None);
-            DebuggingStopped?.Invoke(this, new DebuggingStoppedEventArgs());
-        }
-    }
-
     public sealed class IntegrationTests : IDisposable
     {
         private readonly string file = Path.Combine(Path.GetTempPath(), "mv" + Guid.NewGuid().ToString("N") + ".py");
@@ -161,7 +105,7 @@ namespace Veldevik.Scripter.Integration.MitaVo.Tests
         [Fact]
         public void SwitchedFrameHighlightIsClearedWhenDebuggingEnds()
         {
-            var d = new FrameDebugger();
+            var d = new FakeDebugger();
             var ed = Attach(d.Api);
             var caller = new StackFrame { Index = 1, Name = "<module>", File = file, Line = 4 };
 
@@ -172,8 +116,8 @@ namespace Veldevik.Scripter.Integration.MitaVo.Tests
                 d.Switch(caller);
                 Assert.True(Has(ed, 3, DebugCodeEdit.StackStyle));
                 if (resume)
-                    d.Resume();
-                d.End();
+                    d.State = DebuggerState.Running;
+                d.State = DebuggerState.None;
                 Assert.False(Has(ed, 3, DebugCodeEdit.StackStyle));
                 Assert.False(Has(ed, 1, DebugCodeEdit.TraceStyle));
             }
