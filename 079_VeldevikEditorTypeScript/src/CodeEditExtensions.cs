@@ -263,13 +263,14 @@ namespace Veldevik.Editor.TypeScript
         {
             // Always the shared project; projectFileName is used only for its directory.
             ITypeScriptProject project = DefaultProject;
+            var searchPaths = project.TypeDefinitionsSearchPaths;
             project.Reset();
 
             // Search paths must be sets after we clear the project 
             // as clear settigns up path. Otherwise (if we set path before us clear the project)
             // the paths set aside.
             
-            project.TypeDefinitionsSearchPaths = project.TypeDefinitionsSearchPaths;
+            project.TypeDefinitionsSearchPaths = searchPaths;
             // For "C:\work\app\tsconfig.json" this gives "C:\work\app"; a bare file name without a
             // directory gives an empty string.
             project.ProjectDirectory = Path.GetDirectoryName(projectFileName);
