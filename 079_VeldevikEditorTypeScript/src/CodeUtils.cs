@@ -67,10 +67,10 @@ namespace Veldevik.Editor.TypeScript
                         IEnumerable<NavigationBarItem> items = await parser.GetNavigationBarItemsAsync(fileName);
                         foreach (NavigationBarItem item in items)
                             comboBox.Items.Add(item);
-                    }
 
-                    int absolutePosition = parser.GetPositionOfLineAndCharacter(fileName, position);
-                    TrySetSelectedSymbolComboBoxItemFromPosition(comboBox, parser, fileName, absolutePosition);
+                        int absolutePosition = parser.GetPositionOfLineAndCharacter(fileName, position);
+                        TrySetSelectedSymbolComboBoxItemFromPosition(comboBox, parser, fileName, absolutePosition);
+                    }
                 }
             }
             finally
@@ -184,7 +184,7 @@ namespace Veldevik.Editor.TypeScript
             if (hasFocus)
                 e.DrawFocusRectangle();
             Brush? drawBrush;
-            Brush textBrush = new SolidBrush(comboBox.ForeColor);
+            using Brush textBrush = new SolidBrush(comboBox.ForeColor);
             object item = comboBox.Items[e.Index];
             string formattedText = string.Empty;
             NavigationBarItem? itemx = item as NavigationBarItem;
