@@ -79,16 +79,16 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                     if (header.AsClause is null ||
                         CompareTypes(expectedReturnType, header.AsClause.Type))
                     {
-                        // A parameter with no As clause would make x.AsClause null here, so every
-                        // parameter of a candidate method is expected to be typed.
+                        // A parameter with no As clause yields a null type here and is treated as
+                        // not matching any expected parameter type.
                         IEnumerable<TypeSyntax> actualTypes =
-                            header.ParameterList.Parameters.Select(x => x.AsClause.Type);
+                            header.ParameterList.Parameters.Select(x => x.AsClause?.Type);
 
                         // Order matters: (sender As Object, e As EventArgs) only matches a
                         // delegate whose parameters come in that same order.
                         if (expectedParameterTypes.SequenceEqual(
                             actualTypes,
-                            CompareTypes))
+                            (t, s) => s != null && CompareTypes(t, s)))
                         {
                             result.Add(header.Identifier.ValueText);
                         }
