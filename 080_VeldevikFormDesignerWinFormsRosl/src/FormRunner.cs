@@ -91,7 +91,7 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                     assemblyTarget,
                     true,
                     references.ToList(),
-                    new[] { source.DesignerFileName, source.UserCodeFileName, GetAssemblyInfoFilePath(targetDirectory) },
+                    new[] { source.DesignerFileName, source.UserCodeFileName, language.Name == "VisualBasic" ? GetVisualBasicAssemblyInfoFilePath(targetDirectory) : GetAssemblyInfoFilePath(targetDirectory) },
                     backupCleanup.ToArray(),
                     GetWin32ManifestContents());
 
@@ -122,10 +122,12 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                     if (CopyReferenceAssemblies)
                     {
                         // copy referecned assemblies to the output path
+                        DesignerReferencedAssemblies copyAssemblies = referencedAssemblies ??
+                            (language.Name == "VisualBasic" ? DesignerReferencedAssemblies.DefaultForVisualBasic : DesignerReferencedAssemblies.DefaultForCSharp);
                         var resolver = new AssemblyReferenceResolver(
-                            referencedAssemblies.SearchPaths,
-                            referencedAssemblies.FrameworkPath,
-                            referencedAssemblies.BaseDirectory);
+                            copyAssemblies.SearchPaths,
+                            copyAssemblies.FrameworkPath,
+                            copyAssemblies.BaseDirectory);
 
                         CopyReferencedAssemblies(resolver, references);
                     }
@@ -200,6 +202,36 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyCulture("""")]
 [assembly: AssemblyVersion(""1.0.0.0"")]
 [assembly: AssemblyFileVersion(""1.0.0.0"")]
+";
+
+            File.WriteAllText(assmInfoFilePath, codeTemplate);
+
+            return assmInfoFilePath;
+        }
+
+        /// <summary>
+        /// Writes a fixed AssemblyInfo.vb into the target directory, overwriting any earlier copy,
+        /// and returns its path for compiling.
+        /// </summary>
+        private static string GetVisualBasicAssemblyInfoFilePath(string tempDirectoryPath)
+        {
+            string assmInfoFilePath = Path.Combine(tempDirectoryPath, "AssemblyInfo.vb");
+
+            string codeTemplate = @"
+Imports System.Reflection
+Imports System.Runtime.CompilerServices
+Imports System.Runtime.InteropServices
+
+<Assembly: AssemblyTitle(""Test Form"")>
+<Assembly: AssemblyDescription("""")>
+<Assembly: AssemblyConfiguration("""")>
+<Assembly: AssemblyCompany(""Test Company"")>
+<Assembly: AssemblyProduct(""Test Product"")>
+<Assembly: AssemblyCopyright(""Copyright (c) 2016-2023 Test Company"")>
+<Assembly: AssemblyTrademark("""")>
+<Assembly: AssemblyCulture("""")>
+<Assembly: AssemblyVersion(""1.0.0.0"")>
+<Assembly: AssemblyFileVersion(""1.0.0.0"")>
 ";
 
             File.WriteAllText(assmInfoFilePath, codeTemplate);
