@@ -6,6 +6,7 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
     using System.Collections.Generic;
     using System.ComponentModel.Design;
     using System.Linq;
+    using System.Text.RegularExpressions;
     using System.Xml;
 
     /// <summary>
@@ -76,8 +77,8 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
         /// <inheritdoc/>
         public override string PatchSourceCode(string code)
         {
-            // Plain text replacement, so "Friend " inside strings or comments changes too.
-            return code.Replace("Friend ", "Public ");
+            // String literals and comments are matched and kept as they are; only the keyword "Friend " is replaced.
+            return Regex.Replace(code, @"""[^""]*""|'[^\r\n]*|\bFriend ", m => m.Value == "Friend " ? "Public " : m.Value);
         }
 
         /// <inheritdoc/>
