@@ -136,10 +136,15 @@ public class EditorFormDesignerDataSource : IFormDesignerDataSource
             // The default file name is always listed first, even if its text source has never been
             // opened.
             yield return DefaultResourceFileName;
-            // Only cultures already opened are listed. If the invariant culture has been opened,
-            // its derived name also appears here, so the default file can show up twice.
+            // Only cultures already opened are listed. The invariant culture is skipped, since its
+            // file is the default file listed above.
             foreach (Tuple<CultureInfo, IFormDesignerTextSource> item in this.ResourceTextSources)
             {
+                if (CultureInfo.InvariantCulture.Equals(item.Item1))
+                {
+                    continue;
+                }
+
                 yield return FormFilesUtility.GetResourceFileName(
                     DefaultResourceFileName,
                     item.Item1);
