@@ -170,6 +170,17 @@ namespace Veldevik.FormDesigner.WinForms
             item.Visible = command.Visible;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && this.cachedContextMenuHostControl != null)
+            {
+                this.cachedContextMenuHostControl.Dispose();
+                this.cachedContextMenuHostControl = null;
+            }
+
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Raises UpdateMenuCommands. Nothing happens if no handler is attached.
         /// </summary>
