@@ -697,6 +697,12 @@ namespace Veldevik.FormDesigner.WinForms
 
 		private void DesignerControl_KeyDown(object sender, KeyEventArgs e)
 		{
+			// Arrow keys were already passed to the shortcut handler in PreviewKeyDown.
+			if (IsArrowKey(e.KeyCode))
+			{
+				e.Handled = true;
+				return;
+			}
 			this.HandleKeyDown(e);
 		}
 
