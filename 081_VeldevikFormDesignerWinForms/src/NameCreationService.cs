@@ -22,8 +22,9 @@ namespace Veldevik.FormDesigner.WinForms
 			string requestedTypeName = type.Name;
 			foreach (Component obj in container.Components)
 			{
-				// Only components of exactly this type count. Subclasses are ignored.
-				if (obj.GetType() == type)
+				// Components of exactly this type count, as does any component whose name
+				// starts with the requested type name.
+				if (obj.GetType() == type || obj.Site.Name.StartsWith(requestedTypeName))
 				{
 					total++;
 					string name = obj.Site.Name;
