@@ -70,21 +70,24 @@ namespace Veldevik.Scripter.TypeScript
         public static void ExecuteCommand(string fileName, string arguments)
         {
             Console.WriteLine(fileName + " " + arguments);
-            Process process = new Process();
-            process.StartInfo.FileName = FindExecutableInPathDirectories(fileName);
-            process.StartInfo.Arguments = arguments;
-            // Redirecting the streams requires UseShellExecute to be false, which also means no
-            // cmd is involved and shell syntax in the arguments is not interpreted.
-            process.StartInfo.UseShellExecute = false;
-            process.StartInfo.CreateNoWindow = true;
-            process.StartInfo.RedirectStandardOutput = true;
-            process.StartInfo.RedirectStandardError = true;
-            process.Start();
-            // Stdout is read to the end before stderr, so a child that fills the stderr pipe
-            // buffer while stdout is still open can block both processes.
-            Console.WriteLine(process.StandardOutput.ReadToEnd());
-            Console.WriteLine(process.StandardError.ReadToEnd());
-            process.WaitForExit();
+            using (Process process = new Process())
+            {
+                process.StartInfo.FileName = FindExecutableInPathDirectories(fileName);
+                process.StartInfo.Arguments = arguments;
+                // Redirecting the streams requires UseShellExecute to be false, which also means no
+                // cmd is involved and shell syntax in the arguments is not interpreted.
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.RedirectStandardError = true;
+                process.Start();
+                // Stderr is drained in the background while stdout is read, so neither pipe
+                // buffer can fill up and block the child.
+                var errorTask = process.StandardError.ReadToEndAsync();
+                Console.WriteLine(process.StandardOutput.ReadToEnd());
+                Console.WriteLine(errorTask.Result);
+                process.WaitForExit();
+            }
         }
 
         /// <summary>
