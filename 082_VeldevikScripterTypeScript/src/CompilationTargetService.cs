@@ -64,15 +64,15 @@ namespace Veldevik.Scripter.TypeScript
 
         private static bool IsFileUpToDate(string sourceFilePath, string[] outputFilePaths)
         {
-            // Despite the name, this tracks the latest write time of all the outputs.
-            DateTime youngestOutputWriteTime = DateTime.MinValue;
+            // Despite the name, this tracks the earliest write time of all the outputs.
+            DateTime youngestOutputWriteTime = DateTime.MaxValue;
             foreach (var outputFilePath in outputFilePaths)
             {
                 var fileInfo = new FileInfo(outputFilePath);
                 if (!fileInfo.Exists)
                     return false;
                 var writeTime = fileInfo.LastWriteTime;
-                if (writeTime > youngestOutputWriteTime)
+                if (writeTime < youngestOutputWriteTime)
                 {
                     youngestOutputWriteTime = writeTime;
                 }
