@@ -211,7 +211,7 @@ namespace Veldevik.Scripter.TypeScript
                     if (project.Language == null ||
                         !Enum.TryParse(project.Language, out language))
                     {
-                        bool isTypeScript = files.Any(x => ScriptConsts.DefaultTypeScriptExtension
+                        bool isTypeScript = project.Files != null && project.Files.Any(x => ScriptConsts.DefaultTypeScriptExtension
                                             .Equals(Path.GetExtension(x), StringComparison.OrdinalIgnoreCase));
                         language = isTypeScript ? ScriptLanguage.TypeScript : ScriptLanguage.JavaScript;
                     }
