@@ -289,9 +289,12 @@ namespace Veldevik.Scripter.TypeScript
             if (checkDiagnostics.Any(x => x.Category == DiagnosticCategory.Error))
                 return Result.Failure(diagnostics);
 
-            // The diagnostics from emitting are assigned here but never used; only the type-check
-            // diagnostics are returned.
+            // The diagnostics from emitting are returned together with the type-check
+            // diagnostics; an emit error also stops the process.
             checkDiagnostics = compiler.Compile(sourceFilePath, compilationTargetPath);
+            diagnostics = diagnostics.Concat(checkDiagnostics.Select(MakeScriptDiagnostic)).ToArray();
+            if (checkDiagnostics.Any(x => x.Category == DiagnosticCategory.Error))
+                return Result.Failure(diagnostics);
 
             return Result.Success(new FileRunnableScript(new[] { CreateCompiledFile(targetFile) }), diagnostics);
         }
