@@ -34,7 +34,7 @@ namespace Veldevik.Editor.IronPython.Wpf
 
             if (python != null)
             {
-                return python.FindDeclaration(textEdit.Position);
+                return python.FindDeclaration(position);
             }
 
             return null;
