@@ -179,9 +179,10 @@ namespace Veldevik.Editor.IronPython.Wpf
             {
                 if (node.IsExpanded)
                 {
-                    list.Add(string.IsNullOrEmpty(parentPath) ?
-                        GetNodePath(node) : parentPath + "." + GetNodePath(node));
-                    BeforeRefresh(list, node.Items, GetNodePath(node));
+                    string path = string.IsNullOrEmpty(parentPath) ?
+                        GetNodePath(node) : parentPath + "." + GetNodePath(node);
+                    list.Add(path);
+                    BeforeRefresh(list, node.Items, path);
                 }
             }
         }
@@ -229,7 +230,7 @@ namespace Veldevik.Editor.IronPython.Wpf
                     note.IsExpanded = true;
 
                 AfterRefresh(
-                    list, note.Items, ref selNode, ref treeNode, GetNodePath(note));
+                    list, note.Items, ref selNode, ref treeNode, path);
             }
         }
 
