@@ -54,24 +54,24 @@ namespace Veldevik.FormDesigner.WinForms
             var rootNamespace = assemblyResources.First().AssemblyRootNamespace;
             var compilerParams = GetCompilerParameters(tempFilePath, language, rootNamespace);
 
-            // ToArray forces the resource compilation to happen now. Each .resources file is
-            // embedded under the name returned by GetResourceFileName.
-            var resFiles = assemblyResources.Select(
-                x => CompileResources(
-                    language, tempDirectoryPath, x.ResXFilePath,
-                    x.FullClassName, rootNamespace))
-                .ToArray();
-            compilerParams.EmbeddedResources.AddRange(resFiles);
-
-            // Source files are patched copies in the temp folder. The originals on disk are never
-            // modified.
-            var sourceFiles = assemblyResources.Select(
-                x => MakePatchedSourceFile(
-                    language, x.CodeFilePath, tempDirectoryPath))
-                .ToArray();
-            
             try
             {
+                // ToArray forces the resource compilation to happen now. Each .resources file is
+                // embedded under the name returned by GetResourceFileName.
+                var resFiles = assemblyResources.Select(
+                    x => CompileResources(
+                        language, tempDirectoryPath, x.ResXFilePath,
+                        x.FullClassName, rootNamespace))
+                    .ToArray();
+                compilerParams.EmbeddedResources.AddRange(resFiles);
+
+                // Source files are patched copies in the temp folder. The originals on disk are never
+                // modified.
+                var sourceFiles = assemblyResources.Select(
+                    x => MakePatchedSourceFile(
+                        language, x.CodeFilePath, tempDirectoryPath))
+                    .ToArray();
+
                 var results = provider.CompileAssemblyFromFile(
                     compilerParams,
                     sourceFiles);
@@ -88,10 +88,14 @@ namespace Veldevik.FormDesigner.WinForms
             finally
             {
                 // The intermediate .resources and source files are deleted whether or not
-                // compilation succeeded. Only the output .dll is left for the caller.
-                foreach (var item in resFiles.Concat(sourceFiles))
+                // compilation succeeded, also when writing one of them failed. Only the output
+                // .dll is left for the caller.
+                foreach (var item in Directory.GetFiles(tempDirectoryPath))
                 {
-                    TryDeleteTempFile(item);
+                    if (Path.GetFileName(item) != tempFileName)
+                    {
+                        TryDeleteTempFile(item);
+                    }
                 }
             }
             // The returned assembly sits in this run's subfolder. It is removed by the caller or

@@ -97,6 +97,8 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         public void RenameCategory(string oldName, string newName)
         {
             var category = categoriesByName[oldName];
+            if (newName != oldName && categoriesByName.ContainsKey(newName))
+                throw new ArgumentException("'" + newName + "' category already exists.", nameof(newName));
             category.Name = newName;
             category.ItemsControl.CategoryName = newName;
             category.HeaderButton.CategoryName = newName;
@@ -265,8 +267,9 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
                         searchFilter == null || x.DisplayName.Contains(searchFilter, StringComparison.OrdinalIgnoreCase)))
                     .ToArray();
 
-                // Set the category header visibility based on whether there are any visible items.
-                category.HeaderButton.Visible = toolItems.Any(x => x.Visible);
+                // Set the category header visibility based on whether there are any visible items,
+                // or show it anyway when no filter is active.
+                category.HeaderButton.Visible = string.IsNullOrEmpty(searchFilter) || toolItems.Any(x => x.Visible);
 
                 // Make sure only the items that need to be visible are visible.
                 category.ItemsControl.SetItemsVisibility(toolItems);
@@ -290,6 +293,8 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
             var category = GetCategoryByName(categoryName);
             Controls.Remove(category.HeaderButton);
             Controls.Remove(category.ItemsControl);
+            category.HeaderButton.Dispose();
+            category.ItemsControl.Dispose();
             categories.Remove(category);
             categoriesByName.Remove(categoryName);
             if (selectedCategoryName == categoryName)
@@ -455,15 +460,15 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         {
             var button = sender as ToolboxCategoryHeaderButton;
             var category = button != null ? categories.FirstOrDefault(x => x.HeaderButton == button) : null;
-            if (category != null && category.Name != button.Text)
+            if (category != null && category.Name != button.Text && !DoesCategoryExist(button.Text))
                 RenameCategory(category.Name, button.Text);
         }
 
         private Category GetCategoryByName(string categoryName)
         {
-            // Unlike the dictionary indexer, this returns null for a missing name; callers that
-            // dereference the result still throw on unknown names.
-            return categoriesByName.TryGetValue(categoryName, out var category) ? category : null;
+            // Unlike the dictionary indexer, this returns null for a null or missing name; callers
+            // that dereference the result still throw on unknown names.
+            return categoryName != null && categoriesByName.TryGetValue(categoryName, out var category) ? category : null;
         }
 
         private void OnPreferredSizeChanged(Control controlToScrollTo = null, int scrollToVerticalOffset = 0)
