@@ -144,6 +144,17 @@ namespace Veldevik.FormDesigner.WinForms
             return result;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && cachedContextMenuHostControl != null)
+            {
+                cachedContextMenuHostControl.Dispose();
+                cachedContextMenuHostControl = null;
+            }
+
+            base.Dispose(disposing);
+        }
+
         internal void InvokeUpdateMenuCommands()
         {
             if (updateMenuCommands != null)

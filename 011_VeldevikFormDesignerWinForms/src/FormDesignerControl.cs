@@ -929,6 +929,13 @@ namespace Veldevik.FormDesigner.WinForms
 
         private void DesignerControl_KeyDown(object sender, KeyEventArgs e)
         {
+            // Arrow keys were already passed to the shortcut handler in PreviewKeyDown.
+            if (IsArrowKey(e.KeyCode))
+            {
+                e.Handled = true;
+                return;
+            }
+
             HandleKeyDown(e);
         }
 

@@ -203,8 +203,12 @@ namespace Veldevik.FormDesigner.WinForms
 				designerHost.TransactionClosed -= DesignerHost_TransactionClosed;
 				selectionService = null;
 
+				// The menu command service owns the hidden context menu host; it is disposed after
+				// the surface, whose designers may still remove their commands from it.
+				IDisposable menuCommandService = null;
 				if (serviceContainer != null)
 				{
+					menuCommandService = serviceContainer.GetService(typeof(IMenuCommandService)) as IDisposable;
 					serviceContainer.RemoveService(typeof(IFormDesignerControl));
 					serviceContainer = null;
 				}
@@ -236,6 +240,9 @@ namespace Veldevik.FormDesigner.WinForms
 
 					designSurface = null;
 				}
+
+				if (menuCommandService != null)
+					menuCommandService.Dispose();
 
 				if (ResourceService != null)
 				{

@@ -21,11 +21,12 @@ namespace Veldevik.FormDesigner.WinForms
             int maxNameIndex = int.MinValue;
             int componentsCount = 0;
 
-            // Only components of exactly this type count; subclasses are ignored.
+            // Components of exactly this type count, as does any component whose name starts
+            // with the type name.
             string className = type.Name;
             foreach (Component com in container.Components)
             {
-                if (com.GetType() == type)
+                if (com.GetType() == type || com.Site.Name.StartsWith(className))
                 {
                     componentsCount++;
                     string name = com.Site.Name;

@@ -43,20 +43,20 @@ namespace Veldevik.FormDesigner.WinForms
             var rootNamespace = assemblyResources.First().AssemblyRootNamespace;
             var compilerParameters = GetCompilerParameters(tempFilePath, language, rootNamespace);
 
-            var generatedResourceFiles = assemblyResources
-                .Select(x => CompileResources(language, tempDirectoryPath, x.ResXFilePath, x.FullClassName, rootNamespace))
-                .ToArray();
-
-            compilerParameters.EmbeddedResources.AddRange(generatedResourceFiles);
-
-            var patchedSourceFiles = assemblyResources
-                .Select(x => MakePatchedSourceFile(language, x.CodeFilePath, tempDirectoryPath))
-                .ToArray();
-
             // The compiled DLL stays for the caller. The intermediate resource and source files
-            // are deleted whether or not compilation succeeds.
+            // are deleted whether or not compilation succeeds, also when writing one of them fails.
             try
             {
+                var generatedResourceFiles = assemblyResources
+                    .Select(x => CompileResources(language, tempDirectoryPath, x.ResXFilePath, x.FullClassName, rootNamespace))
+                    .ToArray();
+
+                compilerParameters.EmbeddedResources.AddRange(generatedResourceFiles);
+
+                var patchedSourceFiles = assemblyResources
+                    .Select(x => MakePatchedSourceFile(language, x.CodeFilePath, tempDirectoryPath))
+                    .ToArray();
+
                 var compileResult = codeProvider.CompileAssemblyFromFile(compilerParameters, patchedSourceFiles);
                 // Only entries that are errors count as failure; warnings are ignored.
                 if (compileResult.Errors.HasErrors)
@@ -67,9 +67,7 @@ namespace Veldevik.FormDesigner.WinForms
             }
             finally
             {
-                var allFiles = generatedResourceFiles.Concat(patchedSourceFiles);
-
-                foreach (var file in allFiles)
+                foreach (var file in Directory.GetFiles(tempDirectoryPath).Where(x => Path.GetFileName(x) != tempFileName))
                     TryDeleteTempFile(file);
             }
 

@@ -94,6 +94,11 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         public void RenameCategory(string oldName, string newName)
         {
             var category = categoriesByName[oldName];
+            if(newName != oldName && categoriesByName.ContainsKey(newName))
+            {
+                throw new ArgumentException($"'{newName}' category already exists.", nameof(newName));
+            }
+
             category.Name = newName;
             category.ItemsControl.CategoryName = newName;
             category.HeaderButton.CategoryName = newName;
@@ -273,9 +278,9 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
                         visible: searchFilter is null || x.DisplayName.Contains(searchFilter, StringComparison.OrdinalIgnoreCase)))
                     .ToArray();
 
-                // A category with no visible item loses its header, so it takes no space in
-                // layout.
-                category.HeaderButton.Visible = items.Any(x => x.Visible);
+                // While a filter is active, a category with no visible item loses its header, so it
+                // takes no space in layout.
+                category.HeaderButton.Visible = string.IsNullOrEmpty(searchFilter) || items.Any(x => x.Visible);
                 category.ItemsControl.SetItemsVisibility(items);
             }
 
@@ -298,6 +303,8 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
 
             Controls.Remove(category.HeaderButton);
             Controls.Remove(category.ItemsControl);
+            category.HeaderButton.Dispose();
+            category.ItemsControl.Dispose();
             categories.Remove(category);
             categoriesByName.Remove(categoryName);
 
@@ -474,7 +481,7 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
                 // The rename uses the name of the category that owns the edited header as the old
                 // name.
                 var category = categories.FirstOrDefault(x => x.HeaderButton == button);
-                if(category is not null && category.Name != button.Text)
+                if(category is not null && category.Name != button.Text && !DoesCategoryExist(button.Text))
                 {
                     RenameCategory(category.Name, button.Text);
                 }
