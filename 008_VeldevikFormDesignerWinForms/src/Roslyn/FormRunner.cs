@@ -130,7 +130,9 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                             {
                                 source.DesignerFileName,
                                 source.UserCodeFileName,
-                                GetAssemblyInfoFilePath(targetDirectory)
+                                language.Name == "VisualBasic" ?
+                                    GetVisualBasicAssemblyInfoFilePath(targetDirectory) :
+                                    GetAssemblyInfoFilePath(targetDirectory)
                             },
                             resources.ToArray(),
                             GetWin32ManifestContents());
@@ -164,12 +166,18 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                         {
                             // The same references list is used for compiling and copying, so the
                             // executable receives every non-framework dependency found by the
-                            // recursive walk.
+                            // recursive walk. A null set means the language defaults, as in
+                            // GetReferences.
+                            DesignerReferencedAssemblies copyAssemblies = referencedAssemblies ??
+                                (language.Name == "VisualBasic" ?
+                                    DesignerReferencedAssemblies.DefaultForVisualBasic :
+                                    DesignerReferencedAssemblies.DefaultForCSharp);
+
                             CopyReferencedAssemblies(
                                 new AssemblyReferenceResolver(
-                                    referencedAssemblies.SearchPaths,
-                                    referencedAssemblies.FrameworkPath,
-                                    referencedAssemblies.BaseDirectory),
+                                    copyAssemblies.SearchPaths,
+                                    copyAssemblies.FrameworkPath,
+                                    copyAssemblies.BaseDirectory),
                                 references);
                         }
                         return scriptProvider.AssemblyFileName;
@@ -235,8 +243,7 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
         }
 
         /// <summary>
-        /// The file is rewritten on each compile and is always C#; it is passed for Visual Basic
-        /// projects too.
+        /// The C# AssemblyInfo file; it is rewritten on each compile.
         /// </summary>
         private static string GetAssemblyInfoFilePath(string tempDirectoryPath)
         {
@@ -258,6 +265,35 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                 "[assembly: AssemblyCulture(\"\")]\r\n" +
                 "[assembly: AssemblyVersion(\"1.0.0.0\")]\r\n" +
                 "[assembly: AssemblyFileVersion(\"1.0.0.0\")]\r\n";
+
+            File.WriteAllText(assemblyInfoFile, text);
+
+            return assemblyInfoFile;
+        }
+
+        /// <summary>
+        /// The Visual Basic AssemblyInfo file; it is rewritten on each compile.
+        /// </summary>
+        private static string GetVisualBasicAssemblyInfoFilePath(string tempDirectoryPath)
+        {
+            var assemblyInfoFile = Path.Combine(tempDirectoryPath, "AssemblyInfo.vb");
+
+            var text =
+                "\r\n" +
+                "Imports System.Reflection\r\n" +
+                "Imports System.Runtime.CompilerServices\r\n" +
+                "Imports System.Runtime.InteropServices\r\n" +
+                "\r\n" +
+                "<Assembly: AssemblyTitle(\"Test Form\")>\r\n" +
+                "<Assembly: AssemblyDescription(\"\")>\r\n" +
+                "<Assembly: AssemblyConfiguration(\"\")>\r\n" +
+                "<Assembly: AssemblyCompany(\"Veldevik Software\")>\r\n" +
+                "<Assembly: AssemblyProduct(\"VeldeVik Studio\")>\r\n" +
+                "<Assembly: AssemblyCopyright(\"Copyright (c) 2016-2025 Veldevik Software\")>\r\n" +
+                "<Assembly: AssemblyTrademark(\"\")>\r\n" +
+                "<Assembly: AssemblyCulture(\"\")>\r\n" +
+                "<Assembly: AssemblyVersion(\"1.0.0.0\")>\r\n" +
+                "<Assembly: AssemblyFileVersion(\"1.0.0.0\")>\r\n";
 
             File.WriteAllText(assemblyInfoFile, text);
 

@@ -4,6 +4,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Veldevik.FormDesigner.WinForms.Roslyn
 {
@@ -263,9 +264,10 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
         /// <inheritdoc/>
         public override string PatchSourceCode(string code)
         {
-            // Turns Friend members public by text replacement, the counterpart of the C#
-            // internal-to-public patch.
-            return code.Replace(@"Friend ", @"Public ");
+            // Turns Friend members public, the counterpart of the C# internal-to-public patch;
+            // string literals and comments are matched and kept as they are.
+            return Regex.Replace(code, @"""[^""]*""|'[^\r\n]*|\bFriend ",
+                m => m.Value == "Friend " ? "Public " : m.Value);
         }
 
         /// <inheritdoc/>
