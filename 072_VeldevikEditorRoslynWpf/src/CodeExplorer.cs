@@ -209,12 +209,10 @@ namespace Veldevik.Editor.Roslyn.Wpf
             {
                 if (node.IsExpanded)
                 {
-                    list.Add(string.IsNullOrEmpty(parentPath) ?
-                        GetNodePath(node) : parentPath + "." + GetNodePath(node));
-                    // Only the node's own header is passed, so paths below the second level hold
-                    // just the last two headers; AfterRefresh builds them the same way, which
-                    // keeps the two sides matching.
-                    BeforeRefresh(list, node.Items, GetNodePath(node));
+                    string path = string.IsNullOrEmpty(parentPath) ?
+                        GetNodePath(node) : parentPath + "." + GetNodePath(node);
+                    list.Add(path);
+                    BeforeRefresh(list, node.Items, path);
                 }
             }
         }
@@ -250,7 +248,7 @@ namespace Veldevik.Editor.Roslyn.Wpf
                 // visible effect.
                 if (node.Items.Count > 0 && list.IndexOf(path) >= 0)
                     node.IsExpanded = true;
-                AfterRefresh(list, node.Items, ref selNode, ref treeNode, GetNodePath(node));
+                AfterRefresh(list, node.Items, ref selNode, ref treeNode, path);
             }
         }
 
