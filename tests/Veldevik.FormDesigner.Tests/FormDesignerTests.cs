@@ -69,6 +69,26 @@ namespace Veldevik.FormDesigner.Tests
         }
 
         [Fact]
+        public void ToolboxRefusesADuplicateCategoryNameAndShowsEmptyCategoriesOnceSearchIsCleared()
+        {
+            using (var toolbox = new ToolboxControl())
+            {
+                toolbox.AddCategory("Mine");
+                toolbox.AddItemForType("Mine", typeof(Label));
+                toolbox.AddCategory("Empty");
+
+                Assert.Throws<ArgumentException>(() => toolbox.RenameCategory("Empty", "Mine"));
+                Assert.Equal("Label", toolbox.GetToolsFromCategory("Mine").Cast<System.Drawing.Design.ToolboxItem>().Single().DisplayName);
+
+                toolbox.SearchFilter = "Button";
+                toolbox.SearchFilter = "";
+                Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
+                all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+                Assert.All(all(toolbox).OfType<Veldevik.FormDesigner.WinForms.Toolbox.ToolboxCategoryHeaderButton>(), x => Assert.True(x.Visible));
+            }
+        }
+
+        [Fact]
         public void UndoEngineRecordsChangesAfterLoadAndUndoesThem()
         {
             // The services as FormDesignerHostContext registers them, on a surface designing a form.
@@ -159,6 +179,16 @@ namespace Veldevik.FormDesigner.Tests
                 writer.Close();
                 Assert.Equal(added, raised);
                 Assert.Equal("Bonjour", Read(service.GetResourceReader(new CultureInfo("fr"))));
+            }
+        }
+
+        [Fact]
+        public void NameCreationSkipsANameThatAComponentOfAnotherTypeCarries()
+        {
+            using (var container = new Container())
+            {
+                container.Add(new TextBox(), "Button1");
+                Assert.Equal("Button2", new NameCreationService().CreateName(container, typeof(Button)));
             }
         }
 

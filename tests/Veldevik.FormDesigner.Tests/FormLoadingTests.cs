@@ -200,7 +200,8 @@ namespace Demo
         public void LoadsAndSavesVisualBasicFormWithHandlesClause()
         {
             var code = Path.Combine(folder, "Form2.vb");
-            File.WriteAllText(code, "Public Class Form2\r\n    Private Sub Button1_Click(sender As Object, e As System.EventArgs) Handles Button1.Click\r\n    End Sub\r\nEnd Class\r\n");
+            // Helper's parameter has no As clause (legal with Option Strict Off); it is no handler for Click.
+            File.WriteAllText(code, "Public Class Form2\r\n    Private Sub Button1_Click(sender As Object, e As System.EventArgs) Handles Button1.Click\r\n    End Sub\r\n    Private Sub Helper(value)\r\n    End Sub\r\nEnd Class\r\n");
             File.WriteAllText(Path.Combine(folder, "Form2.Designer.vb"), @"
 Partial Class Form2
     Inherits System.Windows.Forms.Form
@@ -227,6 +228,7 @@ End Class
                 Assert.Equal("Go", button.Text);
                 var events = (IEventBindingService)designer.Services.GetService(typeof(IEventBindingService));
                 Assert.Equal("Button1_Click", events.GetEventProperty(TypeDescriptor.GetEvents(button)["Click"]).GetValue(button));
+                Assert.Equal(new[] { "Button1_Click" }, events.GetCompatibleMethods(TypeDescriptor.GetEvents(button)["Click"]).Cast<string>());
                 TypeDescriptor.GetProperties(button)["Text"].SetValue(button, "Stop");
                 designer.Loader.Save();
             }
@@ -295,6 +297,32 @@ End Class
             var assembly = System.Reflection.Assembly.Load(File.ReadAllBytes(exe));
             Assert.True(typeof(Form).IsAssignableFrom(assembly.GetType("App.RunForm")));
             Assert.NotNull(assembly.EntryPoint);
+        }
+
+        [Fact]
+        public void FormRunnerBuildsAVisualBasicFormWithTheDefaultReferences()
+        {
+            // No referenced assemblies given: the VB defaults are used for compiling and for copying.
+            var code = Path.Combine(folder, "RunFormVB.vb");
+            var source = new FormDesignerDataSource(code, "App", "RunFormVB", new DesignerAssemblyResources[0]);
+            FormFilesUtility.CreateFormFiles(source, new FormFilesUtility.CreateFormFilesOptions { GenerateMainMethod = true });
+            var target = Path.Combine(folder, "binvb");
+            Directory.CreateDirectory(target);
+            string shown = null;
+            Veldevik.Common.MessageBoxHandler.Handler = (text, caption, buttons, icon) => { shown = text; return DialogResult.OK; };
+
+            var exe = Veldevik.FormDesigner.WinForms.Roslyn.FormRunner.CompileDesignerForm(target, "testForm.exe", "winexe", source, null);
+
+            Assert.True(File.Exists(Path.Combine(target, exe)), shown + exe);
+        }
+
+        [Fact]
+        public void VisualBasicPatchMakesOnlyFriendKeywordsPublic()
+        {
+            // As for a Resources.Designer.vb compiled into the resources assembly.
+            var vb = FormFilesUtility.DetectLanguageFromFileName("Resources.Designer.vb");
+            Assert.Equal("Public Module R\r\n    Public Const Note = \"Friend of mine\" ' Friend here\r\n    Dim BestFriend As Integer\r\nEnd Module",
+                LanguageServices.PatchSourceCode(vb, "Friend Module R\r\n    Friend Const Note = \"Friend of mine\" ' Friend here\r\n    Dim BestFriend As Integer\r\nEnd Module"));
         }
 
         [Fact]

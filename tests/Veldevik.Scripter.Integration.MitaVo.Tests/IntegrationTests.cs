@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using MitaVo;
+using Veldevik.Common;
 using Veldevik.Common.Python;
 using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.Dap;
@@ -138,6 +139,32 @@ namespace Veldevik.Scripter.Integration.MitaVo.Tests
             var ed = container.ActiveEditor;
             Assert.Equal(file, ed.FileName);
             Assert.True(ed.Focused);
+        }
+
+        private sealed class ImplementationParser : Veldevik.Syntax.SyntaxParser
+        {
+            public string Target;
+
+            public override int FindImplementations(Point position, IRangeList references, bool allDocuments = false)
+            {
+                references.Add(new FileRange(new Point(0, 1), new Point(5, 1), Target, "b = 2"));
+                return references.Count;
+            }
+        }
+
+        [Fact]
+        public void FindImplementationsWithoutPanelsOpensTheOnlyResult()
+        {
+            var other = Path.ChangeExtension(file, ".impl.py");
+            File.WriteAllText(other, "a = 1\nb = 2\n");
+            controller.DebuggerPanels = null;
+            var ed = container.TryActivateEditor(file);
+            ed.Lexer = new ImplementationParser { Target = other };
+
+            ed.DefaultMenu.Items.Single(i => i.Name == "cmiFindImplementations").PerformClick();
+            var opened = container.ActiveEditor.FileName;
+            File.Delete(other);
+            Assert.Equal(other, opened);
         }
 
         [Fact]

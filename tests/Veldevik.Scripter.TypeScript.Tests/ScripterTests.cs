@@ -64,5 +64,32 @@ namespace Veldevik.Scripter.TypeScript.Tests
                 Assert.Equal(("2322", 1, 5), (error.Code, error.Line, error.Column));
             }
         }
+
+        [Fact]
+        public void ProjectOfTypeScriptFilesIsTypeScriptAndRecompilesStaleOutput()
+        {
+            string file = Path.Combine(folder, "main.ts");
+            string project = Path.Combine(folder, "app.json");
+            File.WriteAllText(file, "function main(): number { return 1; }\n");
+            File.WriteAllText(project, "{\"name\":\"app\",\"files\":[\"main.ts\"]}");
+            using (var run = new TestRun(folder))
+            {
+                run.ScriptLanguage = ScriptLanguage.JavaScript;
+                run.ScriptSource.FromScriptProject(project);
+                // No language in the project: its .ts files make it TypeScript.
+                Assert.Equal(ScriptLanguage.TypeScript, run.ScriptLanguage);
+                Assert.Equal(1, run.RunFunction("main"));
+
+                // The source is edited after both outputs were written, but the .js is touched later:
+                // the older source map still makes the outputs stale.
+                var output = ((FileRunnableScript)run.ScriptHost.RunnableScript).Files.Last();
+                File.WriteAllText(file, "function main(): number { return 2; }\n");
+                DateTime now = DateTime.Now;
+                File.SetLastWriteTime(output.OutputFilePath + ".map", now.AddMinutes(-1));
+                File.SetLastWriteTime(file, now);
+                File.SetLastWriteTime(output.OutputFilePath, now.AddMinutes(1));
+                Assert.Equal(2, run.RunFunction("main"));
+            }
+        }
     }
 }
