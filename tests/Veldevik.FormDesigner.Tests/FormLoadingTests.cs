@@ -282,18 +282,7 @@ End Class
         [Fact]
         public void FormRunnerBuildsTheFormIntoAnExecutable()
         {
-            var code = Path.Combine(folder, "RunForm.cs");
-            var source = new FormDesignerDataSource(code, "App", "RunForm", new DesignerAssemblyResources[0]);
-            FormFilesUtility.CreateFormFiles(source, new FormFilesUtility.CreateFormFilesOptions { GenerateMainMethod = true });
-            var target = Path.Combine(folder, "bin");
-            Directory.CreateDirectory(target);
-            string shown = null;
-            Veldevik.Common.MessageBoxHandler.Handler = (text, caption, buttons, icon) => { shown = text; return DialogResult.OK; };
-
-            var exe = Veldevik.FormDesigner.WinForms.Roslyn.FormRunner.CompileDesignerForm(target, "testForm.exe", "winexe", source, DesignerReferencedAssemblies.DefaultForCSharp);
-
-            exe = Path.Combine(target, exe);
-            Assert.True(File.Exists(exe), shown + exe);
+            var exe = CompileForm("RunForm.cs", DesignerReferencedAssemblies.DefaultForCSharp);
             var assembly = System.Reflection.Assembly.Load(File.ReadAllBytes(exe));
             Assert.True(typeof(Form).IsAssignableFrom(assembly.GetType("App.RunForm")));
             Assert.NotNull(assembly.EntryPoint);
@@ -303,17 +292,7 @@ End Class
         public void FormRunnerBuildsAVisualBasicFormWithTheDefaultReferences()
         {
             // No referenced assemblies given: the VB defaults are used for compiling and for copying.
-            var code = Path.Combine(folder, "RunFormVB.vb");
-            var source = new FormDesignerDataSource(code, "App", "RunFormVB", new DesignerAssemblyResources[0]);
-            FormFilesUtility.CreateFormFiles(source, new FormFilesUtility.CreateFormFilesOptions { GenerateMainMethod = true });
-            var target = Path.Combine(folder, "binvb");
-            Directory.CreateDirectory(target);
-            string shown = null;
-            Veldevik.Common.MessageBoxHandler.Handler = (text, caption, buttons, icon) => { shown = text; return DialogResult.OK; };
-
-            var exe = Veldevik.FormDesigner.WinForms.Roslyn.FormRunner.CompileDesignerForm(target, "testForm.exe", "winexe", source, null);
-
-            Assert.True(File.Exists(Path.Combine(target, exe)), shown + exe);
+            CompileForm("RunFormVB.vb", null);
         }
 
         [Fact]
@@ -351,6 +330,24 @@ End Class
                 form.WaitForExit(5000);
                 Directory.Delete(Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(code)), true);
             }
+        }
+
+        // Builds a new form with a Main method (class App.<file name>) into its own folder; returns the executable.
+        private string CompileForm(string fileName, DesignerReferencedAssemblies references)
+        {
+            var className = Path.GetFileNameWithoutExtension(fileName);
+            var source = new FormDesignerDataSource(Path.Combine(folder, fileName), "App", className, new DesignerAssemblyResources[0]);
+            FormFilesUtility.CreateFormFiles(source, new FormFilesUtility.CreateFormFilesOptions { GenerateMainMethod = true });
+            var target = Path.Combine(folder, "bin" + className);
+            Directory.CreateDirectory(target);
+            string shown = null;
+            Veldevik.Common.MessageBoxHandler.Handler = (text, caption, buttons, icon) => { shown = text; return DialogResult.OK; };
+
+            var exe = Veldevik.FormDesigner.WinForms.Roslyn.FormRunner.CompileDesignerForm(target, "testForm.exe", "winexe", source, references);
+
+            exe = Path.Combine(target, exe);
+            Assert.True(File.Exists(exe), shown + exe);
+            return exe;
         }
 
         private static string CommandLine(int processId)

@@ -168,10 +168,8 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                             // executable receives every non-framework dependency found by the
                             // recursive walk. A null set means the language defaults, as in
                             // GetReferences.
-                            DesignerReferencedAssemblies copyAssemblies = referencedAssemblies ??
-                                (language.Name == "VisualBasic" ?
-                                    DesignerReferencedAssemblies.DefaultForVisualBasic :
-                                    DesignerReferencedAssemblies.DefaultForCSharp);
+                            DesignerReferencedAssemblies copyAssemblies =
+                                GetReferencedAssembliesOrDefaults(referencedAssemblies, language);
 
                             CopyReferencedAssemblies(
                                 new AssemblyReferenceResolver(
@@ -207,19 +205,7 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
             DesignerReferencedAssemblies referencedAssemblies,
             Language language)
         {
-            // A null set falls back to the language defaults; any language other than VisualBasic
-            // gets the C# defaults.
-            if (referencedAssemblies == null)
-            {
-                if (language.Name == "VisualBasic")
-                {
-                    referencedAssemblies = DesignerReferencedAssemblies.DefaultForVisualBasic;
-                }
-                else
-                {
-                    referencedAssemblies = DesignerReferencedAssemblies.DefaultForCSharp;
-                }
-            }
+            referencedAssemblies = GetReferencedAssembliesOrDefaults(referencedAssemblies, language);
 
             AssemblyReferenceResolver resolver = new AssemblyReferenceResolver(
                 referencedAssemblies.SearchPaths,
@@ -240,6 +226,29 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                 AddAllReferencedAssembliesRecursive(
                             resolver,
                             resolvedReferences)).ToArray();
+        }
+
+        /// <summary>
+        /// A null set falls back to the language defaults; any language other than VisualBasic
+        /// gets the C# defaults.
+        /// </summary>
+        private static DesignerReferencedAssemblies GetReferencedAssembliesOrDefaults(
+            DesignerReferencedAssemblies referencedAssemblies,
+            Language language)
+        {
+            if (referencedAssemblies == null)
+            {
+                if (language.Name == "VisualBasic")
+                {
+                    referencedAssemblies = DesignerReferencedAssemblies.DefaultForVisualBasic;
+                }
+                else
+                {
+                    referencedAssemblies = DesignerReferencedAssemblies.DefaultForCSharp;
+                }
+            }
+
+            return referencedAssemblies;
         }
 
         /// <summary>
