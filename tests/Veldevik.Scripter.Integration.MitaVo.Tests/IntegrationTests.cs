@@ -186,6 +186,9 @@ namespace Veldevik.Scripter.Integration.MitaVo.Tests
             ed.Position = new Point(0, 2);
             ed.RaiseKeyDown(new KeyEventArgs(Keys.F9));
             panels.FocusPanel(DebuggerPanelKinds.CallStack);
+            // The frames are set on another thread; the list is read once they are all in.
+            var framesSet = new ManualResetEventSlim();
+            ((CallStackPanel)panels.CallStack).FramesChanged += (s, e) => framesSet.Set();
 
             d.StartDebugging(new DapStartDebuggingOptions { BreakOnExceptions = false });
             Assert.True(stops.TryTake(out var stop, 30000), "no stop");
@@ -193,8 +196,7 @@ namespace Veldevik.Scripter.Integration.MitaVo.Tests
             Assert.True(Has(ed, 2, DebugCodeEdit.TraceStyle) && Has(ed, 2, DebugCodeEdit.BreakpointStyle));
             Assert.True(ed.ReadOnly);
             var tree = ((CallStackPanel)panels.CallStack).ResultsTreeView;
-            for (int i = 0; i < 200 && tree.RootItem.Items.Count == 0; i++)
-                Thread.Sleep(25);
+            Assert.True(framesSet.Wait(5000), "no frames");
             Assert.Equal(new[] { "f Line 3", "<module> Line 4" }, tree.RootItem.Items.Select(x => x.Text));
 
             d.Continue();
