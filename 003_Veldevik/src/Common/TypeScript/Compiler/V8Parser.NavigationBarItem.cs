@@ -30,12 +30,7 @@ namespace Veldevik.Common.TypeScript.Compiler
             var kind = new ScriptElementKind((string)item.kind);
             var kindModifiers = (string)item.kindModifiers;
             // Materialising the sequences here runs the conversion before the item is built.
-            var s = spans.ToArray();
-            var childItems1 = childItems != null ? childItems.ToArray() : null;
-            var indent = (int)item.indent;
-            var bolded = (bool)item.bolded;
-            var grayed = (bool)item.grayed;
-            return new NavigationBarItem(text, kind, kindModifiers, s, childItems1, indent, bolded, grayed);
+            return new NavigationBarItem(text, kind, kindModifiers, spans.ToArray(), childItems != null ? childItems.ToArray() : null, (int)item.indent, (bool)item.bolded, (bool)item.grayed);
         }
     }
 }
