@@ -59,7 +59,7 @@ namespace Veldevik.Common.TypeScript.Compiler
         /// <returns>The navigation tree.</returns>
         static NavigationTree GetNavigationTree(dynamic tree, bool recursive = true)
         {
-            IEnumerable<NavigationTree> nts = null;
+            IEnumerable<NavigationTree> childTrees = null;
             if (recursive)
             {
                 Func<dynamic, NavigationTree> func;
@@ -67,16 +67,16 @@ namespace Veldevik.Common.TypeScript.Compiler
                 // subtree is converted before this node is returned.
                 func = x => (NavigationTree)GetNavigationTree(x, recursive);
 
-                nts = ParserProxyHelpers.JsEnumerableToEnumerable(tree.childItems, func);
+                childTrees = ParserProxyHelpers.JsEnumerableToEnumerable(tree.childItems, func);
             }
 
-            Func<dynamic, TextSpan> func2;
-            func2 = (x =>ParserProxyHelpers.GetTextSpan(x));
+            Func<dynamic, TextSpan> spanFunc;
+            spanFunc = (x =>ParserProxyHelpers.GetTextSpan(x));
 
-            IEnumerable<TextSpan> spans = ParserProxyHelpers.JsEnumerableToEnumerable(tree.spans, func2);
+            IEnumerable<TextSpan> spans = ParserProxyHelpers.JsEnumerableToEnumerable(tree.spans, spanFunc);
             // Child trees stay null rather than empty when the call is non-recursive, so callers
             // can tell "not searched" apart from "no children".
-            return new NavigationTree((string)tree.text, new ScriptElementKind((string)tree.kind), (string)tree.kindModifiers, spans.ToArray(), nts == null ? null : nts.ToArray());
+            return new NavigationTree((string)tree.text, new ScriptElementKind((string)tree.kind), (string)tree.kindModifiers, spans.ToArray(), childTrees == null ? null : childTrees.ToArray());
         }
     }
 }

@@ -15,24 +15,24 @@ namespace Veldevik.Common.TypeScript.Compiler
         /// </summary>
         public async Task<IEnumerable<NavigationBarItem>> GetNavigationBarItemsAsync(string fileName)
         {
-            var res = parser.getNavigationBarItems(fileName);
-            var ol = new List<NavigationBarItem>();
-            foreach (var r in res)
+            var scriptItems = parser.getNavigationBarItems(fileName);
+            var items = new List<NavigationBarItem>();
+            foreach (var scriptItem in scriptItems)
             {
-                ol.Add(GetNavigationBarItem(r));
+                items.Add(GetNavigationBarItem(scriptItem));
             }
-            return ol;
+            return items;
         }
 
         public IEnumerable<NavigationBarItem> GetNavigationBarItems(string fileName)
         {
-            var res = parser.getNavigationBarItems(fileName);
-            var ol = new List<NavigationBarItem>();
-            foreach (var r in res)
+            var scriptItems = parser.getNavigationBarItems(fileName);
+            var items = new List<NavigationBarItem>();
+            foreach (var scriptItem in scriptItems)
             {
-                ol.Add(GetNavigationBarItem(r));
+                items.Add(GetNavigationBarItem(scriptItem));
             }
-            return ol;
+            return items;
         }
         public NodeData GetSmartFormatSymbol(string fileName, int pos)
         {

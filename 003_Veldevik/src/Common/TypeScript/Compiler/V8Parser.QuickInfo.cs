@@ -18,20 +18,20 @@ namespace Veldevik.Common.TypeScript.Compiler
         {
             try
             {
-                dynamic d = parser.getQuickInfoAtPositionWithName(fileName, position.Y, position.X);
+                dynamic quickInfo = parser.getQuickInfoAtPositionWithName(fileName, position.Y, position.X);
 
                 // The script service yields undefined, not null, when nothing is found at the
                 // position.
-                if (d is Undefined)
+                if (quickInfo is Undefined)
                     return null;
 
-                var symbolDisplayPart = ParserProxyHelpers.GetSymbolDisplayParts(d.displayParts);
+                var symbolDisplayPart = ParserProxyHelpers.GetSymbolDisplayParts(quickInfo.displayParts);
                 // A missing qualified name becomes an empty string rather than undefined.
                 return new QuickInfo(
-                    new ScriptElementKind(d.kind), d.kindModifiers,
+                    new ScriptElementKind(quickInfo.kind), quickInfo.kindModifiers,
                     ParserProxyHelpers.GetDisplayName(symbolDisplayPart),
-                    !(d.qualifiedName is Undefined) ? d.qualifiedName : string.Empty,
-                    ParserProxyHelpers.GetTextSpan(d.textSpan), symbolDisplayPart, ParserProxyHelpers.GetSymbolDisplayParts(d.documentation), ParserProxyHelpers.GetJsDocTags(d.tags));
+                    !(quickInfo.qualifiedName is Undefined) ? quickInfo.qualifiedName : string.Empty,
+                    ParserProxyHelpers.GetTextSpan(quickInfo.textSpan), symbolDisplayPart, ParserProxyHelpers.GetSymbolDisplayParts(quickInfo.documentation), ParserProxyHelpers.GetJsDocTags(quickInfo.tags));
             }
             catch
             {

@@ -10,15 +10,15 @@ namespace Veldevik.Common.TypeScript.Compiler
     {
         public IList<NodeData> GetStructureGuideNode(string fileName)
         {
-            var res = parser.getStructureGuideNode(fileName);
+            var nodes = parser.getStructureGuideNode(fileName);
             // ClearScript hands back JavaScript undefined as an Undefined object, not null, so
             // both must be checked before indexing; either way the caller gets null, never an
             // empty list.
-            if (res != null && !(res is Microsoft.ClearScript.Undefined))
+            if (nodes != null && !(nodes is Microsoft.ClearScript.Undefined))
             {
                 var list = new List<NodeData>();
-                for (var i = 0; i < res.length; i++)
-                    list.Add(GetNodeData(res[i], false));
+                for (var i = 0; i < nodes.length; i++)
+                    list.Add(GetNodeData(nodes[i], false));
                 return list;
             }
             return null;
