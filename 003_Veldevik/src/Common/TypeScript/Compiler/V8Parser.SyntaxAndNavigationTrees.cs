@@ -32,15 +32,13 @@ namespace Veldevik.Common.TypeScript.Compiler
             var c = parser.getNavigationTree(fileName);
             // Overload resolution goes through dynamic dispatch because the engine result is
             // untyped; a dynamic value here binds the script-object overload, not the string one.
-            dynamic result = GetNavigationTree(c);
-            return result;
+            return GetNavigationTree(c);
         }
 
         public NavigationTree GetNavigationTree(string fileName)
         {
             var c = parser.getNavigationTree(fileName);
-            dynamic result = GetNavigationTree(c);
-            return result;
+            return GetNavigationTree(c);
         }
 
         public Node GetSyntaxTreeData(string fileName)
@@ -55,8 +53,7 @@ namespace Veldevik.Common.TypeScript.Compiler
         public string GetText(string fileName)
         {
             var data = parser.getSourceFile(fileName);
-            string st = data.text;
-            return st;
+            return data.text;
         }
     }
 }
