@@ -48,9 +48,7 @@ namespace Veldevik.Common.TypeScript.Compiler
             // Each JS element is converted by TextSpan.FromJs, and ToArray forces the whole
             // conversion here, while the engine is still alive; a deferred sequence would touch
             // script objects after Dispose.
-            var r = ((IEnumerable<TextSpan>)ParserProxyHelpers.JsArrayToEnumerable(spans, new Func<dynamic, TextSpan>(x => TextSpan.FromJs(x)))).ToArray();
-
-            return r;
+            return ((IEnumerable<TextSpan>)ParserProxyHelpers.JsArrayToEnumerable(spans, new Func<dynamic, TextSpan>(x => TextSpan.FromJs(x)))).ToArray();
         }
 
         /// <summary>
@@ -68,9 +66,7 @@ namespace Veldevik.Common.TypeScript.Compiler
             // https://blog.scottlogic.com/2021/11/30/clearscript-gotchas.html
             dynamic spans = parser.findClrClassInheritanceCodeSpans(fileName, code);
 
-            var r = ((IEnumerable<LineAndCharacterSpan>)ParserProxyHelpers.JsArrayToEnumerable(spans, new Func<dynamic, LineAndCharacterSpan>(x => LineAndCharacterSpan.FromJs(x)))).ToArray();
-
-            return r;
+            return ((IEnumerable<LineAndCharacterSpan>)ParserProxyHelpers.JsArrayToEnumerable(spans, new Func<dynamic, LineAndCharacterSpan>(x => LineAndCharacterSpan.FromJs(x)))).ToArray();
         }
 
         /// <summary>
