@@ -16,16 +16,16 @@ namespace Veldevik.Common.TypeScript.HostObjects
 	{
 		public static IEnumerable<string> GetAssemblies(IEnumerable<string> assemblies)
 		{
-			var f1 = new DotNetFrameworkDefaultAssembliesProvider();
-			var f2 = new DotNetCoreDefaultAssembliesProvider();
+			var frameworkProvider = new DotNetFrameworkDefaultAssembliesProvider();
+			var coreProvider = new DotNetCoreDefaultAssembliesProvider();
 
-			// Both lookup sets come from f1, so membership is judged by the framework provider's
-			// lists while replacements come from f2.
+			// Both lookup sets come from frameworkProvider, so membership is judged by the framework provider's
+			// lists while replacements come from coreProvider.
 			var frameworkDefaultAssemblies = new HashSet<string>(
-				f1.GetDefaultAssemblies(TechnologyEnvironment.NetFramework));
+				frameworkProvider.GetDefaultAssemblies(TechnologyEnvironment.NetFramework));
 
 			var coreDefaultAssemblies = new HashSet<string>(
-				f1.GetDefaultAssemblies(TechnologyEnvironment.NetStandard));
+				frameworkProvider.GetDefaultAssemblies(TechnologyEnvironment.NetStandard));
 
 			// Flags ensure each replacement set is added once, however many matching references
 			// appear.
@@ -42,7 +42,7 @@ namespace Veldevik.Common.TypeScript.HostObjects
 				{
 					if (!frameworkAddedDefaultAssemblies)
 					{
-						foreach (var x in f2.GetDefaultAssemblies(TechnologyEnvironment.NetFramework, hostObjects: true))
+						foreach (var x in coreProvider.GetDefaultAssemblies(TechnologyEnvironment.NetFramework, hostObjects: true))
 						{
 							result.Add(x);
 						}
@@ -54,7 +54,7 @@ namespace Veldevik.Common.TypeScript.HostObjects
 				{
 					if (!coreAddedDefaultAssemblies)
 					{
-						foreach (var x in f2.GetDefaultAssemblies(TechnologyEnvironment.NetStandard, hostObjects: true))
+						foreach (var x in coreProvider.GetDefaultAssemblies(TechnologyEnvironment.NetStandard, hostObjects: true))
 						{
 							result.Add(x);
 						}
