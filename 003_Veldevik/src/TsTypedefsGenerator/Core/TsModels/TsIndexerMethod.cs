@@ -71,14 +71,14 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels
             if (returnType != null)
                 this.ReturnType = GetType(returnType, generics, AdditionalInfo);
 
-            var d = 0;
+            var parameterIndex = 0;
             foreach (var parameter in property.GetIndexParameters())
             {
                 // Unnamed index parameters are given positional names, e.g. the third becomes
                 // "_param2".
-                parameters.Add(new TsMethodParameter(parameter.Name ?? "_param" + d,
+                parameters.Add(new TsMethodParameter(parameter.Name ?? "_param" + parameterIndex,
                     GetType(parameter.ParameterType, generics, AdditionalInfo)));
-                d++;
+                parameterIndex++;
             }
 
             Parameters = parameters.ToArray();

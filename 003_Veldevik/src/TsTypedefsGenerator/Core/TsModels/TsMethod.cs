@@ -22,15 +22,15 @@ namespace Veldevik.TsTypedefsGenerator.Core.TsModels
 				: new string[0];
 
 			var parameters = new List<TsMethodParameter>();
-			var d = 0;
+			var parameterIndex = 0;
 			foreach (var parameter in method.GetParameters())
 			{
-				parameters.Add(new TsMethodParameter(parameter.Name ?? "_param" + d, new TsType(parameter.ParameterType, additionalInfo))
+				parameters.Add(new TsMethodParameter(parameter.Name ?? "_param" + parameterIndex, new TsType(parameter.ParameterType, additionalInfo))
 				{
 					IsOptional = parameter.IsOptional,
 					IsParamArray = parameter.ParameterType.IsArray && parameter.IsDefined(typeof(System.ParamArrayAttribute), false),
 				});
-				d++;
+				parameterIndex++;
 			}
 			Parameters = parameters;
 		}
