@@ -181,15 +181,15 @@ namespace Veldevik.Syntax.Parsers.TypeScript.CodeCompletion
             // stays as the base class sets it.
             if (parser is null || string.IsNullOrEmpty(completionName))
                 return;
-            CompletionEntryDetails cd = parser.GetCompletionEntryDetails(fileName, position, completionName);
-            if (cd is null)
+            CompletionEntryDetails details = parser.GetCompletionEntryDetails(fileName, position, completionName);
+            if (details is null)
                 return;
             bool useFormatting = Owner != null && Owner.UseHtmlFormatting;
-            string s = cd.DisplayParts.ToDisplayString(useFormatting, colors);
-            string s2 = cd.Documentation.ToDisplayString(useFormatting, colors);
-            if (s2 != string.Empty)
+            string s = details.DisplayParts.ToDisplayString(useFormatting, colors);
+            string documentation = details.Documentation.ToDisplayString(useFormatting, colors);
+            if (documentation != string.Empty)
             {
-                s += (useFormatting ? SyntaxConsts.DefaultBrTag : "\r\n") + s2;
+                s += (useFormatting ? SyntaxConsts.DefaultBrTag : "\r\n") + documentation;
             }
             this.Description = s;
         }
