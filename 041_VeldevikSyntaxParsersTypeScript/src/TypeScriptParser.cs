@@ -1918,8 +1918,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
             this.UpdateDocument(false);
             var definitions = this.Repository.FindDeclarations(position);
             // Only the first definition is used when several are returned.
-            var firstOrDefault = definitions?.FirstOrDefault();
-            return firstOrDefault;
+            return definitions?.FirstOrDefault();
         }
 
         /// <summary>
