@@ -62,8 +62,7 @@ namespace Veldevik.Editor.TypeScript
                 // null restores this fallback.
                 if (defaultProject is null)
                 {
-                    ITypeScriptProject result = TypeScriptProject.DefaultProject;
-                    return result;
+                    return TypeScriptProject.DefaultProject;
                 }
                     
                 return defaultProject;

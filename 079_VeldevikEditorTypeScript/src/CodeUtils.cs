@@ -271,8 +271,7 @@ namespace Veldevik.Editor.TypeScript
                 {
                     // Only the first span is used; the returned Point is the line and character of
                     // its start.
-                    Point position = parser.GetLineAndCharacterOfPosition(fileName, item.Spans[0].Start);
-                    return position;
+                    return parser.GetLineAndCharacterOfPosition(fileName, item.Spans[0].Start);
                 }
             }
 
