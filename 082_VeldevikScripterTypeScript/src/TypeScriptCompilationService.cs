@@ -128,8 +128,7 @@ namespace Veldevik.Scripter.TypeScript
             if (!skipUpToDateCheck && AreFilesUpToDate(systemSupportCode.Code, files.First(), files.Skip(1).ToArray(), outputDirectoryPath, out upToDateResult))
                 return upToDateResult;
 
-            Result compileResult = CompileFiles(files, hostItemsConfiguration, outputDirectoryPath);
-            return compileResult;
+            return CompileFiles(files, hostItemsConfiguration, outputDirectoryPath);
         }
 
         public void Dispose()
@@ -168,8 +167,7 @@ namespace Veldevik.Scripter.TypeScript
 
         private static string PrepareFromScriptFile(IScriptSource source, string outputDirectoryPath)
         {
-            string path = source.ScriptFile;
-            return path;
+            return source.ScriptFile;
         }
 
         private static IEnumerable<string> PrepareFromScriptFiles(IScriptSource source, string outputDirectoryPath)
