@@ -52,22 +52,22 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
 
         private void DoCopy(object sender, EventArgs e)
         {
-            StringBuilder eText = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             var result = this.GetCurrentResult();
             if (result != null)
             {
                 // Each line is "name=value". GetValue falls back to the expression for other
                 // result types.
-                eText.AppendLine($"{result.Name}={GetValue(result)}");
+                sb.AppendLine($"{result.Name}={GetValue(result)}");
             }
             else if(this.popup != null && this.popup.Results != null)
             {
-                foreach (var result1 in this.popup.Results)
+                foreach (var item in this.popup.Results)
                 {
-                    eText.AppendLine($"{result1.Name}={GetValue(result1)}");
+                    sb.AppendLine($"{item.Name}={GetValue(item)}");
                 }
             }
-            var text = eText.ToString();
+            var text = sb.ToString();
             // Clipboard.SetText throws on an empty string, so copying is skipped when there is
             // nothing to copy.
             if(!string.IsNullOrEmpty(text))
@@ -76,40 +76,40 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
 
         private void DoCopyExpression(object sender, EventArgs e)
         {
-            StringBuilder eText = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             var result = this.GetCurrentResult();
             if (result != null)
             {
-                eText.AppendLine(result.Name);
+                sb.AppendLine(result.Name);
             }
             else if (this.popup != null && this.popup.Results != null)
             {
-                foreach (var result1 in this.popup.Results)
+                foreach (var item in this.popup.Results)
                 {
-                    eText.AppendLine(result1.Name);
+                    sb.AppendLine(item.Name);
                 }
             }
-            var text = eText.ToString();
+            var text = sb.ToString();
             if (!string.IsNullOrEmpty(text))
                 Clipboard.SetText(text);
         }
 
         private void DoCopyValue(object sender, EventArgs e)
         {
-            StringBuilder eText = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             var result = this.GetCurrentResult();
             if (result != null)
             {
-                eText.AppendLine(GetValue(result));
+                sb.AppendLine(GetValue(result));
             }
             else if (this.popup != null && this.popup.Results != null)
             {
-                foreach (var result1 in this.popup.Results)
+                foreach (var item in this.popup.Results)
                 {
-                    eText.AppendLine(GetValue(result1));
+                    sb.AppendLine(GetValue(item));
                 }
             }
-            var text = eText.ToString();
+            var text = sb.ToString();
             if (!string.IsNullOrEmpty(text))
                 Clipboard.SetText(text);
         }
@@ -178,12 +178,12 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
 
         private string GetValue(EvaluationResult value)
         {
-            if (value is ValueEvaluationResult res1)
-                return res1.ValueString;
-            if (value is ErrorEvaluationResult res2)
-                return res2.ErrorMessage;
-            if (value is GroupEvaluationResult res3)
-                return res3.Tag;
+            if (value is ValueEvaluationResult valueResult)
+                return valueResult.ValueString;
+            if (value is ErrorEvaluationResult errorResult)
+                return errorResult.ErrorMessage;
+            if (value is GroupEvaluationResult groupResult)
+                return groupResult.Tag;
 
             return value.Expression;
         }
