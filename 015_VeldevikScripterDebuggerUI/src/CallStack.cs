@@ -205,10 +205,10 @@ namespace Veldevik.Scripter.Debugger.UI
             // A name with a parameter list is cut before the opening bracket and trimmed. For
             // example, "Run (int a)" has the bracket at 4, so Substring(0, 4) trimmed gives
             // "Run".
-            int bracket = frame.Name.IndexOf('(');
-            int bracket1 = frame.Name.IndexOf(')');
-            if (bracket >= 0 && bracket < bracket1)
-                name = frame.Name.Substring(0, bracket).Trim();
+            int openBracket = frame.Name.IndexOf('(');
+            int closeBracket = frame.Name.IndexOf(')');
+            if (openBracket >= 0 && openBracket < closeBracket)
+                name = frame.Name.Substring(0, openBracket).Trim();
 
             string lineNum = frame.Line.HasValue ? frame.Line.ToString() : string.Empty;
             result = name;
@@ -227,12 +227,12 @@ namespace Veldevik.Scripter.Debugger.UI
                             (showCallStack & CallStackVisibility.ParameterNames) == CallStackVisibility.ParameterNames,
                             (showCallStack & CallStackVisibility.ParameterTypes) == CallStackVisibility.ParameterTypes);
                     }
-                    string m = string.Empty;
-                    foreach (string s in names)
-                        m += (m != string.Empty ? string.Format(", {0}", s) : s);
+                    string methodParameters = string.Empty;
+                    foreach (string parameter in names)
+                        methodParameters += (methodParameters != string.Empty ? string.Format(", {0}", parameter) : parameter);
 
-                    if (m != string.Empty)
-                        result += string.Format("({0})", m);
+                    if (methodParameters != string.Empty)
+                        result += string.Format("({0})", methodParameters);
                     
                     // The line suffix needs both the LineNumbers flag and a line value. Frames
                     // without a file or line show only the name.
