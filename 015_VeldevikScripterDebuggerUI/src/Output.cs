@@ -277,20 +277,20 @@ namespace Veldevik.Scripter.Debugger.UI
         /// </summary>
         private void PopulateListbox(int index = -1)
         {
-            var r = new StringBuilder();
+            var sb = new StringBuilder();
             if (this.showDebug)
             {
                 foreach (var m in this.debugMessages)
-                    r.AppendLine(m);
+                    sb.AppendLine(m);
             }
 
             if (this.showGeneral)
             {
                 foreach (var m in this.generalMessages)
-                    r.AppendLine(m);
+                    sb.AppendLine(m);
             }
 
-            this.lbOutput.Text = r.ToString();
+            this.lbOutput.Text = sb.ToString();
             this.lbOutput.SelectionLength = 0;
             this.lbOutput.SelectionStart = index >= 0
                 ? this.lbOutput.GetFirstCharIndexFromLine(index) : 0;
@@ -308,8 +308,7 @@ namespace Veldevik.Scripter.Debugger.UI
 
         private void OutputMenuItem_Opening(object sender, CancelEventArgs e)
         {
-            bool b = !string.IsNullOrEmpty(this.SelectedMessage);
-            this.cmiCopy.Enabled = b;
+            this.cmiCopy.Enabled = !string.IsNullOrEmpty(this.SelectedMessage);
             // Based on displayed text, so it stays disabled when every source is hidden even if
             // messages are stored.
             this.cmiClearAll.Enabled = this.lbOutput.Text.Length > 0;
