@@ -60,7 +60,7 @@ namespace Veldevik.Scripter.Debugger.UI
             this.miGoToSourceCode.Name = "miGoToSourceCode";
             this.miGoToSourceCode.Size = new System.Drawing.Size(175, 22);
             this.miGoToSourceCode.Text = "Go To Source Code";
-            this.miGoToSourceCode.Click += new System.EventHandler(this.cmiGgoToSourceCode_Click);
+            this.miGoToSourceCode.Click += new System.EventHandler(this.miGoToSourceCode_Click);
             // 
             // lvBreakpoints
             // 

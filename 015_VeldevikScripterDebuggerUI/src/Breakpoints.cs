@@ -317,15 +317,15 @@ namespace Veldevik.Scripter.Debugger.UI
             }
         }
 
-        private void cmiGgoToSourceCode_Click(object sender, EventArgs e) =>
+        private void miGoToSourceCode_Click(object sender, EventArgs e) =>
           NavigateToBreakpoint();
 
         private void contextMenuStrip1_Opening(object sender, CancelEventArgs e)
         {
             Breakpoint? selectedBreakpoint = SelectedBreakpoint;
-            bool flag = selectedBreakpoint != null;
-            miDeleteBreakpoint.Enabled = flag;
-            miDisableBreakpoint.Enabled = flag;
+            bool hasSelection = selectedBreakpoint != null;
+            miDeleteBreakpoint.Enabled = hasSelection;
+            miDisableBreakpoint.Enabled = hasSelection;
             // Navigation uses only the first selected row, so it is offered for exactly one
             // selection.
             miGoToSourceCode.Enabled = lvBreakpoints.SelectedItems.Count == 1;
