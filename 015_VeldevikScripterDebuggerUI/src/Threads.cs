@@ -238,14 +238,14 @@ namespace Veldevik.Scripter.Debugger.UI
                     var thread = (ThreadInfo)lvThreads.SelectedItems[i].Tag;
                     if (thread != null)
                     {
-                        string ss = string.Format(StringConsts.ThreadCode, thread.Title,
+                        string row = string.Format(StringConsts.ThreadCode, thread.Title,
                             thread.ThreadId, GetMethodName(thread));
 
                         // Append line:
                         if (resultSB.Length > 0)
                             resultSB.AppendLine();
                         // Rows are separated by line breaks, with no break after the last row.
-                        resultSB.Append(ss);
+                        resultSB.Append(row);
                     }
                 }
 

@@ -385,9 +385,9 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             // Delete, Copy and Edit share one condition: a selected node with a non-empty
             // expression.
-            bool f = this.deleteWatchMenuItem.Enabled =
+            bool hasWatch = this.deleteWatchMenuItem.Enabled =
                 this.cmiCopy.Enabled = !string.IsNullOrEmpty(this.SelectedWatch);
-            this.editWatchMenuItem.Enabled = f;
+            this.editWatchMenuItem.Enabled = hasWatch;
             // Counts tree nodes, not stored watches. After DebuggingStopped empties the tree, this
             // stays disabled while expressions remain stored.
             this.cmiClearAll.Enabled = this.watchesTreeView.Nodes.Count > 0;

@@ -180,10 +180,10 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
         /// </summary>
         public bool IsContextMenuOpenInAnyParentOrChildPopup()
         {
-            DataTipPopup d = this;
-            while (d.Parameters.OwnerDataTip is DataTipPopup p)
-                d = p;
-            return d.IsContextMenuOpenInAnyChildPopup();
+            DataTipPopup root = this;
+            while (root.Parameters.OwnerDataTip is DataTipPopup p)
+                root = p;
+            return root.IsContextMenuOpenInAnyChildPopup();
         }
 
         /// <summary>
