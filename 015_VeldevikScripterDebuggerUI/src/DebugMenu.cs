@@ -247,7 +247,7 @@ namespace Veldevik.Scripter.Debugger.UI
             // 
             miStartDebug.ImageTransparentColor = System.Drawing.Color.Black;
             miStartDebug.Name = "miStartDebug";
-            miStartDebug.ShortcutKeys = ((Keys)((Keys.F5)));            
+            miStartDebug.ShortcutKeys = Keys.F5;            
             miStartDebug.Size = new System.Drawing.Size(277, 22);
             miStartDebug.Text = StringConsts.DebuggerStart;
             miStartDebug.Click += new EventHandler(StartDebugMenuItem_Click);
@@ -256,7 +256,7 @@ namespace Veldevik.Scripter.Debugger.UI
             // 
             miStartWithoutDebug.ImageTransparentColor = System.Drawing.Color.Black;
             miStartWithoutDebug.Name = "miStartWithoutDebug";
-            miStartWithoutDebug.ShortcutKeys = ((Keys)((Keys.Control | Keys.F5)));            
+            miStartWithoutDebug.ShortcutKeys = Keys.Control | Keys.F5;            
             miStartWithoutDebug.Size = new System.Drawing.Size(277, 22);
             miStartWithoutDebug.Text = StringConsts.StartWithoutDebugging;
             miStartWithoutDebug.Click += new EventHandler(StartWithoutDebugMenuItem_Click);
@@ -264,7 +264,7 @@ namespace Veldevik.Scripter.Debugger.UI
             // miStopDebug
             //             
             miStopDebug.Name = "miStopDebug";
-            miStopDebug.ShortcutKeys = ((Keys)((Keys.Shift | Keys.F5)));            
+            miStopDebug.ShortcutKeys = Keys.Shift | Keys.F5;            
             miStopDebug.Size = new System.Drawing.Size(277, 22);
             miStopDebug.Text = StringConsts.DebuggerStop;
             miStopDebug.Click += new EventHandler(StopDebugMenuItem_Click);
@@ -303,7 +303,7 @@ namespace Veldevik.Scripter.Debugger.UI
             // miEvaluate
             // 
             miEvaluate.Name = "miEvaluate";
-            miEvaluate.ShortcutKeys = ((Keys)((Keys.Shift | Keys.F9)));            
+            miEvaluate.ShortcutKeys = Keys.Shift | Keys.F9;            
             miEvaluate.Size = new System.Drawing.Size(277, 22);
             miEvaluate.Text = StringConsts.DebuggerEvaluate;
             miEvaluate.Click += new EventHandler(EvaluateExpressionMenuItem_Click);
@@ -311,7 +311,7 @@ namespace Veldevik.Scripter.Debugger.UI
             // miRunToCursor
             // 
             miRunToCursor.Name = "miRunToCursor";
-            miRunToCursor.ShortcutKeys = ((Keys)((Keys.Control | Keys.F10)));            
+            miRunToCursor.ShortcutKeys = Keys.Control | Keys.F10;            
             miRunToCursor.Size = new System.Drawing.Size(277, 22);
             miRunToCursor.Text = StringConsts.RunToCursor;
             miRunToCursor.Click += new EventHandler(RunToCursorMenuItem_Click);
