@@ -167,10 +167,9 @@ namespace Veldevik.Scripter.Debugger.UI
         {
             Func<string, Image> getImage = (name) =>
             {
-                var result = Image.FromStream(
+                return Image.FromStream(
                 typeof(DebuggerControlToolbar).Assembly.GetManifestResourceStream(
                     $"Veldevik.Scripter.Debugger.UI.Resources.{name}{suffix}.png"));
-                return result;
             };
 
             // DisplayScaledImage gets both a normal and a "_HighDpi" loader. The suffix goes after
