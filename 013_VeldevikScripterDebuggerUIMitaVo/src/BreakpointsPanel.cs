@@ -146,7 +146,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                 return;
 
             // Without a scope resolution service, full paths are shown as they are.
-            var scr = Debugger.ScopeResolutionService;
+            var scopeResolutionService = Debugger.ScopeResolutionService;
 
             breakpointsListView.BeginUpdate();
 
@@ -163,7 +163,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
                              .ThenBy(x => x.LineNumber)
                              .ToList())
                 {
-                    string filePath = scr != null ? scr.GetRelativeFilePath(bp.FilePath) : bp.FilePath;
+                    string filePath = scopeResolutionService != null ? scopeResolutionService.GetRelativeFilePath(bp.FilePath) : bp.FilePath;
 
                     // Image index 0 marks an enabled breakpoint and 1 a disabled one, matching the
                     // checkbox.

@@ -81,13 +81,13 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             if (!App.IsNetOrCoreApp)
                 useOldDebugger = true;
 
-            IScriptDebuggerBase? res;
+            IScriptDebuggerBase? debugger;
 
             // The legacy debugger is used only on Windows; everywhere else the new one is created
             // even when the legacy one was requested.
             if (App.IsWindowsOS && useOldDebugger)
             {
-                res = AssemblyUtils.ActivatorCreateInstance<IScriptDebuggerBase>(
+                debugger = AssemblyUtils.ActivatorCreateInstance<IScriptDebuggerBase>(
                     "Veldevik.Scripter.Debugger.Dap.Python", "Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger");
                 // The flag is set again to match the type actually created, so the log message
                 // below reports the right one.
@@ -95,7 +95,7 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             }
             else
             {
-                res = AssemblyUtils.ActivatorCreateInstance<IScriptDebuggerBase>(
+                debugger = AssemblyUtils.ActivatorCreateInstance<IScriptDebuggerBase>(
                     "Veldevik.Scripter.Debugger.Dap.Python", "Veldevik.Scripter.Debugger.Dap.Python.ScriptDebugger");
                 useOldDebugger = false;
             }
@@ -110,12 +110,12 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
 
             // Creation failure is logged, not thrown, and null is still returned, so callers must
             // check the result.
-            if (res is null)
+            if (debugger is null)
             {
                 App.LogError("Debugger instance not found");
             }
 
-            return res;
+            return debugger;
         }
     }
 }

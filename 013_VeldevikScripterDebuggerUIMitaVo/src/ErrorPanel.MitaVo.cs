@@ -328,14 +328,14 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             var infoImage = KnownColorSvgImages.ImgInformation;
             var warningImage = KnownColorSvgImages.ImgWarning;
             var suggestedSize = ImageList.GetSuggestedSize(scaleFactor);
-            ImageList al = new()
+            ImageList imageList = new()
             {
                 ImageSize = suggestedSize,
             };
-            al.AddSvg(errorImage);
-            al.AddSvg(warningImage);
-            al.AddSvg(infoImage);
-            return al;
+            imageList.AddSvg(errorImage);
+            imageList.AddSvg(warningImage);
+            imageList.AddSvg(infoImage);
+            return imageList;
         }
 
         /// <summary>
