@@ -115,7 +115,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         /// </summary>
         public void InstallKeyboardShortcuts(CommandBindingCollection bindings)
         {
-            Action<string, KeyGesture, RoutedEventHandler> ci = (name, gesture, eventHandler) =>
+            Action<string, KeyGesture, RoutedEventHandler> addCommand = (name, gesture, eventHandler) =>
             {
                 bindings.Add(new CommandBinding(
                     new RoutedCommand(
@@ -126,12 +126,12 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             };
 
             // These command names are the ones UpdateShortcut looks up.
-            ci("Compile", new KeyGesture(Key.F6), this.CompileMenuItem_Click);
-            ci("StartDebug", new KeyGesture(Key.F5), this.StartDebugMenuItem_Click);
-            ci("StopDebug", new KeyGesture(Key.F5, ModifierKeys.Shift), this.StopDebugMenuItem_Click);
-            ci("StepInto", new KeyGesture(Key.F11), this.StepIntoMenuItem_Click);
-            ci("StepOver", new KeyGesture(Key.F10), this.StepOverMenuItem_Click);
-            ci("Evaluate", new KeyGesture(Key.Q, ModifierKeys.Control | ModifierKeys.Alt), this.EvaluateExpressionMenuItem_Click);
+            addCommand("Compile", new KeyGesture(Key.F6), this.CompileMenuItem_Click);
+            addCommand("StartDebug", new KeyGesture(Key.F5), this.StartDebugMenuItem_Click);
+            addCommand("StopDebug", new KeyGesture(Key.F5, ModifierKeys.Shift), this.StopDebugMenuItem_Click);
+            addCommand("StepInto", new KeyGesture(Key.F11), this.StepIntoMenuItem_Click);
+            addCommand("StepOver", new KeyGesture(Key.F10), this.StepOverMenuItem_Click);
+            addCommand("Evaluate", new KeyGesture(Key.Q, ModifierKeys.Control | ModifierKeys.Alt), this.EvaluateExpressionMenuItem_Click);
         }
 
         private static Image LoadImage(string imageName)
