@@ -9,9 +9,7 @@ internal class AttributeTableProvider : IProvideAttributeTable
         get
         {
             // Each read builds a fresh table from a new builder instance.
-            ControlsAttributeTableBuilder builder =
-                new ControlsAttributeTableBuilder();
-            return builder.CreateTable();
+            return new ControlsAttributeTableBuilder().CreateTable();
         }
     }
 }

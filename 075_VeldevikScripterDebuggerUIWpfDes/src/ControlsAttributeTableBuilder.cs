@@ -26,12 +26,12 @@ public class ControlsAttributeTableBuilder : AttributeTableBuilder
             typeof(DebuggerControlToolbar),
         };
 
-        Type FrameworkElementType = typeof(FrameworkElement);
+        Type frameworkElementType = typeof(FrameworkElement);
 
         // The assembly is taken from one listed type, so every allowed type must live in the same
         // assembly as the panels it scans.
         IEnumerable<Type> types = allowedComponents.First().Assembly.GetTypes()
-            .Where(x => x.IsPublic && x.IsSubclassOf(FrameworkElementType));
+            .Where(x => x.IsPublic && x.IsSubclassOf(frameworkElementType));
         foreach(Type type in types)
         {
             // Every public visual element gets an explicit setting, so only the listed panels
