@@ -19,10 +19,7 @@ namespace Veldevik.FormDesigner.Wpf.Design
             get
             {
                 // A new builder is made on every get, so each read rescans the assembly.
-                var tableBuilder =
-                    new ControlsAttributeTableBuilder();
-
-                return tableBuilder.CreateTable();
+                return new ControlsAttributeTableBuilder().CreateTable();
             }
         }
     }
@@ -61,12 +58,12 @@ namespace Veldevik.FormDesigner.Wpf.Design
             {
                 // Public controls outside the four main ones are explicitly marked No so they stay
                 // hidden from the designer's toolbox.
-                var tb =
+                var toolboxBrowsable =
                     mainTypes.Contains(type) ? ToolboxBrowsableAttribute.Yes : ToolboxBrowsableAttribute.No;
 
                 AddTypeAttributes(
                     type,
-                    tb);
+                    toolboxBrowsable);
             }
         }
         #endregion
