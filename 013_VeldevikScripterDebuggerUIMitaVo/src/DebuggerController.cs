@@ -783,11 +783,11 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
             // also returns false.
             if (debugger is null)
                 return false;
-            var st = debugger.State;
+            var currentState = debugger.State;
 
             foreach (var state in states)
             {
-                if (st == state)
+                if (currentState == state)
                     return true;
             }
 
