@@ -135,13 +135,13 @@ namespace Veldevik.Scripter.Debugger.UI.MitaVo
 
             while (true)
             {
-                if (!receivedText.TryDequeue(out var i))
+                if (!receivedText.TryDequeue(out var item))
                     break;
 
-                if (i.IsDebug)
-                    debugSb.Append(i.Text);
+                if (item.IsDebug)
+                    debugSb.Append(item.Text);
                 else
-                    sb.Append(i.Text);
+                    sb.Append(item.Text);
             }
 
             // Within one drain, debug text is added before general text, so the order between the
