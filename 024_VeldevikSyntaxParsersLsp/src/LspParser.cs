@@ -16,15 +16,15 @@ using OmniSharp.Extensions.LanguageServer.Client;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 
 using LspDocumentUri = OmniSharp.Extensions.LanguageServer.Protocol.DocumentUri;
-using OmniDid = OmniSharp.Extensions.LanguageServer.Protocol.Document.DidOpenTextDocumentExtensions;
-using OmniDicdocumentChanged = OmniSharp.Extensions.LanguageServer.Protocol.Document.DidChangeTextDocumentExtensions;
-using OmniDfcd = OmniSharp.Extensions.LanguageServer.Protocol.Document.FoldingRangeExtensions;
-using AltOmniDfr = OmniSharp.Extensions.LanguageServer.Protocol.Document.DocumentRangeFormattingExtensions;
-using AltOmniDdotff =
+using DidOpenTextDocumentExtensions = OmniSharp.Extensions.LanguageServer.Protocol.Document.DidOpenTextDocumentExtensions;
+using DidChangeTextDocumentExtensions = OmniSharp.Extensions.LanguageServer.Protocol.Document.DidChangeTextDocumentExtensions;
+using FoldingRangeExtensions = OmniSharp.Extensions.LanguageServer.Protocol.Document.FoldingRangeExtensions;
+using DocumentRangeFormattingExtensions = OmniSharp.Extensions.LanguageServer.Protocol.Document.DocumentRangeFormattingExtensions;
+using DocumentOnTypeFormattingExtensions =
     OmniSharp.Extensions.LanguageServer.Protocol.Document.DocumentOnTypeFormattingExtensions;
-using AltOmniDdef = OmniSharp.Extensions.LanguageServer.Protocol.Document.DefinitionExtensions;
-using AltOmniDref = OmniSharp.Extensions.LanguageServer.Protocol.Document.ReferencesExtensions;
-using AltOmniDdh = OmniSharp.Extensions.LanguageServer.Protocol.Document.DocumentHighlightExtensions;
+using DefinitionExtensions = OmniSharp.Extensions.LanguageServer.Protocol.Document.DefinitionExtensions;
+using ReferencesExtensions = OmniSharp.Extensions.LanguageServer.Protocol.Document.ReferencesExtensions;
+using DocumentHighlightExtensions = OmniSharp.Extensions.LanguageServer.Protocol.Document.DocumentHighlightExtensions;
 using LspRange = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace Veldevik.Syntax.Parsers.Lsp
@@ -520,7 +520,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
             {
                 // LSP positions are zero-based line and character, so Y goes into the line and X
                 // into the character.
-                result = await AltOmniDdef.RequestDefinition(
+                result = await DefinitionExtensions.RequestDefinition(
                       LanguageClient.TextDocument,
                       new DefinitionParams()
                       {
@@ -973,7 +973,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             try
             {
-                container = await AltOmniDfr.RequestDocumentRangeFormatting(
+                container = await DocumentRangeFormattingExtensions.RequestDocumentRangeFormatting(
                     LanguageClient.TextDocument,
                 new DocumentRangeFormattingParams
                 {
@@ -1032,7 +1032,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             try
             {
-                container = await AltOmniDdotff.RequestDocumentOnTypeFormatting(
+                container = await DocumentOnTypeFormattingExtensions.RequestDocumentOnTypeFormatting(
                     LanguageClient.TextDocument,
                     new DocumentOnTypeFormattingParams
                     {
@@ -1082,7 +1082,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             try
             {
-                foldingRanges = await OmniDfcd.RequestFoldingRange(
+                foldingRanges = await FoldingRangeExtensions.RequestFoldingRange(
                     LanguageClient.TextDocument,
                     new FoldingRangeRequestParam
                 {
@@ -1231,7 +1231,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             try
             {
-                result = await AltOmniDdh.RequestDocumentHighlight(
+                result = await DocumentHighlightExtensions.RequestDocumentHighlight(
                       LanguageClient.TextDocument,
                       new DocumentHighlightParams()
                       {
@@ -1278,7 +1278,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             try
             {
-                result = await AltOmniDref.RequestReferences(
+                result = await ReferencesExtensions.RequestReferences(
                       LanguageClient.TextDocument,
                       new ReferenceParams()
                       {
@@ -1340,7 +1340,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
             {
                 opened = true;
 
-                OmniDid.DidOpenTextDocument(
+                DidOpenTextDocumentExtensions.DidOpenTextDocument(
                     c.TextDocument,
                     new DidOpenTextDocumentParams
                     {
@@ -1357,7 +1357,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
             // A full-text change is sent on every call, including right after the open, so the
             // server always holds the current buffer. Version stays 0 for every change, so a
             // server cannot order changes by version number.
-            OmniDicdocumentChanged.DidChangeTextDocument(
+            DidChangeTextDocumentExtensions.DidChangeTextDocument(
                 c.TextDocument,
                 new DidChangeTextDocumentParams
                 {
