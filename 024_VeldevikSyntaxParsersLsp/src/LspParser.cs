@@ -623,11 +623,11 @@ namespace Veldevik.Syntax.Parsers.Lsp
                             if (e.CompletionType == CodeCompletionType.Qualifiers
                                 && !string.IsNullOrEmpty(e.CompletionName))
                             {
-                                int by = 0;
-                                if (lm.Count > 0 && FindMember(e.CompletionName, lm, out by))
+                                int memberIndex = 0;
+                                if (lm.Count > 0 && FindMember(e.CompletionName, lm, out memberIndex))
                                 {
                                     if (lm.SelIndex >= 0 || !e.StartPosition.Equals(startPos))
-                                        e.SelIndex = by;
+                                        e.SelIndex = memberIndex;
                                 }
                             }
                         }
