@@ -568,9 +568,9 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             // The whole caret line is read, so position.Y must be a valid line index in
             // document.Strings. An empty line yields no computed range.
-            string currentToken = document.Strings[position.Y];
+            string lineText = document.Strings[position.Y];
 
-            if (currentToken.Length == 0)
+            if (lineText.Length == 0)
                 return null;
 
             // Find the start of the currently typed token
@@ -579,10 +579,10 @@ namespace Veldevik.Syntax.Parsers.Lsp
             // digits and '_'. The clamp keeps the index inside the line when the caret sits past
             // its end or at column 0. For example, with "foo.ba|r" and the caret at X=6, the scan
             // walks from index 5 back to index 3 ('.'), so the token starts at 4.
-            int endToken = MathUtilities.Clamp(position.X - 1, 0, currentToken.Length - 1);
-            for (; endToken >= 0; endToken--)
+            int leftIndex = MathUtilities.Clamp(position.X - 1, 0, lineText.Length - 1);
+            for (; leftIndex >= 0; leftIndex--)
             {
-                if (!char.IsLetterOrDigit(currentToken[endToken]) && currentToken[endToken] != '_')
+                if (!char.IsLetterOrDigit(lineText[leftIndex]) && lineText[leftIndex] != '_')
                     break;
 
                 tokenFound = true;
@@ -591,17 +591,17 @@ namespace Veldevik.Syntax.Parsers.Lsp
             // When no identifier character sits left of the caret, the range starts at the caret
             // itself. Otherwise it starts one past the character that stopped the scan.
             Point listPosStart = tokenFound ?
-                new Point(endToken + 1, position.Y) : position;
+                new Point(leftIndex + 1, position.Y) : position;
 
             // Find the end of the currently typed token
             tokenFound = false;
             // Scan right from the caret over identifier characters to find where the typed token
             // ends. The clamp keeps X within the line, so a caret at the end of the line starts on
             // the last character.
-            int startToken = MathUtilities.Clamp(position.X, 0, currentToken.Length - 1);
-            for (; startToken < currentToken.Length; startToken++)
+            int rightIndex = MathUtilities.Clamp(position.X, 0, lineText.Length - 1);
+            for (; rightIndex < lineText.Length; rightIndex++)
             {
-                if (!char.IsLetterOrDigit(currentToken[startToken]) && currentToken[startToken] != '_')
+                if (!char.IsLetterOrDigit(lineText[rightIndex]) && lineText[rightIndex] != '_')
                     break;
 
                 tokenFound = true;
@@ -610,7 +610,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
             // Math.Max stops the end from landing before the caret. In the example "foo.ba|r", the
             // scan stops at 7 (end of line), giving a range from 4 to 7.
             Point listPosEnd = tokenFound ?
-                new Point(Math.Max(startToken, position.X), position.Y) : position;
+                new Point(Math.Max(rightIndex, position.X), position.Y) : position;
 
             var result = new TextEdit()
             {
