@@ -612,14 +612,12 @@ namespace Veldevik.Syntax.Parsers.Lsp
             Point listPosEnd = tokenFound ?
                 new Point(Math.Max(rightIndex, position.X), position.Y) : position;
 
-            var result = new TextEdit()
+            return new TextEdit()
             {
                 Range = new Range(
                     listPosStart.PointToLspPosition(),
                     listPosEnd.PointToLspPosition()),
             };
-
-            return result;
         }
 
         private async Task ListMembersAsync(
