@@ -14,7 +14,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 		public CRepository(ILspDocumentProvider documentProvider) : base(
 			true,
 			documentProvider,
-			(ISyntaxTree)null)
+			null)
 		{
 		}
 
