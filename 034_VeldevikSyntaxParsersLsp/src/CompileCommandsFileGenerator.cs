@@ -19,8 +19,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 	{
 		public static string Generate(CProject project)
 		{
-			var data = CreateData(project);
-			return Serialize(data);
+			return Serialize(CreateData(project));
 		}
 
 		private static string Serialize(SourceFileData[] data)
