@@ -19,7 +19,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Xml.Embedded
         protected override ProcessStartInfo DeployEmbeddedServer(string? targetDirectory)
         {
             // No progress sink is given, and only the bundle path of the deploy result is kept.
-            var bundlePath = EclipseLemminxBundleDeployer.Deploy(targetDirectory, (IProgress<double>)null)
+            var bundlePath = EclipseLemminxBundleDeployer.Deploy(targetDirectory, null)
                 .BundlePath;
             return GetProcessStartInfo(bundlePath);
         }
