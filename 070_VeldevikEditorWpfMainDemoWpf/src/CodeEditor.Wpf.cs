@@ -11,7 +11,7 @@ namespace Veldevik.Editor.Wpf.MainDemo_Wpf
     {
         public static ImageSource ToImageSource(this System.Drawing.Bitmap bitmap)
         {
-            var ip = bitmap.GetHbitmap(); // obtain the Windows handle to a bitmap
+            var hBitmap = bitmap.GetHbitmap(); // obtain the Windows handle to a bitmap
 
             try
             {
@@ -19,7 +19,7 @@ namespace Veldevik.Editor.Wpf.MainDemo_Wpf
                 // options keep its original width and height.
                 var bitmapSource =
                     System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                        ip, IntPtr.Zero, System.Windows.Int32Rect.Empty,
+                        hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty,
                         System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(
                             bitmap.Width, bitmap.Height));
 
@@ -29,7 +29,7 @@ namespace Veldevik.Editor.Wpf.MainDemo_Wpf
             {
                 // Placed in finally so the handle is released both after a successful copy and
                 // when creating the bitmap source throws.
-                Veldevik.Common.OSUtils.DeleteObject(ip);
+                Veldevik.Common.OSUtils.DeleteObject(hBitmap);
             }
         }
     }
