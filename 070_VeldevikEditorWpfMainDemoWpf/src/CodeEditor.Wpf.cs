@@ -17,13 +17,11 @@ namespace Veldevik.Editor.Wpf.MainDemo_Wpf
             {
                 // Passing no palette and an empty rectangle copies the whole bitmap, and the size
                 // options keep its original width and height.
-                var bitmapSource =
+                return
                     System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                         hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty,
                         System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(
                             bitmap.Width, bitmap.Height));
-
-                return bitmapSource;
             }
             finally
             {
