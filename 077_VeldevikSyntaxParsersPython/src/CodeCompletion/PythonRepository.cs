@@ -81,14 +81,14 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 				var result = new[] { Color.Empty, Color.Empty };
 				if (owner != null)
 				{
-					var lexSyle = owner.Scheme.Styles.FindLexStyle(StringConsts.ReswordsInternalName);
-					result[0] = lexSyle != null ? lexSyle.ForeColor : Color.Empty;
+					var lexStyle = owner.Scheme.Styles.FindLexStyle(StringConsts.ReswordsInternalName);
+					result[0] = lexStyle != null ? lexStyle.ForeColor : Color.Empty;
 
-					lexSyle = owner.Scheme.Styles.FindLexStyle(SyntaxParserConsts.TypesInternalName);
+					lexStyle = owner.Scheme.Styles.FindLexStyle(SyntaxParserConsts.TypesInternalName);
 					// A missing type style falls back to blue, while a missing keyword style
 					// leaves index 0 empty. An empty index 1 is later replaced with teal by the
 					// symbol extensions.
-					result[1] = lexSyle != null ? lexSyle.ForeColor : Color.Blue;
+					result[1] = lexStyle != null ? lexStyle.ForeColor : Color.Blue;
 				}
 
 				return result;

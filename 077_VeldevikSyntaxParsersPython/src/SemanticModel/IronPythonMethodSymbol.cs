@@ -36,10 +36,10 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             // its ParameterInfo.
             foreach (ParameterInfo pinfo in method.GetParameters())
             {
-                var paramater = new PythonParameterSymbol(pinfo.Name, this);
-                paramater.ParameterType = IronPythonTypeSymbol.CreateFrom(pinfo.ParameterType);
-                paramater.Description = DescriptionHelper.GetDescription(pinfo);
-                Parameters.Add(paramater);
+                var parameter = new PythonParameterSymbol(pinfo.Name, this);
+                parameter.ParameterType = IronPythonTypeSymbol.CreateFrom(pinfo.ParameterType);
+                parameter.Description = DescriptionHelper.GetDescription(pinfo);
+                Parameters.Add(parameter);
             }
 
             Description = DescriptionHelper.GetDescription(method);
