@@ -6017,7 +6017,7 @@ namespace Veldevik.Syntax.Parsers.Python
                 return null;
 
             IPythonRepository rep = CompletionRepository as IPythonRepository;
-            IPythonSymbol symbol = (IPythonSymbol)rep.FindDeclaration(model, node);
+            IPythonSymbol symbol = rep.FindDeclaration(model, node);
 
             if (symbol != null)
             {
