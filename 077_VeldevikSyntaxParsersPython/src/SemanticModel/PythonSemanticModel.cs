@@ -305,11 +305,11 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             // with a single search directory.
             if (parser.CodeEnvironment != null)
                 return parser.CodeEnvironment;
-            var id = parser.FileName;
+            var fileName = parser.FileName;
             // Only a fully qualified file name yields a directory, for example /src/app.py gives
             // /src. A relative or empty name gives an empty search directory.
-            var dir = (!string.IsNullOrEmpty(id) && PathUtilities.IsPathFullyQualified(id))
-                ? Path.GetDirectoryName(id)
+            var dir = (!string.IsNullOrEmpty(fileName) && PathUtilities.IsPathFullyQualified(fileName))
+                ? Path.GetDirectoryName(fileName)
                 : string.Empty;
             if (dir != null)
                 return new CodeEnvironment(null, new[] { dir }, null, null,
