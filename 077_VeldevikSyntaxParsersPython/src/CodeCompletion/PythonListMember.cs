@@ -143,13 +143,13 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
                 // description is wrapped in bold-italic tags. Replace matches plain substrings, so
                 // the name is marked wherever those characters occur. An empty description skips
                 // the replace.
-                var temp = useFormatting && Parameters[CurrentParamIndex].Description !=
+                var description = useFormatting && Parameters[CurrentParamIndex].Description !=
                     string.Empty ?
                     Parameters[CurrentParamIndex].Description.Replace(Parameters[CurrentParamIndex].Name,
                     "<b><i>" + Parameters[CurrentParamIndex].Name + "</i></b>") :
                     Parameters[CurrentParamIndex].Description;
-                if (temp != string.Empty)
-                    return temp;
+                if (description != string.Empty)
+                    return description;
             }
 
             // Reached only when nothing usable was found; the empty string tells Description not
