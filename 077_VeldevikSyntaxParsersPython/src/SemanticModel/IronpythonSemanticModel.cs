@@ -34,8 +34,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 		protected override PythonContext CreateContext(ISyntaxNode node,
 			IList<PythonContext> contexts)
 		{
-			int n = node.NodeType;
-			if (n == NodeType.Module)
+			if (node.NodeType == NodeType.Module)
 				return new IronPythonModuleContext(this, node, ModuleSymbol, CodeEnvironment);
 			
 			return base.CreateContext(node, contexts);
