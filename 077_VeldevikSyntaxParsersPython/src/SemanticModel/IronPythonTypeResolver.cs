@@ -156,11 +156,11 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
             // The trailing dot stops "System.Drawing" from matching types in "System.DrawingX".
             // The test runs on FullName, so types from deeper namespaces such as
             // System.Drawing.Imaging are included too.
-            string nspace = nameSpace + ".";
+            string namespacePrefix = nameSpace + ".";
             foreach (Type type in typeCache.Values.Distinct())
             {
-                string typeNamespace = type.FullName;
-                if (typeNamespace.StartsWith(nspace))
+                string typeFullName = type.FullName;
+                if (typeFullName.StartsWith(namespacePrefix))
                     types.Add(type);
             }
 
