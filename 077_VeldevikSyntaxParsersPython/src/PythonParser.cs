@@ -1810,10 +1810,10 @@ namespace Veldevik.Syntax.Parsers.Python
                     string name;
                     if (ParseIdentifier(out name))
                     {
-                        ISyntaxNode node2 = new SyntaxNode(position, name, (int)PythonNodeType.ExpressionChild);
+                        ISyntaxNode partNode = new SyntaxNode(position, name, (int)PythonNodeType.ExpressionChild);
                         identifier += name;
-                        curNode.AddChild(node2);
-                        curNode = node2;
+                        curNode.AddChild(partNode);
+                        curNode = partNode;
                     }
                     else
                         success = false;
@@ -2768,13 +2768,13 @@ namespace Veldevik.Syntax.Parsers.Python
                     success = true;
 
                     ISyntaxNode primaryExp = null;
-                    ISyntaxNode primaryExp2 = null;
+                    ISyntaxNode tupleExp = null;
 
                     // Try to parse a tuple expression.
-                    bool isTuple = TryParseTupleExpression(ref primaryExp2, SyntaxNodeOptions.IsAttribute);
+                    bool isTuple = TryParseTupleExpression(ref tupleExp, SyntaxNodeOptions.IsAttribute);
 
                     if (isTuple)
-                        node.AddChild(primaryExp2);
+                        node.AddChild(tupleExp);
                     else if (!ParseTargetList(out primaryExp))
                         success = false;
                     
@@ -5520,10 +5520,10 @@ namespace Veldevik.Syntax.Parsers.Python
                         MoveNext();
 
                         string alias;
-                        Point identPos2 = TokenPosition;
+                        Point aliasPos = TokenPosition;
                         if (ParseIdentifier(out alias))
                         {
-                            ISyntaxNode varDeclNode = new SyntaxNode(identPos2, alias,
+                            ISyntaxNode varDeclNode = new SyntaxNode(aliasPos, alias,
                                 (int)PythonNodeType.ImportAlias);
                             node.AddChild(varDeclNode);
                         }
