@@ -2783,7 +2783,7 @@ namespace Veldevik.Syntax.Parsers.Python
                         // Chaining is allowed only when the first operator is a plain '='. For 'a
                         // = b = 1' the loop runs twice, and b, being followed by '=', is marked as
                         // a declarator too; for 'x += 1' the loop ends after one right side.
-                        bool enableMultAss = Token == (int)PythonLexerToken.Assign;
+                        bool allowChainedAssignment = Token == (int)PythonLexerToken.Assign;
 
                         while (!Eof)
                         {
@@ -2828,7 +2828,7 @@ namespace Veldevik.Syntax.Parsers.Python
                                         {
                                             node.AddChild(secondaryExp);
 
-                                            if (enableMultAss && Token == (int)PythonLexerToken.Assign)
+                                            if (allowChainedAssignment && Token == (int)PythonLexerToken.Assign)
                                                 MakePrimaryExpressionListAsLocalVar(secondaryExp);
                                         }
                                     }
@@ -2842,7 +2842,7 @@ namespace Veldevik.Syntax.Parsers.Python
                                     break;
                             }
 
-                            if (!enableMultAss)
+                            if (!allowChainedAssignment)
                                 break;
 
                             if (Token != (int)PythonLexerToken.Assign)
