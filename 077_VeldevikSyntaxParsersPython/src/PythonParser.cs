@@ -1219,10 +1219,10 @@ namespace Veldevik.Syntax.Parsers.Python
         /// <returns></returns>
         protected virtual bool IsKeywordToken(int token)
         {
-            // Token numbers 0 to 35 inclusive are treated as keywords, which relies on the order
+            // Token numbers 0 to Yield (35) inclusive are treated as keywords, which relies on the order
             // of PythonLexerToken. SkipTo also uses this test to stop at the next statement
             // keyword.
-            return token >= 0 && token <= 35;
+            return token >= 0 && token <= (int)PythonLexerToken.Yield;
         }
 
         /// <inheritdoc />
