@@ -452,10 +452,10 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 			// Method symbols get style 100 and type symbols 101; any other kind of symbol adds no
 			// token.
 			if (symbol is IPythonMethodSymbol)
-				tokenizer.AddToken(x, y, length, 100);
+				tokenizer.AddToken(x, y, length, (int)PythonLexerToken.Method_Literal);
 			else
 				if (symbol is IPythonTypeSymbol)
-					tokenizer.AddToken(x, y, length, 101);
+					tokenizer.AddToken(x, y, length, (int)PythonLexerToken.Type_Literal);
 		}
 
 		/// <summary>
@@ -498,13 +498,13 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 			// 100 even where a type token with 101 was recorded. Positions that match neither get
 			// 99.
 			if (IsKnownFunction(identifier))
-				return 100;
+				return (int)PythonLexerToken.Method_Literal;
 
 			int style;
 			if (tokenizer.GetToken(x, y, out style))
 				return style;
 			
-			return 99;
+			return (int)PythonLexerToken.Identifier_Literal;
 		}
 
 		/// <summary>
@@ -570,7 +570,7 @@ namespace Veldevik.Syntax.Parsers.Python.SemanticModel
 		{
 			// Every entry maps to 100, the style ClassifyIdentifier returns for these names;
 			// Dictionary.Add would throw if a name were listed twice.
-			int func = 100;
+			int func = (int)PythonLexerToken.Method_Literal;
 			knownFunctions = new Dictionary<string, int>();
 			knownFunctions.Add("abs", func);
 			knownFunctions.Add("all", func);
