@@ -5889,7 +5889,7 @@ namespace Veldevik.Syntax.Parsers.Python
                 return;
 
             ISyntaxNode node;
-            IPythonRepository c = CompletionRepository as IPythonRepository;
+            IPythonRepository repository = CompletionRepository as IPythonRepository;
             
             // The node under the caret comes either from a reparse around the position, when the
             // arguments ask for it, or from the existing tree; either call may adjust position.
@@ -5905,10 +5905,10 @@ namespace Veldevik.Syntax.Parsers.Python
                 case CodeCompletionType.QuickInfo:
                     if (node != null)
                     {
-                        IPythonSymbol symbol = c.FindDeclaration(model, node);
+                        IPythonSymbol symbol = repository.FindDeclaration(model, node);
                         if (symbol != null && !string.IsNullOrEmpty(symbol.Name))
                         {
-                            IQuickInfo info = c.GetQuickInfo(symbol);
+                            IQuickInfo info = repository.GetQuickInfo(symbol);
                             if (info != null)
                             {
                                 e.ToolTip = true;
