@@ -280,7 +280,7 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 			member.Parameters = new ParameterMembers();
 			foreach (var parameter in methodSymbol.Parameters)
 			{
-				var item = (IParameterMember)member.Parameters.AddParameterMember();
+				var item = member.Parameters.AddParameterMember();
 
 				item.Name = parameter.Name;
 				item.DataType = parameter.GetDataType();
