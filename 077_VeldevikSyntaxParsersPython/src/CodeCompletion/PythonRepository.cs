@@ -298,7 +298,7 @@ namespace Veldevik.Syntax.Parsers.Python.CodeCompletion
 
 			// Unlike FillSymbol, no duplicate check is made, so every candidate signature becomes
 			// its own entry.
-			var member = (IListMember)members.CreateListMember();
+			var member = members.CreateListMember();
 
 			member.Name = symbol.Name;
 			// The data type text may already carry colour tags; the entry's GetParamText appends
