@@ -660,17 +660,16 @@ namespace Veldevik.FormDesigner.TypeScript
                             expression.Children.ElementAt(0) : null;
                     }
                                         
-                    CodeExpression expr0;
-                    // The target is converted before the symbol lookup; a null target leaves expr0
-                    // null.
-                    ProcessExpression(out expr0, expression);
+                    CodeExpression targetExpression;
+                    // The target is converted before the symbol lookup; a null target leaves
+                    // targetExpression null.
+                    ProcessExpression(out targetExpression, expression);
                     text = name != null ? name.Text : string.Empty;
 
                     symbol = GetSymbol(name);
                     if (isEvent)
                     {
-                        var eventReference = new CodeEventReferenceExpression(expr0, text);
-                        dest = eventReference;
+                        dest = new CodeEventReferenceExpression(targetExpression, text);
                     }
                     else if (IsSuper(name))
                     {
@@ -678,7 +677,7 @@ namespace Veldevik.FormDesigner.TypeScript
                     }
                     else
                     {
-                        dest = CreateReferenceExpression(symbol, text, expr0);
+                        dest = CreateReferenceExpression(symbol, text, targetExpression);
                     }
 
                     break;
@@ -749,10 +748,10 @@ namespace Veldevik.FormDesigner.TypeScript
                                     operand = callee.Children.Count > 0 ?
                                         callee.Children.ElementAt(0) : null;
 
-                                    CodeExpression expr0x;
-                                    if (ProcessExpression(out expr0x, operand))
+                                    CodeExpression methodTarget;
+                                    if (ProcessExpression(out methodTarget, operand))
                                     {
-                                        invokeExpression.Method.TargetObject = expr0x;
+                                        invokeExpression.Method.TargetObject = methodTarget;
                                     }
                                     break;
                                 }
@@ -761,10 +760,10 @@ namespace Veldevik.FormDesigner.TypeScript
                         }
                     }
 
-                    CodeCastExpression castExpression0;
-                    if (TryDetectHostCastToPrimitiveType(invokeExpression, out castExpression0))
+                    CodeCastExpression hostCastExpression;
+                    if (TryDetectHostCastToPrimitiveType(invokeExpression, out hostCastExpression))
                     {
-                        dest = castExpression0;
+                        dest = hostCastExpression;
                     }
                     else
                     {
