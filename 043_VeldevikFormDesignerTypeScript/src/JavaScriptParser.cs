@@ -83,10 +83,10 @@ namespace Veldevik.FormDesigner.TypeScript
                     variableDeclStatement.InitExpression is CodeObjectCreateExpression)
                 {
                     var expr = variableDeclStatement.InitExpression as CodeObjectCreateExpression;
-                    var cast = expr.CreateType;
-                    var isResManager = FixResourceManagerType(ref cast);
+                    var createType = expr.CreateType;
+                    var isResManager = FixResourceManagerType(ref createType);
                     if (isResManager)
-                        variableDeclStatement.Type = cast;
+                        variableDeclStatement.Type = createType;
                 }
             }
 
@@ -110,12 +110,12 @@ namespace Veldevik.FormDesigner.TypeScript
                 if (!string.IsNullOrEmpty(name))
                 {
                     // The field gets a name and attributes but no type and no initializer.
-                    var returnValue = new CodeMemberField();
-                    returnValue.Name = name;
-                    returnValue.Attributes = ConvertMemberAttributes(node);
-                    var obj = CurrentObject as CodeTypeDeclaration;
-                    if (obj != null)
-                        obj.Members.Add(returnValue);
+                    var field = new CodeMemberField();
+                    field.Name = name;
+                    field.Attributes = ConvertMemberAttributes(node);
+                    var typeDeclaration = CurrentObject as CodeTypeDeclaration;
+                    if (typeDeclaration != null)
+                        typeDeclaration.Members.Add(field);
                     // Returns true even when the current object is not a class, so the declaration
                     // is consumed without adding a field.
                     return true;
@@ -135,10 +135,10 @@ namespace Veldevik.FormDesigner.TypeScript
             if (invocationExpression.Method.MethodName != "cast") return null;
             var varRef = invocationExpression.Method.TargetObject as CodeVariableReferenceExpression;
             var fieldRef = invocationExpression.Method.TargetObject as CodeFieldReferenceExpression;
-            string obj = null;
-            if (varRef != null) obj = varRef.VariableName;
-            else if (fieldRef != null) obj = fieldRef.FieldName;
-            if (obj != "host") return null;
+            string targetName = null;
+            if (varRef != null) targetName = varRef.VariableName;
+            else if (fieldRef != null) targetName = fieldRef.FieldName;
+            if (targetName != "host") return null;
             CodeTypeReference destTypeRef;
             // When the type argument was parsed as a property on a type reference, it is rebuilt
             // by name; "Outer" plus property "Inner" gives "Outer.Inner".
@@ -177,12 +177,12 @@ namespace Veldevik.FormDesigner.TypeScript
             var targetObject = invocationExpression.Method.TargetObject;
             var varRef = targetObject as CodeVariableReferenceExpression;
             var fieldRef = targetObject as CodeFieldReferenceExpression;
-            string obj = null;
+            string targetName = null;
             if (varRef != null)
-                obj = varRef.VariableName;
+                targetName = varRef.VariableName;
             else if (fieldRef != null)
-                obj = fieldRef.FieldName;
-            if (obj != "host") return null;
+                targetName = fieldRef.FieldName;
+            if (targetName != "host") return null;
             CodeTypeReference itemType;
             itemType = (invocationExpression.Parameters[0] as CodeTypeReferenceExpression)?.Type;
             if (itemType == null)
