@@ -100,8 +100,7 @@ namespace Veldevik.FormDesigner.TypeScript
         protected override void OutputMemberAccessModifier(MemberAttributes attributes)
         {
             // Only static produces a keyword; every other scope writes nothing.
-            var a = attributes & MemberAttributes.ScopeMask;
-            switch (a)
+            switch (attributes & MemberAttributes.ScopeMask)
             {
                 case MemberAttributes.Static:
                     Output.Write("static ");
