@@ -22,23 +22,23 @@ namespace Veldevik.Scripter.Python
             {
                 // The exception value is read dynamically as a Python SyntaxError carrying
                 // filename, lineno, offset, msg and text.
-                dynamic? o = e.Value;
-                string? ct = o.filename?.ToString();
-                var dia = new ScriptCompilationDiagnostic[1];
+                dynamic? syntaxError = e.Value;
+                string? errorFileName = syntaxError.filename?.ToString();
+                var diagnostics = new ScriptCompilationDiagnostic[1];
                 // Python line and offset are 1-based, so lineno 3 and offset 5 become Line 2 and
                 // Column 4.
-                dia[0] = new ScriptCompilationDiagnostic()
+                diagnostics[0] = new ScriptCompilationDiagnostic()
                 {
                     Kind = ScriptCompilationDiagnosticKind.Error,
-                    Line = (int)(o.lineno - 1),
-                    Column = (int)(o.offset - 1),
-                    Message = o.msg,
-                    Code = o.text,
-                    FileName = ct,
-                    UserData = !string.IsNullOrEmpty(ct),
+                    Line = (int)(syntaxError.lineno - 1),
+                    Column = (int)(syntaxError.offset - 1),
+                    Message = syntaxError.msg,
+                    Code = syntaxError.text,
+                    FileName = errorFileName,
+                    UserData = !string.IsNullOrEmpty(errorFileName),
                 };
 
-                return dia;
+                return diagnostics;
             }
 
             // An empty array means the script compiled without errors.
