@@ -200,21 +200,21 @@ namespace Veldevik.Scripter.Python
 
             // The non-public ProcessIsTerminating field is looked up by reflection, so a
             // Python.NET build without it falls through to a plain Shutdown in the else branch.
-            FieldInfo pit = typeof(Runtime).GetField(
+            FieldInfo processIsTerminatingField = typeof(Runtime).GetField(
                 "ProcessIsTerminating",
                 BindingFlags.NonPublic | BindingFlags.Static);
-            if (pit != null)
+            if (processIsTerminatingField != null)
             {
                 // The flag is set to true for the duration of Shutdown only; the finally block
                 // puts it back to false even when Shutdown throws.
-                pit.SetValue(null, true);
+                processIsTerminatingField.SetValue(null, true);
                 try
                 {
                     PythonEngine.Shutdown();
                 }
                 finally
                 {
-                    pit.SetValue(null, false);
+                    processIsTerminatingField.SetValue(null, false);
                 }
             }
             else
@@ -345,9 +345,9 @@ namespace Veldevik.Scripter.Python
             {
                 dynamic? meta = Py.Import("importlib.metadata");
 
-                var mlist = meta!.distributions();
+                var distributions = meta!.distributions();
 
-                foreach (var package in mlist)
+                foreach (var package in distributions)
                 {
                     result.Add(
                         new PackageInfoItem(package.metadata["Name"]?.ToString(), package.version?.ToString())
