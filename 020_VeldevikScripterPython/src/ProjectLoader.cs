@@ -114,13 +114,13 @@ namespace Veldevik.Scripter.Python
             {
                 case "Compile":
                     {
-                        XmlNode? attGiven = node.Attributes!.GetNamedItem("Include");
-                        if (attGiven is null)
+                        XmlNode? includeAttribute = node.Attributes!.GetNamedItem("Include");
+                        if (includeAttribute is null)
                             break;
                         // The Include value is combined without checking that the file exists. A
                         // rooted Include replaces the project directory completely.
                         var fileName = Path.Combine(
-                            Path.GetDirectoryName(projectFileName), attGiven.Value);
+                            Path.GetDirectoryName(projectFileName), includeAttribute.Value);
 
                         source.Files.Add(fileName);
                     }
@@ -128,10 +128,10 @@ namespace Veldevik.Scripter.Python
                     break;
                 case "Reference":
                     {
-                        XmlNode? attGiven = node.Attributes!.GetNamedItem("Include");
-                        if (attGiven is null)
+                        XmlNode? includeAttribute = node.Attributes!.GetNamedItem("Include");
+                        if (includeAttribute is null)
                             break;
-                        var reference = attGiven.Value;
+                        var reference = includeAttribute.Value;
 
                         // check if it's a relative path
                         // turn it into a full path
@@ -163,10 +163,10 @@ namespace Veldevik.Scripter.Python
                 case "Import":
                     {
                         {
-                            XmlNode? attGiven
+                            XmlNode? includeAttribute
                                 = node.Attributes!.GetNamedItem("Include");
-                            if (attGiven is not null)
-                                source.Imports.Add(attGiven.Value);
+                            if (includeAttribute is not null)
+                                source.Imports.Add(includeAttribute.Value);
                         }
                     }
 
