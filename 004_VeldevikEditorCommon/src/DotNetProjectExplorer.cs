@@ -78,7 +78,7 @@ namespace Veldevik.Editor.Common
             if (!langExt.Equals("cs"))
                 return ProjectImageVB;
             else
-                return 0;
+                return ProjectImage;
         }
 
         /// <inheritdoc/>
