@@ -185,9 +185,9 @@ namespace Veldevik.Editor.Common
                 {
                     // With baseDir "C:\Proj\" and a source path "C:\Proj\Res\", the relative URI
                     // is "Res/". UnescapeDataString turns escapes such as "%20" back into spaces.
-                    Uri u1 = new Uri(baseDir);
-                    Uri u2 = new Uri(sourcePath);
-                    relativeFolder = Uri.UnescapeDataString(u1.MakeRelativeUri(u2).ToString());
+                    Uri baseUri = new Uri(baseDir);
+                    Uri folderUri = new Uri(sourcePath);
+                    relativeFolder = Uri.UnescapeDataString(baseUri.MakeRelativeUri(folderUri).ToString());
                 }
 
                 // A path outside baseDir contains "../", so its resource goes directly under the
@@ -216,13 +216,13 @@ namespace Veldevik.Editor.Common
             {
                 // Both separators are accepted. An empty segment ends the walk, so "Res/" opens
                 // only Res, and anything after a doubled or leading separator is skipped.
-                string[] slashes = path.Split('\\', '/');
-                for (int i = 0; i < slashes.Length; i++)
+                string[] folders = path.Split('\\', '/');
+                for (int i = 0; i < folders.Length; i++)
                 {
-                    if (slashes[i] == string.Empty)
+                    if (folders[i] == string.Empty)
                         break;
 
-                    nodes = GetFolder(nodes, slashes[i]);
+                    nodes = GetFolder(nodes, folders[i]);
                 }
             }
 

@@ -143,9 +143,9 @@ namespace Veldevik.Editor.Common
 				{
 					// Uri needs absolute paths here. baseDir ends in "/" so it is treated as a
 					// folder: "C:/p/" against "C:/p/Forms/" gives "Forms/".
-					var uri1 = new Uri(baseDir);
-					var uri2 = new Uri(filePath);
-					relativePath = Uri.UnescapeDataString(uri1.MakeRelativeUri(uri2).ToString());
+					var baseUri = new Uri(baseDir);
+					var folderUri = new Uri(filePath);
+					relativePath = Uri.UnescapeDataString(baseUri.MakeRelativeUri(folderUri).ToString());
 				}
 				
 				// Files outside the project folder are placed directly under the project node.
@@ -475,9 +475,9 @@ namespace Veldevik.Editor.Common
 						{
 							var childNode = node.Nodes.Add(nodeName);
 							childNode.Tag = new FormNodeData(tag, tag, FormOpenMode.Code);
-							int res = GetImageIndex(tag);
-							childNode.ImageIndex = res;
-							childNode.SelectedImageIndex = res;
+							int imageIndex = GetImageIndex(tag);
+							childNode.ImageIndex = imageIndex;
+							childNode.SelectedImageIndex = imageIndex;
 						}
 
 						node.Tag = new FormNodeData(tag, tag, FormOpenMode.Design);
