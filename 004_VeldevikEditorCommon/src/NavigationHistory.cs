@@ -217,11 +217,11 @@ namespace Veldevik.Editor.Common
 
                     if (items.Count > 0)
                     {
-                        Veldevik.Common.SymbolLocation? loc1 = items.Count > 0 ? items[0].Tag as Veldevik.Common.SymbolLocation : null;
+                        Veldevik.Common.SymbolLocation? firstLocation = items.Count > 0 ? items[0].Tag as Veldevik.Common.SymbolLocation : null;
 
-                        if (loc1 is not null)
+                        if (firstLocation is not null)
                         {
-                            if ((pair.Value.Line != loc1.Line) || (pair.Value.Column != loc1.Column) || (pair.Value.FileName != loc1.FileName))
+                            if ((pair.Value.Line != firstLocation.Line) || (pair.Value.Column != firstLocation.Column) || (pair.Value.FileName != firstLocation.FileName))
                             {
                                 refresh = true;
                             }
