@@ -486,14 +486,14 @@ namespace Veldevik.Scripter.Integration.MitaVo
 
         private async void GoToDefinition(DebugCodeEdit editor)
         {
-            SymbolLocation? r = await editor.FindDeclarationAsync();
-            if (r == null || string.IsNullOrEmpty(r.FileName))
+            SymbolLocation? location = await editor.FindDeclarationAsync();
+            if (location == null || string.IsNullOrEmpty(location.FileName))
                 return;
-            var editor2 = editorContainer.TryActivateEditor(r.FileName);
-            if (editor2 != null)
+            var declarationEditor = editorContainer.TryActivateEditor(location.FileName);
+            if (declarationEditor != null)
             {
-                var p = new Point(r.Column, r.Line);
-                editor2.MakeVisible(p, true);
+                var p = new Point(location.Column, location.Line);
+                declarationEditor.MakeVisible(p, true);
             }
         }
 

@@ -586,10 +586,10 @@ namespace Veldevik.Scripter.Integration
             var location = FindDeclaration(editor);
             if (location != null && !string.IsNullOrEmpty(location.FileName))
             {
-                var editorTemp = editorContainer.TryActivateEditor(location.FileName);
-                if (editorTemp != null)
+                var declarationEditor = editorContainer.TryActivateEditor(location.FileName);
+                if (declarationEditor != null)
                 {
-                    editorTemp.Position = new Point(location.Column, location.Line);
+                    declarationEditor.Position = new Point(location.Column, location.Line);
                 }
             }
         }
