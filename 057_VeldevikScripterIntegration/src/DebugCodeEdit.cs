@@ -593,10 +593,9 @@ namespace Veldevik.Scripter.Integration
             // branch always returns true, so the base quick info never runs in that state.
             if (e.CompletionType == CodeCompletionType.QuickInfo && debugger != null && debugger.State == DebuggerState.Break)
             {
-                ICodeCompletionProvider codeCompletionProvider = e.Provider;
                 // A symbol is evaluated only when the provider implements IQuickInfo and reports
                 // that it can evaluate the symbol. Otherwise the text is empty.
-                string text = codeCompletionProvider is IQuickInfo q && q.CanEvaluateSymbol ?
+                string text = e.Provider is IQuickInfo q && q.CanEvaluateSymbol ?
                     q.Symbol :
                     string.Empty;
                 // An empty symbol, a repeat of the pending expression or a debugger that is not
