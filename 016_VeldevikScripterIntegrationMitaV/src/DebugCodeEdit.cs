@@ -441,7 +441,7 @@ namespace Veldevik.Scripter.Integration.MitaVo
                         new Point(0, breakpoint.LineNumber - 1));
                 }
 
-                int n = breakpoint.Enabled ? BreakpointStyle : BreakpointDisabledStyle;
+                int lineStyle = breakpoint.Enabled ? BreakpointStyle : BreakpointDisabledStyle;
                 if ((range != null) && !range.IsEmpty)
                 {
                     // -1 as the old style means no other style is removed when the range style is
@@ -449,10 +449,10 @@ namespace Veldevik.Scripter.Integration.MitaVo
                     Source.LineStyles.SetLineStyle(
                         range,
                         -1,
-                        n);
+                        lineStyle);
                 }
                 else
-                    Source.LineStyles.SetLineStyle(breakpoint.LineNumber - 1, n);
+                    Source.LineStyles.SetLineStyle(breakpoint.LineNumber - 1, lineStyle);
             }
         }
 
