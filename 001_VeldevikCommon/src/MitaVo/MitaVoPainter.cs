@@ -675,7 +675,7 @@ namespace Veldevik.Common.MitaVo
                 return count * charWidth;
             }
 
-            double charWidth1;
+            double unitWidth;
             int i = pos;
 
             while (i < pos + len)
@@ -685,22 +685,22 @@ namespace Veldevik.Common.MitaVo
                 // are never split.
                 if (Emoji.IsEmojiOrInvisibleCharacterToTheRight(text, i, out curLength))
                 {
-                    charWidth1 = StringWidth(text.Substring(i, curLength));
+                    unitWidth = StringWidth(text.Substring(i, curLength));
                 }
                 else
                 {
                     curLength = 1;
-                    charWidth1 = CharWidth(text[i]);
+                    unitWidth = CharWidth(text[i]);
                 }
 
-                width -= charWidth1;
+                width -= unitWidth;
                 if (width < 0)
                 {
                     if (exact)
                     {
                         break;
                     }
-                    else if (width > -charWidth1 / 2)
+                    else if (width > -unitWidth / 2)
                     {
                         count += curLength;
                         break;
@@ -774,7 +774,7 @@ namespace Veldevik.Common.MitaVo
             if (skipDrawing)
                 return;
             // A len of zero or less draws the whole string.
-            string text2 = len > 0 ? text.Substring(0, len) : text;
+            string drawnText = len > 0 ? text.Substring(0, len) : text;
 
             void Paint()
             {
@@ -784,7 +784,7 @@ namespace Veldevik.Common.MitaVo
                     FillRectangle(BackColor, rect);
                 Color backgroundColor = opaque ? BackColor : Color.Empty;
                 dc.DrawText(
-                    text2,
+                    drawnText,
                     location,
                     realFont,
                     TextColor,
