@@ -115,9 +115,9 @@ namespace Veldevik.Editor.Common.Wpf
 
                 if (!string.IsNullOrEmpty(this.baseDir))
                 {
-                    var bs = new Uri(this.baseDir);
-                    var fp = new Uri(filePath);
-                    relativePath = Uri.UnescapeDataString(bs.MakeRelativeUri(fp).ToString());
+                    var baseUri = new Uri(this.baseDir);
+                    var folderUri = new Uri(filePath);
+                    relativePath = Uri.UnescapeDataString(baseUri.MakeRelativeUri(folderUri).ToString());
                 }
 
                 // Files outside the base folder are placed at the tree root instead of climbing

@@ -164,9 +164,9 @@ namespace Veldevik.Editor.Common.Wpf
                 // and each of its segments becomes a folder node.
                 if (!string.IsNullOrEmpty(baseDir))
                 {
-                    var uri1 = new Uri(baseDir);
-                    var uri2 = new Uri(path);
-                    var relUri = uri1.MakeRelativeUri(uri2);
+                    var baseUri = new Uri(baseDir);
+                    var folderUri = new Uri(path);
+                    var relUri = baseUri.MakeRelativeUri(folderUri);
                     // MakeRelativeUri escapes characters such as spaces ("%20"), so the result is
                     // unescaped before it becomes folder headers. A file directly in the project
                     // folder gives an empty path and stays under the project node.
