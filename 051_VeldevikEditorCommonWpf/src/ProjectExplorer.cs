@@ -521,10 +521,10 @@ namespace Veldevik.Editor.Common.Wpf
         /// <returns></returns>
         protected virtual ItemCollection GetFolder(ItemCollection nodes, string folderName)
         {
-            TreeViewItem node1 = FindNode(nodes, folderName);
-            if (node1 != null)
+            TreeViewItem existingFolder = FindNode(nodes, folderName);
+            if (existingFolder != null)
             {
-                return node1.Items;
+                return existingFolder.Items;
             }
 
             TreeViewItem node = CreateNewNode(folderName, FolderIcon(folderName));
@@ -736,12 +736,12 @@ namespace Veldevik.Editor.Common.Wpf
             {
                 if (item == itemToSelect)
                 {
-                    var container1 = container.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
-                    if (container1 != null)
+                    var itemContainer = container.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                    if (itemContainer != null)
                     {
-                        container1.IsSelected = true;
-                        container1.BringIntoView();
-                        container1.Focus();
+                        itemContainer.IsSelected = true;
+                        itemContainer.BringIntoView();
+                        itemContainer.Focus();
                         return true;
                     }
                 }
@@ -749,16 +749,16 @@ namespace Veldevik.Editor.Common.Wpf
 
             foreach (object item in container.Items)
             {
-                var container1 = container.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
-                if (container1 != null && container1.Items.Count > 0)
+                var itemContainer = container.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                if (itemContainer != null && itemContainer.Items.Count > 0)
                 {
                     // Each branch is expanded while it is searched and restored if the item is not
                     // found there, so only the path to the selection stays open.
-                    bool oldExpanded = container1.IsExpanded;
-                    container1.IsExpanded = true;
-                    if (!ExpandAndSelectItem(container1, itemToSelect))
+                    bool oldExpanded = itemContainer.IsExpanded;
+                    itemContainer.IsExpanded = true;
+                    if (!ExpandAndSelectItem(itemContainer, itemToSelect))
                     {
-                        container1.IsExpanded = oldExpanded;
+                        itemContainer.IsExpanded = oldExpanded;
                     }
                     else
                     {
