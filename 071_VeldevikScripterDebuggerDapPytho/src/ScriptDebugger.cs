@@ -220,11 +220,10 @@ namespace Veldevik.Scripter.Debugger.Dap.Python
                 }
             }
 
-            var result = new VariablesRetrievalResult
+            return new VariablesRetrievalResult
             {
                 VariableNames = names.ToArray(),
             };
-            return result;
         }
 
         private static void ValidatePythonInstallation(string pythonPath)
@@ -278,11 +277,9 @@ namespace Veldevik.Scripter.Debugger.Dap.Python
             }
 
             // Returns without waiting for the process; its exit is reported through the adapter.
-            var p = System.Diagnostics.Process.Start(processStartInfo);
-
             return new RunInTerminalResponse
             {
-                ProcessId = p.Id,
+                ProcessId = System.Diagnostics.Process.Start(processStartInfo).Id,
             };
         }
     }
