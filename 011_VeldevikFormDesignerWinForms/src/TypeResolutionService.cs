@@ -54,9 +54,9 @@ namespace Veldevik.FormDesigner.WinForms
                 }
 
                 // Returns a copy, so changing the array does not change the referenced set.
-                var names = new Assembly[assemblies.Values.Count];
-                assemblies.Values.CopyTo(names, 0);
-                return names;
+                var referencedAssemblies = new Assembly[assemblies.Values.Count];
+                assemblies.Values.CopyTo(referencedAssemblies, 0);
+                return referencedAssemblies;
             }
         }
 
@@ -153,11 +153,11 @@ namespace Veldevik.FormDesigner.WinForms
         {
             if (knownTypes.Any())
             {
-                Type rst = null;
+                Type knownType = null;
 
-                if (knownTypes.TryGetValue(name, out rst))
+                if (knownTypes.TryGetValue(name, out knownType))
                 {
-                    return rst;
+                    return knownType;
                 }
                 else
                 {
@@ -171,9 +171,9 @@ namespace Veldevik.FormDesigner.WinForms
                     {
                         name = name.Substring(0, index);
 
-                        if (knownTypes.TryGetValue(name, out rst))
+                        if (knownTypes.TryGetValue(name, out knownType))
                         {
-                            return rst;
+                            return knownType;
                         }
                     }
                 }
@@ -184,8 +184,7 @@ namespace Veldevik.FormDesigner.WinForms
             if (name.StartsWith(
                 "Microsoft.VSDesigner.Data.VS.DataSetDesigner, Microsoft.VSDesigner,"))
             {
-                Type type = typeof(ComponentDesigner);
-                return type;
+                return typeof(ComponentDesigner);
             }
 
             return null;
@@ -276,11 +275,11 @@ namespace Veldevik.FormDesigner.WinForms
         /// </summary>
         public string GetPathOfAssembly(AssemblyName name)
         {
-            var r = GetAssembly(name, false);
+            var assembly = GetAssembly(name, false);
 
-            if (r != null)
+            if (assembly != null)
             {
-                return r.Location;
+                return assembly.Location;
             }
 
             return null;
