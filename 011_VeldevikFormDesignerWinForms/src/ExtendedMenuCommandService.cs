@@ -140,8 +140,7 @@ namespace Veldevik.FormDesigner.WinForms
 
         public override bool GlobalInvoke(CommandID commandID)
         {
-            var result = base.GlobalInvoke(commandID);
-            return result;
+            return base.GlobalInvoke(commandID);
         }
 
         protected override void Dispose(bool disposing)

@@ -749,15 +749,14 @@ namespace Veldevik.FormDesigner
 				foreach (XmlDictionaryItem item in Items)
 				{
 					var key = DataObjectFromXmlExtender(item.Key, typeResolutionService);
-					var val = DataObjectFromXmlExtender(item.Value, typeResolutionService);
+					var value = DataObjectFromXmlExtender(item.Value, typeResolutionService);
 
-					var tempStr = val?.ToString();
-					if (tempStr == NullableKey)
+					if (value?.ToString() == NullableKey)
 					{
-						val = null;
+						value = null;
 					}
 
-					dictionary.Add(key, val);
+					dictionary.Add(key, value);
 				}
 			}
 
@@ -790,8 +789,7 @@ namespace Veldevik.FormDesigner
 				if (type == null)
 					return null;
 
-				object instance = Activator.CreateInstance(type);
-				return instance;
+				return Activator.CreateInstance(type);
 			}
 		}
 
