@@ -135,22 +135,22 @@ namespace Veldevik.FormDesigner.WinForms
             var startupList = new HashSet<Type> { type };
             while (startupList.Any())
             {
-                var ttype = startupList.First();
-                startupList.Remove(ttype);
+                var currentType = startupList.First();
+                startupList.Remove(currentType);
 
-                var tassemblyName = ttype.Assembly.GetName(true);
-                // Uses the starting type, not ttype, to map each name back to the reference
+                var currentAssemblyName = currentType.Assembly.GetName(true);
+                // Uses the starting type, not currentType, to map each name back to the reference
                 // recorded by the original assembly.
-                var assemblyName = GetNonRetargetedAssemblyName(type, tassemblyName);
+                var assemblyName = GetNonRetargetedAssemblyName(type, currentAssemblyName);
                 if (assemblyName != null && !assemblies.ContainsKey(assemblyName.FullName))
                 {
                     assemblies[assemblyName.FullName] = assemblyName;
                 }
 
-                if (ttype.BaseType != null)
-                    startupList.Add(ttype.BaseType);
+                if (currentType.BaseType != null)
+                    startupList.Add(currentType.BaseType);
 
-                foreach (var intf in ttype.GetInterfaces())
+                foreach (var intf in currentType.GetInterfaces())
                     startupList.Add(intf);
             }
 
@@ -273,15 +273,15 @@ namespace Veldevik.FormDesigner.WinForms
 
         private static AssemblyName[] GetDependentAssemblies(Type type)
         {
-            AssemblyName[] dependentAssembies;
-            if (!DependentAssembliesCache.TryGetValue(type, out dependentAssembies))
+            AssemblyName[] dependentAssemblies;
+            if (!DependentAssembliesCache.TryGetValue(type, out dependentAssemblies))
             {
-                dependentAssembies = DependentAssembliesDiscoveryService.GetDependentAssembliesForType(type);
+                dependentAssemblies = DependentAssembliesDiscoveryService.GetDependentAssembliesForType(type);
 
-                DependentAssembliesCache.Add(type, dependentAssembies);
+                DependentAssembliesCache.Add(type, dependentAssemblies);
             }
 
-            return dependentAssembies;
+            return dependentAssemblies;
         }
 
         private static bool IsDllOrExe(string reference)
