@@ -129,12 +129,12 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         /// <param name="item"></param>
         public void AddItem(ToolboxItem item)
         {
-            var itemT = CreateListBoxItem(item);
-            Items.Add(itemT);
-            itemsLookup[item] = itemT;
+            var listBoxItem = CreateListBoxItem(item);
+            Items.Add(listBoxItem);
+            itemsLookup[item] = listBoxItem;
             // Items are keyed by display name, so a second item with the same name replaces the
             // first in the name lookup. Both items stay in Items.
-            itemNamesLookup[item.DisplayName] = itemT;
+            itemNamesLookup[item.DisplayName] = listBoxItem;
         }
 
         /// <summary>
@@ -144,10 +144,10 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         /// <param name="item">The item to insert.</param>
         public void InsertItem(int index, ToolboxItem item)
         {
-            var itemT = CreateListBoxItem(item);
-            Items.Insert(index, itemT);
-            itemsLookup[item] = itemT;
-            itemNamesLookup[item.DisplayName] = itemT;
+            var listBoxItem = CreateListBoxItem(item);
+            Items.Insert(index, listBoxItem);
+            itemsLookup[item] = listBoxItem;
+            itemNamesLookup[item.DisplayName] = listBoxItem;
         }
 
         /// <summary>
@@ -238,11 +238,11 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
                 // The dictionary entry is removed before DisplayName is changed and added again
                 // afterwards. This keeps the entry findable if ToolboxItem equality or hashing
                 // depends on the name.
-                if (itemsLookup.TryGetValue(toolItem, out var itm))
+                if (itemsLookup.TryGetValue(toolItem, out var listBoxItem))
                     itemsLookup.Remove(toolItem);
                 var oldKey = toolItem.DisplayName;
                 toolItem.DisplayName = textBoxItem.Text;
-                itemsLookup.Add(toolItem, itm);
+                itemsLookup.Add(toolItem, listBoxItem);
                 // Moves the name entry from the old name to the new one, so DoesItemExist(string)
                 // and GetListBoxItem(string) follow the rename.
                 itemNamesLookup.ChangeKey(oldKey, toolItem.DisplayName);
@@ -302,8 +302,7 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         {
             if (e.Index == -1)
                 return;
-            var itemB = (ListBoxItem)Items[e.Index];
-            var item = itemB.Item;
+            var item = ((ListBoxItem)Items[e.Index]).Item;
             if (hiddenItems.Contains(item))
                 return;
             var state = GetPaintState(e);
@@ -460,21 +459,21 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
             // the warning is shown while the drop takes place.
             if (e.Action is DragAction.Drop)
             {
-                ShowMessageIfDroppginOnLocalizedForm();
+                ShowMessageIfDroppingOnLocalizedForm();
             }
         }
 
-        private void ShowMessageIfDroppginOnLocalizedForm()
+        private void ShowMessageIfDroppingOnLocalizedForm()
         {
-            var dc = ((ToolboxControl)contentControl.ContentControlSite.ToolboxControl).FormDesignerControl;
-            if (dc is not null)
+            var designerControl = ((ToolboxControl)contentControl.ContentControlSite.ToolboxControl).FormDesignerControl;
+            if (designerControl is not null)
             {
-                var root = dc.DesignerHost.RootComponent;
+                var root = designerControl.DesignerHost.RootComponent;
                 // The form's Language extender is found by the type name of each extender
                 // provider. Its GetLanguage method is then called through reflection, because it
                 // is reached only through the general IExtenderListService interface.
-                var services = dc.DesignerHost.Resolve<IExtenderListService>().GetExtenderProviders();
-                foreach (var extenderProvider in services)
+                var extenderProviders = designerControl.DesignerHost.Resolve<IExtenderListService>().GetExtenderProviders();
+                foreach (var extenderProvider in extenderProviders)
                 {
                     var type = extenderProvider.GetType();
 
