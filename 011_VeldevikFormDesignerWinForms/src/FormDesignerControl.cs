@@ -567,12 +567,12 @@ namespace Veldevik.FormDesigner.WinForms
                 foreach (Delegate d in TypeDiscoveryRequested.GetInvocationList())
                 {
                     EventHandler<TypeDiscoveryEventArgs> h = (EventHandler<TypeDiscoveryEventArgs>)d;
-                    TypeDiscoveryEventArgs e1 = new TypeDiscoveryEventArgs(baseType, excludeGlobalTypes);
-                    h(this, e1);
+                    TypeDiscoveryEventArgs discoveryArgs = new TypeDiscoveryEventArgs(baseType, excludeGlobalTypes);
+                    h(this, discoveryArgs);
                     // A handler that leaves DiscoveredTypes null contributes nothing.
-                    if (e1.DiscoveredTypes != null)
+                    if (discoveryArgs.DiscoveredTypes != null)
                     {
-                        result.AddRange(e1.DiscoveredTypes);
+                        result.AddRange(discoveryArgs.DiscoveredTypes);
                     }
                 }
             }

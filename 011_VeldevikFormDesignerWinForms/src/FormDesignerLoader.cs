@@ -125,8 +125,8 @@ namespace Veldevik.FormDesigner.WinForms
             }
             else
             {
-                using (var strm = new StreamReader(openDesignerCodeStreamFunc.Invoke(StreamAccessMode.Read, CultureInfo.InvariantCulture)))
-                    target.Append(strm.ReadToEnd());
+                using (var reader = new StreamReader(openDesignerCodeStreamFunc.Invoke(StreamAccessMode.Read, CultureInfo.InvariantCulture)))
+                    target.Append(reader.ReadToEnd());
             }
         }
 

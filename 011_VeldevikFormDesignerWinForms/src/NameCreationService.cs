@@ -24,23 +24,23 @@ namespace Veldevik.FormDesigner.WinForms
             // Components of exactly this type count, as does any component whose name starts
             // with the type name.
             string className = type.Name;
-            foreach (Component com in container.Components)
+            foreach (Component component in container.Components)
             {
-                if (com.GetType() == type || com.Site.Name.StartsWith(className))
+                if (component.GetType() == type || component.Site.Name.StartsWith(className))
                 {
                     componentsCount++;
-                    string name = com.Site.Name;
+                    string name = component.Site.Name;
                     if (name.StartsWith(className))
                     {
                         try
                         {
                             // A suffix that is not a number, such as in "button1a", fails to parse
                             // and is only traced.
-                            int num = int.Parse(name.Substring(className.Length));
-                            if (num < minNameIndex)
-                                minNameIndex = num;
-                            if (num > maxNameIndex)
-                                maxNameIndex = num;
+                            int nameIndex = int.Parse(name.Substring(className.Length));
+                            if (nameIndex < minNameIndex)
+                                minNameIndex = nameIndex;
+                            if (nameIndex > maxNameIndex)
+                                maxNameIndex = nameIndex;
                         }
                         catch (Exception ex)
                         {
