@@ -313,7 +313,7 @@ namespace Veldevik.FormDesigner.WinForms
             designedClassName = null;
             string pseudoName = Path.GetFileNameWithoutExtension(userCodeFileName);
             var language = DetectLanguageFromFileName(userCodeFileName);
-            bool shouldCloseCreateValidIdentifier = false;
+            bool shouldCreateValidIdentifier = false;
             // For an existing file the class name comes from the argument or is read from the
             // file; the namespace is prefixed only when given.
             if (File.Exists(userCodeFileName))
@@ -321,7 +321,7 @@ namespace Veldevik.FormDesigner.WinForms
                 designedClassName =
                     !string.IsNullOrEmpty(className) ? className : GetDesignedClassName(language, userCodeFileName);
                 if (string.IsNullOrEmpty(designedClassName))
-                    shouldCloseCreateValidIdentifier = true;
+                    shouldCreateValidIdentifier = true;
                 else if (!string.IsNullOrEmpty(namespaceName))
                 {
                     designedClassName = "{0}.{1}".FormatInvariant(
@@ -331,12 +331,12 @@ namespace Veldevik.FormDesigner.WinForms
             }
             else
             {
-                shouldCloseCreateValidIdentifier = true;
+                shouldCreateValidIdentifier = true;
             }
             // Falls back to an identifier built from "namespace.name", using the file name when no
             // class name is given; with an empty namespace only the name is used before
             // CreateValidIdentifier processes it.
-            if (shouldCloseCreateValidIdentifier)
+            if (shouldCreateValidIdentifier)
                 using (var codeProvider = CreateCodeProvider(language, null))
                 {
                     designedClassName =
