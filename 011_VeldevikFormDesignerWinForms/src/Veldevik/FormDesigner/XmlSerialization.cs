@@ -938,8 +938,7 @@ namespace Veldevik.FormDesigner
 			{
 				try
 				{
-					var imagePixels = ImageToString(image);
-					ImagePixels = imagePixels;
+					ImagePixels = ImageToString(image);
 				}
 				catch
 				{
