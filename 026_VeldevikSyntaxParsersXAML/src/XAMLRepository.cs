@@ -81,12 +81,12 @@ namespace Veldevik.Syntax.Parsers.XAML
                         // before any word or namespace lookup.
                         if (attr != null && new Point(attr.Position.X + 1, attr.Position.Y).Equals(position) && node.FindNode((int)XmlNodeType.CloseTag) == null)
                         {
-                            var mbhps = new XAMLListMembers();
-                            var item = mbhps.AddListMember();
+                            var closeTagMembers = new XAMLListMembers();
+                            var item = closeTagMembers.AddListMember();
                             item.Name = $"|</{node.Name}>";
-                            mbhps.SelIndex = 0;
-                            mbhps.UseHtmlFormatting = false;
-                            e.Provider = mbhps;
+                            closeTagMembers.SelIndex = 0;
+                            closeTagMembers.UseHtmlFormatting = false;
+                            e.Provider = closeTagMembers;
                             e.SelIndex = 0;
                             e.StartPosition = position;
                             return;
