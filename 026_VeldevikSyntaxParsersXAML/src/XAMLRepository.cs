@@ -135,8 +135,8 @@ namespace Veldevik.Syntax.Parsers.XAML
                     {
                         // The text after the start of the value range decides whether it is a
                         // markup extension: it must begin with '{' once trimmed.
-                        var sb = text.Substring(paramRange!.StartPoint.X + 1).Trim();
-                        isBinding = (paramRange.StartPoint.X + 1) < text.Length && sb.Trim().StartsWith("{");
+                        var valueText = text.Substring(paramRange!.StartPoint.X + 1).Trim();
+                        isBinding = (paramRange.StartPoint.X + 1) < text.Length && valueText.Trim().StartsWith("{");
 
                         if (isBinding)
                         {
