@@ -140,7 +140,7 @@ namespace Veldevik.Syntax.Parsers.XAML
 
                         if (isBinding)
                         {
-                            bindingStart = bindingStart = text.IndexOf('{', paramRange.StartPoint.X + 1);
+                            bindingStart = text.IndexOf('{', paramRange.StartPoint.X + 1);
                             var bindingEnd = bindingStart > 0 ? text.IndexOf('}', bindingStart + 1) : -1;
 
                             // Once the caret is past the '}' that closes the binding inside the
