@@ -654,14 +654,14 @@ namespace Veldevik.Syntax.Parsers.XAML
 
         private NameSpaceInfo? GetNamespaceByName(string name)
         {
-            NameSpaceInfo? hPair = null;
+            NameSpaceInfo? namespaceInfo = null;
             if (owner != null && owner is XAMLParser parser)
             {
                 if (parser.Namespaces.TryGetValue(name, out string? fullName))
-                    nameSpaces.TryGetValue(fullName, out hPair);
+                    nameSpaces.TryGetValue(fullName, out namespaceInfo);
             }
 
-            return hPair;
+            return namespaceInfo;
         }
 
         /// <summary>
