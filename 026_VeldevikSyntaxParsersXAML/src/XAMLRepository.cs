@@ -736,14 +736,14 @@ namespace Veldevik.Syntax.Parsers.XAML
             if (index >= 0)
             {
                 var name = result.Substring(0, index);
-                var nspaseName = result.Substring(index + 1);
+                var namespaceUri = result.Substring(index + 1);
                 result = name;
                 if (owner != null && owner is XAMLParser parser)
                 {
                     var names = parser.Namespaces;
-                    var val = names.FirstOrDefault(x => x.Value == nspaseName).Key;
-                    if (!string.IsNullOrEmpty(val))
-                        result = string.Format("{0}:{1}", val, name);
+                    var prefix = names.FirstOrDefault(x => x.Value == namespaceUri).Key;
+                    if (!string.IsNullOrEmpty(prefix))
+                        result = string.Format("{0}:{1}", prefix, name);
                 }
             }
 
