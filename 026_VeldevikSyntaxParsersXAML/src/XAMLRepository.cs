@@ -767,7 +767,7 @@ namespace Veldevik.Syntax.Parsers.XAML
         private IListMembers FillMembers(CodeCompletionType completionType, ISyntaxNode node, bool completeParams, string baseName, bool isQualified, string insertText)
         {
             var parentName = string.Empty;
-            var isDecleared = false;
+            var isDeclared = false;
             var parent = node.Parent;
             if (parent != null)
             {
@@ -777,10 +777,10 @@ namespace Veldevik.Syntax.Parsers.XAML
                 int nameIndex = parent.Name.LastIndexOf(".");
                 if (nameIndex >= 0)
                     parentName = parent!.Name.Substring(nameIndex + 1);
-                // isDecleared is true for property-element syntax, where the part before the first
+                // isDeclared is true for property-element syntax, where the part before the first
                 // '.' equals the parent's name. It lets non-static members be listed too.
                 var name = node.Name.Split('.').First();
-                isDecleared = string.Compare(parent.Name, name) == 0;
+                isDeclared = string.Compare(parent.Name, name) == 0;
             }
 
             var list = new XAMLListMembers();
@@ -817,7 +817,7 @@ namespace Veldevik.Syntax.Parsers.XAML
             {
                 if (isQualified && !string.IsNullOrEmpty(baseName))
                 {
-                    FillStaticProperties(list, baseName, insertText, isDecleared);
+                    FillStaticProperties(list, baseName, insertText, isDeclared);
                 }
                 else
                 {
