@@ -580,9 +580,9 @@ namespace Veldevik.Syntax.Parsers.XAML
                 if (!string.IsNullOrEmpty(typeName))
                 {
                     type = Type.GetType(typeName);
-                    var b = Type.GetType(bindingSource);
-                    if (type != null && b != null)
-                        return type.IsAssignableFrom(b);
+                    var sourceType = Type.GetType(bindingSource);
+                    if (type != null && sourceType != null)
+                        return type.IsAssignableFrom(sourceType);
                 }
                 else
                 {
