@@ -120,7 +120,7 @@ public class LanguageDefinition
     public bool LoadGrammarFromPath(string path)
     {
         GrammarDefinition? tempGrammar = LoadGrammarDefinitionPath(path);
-        IGrammar? grmmr = null;
+        IGrammar? loadedGrammar = null;
         if (tempGrammar is not null)
         {
             // Only the first grammar that the file contributes is loaded. Its path is taken
@@ -130,16 +130,16 @@ public class LanguageDefinition
             {
                 string grammarPath = Path.Combine(Path.GetDirectoryName(path)!, def.Path);
                 Registry registry = new Registry(new RegistryOptions(ThemeName.Dark));
-                grmmr = registry.LoadGrammarFromPathSync(grammarPath, 0, null);
+                loadedGrammar = registry.LoadGrammarFromPathSync(grammarPath, 0, null);
             }
         }
 
         // Fields change only when both the definition and the grammar loaded, so a failed call
         // keeps the earlier grammar. Language is never set here, so Configuration still comes from
         // LoadGrammar.
-        if (grmmr is not null && tempGrammar is not null)
+        if (loadedGrammar is not null && tempGrammar is not null)
         {
-            grammar = grmmr;
+            grammar = loadedGrammar;
             grammarDefinition = tempGrammar;
             return true;
         }
