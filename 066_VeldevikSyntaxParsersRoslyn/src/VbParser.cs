@@ -221,8 +221,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             // process node
             if (Repository.IsContentDivider(node, out TextSpan span))
             {
-                FileLinePositionSpan fLPSpan = resolver.GetLineSpan(span);
-                dividers.Add(fLPSpan.StartLinePosition.Line);
+                FileLinePositionSpan lineSpan = resolver.GetLineSpan(span);
+                dividers.Add(lineSpan.StartLinePosition.Line);
             }
 
             // process child nodes
@@ -287,11 +287,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                     // that was in effect before it opened; with level 0 passed in, an outer region
                     // gets 0 and a region nested in it gets 1.
                     level--;
-                    FileLinePositionSpan lPSpan = resolver.GetLineSpan(textSpan);
+                    FileLinePositionSpan lineSpan = resolver.GetLineSpan(textSpan);
                     // Points are built as (column, line), so X holds the character position and Y
                     // the line.
-                    ranges.Add(new OutlineRange(new Point(lPSpan.StartLinePosition.Character, lPSpan.StartLinePosition.Line),
-                        new Point(lPSpan.EndLinePosition.Character, lPSpan.EndLinePosition.Line), level, outlineText));
+                    ranges.Add(new OutlineRange(new Point(lineSpan.StartLinePosition.Character, lineSpan.StartLinePosition.Line),
+                        new Point(lineSpan.EndLinePosition.Character, lineSpan.EndLinePosition.Line), level, outlineText));
                 }
             }
         }
