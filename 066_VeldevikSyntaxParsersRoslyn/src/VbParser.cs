@@ -232,9 +232,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             // Reaching here means the node is not a Function or Sub block. Method bodies are never
             // descended into, so nested content inside a method adds no dividers, while containers
             // such as classes and modules are searched depth first.
-            IEnumerable<SyntaxNode> childNodes = node.ChildNodes();
-
-            foreach (SyntaxNode childNode in childNodes)
+            foreach (SyntaxNode childNode in node.ChildNodes())
             {
                 ProcessDividers(dividers, resolver, childNode);
             }
@@ -252,13 +250,12 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             // dividers and outlineTexts are parallel stacks of still-open #Region directives, and
             // index points at the top entry of both.
             IList<TextSpan> dividers = new List<TextSpan>();
-            IEnumerable<SyntaxTrivia> triviaHeirs = node.DescendantTrivia();
             IList<string> outlineTexts = new List<string>();
             // An index of -1 means no region is open.
             int index = -1;
             string outlineText = "...";
 
-            foreach (SyntaxTrivia trivia in triviaHeirs)
+            foreach (SyntaxTrivia trivia in node.DescendantTrivia())
             {
                 // Each region directive pushes its span and caption and raises the level, so
                 // regions nested inside it get deeper levels.
