@@ -109,12 +109,12 @@ namespace Veldevik.Syntax.CodeCompletion
 		public static string GetQualifiedName(string name, int memberType, bool isBuiltInType, bool useFormatting)
 		{
 			// A true built-in flag sends any member type down the type path.
-			bool isType = isBuiltInType || memberType == 3
-				|| memberType == 12 || memberType == 6
-				|| memberType == 2 || memberType == 9
-				|| memberType == 3;
+			bool isType = isBuiltInType || memberType == CodeCompletionMemberType.Delegate
+				|| memberType == CodeCompletionMemberType.Structure || memberType == CodeCompletionMemberType.Enum
+				|| memberType == CodeCompletionMemberType.Class || memberType == CodeCompletionMemberType.Interface
+				|| memberType == CodeCompletionMemberType.Delegate;
 
-			bool isMethod = memberType == 10 || memberType == 46;
+			bool isMethod = memberType == CodeCompletionMemberType.Method || memberType == CodeCompletionMemberType.ExtensionMethod;
 
 			// Member types outside both sets are returned unformatted.
 			if (isType)
