@@ -111,8 +111,7 @@ namespace Veldevik.Syntax.CodeCompletion
 			// A true built-in flag sends any member type down the type path.
 			bool isType = isBuiltInType || memberType == CodeCompletionMemberType.Delegate
 				|| memberType == CodeCompletionMemberType.Structure || memberType == CodeCompletionMemberType.Enum
-				|| memberType == CodeCompletionMemberType.Class || memberType == CodeCompletionMemberType.Interface
-				|| memberType == CodeCompletionMemberType.Delegate;
+				|| memberType == CodeCompletionMemberType.Class || memberType == CodeCompletionMemberType.Interface;
 
 			bool isMethod = memberType == CodeCompletionMemberType.Method || memberType == CodeCompletionMemberType.ExtensionMethod;
 
