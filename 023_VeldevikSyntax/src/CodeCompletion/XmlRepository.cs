@@ -968,9 +968,7 @@ namespace Veldevik.Syntax.CodeCompletion
 
             // for sequence - check closed tags after the current
             // do not allow to insert
-            int val = parent.Items.Count - 1;
-
-            for (int i = val; i >= 0; i--)
+            for (int i = parent.Items.Count - 1; i >= 0; i--)
             {
                 var item = parent.Items[i];
 
