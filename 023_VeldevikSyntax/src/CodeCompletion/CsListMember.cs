@@ -56,15 +56,15 @@ namespace Veldevik.Syntax.CodeCompletion
                 // qualifier, type or parameter text.
                 if ((Attributes & CodeCompletionMemberAttributes.NoDescription) == 0)
                 {
-                    string temp = GetDescription(Owner != null &&
+                    string generated = GetDescription(Owner != null &&
                         Owner.UseHtmlFormatting);
                     if (fullDescription)
                     {
                         // In full mode the generated signature comes first and the stored text
                         // follows on a new line; with HTML formatting each CRLF in the stored text
                         // becomes a break tag so multi-line text still renders as separate lines.
-                        return base.Description == string.Empty ? temp :
-                        temp + (Owner != null && Owner.UseHtmlFormatting ?
+                        return base.Description == string.Empty ? generated :
+                        generated + (Owner != null && Owner.UseHtmlFormatting ?
                             SyntaxConsts.DefaultBrTag +
                             base.Description.Replace("\r\n",
                                 SyntaxConsts.DefaultBrTag) :
@@ -75,10 +75,10 @@ namespace Veldevik.Syntax.CodeCompletion
                         // In short mode the stored text leads and the generated part, usually the
                         // current parameter's description, follows after a break tag even when
                         // HTML formatting is off.
-                        return temp == string.Empty ? base.Description :
+                        return generated == string.Empty ? base.Description :
                             base.Description +
                             SyntaxConsts.DefaultBrTag +
-                            temp;
+                            generated;
                     }
                 }
                 else
