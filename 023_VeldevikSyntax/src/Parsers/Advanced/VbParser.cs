@@ -27,17 +27,17 @@ namespace Veldevik.Syntax.Parsers.Advanced
         /// </remarks>
         public override ICodeCompletionRepository CreateRepository()
         {
-            var reposit = new VbRepository(this.CaseSensitive, this.SyntaxTree);
+            var repository = new VbRepository(this.CaseSensitive, this.SyntaxTree);
 
             // Checked on every call, so changing Options afterwards affects only repositories
             // created later.
             if ((Options & SyntaxOptions.CodeCompletion) != 0)
             {
-                reposit.RegisterDefaultAssemblies(default(TechnologyEnvironment));
-                RegisterDefaultItems(reposit);
+                repository.RegisterDefaultAssemblies(default(TechnologyEnvironment));
+                RegisterDefaultItems(repository);
             }
 
-            return reposit;
+            return repository;
         }
 
         /// <summary>
