@@ -961,14 +961,14 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
         private void DoClosePopup(object sender, ClosingEventArgs e)
         {
-            string names;
+            string suffix;
             // When an accepted item starts with the code block opener, a caret marker and the
             // matching closer are appended. A comment opener gets "--#>", and any other opener
             // gets "#>".
-            if (e.Accepted && IsTemplate(e.Text, out names))
+            if (e.Accepted && IsTemplate(e.Text, out suffix))
             {
                 e.Text += string.Format(" {0} {1}",
-                    SyntaxConsts.DefaultCaretSymbol, names);
+                    SyntaxConsts.DefaultCaretSymbol, suffix);
             }
         }
 
