@@ -274,24 +274,24 @@ namespace Veldevik.Syntax.Parsers.Advanced
                             break;
                     }
 
-                    string t = s.Substring(i, j - i + 1);
+                    string word = s.Substring(i, j - i + 1);
                     // reswords is keyed by lower-case spelling, so any casing of a reserved word
                     // finds its stored form. Words not in the table are left alone.
-                    object o = reswords[t.ToLower()];
-                    if (o != null)
+                    object entry = reswords[word.ToLower()];
+                    if (entry != null)
                     {
-                        string v = o.ToString();
+                        string stored = entry.ToString();
                         // A word that maps to EndIf is always replaced, even when already spelled
                         // correctly, because the replacement is the two-word form "End If" and
                         // never matches the single word in the text.
-                        if (v == VbLexerToken.EndIf.ToString())
+                        if (stored == VbLexerToken.EndIf.ToString())
                             operations.Add(new TextUndo(i, j - i + 1,
                                 VbLexerToken.End.ToString() + " " +
                                 VbLexerToken.If.ToString(), null));
                         else
-                            if (v != t)
+                            if (stored != word)
                                 operations.Add(new TextUndo(i, j - i + 1,
-                                v, null));
+                                stored, null));
                     }
 
                     // Skips past the word just handled; the loop's ++i then moves to the first
