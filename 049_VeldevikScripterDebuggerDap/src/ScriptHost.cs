@@ -161,8 +161,7 @@ namespace Veldevik.Scripter.Debugger.Dap
 
             // Array covariance passes the string array as object[], so storing a non-string
             // element in it would throw.
-            object[] args2 = args;
-            return InternalRunProcess(args2, wait);
+            return InternalRunProcess(args, wait);
         }
 
         /// <inheritdoc/>
