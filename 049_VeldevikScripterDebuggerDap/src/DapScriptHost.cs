@@ -130,11 +130,11 @@ namespace Veldevik.Scripter.Debugger.Dap
             IEnumerable<string> sourceReferences,
             IList<string> unresolvedReferences)
         {
-            var unresolvedReferences2 = new List<string>();
+            var resolvedPaths = new List<string>();
             var resolver = this.CreateReferenceResolver();
             var assemblyNames = new HashSet<string>();
 
-            foreach (var path in unresolvedReferences2.Select(Path.GetFileName))
+            foreach (var path in resolvedPaths.Select(Path.GetFileName))
             {
                 assemblyNames.Add(path);
             }
@@ -146,10 +146,10 @@ namespace Veldevik.Scripter.Debugger.Dap
                 {
                     if (!assemblyNames.Contains(Path.GetFileName(path)))
                     {
-                        if (!unresolvedReferences2.Any(x =>
+                        if (!resolvedPaths.Any(x =>
                             Path.GetFileName(x).Equals(Path.GetFileName(path), StringComparison.OrdinalIgnoreCase)))
                         {
-                            unresolvedReferences2.Add(path);
+                            resolvedPaths.Add(path);
                         }
                     }
                 }
@@ -159,7 +159,7 @@ namespace Veldevik.Scripter.Debugger.Dap
                 }
             }
 
-            return unresolvedReferences2.Distinct().ToArray();
+            return resolvedPaths.Distinct().ToArray();
         }
     }
 }
