@@ -82,11 +82,10 @@ namespace Veldevik.Scripter.Debugger.Dap
                 ? Path.GetFullPath(scriptSource.ScriptFile)
                 : string.Empty;
 
-            var resolver = new AssemblyReferenceResolver(
+            return new AssemblyReferenceResolver(
                 scriptSource.ReferencesSearchPaths,
                 scriptSource.FrameworkPath,
                 !string.IsNullOrEmpty(scriptPath) ? Path.GetDirectoryName(scriptPath) : string.Empty);
-            return resolver;
         }
 
         /// <summary>
