@@ -190,24 +190,24 @@ namespace Veldevik.Scripter.Debugger.Dap
 
             if (!string.IsNullOrEmpty(fileName))
             {
-                var f1 = new FileInfo(fileName);
+                var scriptFileInfo = new FileInfo(fileName);
 
-                if (f1.Exists)
+                if (scriptFileInfo.Exists)
                 {
                     this.files.Add(fileName);
 
                     // For "Form.py" this looks for "Form.Designer.py" in the same folder. When
                     // found, it goes first, so it becomes ScriptFile.
-                    string designerNameFileName1 =
+                    string designerFileName =
                        Path.Combine(
                        Path.GetDirectoryName(fileName),
                        Path.GetFileNameWithoutExtension(fileName) + ".Designer" + Path.GetExtension(fileName));
 
-                    var f2 = new FileInfo(designerNameFileName1);
+                    var designerFileInfo = new FileInfo(designerFileName);
 
-                    if (f2.Exists)
+                    if (designerFileInfo.Exists)
                     {
-                        this.files.Insert(0, designerNameFileName1);
+                        this.files.Insert(0, designerFileName);
                     }
                 }
             }
