@@ -7,7 +7,6 @@ using Veldevik.Common;
 using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation.CodeCompletion;
-using AgentException = System.Exception;
 
 
 namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
@@ -54,7 +53,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
 
         Result<DebuggerValue> IEvaluationProviderSite.EvaluateExpression(string expression)
         {
-            throw new AgentException();
+            throw new Exception();
         }
 
         public EvaluationResult EvaluateExpression(string expression, CancellationToken cancellationToken)
@@ -63,7 +62,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             {
                 if (evaluationInProgress)
                 {
-                    throw new AgentException();
+                    throw new Exception();
                 }
 
                 evaluationInProgress = true;
@@ -82,11 +81,11 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
                 // Cancellation is caught before the general catch so it passes through unwrapped.
                 throw;
             }
-            catch (AgentException ex)
+            catch (Exception ex)
             {
-                // AgentException aliases System.Exception, so every other failure is wrapped with
-                // a fixed message and the original is kept as the inner exception.
-                throw new AgentException("Cannot evaluate expression.", ex);
+                // Every other failure is wrapped with a fixed message and the original is kept as
+                // the inner exception.
+                throw new Exception("Cannot evaluate expression.", ex);
             }
             finally
             {
@@ -102,7 +101,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             {
                 if (evaluationInProgress)
                 {
-                    throw new AgentException();
+                    throw new Exception();
                 }
 
                 evaluationInProgress = true;

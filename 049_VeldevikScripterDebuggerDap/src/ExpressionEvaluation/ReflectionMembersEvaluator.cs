@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
-using AgentException = System.Exception;
 
 namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
 {
@@ -193,7 +192,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
 
                             list.Add(item);
                         }
-                        catch (AgentException)
+                        catch (Exception)
                         {
                         }
                     }
@@ -256,7 +255,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
                     list.Add(item);
                 
                 }
-                catch (AgentException)
+                catch (Exception)
                 {
                 }
             }
