@@ -72,9 +72,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             try
             {
                 var provider = EvaluationProviderFactory.CreateProvider(expression, default(EvaluationOptions));
-                var result = provider.Evaluate(expression);
-
-                return result;
+                return provider.Evaluate(expression);
             }
             catch (OperationCanceledException)
             {
@@ -111,8 +109,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             try
             {
                 var provider = EvaluationProviderFactory.CreateProvider(expression, options);
-                var result = provider.EvaluateChildren(expression);
-                return result;
+                return provider.EvaluateChildren(expression);
             }
             finally
             {
@@ -329,9 +326,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             Func<FieldInfo, bool> fieldPredicate,
             Func<MethodInfo, bool> methodPredicate)
         {
-            var members = ReflectionMembersEvaluator.EvaluateMembers(value, allowedAttributes, fieldPredicate, methodPredicate);
-
-            return members;
+            return ReflectionMembersEvaluator.EvaluateMembers(value, allowedAttributes, fieldPredicate, methodPredicate);
         }
 
         private EvaluationResult GetEvaluationResult(
@@ -348,12 +343,10 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
                 childValue.Visibility,
                 false);
 
-            var result = GetExpressionEvaluationResult(
+            return GetExpressionEvaluationResult(
                 childExpression,
                 new ObjectValue(childValue.Value, childValue.Name),
                 memberMetadata);
-
-            return result;
         }
     }
 }
