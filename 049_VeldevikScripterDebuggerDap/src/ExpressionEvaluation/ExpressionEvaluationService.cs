@@ -248,7 +248,7 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
             var type = value.GetType();
             // An array always counts as having children, even an empty one. A primitive never
             // does. Anything else, strings included, depends on whether it has visible members.
-            return type.IsArray || (!type.IsPrimitive && ((IEvaluationProviderSite)this).HasMembers(new ObjectValue(value, null), EvaluatedMemberAttributes.Default));
+            return type.IsArray || (!type.IsPrimitive && HasMembers(new ObjectValue(value, null), EvaluatedMemberAttributes.Default));
         }
 
         private string ObjectToString(object obj)
