@@ -181,10 +181,10 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
                         {
                             // Static getters are invoked with a null target. Instance getters run
                             // their code on the inspected object.
-                            var oprop = property.GetValue(getMethodInfo.IsStatic ? null : value);
+                            var propertyValue = property.GetValue(getMethodInfo.IsStatic ? null : value);
 
                             var item = new MemberValue(
-                               oprop,
+                               propertyValue,
                                name,
                                property.PropertyType.FullName,
                                 EvaluatedMemberKind.Property,
@@ -243,10 +243,10 @@ namespace Veldevik.Scripter.Debugger.Dap.ExpressionEvaluation
                 try
                 {
                     // Static fields are read with a null target.
-                    var ov = field.GetValue(field.IsStatic ? null : value);
+                    var fieldValue = field.GetValue(field.IsStatic ? null : value);
 
                     var item = new MemberValue(
-                       ov,
+                       fieldValue,
                        field.Name,
                        field.FieldType.FullName,
                             EvaluatedMemberKind.Field,
