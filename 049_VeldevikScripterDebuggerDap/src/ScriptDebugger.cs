@@ -475,8 +475,7 @@ namespace Veldevik.Scripter.Debugger.Dap
                     FrameId = GetActiveStackFrame().Id,
                 }).ConfigureAwait(true);
 
-            var result = await GetVariablesInScopeCore(scopesResponse).ConfigureAwait(true);
-            return result;
+            return await GetVariablesInScopeCore(scopesResponse).ConfigureAwait(true);
         }
 
         /// <summary>
@@ -969,11 +968,10 @@ namespace Veldevik.Scripter.Debugger.Dap
             // exception expression, before a new process is started.
             Initialize();
 
-            var processInfo = ProcessStartInfo;
             // The adapter process is started before connecting because it listens on
             // ServerPortNumber, which defaults to 5678. The socket connects to the IPv4 loopback
             // address.
-            Process.Start(processInfo);
+            Process.Start(ProcessStartInfo);
             clientSocket = await ConnectToAdapterAsync().ConfigureAwait(true);
 
             // The connection's input and output pipes carry the protocol messages for the client

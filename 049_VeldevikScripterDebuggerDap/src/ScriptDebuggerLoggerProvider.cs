@@ -85,8 +85,7 @@ namespace Veldevik.Scripter.Debugger.Dap
                 // Serializes the lazy open and the write for all loggers sharing this provider.
                 lock (this)
                 {
-                    bool opened = OpenLogFile();
-                    if (!opened)
+                    if (!OpenLogFile())
                     {
                         return;
                     }
