@@ -386,17 +386,17 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
 
         private static void CopyFileIfNewer(string source, string destination)
         {
-            System.IO.FileInfo s = new System.IO.FileInfo(source);
-            System.IO.FileInfo d = new System.IO.FileInfo(destination);
+            System.IO.FileInfo sourceFile = new System.IO.FileInfo(source);
+            System.IO.FileInfo destinationFile = new System.IO.FileInfo(destination);
 
-            if (!s.Exists)
+            if (!sourceFile.Exists)
                 return;
 
-            if (d.Exists)
+            if (destinationFile.Exists)
             {
                 // The copy is skipped when the destination is as new as or newer than the source,
                 // so repeated runs do not rewrite unchanged libraries.
-                if (s.LastWriteTime <= d.LastWriteTime)
+                if (sourceFile.LastWriteTime <= destinationFile.LastWriteTime)
                     return;
             }
 
@@ -483,9 +483,9 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
 
                     foreach (AssemblyName reference in asm.GetReferencedAssemblies())
                     {
-                        string r = reference.ToString();
+                        string referenceName = reference.ToString();
 
-                        string resolvedReference = resolver.ResolveReference(r);
+                        string resolvedReference = resolver.ResolveReference(referenceName);
 
                         // When resolution by full display name fails, the simple name is tried
                         // against the referencing assembly's own folder, so private dependencies
@@ -493,7 +493,7 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
                         if (string.IsNullOrEmpty(resolvedReference))
                         {
                             resolvedReference = resolver.ResolveReference(
-                                    AssemblyNameToFileName(r),
+                                    AssemblyNameToFileName(referenceName),
                                     baseDirectory);
                         }
 
@@ -524,15 +524,15 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
         // Such string passed to ResolveReference() will fail to resolve in CanResolveDependent().
         private static string AssemblyNameToFileName(string name)
         {
-            int p = name.IndexOf(',');
+            int commaIndex = name.IndexOf(',');
 
-            string resolvedReference;
+            string simpleName;
 
-            if (p == -1)
-                resolvedReference = name;
+            if (commaIndex == -1)
+                simpleName = name;
             else
-                resolvedReference = name.Substring(0, p);
-            return resolvedReference;
+                simpleName = name.Substring(0, commaIndex);
+            return simpleName;
         }
 
         private static IEnumerable<string> RemoveDuplicateReferences(
@@ -593,18 +593,18 @@ namespace Veldevik.FormDesigner.WinForms.Roslyn
 
             // Read the resources from the ResX file and write them
             // to the binary resources file.
-            using (ResXResourceReader rsxr = new ResXResourceReader(resxFileName))
-            using (ResourceWriter rw = new ResourceWriter(resourceFileName))
+            using (ResXResourceReader reader = new ResXResourceReader(resxFileName))
+            using (ResourceWriter writer = new ResourceWriter(resourceFileName))
             {
-                foreach (DictionaryEntry d in rsxr)
+                foreach (DictionaryEntry entry in reader)
                 {
                     // Each entry is copied as is; the keys of a ResX file are always strings.
-                    rw.AddResource((string)d.Key, d.Value);
+                    writer.AddResource((string)entry.Key, entry.Value);
                 }
 
                 // Generate must run before the writer is disposed so the file is complete when the
                 // compiler reads it.
-                rw.Generate();
+                writer.Generate();
             }
 
             return resourceFileName;
