@@ -139,8 +139,7 @@ namespace Veldevik.FormDesigner.WinForms
             }
 
             // A missing resource list gives an empty sequence, not null.
-            IEnumerable<SyntaxTree> resources = new SyntaxTree[0];
-            return resources;
+            return new SyntaxTree[0];
         }
 
         /// <summary>
