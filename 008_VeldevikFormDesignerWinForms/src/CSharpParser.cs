@@ -428,7 +428,7 @@ namespace Veldevik.FormDesigner.WinForms
                         // The operand is compared with a literal false, because CodeDOM has no
                         // unary not operator.
                         var right = new CodePrimitiveExpression();
-                        (right as CodePrimitiveExpression)!.Value = false;
+                        right.Value = false;
                         expression.Right = right;
                         dest = expression;
                         break;
@@ -546,8 +546,7 @@ namespace Veldevik.FormDesigner.WinForms
                     }
                 case SyntaxKind.UnaryMinusExpression:
                     {
-                        var syntax = expr;
-                        ProcessExpression(out CodeExpression expression, (syntax as PrefixUnaryExpressionSyntax)!.Operand);
+                        ProcessExpression(out CodeExpression expression, (expr as PrefixUnaryExpressionSyntax)!.Operand);
                         // CodeDOM has no unary minus, so "-x" becomes "0 - x"; for example "-5"
                         // becomes "0 - 5".
                         dest = new CodeBinaryOperatorExpression()

@@ -510,7 +510,7 @@ namespace Veldevik.FormDesigner.WinForms
                         // VB "Not x" becomes the CodeDom comparison "x = False". For non-Boolean
                         // operands this yields a comparison rather than a bitwise complement.
                         var right = new CodePrimitiveExpression();
-                        (right as CodePrimitiveExpression).Value = false;
+                        right.Value = false;
                         result.Right = right;
 
                         dest = result;
