@@ -736,7 +736,7 @@ namespace Veldevik.FormDesigner.WinForms
             var typeRef = new CodeTypeReference();
             typeRef.BaseType = FormatType(typeName);
             var parameterName = syntax.Identifier.Text;
-            var parameterSyntax = new CodeParameterDeclarationExpression(
+            var parameter = new CodeParameterDeclarationExpression(
                 typeRef,
                 parameterName);
             foreach (var token in syntax.Modifiers)
@@ -744,14 +744,14 @@ namespace Veldevik.FormDesigner.WinForms
                 switch (token.Kind())
                 {
                     case SyntaxKind.RefKeyword:
-                        parameterSyntax.Direction = FieldDirection.Ref;
+                        parameter.Direction = FieldDirection.Ref;
                         break;
                     case SyntaxKind.OutKeyword:
-                        parameterSyntax.Direction = FieldDirection.Out;
+                        parameter.Direction = FieldDirection.Out;
                         break;
                 }
             }
-            method.Parameters.Add(parameterSyntax);
+            method.Parameters.Add(parameter);
         }
 
         /// <summary>
@@ -906,12 +906,12 @@ namespace Veldevik.FormDesigner.WinForms
                         string localType = CSharpUtils.GetIdentifierName(declaration.Declaration.Type);
                         // "var" as a type gives a CodeDOM type named "var". A local without an
                         // initializer gets no init expression.
-                        foreach (var var in declaration.Declaration.Variables)
+                        foreach (var variable in declaration.Declaration.Variables)
                         {
-                            string localName = var.Identifier.Text;
+                            string localName = variable.Identifier.Text;
                             var localVariable = new CodeVariableDeclarationStatement(localType, localName);
-                            if (var.Initializer is not null &&
-                                ProcessExpression(out CodeExpression localInit, var.Initializer.Value))
+                            if (variable.Initializer is not null &&
+                                ProcessExpression(out CodeExpression localInit, variable.Initializer.Value))
                             {
                                 localVariable.InitExpression = localInit;
                             }
