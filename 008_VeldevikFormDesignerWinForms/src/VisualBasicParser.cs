@@ -552,13 +552,13 @@ namespace Veldevik.FormDesigner.WinForms
                 case SyntaxKind.StringLiteralExpression:
                 case SyntaxKind.NothingLiteralExpression:
                     {
-                        var result = expr as LiteralExpressionSyntax;
+                        var literal = expr as LiteralExpressionSyntax;
 
                         dest = new CodePrimitiveExpression();
 
-                        if (result != null)
+                        if (literal != null)
                         {
-                            (dest as CodePrimitiveExpression).Value = result.Token.Value;
+                            (dest as CodePrimitiveExpression).Value = literal.Token.Value;
                         }
                         break;
                     }
@@ -767,12 +767,12 @@ namespace Veldevik.FormDesigner.WinForms
 
                 // The first As clause supplies the type for every declarator, so "Dim a As X, b As
                 // Y" types both as X. With no As clause the type stays empty.
-                foreach (var var in decl.Declarators)
+                foreach (var declarator in decl.Declarators)
                 {
-                    if (var.AsClause != null)
+                    if (declarator.AsClause != null)
                     {
                         type = VisualBasicUtils.GetIdentifierName(
-                            var.AsClause.Type(),
+                            declarator.AsClause.Type(),
                             model);
                         break;
                     }
@@ -800,8 +800,8 @@ namespace Veldevik.FormDesigner.WinForms
                             field.InitExpression = initExpression;
                         }
 
-                        if (CurrentObject is CodeTypeDeclaration TypeDecl)
-                            TypeDecl.Members.Add(field);
+                        if (CurrentObject is CodeTypeDeclaration typeDeclaration)
+                            typeDeclaration.Members.Add(field);
                     }
                 }
             }
@@ -818,11 +818,11 @@ namespace Veldevik.FormDesigner.WinForms
             {
                 string type = string.Empty;
 
-                foreach (var var in decl.Declarators)
+                foreach (var declarator in decl.Declarators)
                 {
-                    if (var.AsClause != null)
+                    if (declarator.AsClause != null)
                     {
-                        type = VisualBasicUtils.GetIdentifierName(var.AsClause.Type());
+                        type = VisualBasicUtils.GetIdentifierName(declarator.AsClause.Type());
                         break;
                     }
                 }
@@ -840,14 +840,14 @@ namespace Veldevik.FormDesigner.WinForms
                     {
                         var nameString = name.Identifier.Text;
 
-                        CodeVariableDeclarationStatement field = new CodeVariableDeclarationStatement(type, nameString);
+                        CodeVariableDeclarationStatement localVariable = new CodeVariableDeclarationStatement(type, nameString);
                         if (hasInitValue)
                         {
-                            field.InitExpression = initExpression;
+                            localVariable.InitExpression = initExpression;
                         }
 
                         if (CurrentStatement != null)
-                            CurrentStatement.Add(field);
+                            CurrentStatement.Add(localVariable);
                     }
                 }
             }
@@ -865,7 +865,7 @@ namespace Veldevik.FormDesigner.WinForms
 
             if (method is not null)
             {
-                CodeMemberMethod? type = null;
+                CodeMemberMethod? codeMethod = null;
 
                 foreach (var item in node.ChildNodes())
                 {
@@ -885,22 +885,22 @@ namespace Veldevik.FormDesigner.WinForms
                 // Checked before the SubNewStatement branch; the two kinds do not overlap.
                 if (syntax != null && syntax is MethodStatementSyntax)
                 {
-                    type = new CodeMemberMethod();
+                    codeMethod = new CodeMemberMethod();
                 }
                 else if (syntax is SubNewStatementSyntax)
                 {
-                    type = new CodeConstructor();
+                    codeMethod = new CodeConstructor();
                 }
 
-                if (type != null)
+                if (codeMethod != null)
                 {
-                    type.Attributes = ConvertMemberAttributes(
+                    codeMethod.Attributes = ConvertMemberAttributes(
                     syntax.Modifiers,
                     false);
 
                     // Statements converted inside the body land in this method's collection until
                     // the matching pop in finally.
-                    StatementsPush(type.Statements);
+                    StatementsPush(codeMethod.Statements);
 
                     try
                     {
@@ -908,11 +908,11 @@ namespace Veldevik.FormDesigner.WinForms
                         walker.Visit(method);
 
                         // Constructors get the name "New" from the keyword text.
-                        type.Name = GetMethodName(syntax);
+                        codeMethod.Name = GetMethodName(syntax);
 
                         foreach (var item in walker.Parameters)
                         {
-                            ProcessMethodParameter(type, item);
+                            ProcessMethodParameter(codeMethod, item);
                         }
 
                         // Header statements are ignored by ProcessNode, so only the body is
@@ -929,7 +929,7 @@ namespace Veldevik.FormDesigner.WinForms
 
                     if (CurrentObject is CodeTypeDeclaration typeDeclaration)
                     {
-                        typeDeclaration.Members.Add(type);
+                        typeDeclaration.Members.Add(codeMethod);
                     }
                 }
             }
@@ -1030,19 +1030,19 @@ namespace Veldevik.FormDesigner.WinForms
                         // Only plain "=" assignments are handled; compound assignments fall to the
                         // default case, and nothing else in that case emits statements for them.
                         var assignmentStatement = node as AssignmentStatementSyntax;
-                        CodeAssignStatement condition = new CodeAssignStatement();
+                        CodeAssignStatement assignment = new CodeAssignStatement();
                         if (ProcessExpression(out CodeExpression left, assignmentStatement.Left))
                         {
-                            condition.Left = left;
+                            assignment.Left = left;
                         }
 
                         if (ProcessExpression(out CodeExpression right, assignmentStatement.Right))
                         {
-                            condition.Right = right;
+                            assignment.Right = right;
                         }
 
                         if (CurrentStatement != null)
-                            CurrentStatement.Add(condition);
+                            CurrentStatement.Add(assignment);
                         break;
                     default:
                         foreach (var item in node.ChildNodes())
@@ -1176,9 +1176,9 @@ namespace Veldevik.FormDesigner.WinForms
                     foreach (var item in inherit.Types)
                     {
                         // Only Inherits entries are read; Implements is not converted.
-                        if (ProcessExpression(out CodeTypeReference baseTypefs, item))
+                        if (ProcessExpression(out CodeTypeReference baseType, item))
                         {
-                            typeDeclaration.BaseTypes.Add(baseTypefs);
+                            typeDeclaration.BaseTypes.Add(baseType);
                         }
                     }
                 }
