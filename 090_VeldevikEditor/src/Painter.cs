@@ -126,8 +126,8 @@ namespace Veldevik.Editor
                 i++;
                 while (i < line.Length && line[i] != '\t' && line[start] != '\t')
                 {
-                    GetCharColors(line, data, scheme, lineStyle, styleItem, withSelection, index, i, out Color f2, out Color b2, out FontStyle s2);
-                    if (f2 != fore || b2 != back || s2 != style)
+                    GetCharColors(line, data, scheme, lineStyle, styleItem, withSelection, index, i, out Color nextFore, out Color nextBack, out FontStyle nextStyle);
+                    if (nextFore != fore || nextBack != back || nextStyle != style)
                         break;
                     i++;
                 }
