@@ -191,7 +191,7 @@ namespace Veldevik.Editor
                     fore = lex.ForeColor;
                 if (!lex.BackColor.IsEmpty)
                     back = lex.BackColor;
-                style = (FontStyle)(int)lex.FontStyle;
+                style = (FontStyle)lex.FontStyle;
             }
 
             if (data != null && i < data.Length && (data[i].TextStyle & TextStyle.SyntaxError) != 0)
