@@ -97,14 +97,14 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                         },
                     };
 
-                    var lineNumberLabel = new Label { FontAttributes = FontAttributes.Bold };
-                    lineNumberLabel.SetBinding(Label.TextProperty, static (ThreadData item) => item.Id);
+                    var idLabel = new Label { FontAttributes = FontAttributes.Bold };
+                    idLabel.SetBinding(Label.TextProperty, static (ThreadData item) => item.Id);
 
-                    var fileLabel = new Label { FontAttributes = FontAttributes.Bold };
-                    fileLabel.SetBinding(Label.TextProperty, static (ThreadData item) => item.Name);
+                    var nameLabel = new Label { FontAttributes = FontAttributes.Bold };
+                    nameLabel.SetBinding(Label.TextProperty, static (ThreadData item) => item.Name);
 
-                    var methodLabel = new Label { FontAttributes = FontAttributes.Bold };
-                    methodLabel.SetBinding(Label.TextProperty, static (ThreadData item) => item.Scope);
+                    var scopeLabel = new Label { FontAttributes = FontAttributes.Bold };
+                    scopeLabel.SetBinding(Label.TextProperty, static (ThreadData item) => item.Scope);
 
                     var image = new Image
                     {
@@ -116,9 +116,9 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                     image.SetBinding(Image.SourceProperty, static (ThreadData item) => item.ImageUrl);
 
                     grid.Add(image);
-                    grid.Add(fileLabel, 1, 0);
-                    grid.Add(lineNumberLabel, 2, 0);
-                    grid.Add(methodLabel, 3, 0);
+                    grid.Add(nameLabel, 1, 0);
+                    grid.Add(idLabel, 2, 0);
+                    grid.Add(scopeLabel, 3, 0);
 
                     // One recognizer instance is shared by every row the template creates; the row
                     // comes from the sender, not from the recognizer.
@@ -265,7 +265,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             {
                 // The name is the file made relative when possible, the raw file otherwise, and
                 // the thread title when there is no file. ImageUrl is not set here.
-                var lineNumberLabel = new ThreadData
+                var threadData = new ThreadData
                 {
                     Thread = t,
                     Name = t.File != null ? scopeResolutionService != null ? scopeResolutionService.GetRelativeFilePath(
@@ -275,7 +275,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                     Id = t.ThreadId,
                     Scope = GetMethodName(t),
                 };
-                ThreadList.Add(lineNumberLabel);
+                ThreadList.Add(threadData);
             }
         }
 
