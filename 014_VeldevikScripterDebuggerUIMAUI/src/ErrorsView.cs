@@ -284,11 +284,11 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                             WidthRequest = 16,
                         };
                         icon.SetBinding(Image.SourceProperty, static (ErrorData item) => item.ImageUrl);
-                        var codecLabel = new Label
+                        var codeLabel = new Label
                         {
                             FontAttributes = FontAttributes.Bold,
                         };
-                        codecLabel.SetBinding(Label.TextProperty, static (ErrorData item) => item.Code);
+                        codeLabel.SetBinding(Label.TextProperty, static (ErrorData item) => item.Code);
 
                         var descriptionLabel = new Label
                         {
@@ -309,7 +309,7 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                         lineLabel.SetBinding(Label.TextProperty, static (ErrorData item) => item.Line);
 
                         grid.Add(icon);
-                        grid.Add(codecLabel, 1, 0);
+                        grid.Add(codeLabel, 1, 0);
                         grid.Add(descriptionLabel, 2, 0);
                         grid.Add(fileLabel, 3, 0);
                         grid.Add(lineLabel, 4, 0);

@@ -333,12 +333,12 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                     // Joins the parameters with ", " and appends them in parentheses; for example
                     // "a" and "b" give "(a, b)". No parentheses are added when there are no
                     // parameters.
-                    var p = string.Empty;
-                    foreach (var prm in parameters)
-                        p += p != string.Empty ?
-                            string.Format(", {0}", prm) : prm;
-                    if (p != string.Empty)
-                        methodName += string.Format("({0})", p);
+                    var parameterText = string.Empty;
+                    foreach (var parameter in parameters)
+                        parameterText += parameterText != string.Empty ?
+                            string.Format(", {0}", parameter) : parameter;
+                    if (parameterText != string.Empty)
+                        methodName += string.Format("({0})", parameterText);
                 }
             }
 
