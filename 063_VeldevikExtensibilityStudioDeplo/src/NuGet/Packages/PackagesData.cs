@@ -192,7 +192,7 @@ public static class PackagesData
             ],
             TargetFrameworkSets.All);
 
-        Package scriterCommon = new(
+        Package scripterCommon = new(
             "Veldevik.Studio.Scripter.Common",
             version,
             "VeldeVik Scripter common infrastructure.",
@@ -211,7 +211,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter",
             version,
             "VeldeVik Scripter.",
-            [scriterCommon, veldevikStudioRoslyn],
+            [scripterCommon, veldevikStudioRoslyn],
             [
                 new PackageReferenceForFramework(new PackageReference("Microsoft.CSharp", "4.7.0"), TargetFrameworks.DotNetCore6_0),
                 new PackageReferenceForFramework(new PackageReference("Microsoft.Build", "15.8.166"), TargetFrameworks.DotNetCore6_0),
@@ -248,7 +248,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.TypeScript",
             version,
             "VeldeVik Scripter for TypeScript.",
-            [commonTypeScript, scriterCommon, sourcemapToolkitParser],
+            [commonTypeScript, scripterCommon, sourcemapToolkitParser],
             [
                 new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript." + v1 + ".dll"),
                 new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript." + v1 + ".xml"),
@@ -256,11 +256,11 @@ public static class PackagesData
             TargetFrameworkSets.All,
             true);
 
-        Package scripterIrn2 = new(
+        Package scripterIronPython2 = new(
             "Veldevik.Studio.Scripter.IronPython2",
             version,
             "VeldeVik Scripter for IronPython 2.",
-            [commonPython, scriterCommon, new("IronPython", "2.7.12")],
+            [commonPython, scripterCommon, new("IronPython", "2.7.12")],
             [
                 new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2." + v1 + ".dll"),
                 new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2." + v1 + ".xml"),
@@ -268,11 +268,11 @@ public static class PackagesData
             TargetFrameworkSets.All,
             true);
 
-        Package scripterIrn3 = new(
+        Package scripterIronPython = new(
             "Veldevik.Studio.Scripter.IronPython",
             version,
             "VeldeVik Scripter for IronPython 3.",
-            [commonPython, scriterCommon, new("IronPython", "3.4.1"), new("System.Runtime.CompilerServices.Unsafe", "6.0.0")],
+            [commonPython, scripterCommon, new("IronPython", "3.4.1"), new("System.Runtime.CompilerServices.Unsafe", "6.0.0")],
             [
                 new("Scripter.IronPython", "Veldevik.Scripter.IronPython." + v1 + ".dll"),
                 new("Scripter.IronPython", "Veldevik.Scripter.IronPython." + v1 + ".xml"),
@@ -284,7 +284,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Python",
             version,
             "VeldeVik Scripter for Python.",
-            [commonPython, scriterCommon, new("pythonnet", "3.0.4")],
+            [commonPython, scripterCommon, new("pythonnet", "3.0.4")],
             [
                 new("Scripter.Python", "Veldevik.Scripter.Python." + v1 + ".dll"),
                 new("Scripter.Python", "Veldevik.Scripter.Python." + v1 + ".xml"),
@@ -309,7 +309,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Debugger.Common",
             version,
             "VeldeVik Scripter Debugger common infrastructure.",
-            [scriterCommon],
+            [scripterCommon],
             [
                 new("Common.Scripter", "Veldevik.Scripter.Debugger.Common." + v1 + ".dll"),
                 new("Common.Scripter", "Veldevik.Scripter.Debugger.Common." + v1 + ".xml"),
@@ -377,7 +377,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Debugger.IronPython2",
             version,
             "VeldeVik Scripter Debugger for IronPython 2.",
-            [newtonsoftJson, scripterDebuggerCommon, scripterIrn2],
+            [newtonsoftJson, scripterDebuggerCommon, scripterIronPython2],
             [
                 new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2.Debugger." + v1 + ".dll"),
                 new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2.Debugger." + v1 + ".xml"),
@@ -388,7 +388,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Debugger.IronPython",
             version,
             "VeldeVik Scripter Debugger for IronPython 3.",
-            [newtonsoftJson, scripterDebuggerCommon, scripterIrn3],
+            [newtonsoftJson, scripterDebuggerCommon, scripterIronPython],
             [
                 new("Scripter.IronPython", "Veldevik.Scripter.IronPython.Debugger." + v1 + ".dll"),
                 new("Scripter.IronPython", "Veldevik.Scripter.IronPython.Debugger." + v1 + ".xml"),
@@ -829,7 +829,7 @@ public static class PackagesData
             ],
             TargetFrameworkSets.All);
 
-        Package debuggerDapCommmon = new Package(
+        Package debuggerDapCommon = new Package(
             "Veldevik.Studio.Scripter.Debugger.Dap",
             version,
             "VeldeVik Studio Debugger for DAP base library.",
@@ -849,7 +849,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Debugger.Dap.Cpp.Lldb",
             version,
             "VeldeVik Studio DAP Debugger for C++.",
-            [debuggerDapCommmon],
+            [debuggerDapCommon],
             [
                 new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb." + v1 + ".dll"),
                 new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb." + v1 + ".xml"),
@@ -873,7 +873,7 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Debugger.Dap.Python",
             version,
             "VeldeVik Studio DAP Debugger for Python.",
-            [debuggerDapCommmon],
+            [debuggerDapCommon],
             [
                 new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python." + v1 + ".dll"),
                 new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python." + v1 + ".xml"),
@@ -1110,8 +1110,8 @@ public static class PackagesData
             editorTypeScript,
             editorTypeScriptWpf,
             commonPython,
-            scripterIrn2,
-            scripterIrn3,
+            scripterIronPython2,
+            scripterIronPython,
             scripterDebuggerIronPython2,
             scripterDebuggerIronPython,
             editorSyntaxParsersPython,
@@ -1121,7 +1121,7 @@ public static class PackagesData
             editorPythonWpf,
             sourcemapToolkitParser,
             baristaDevToolsRuntime,
-            scriterCommon,
+            scripterCommon,
             scripterCore,
             scripterDebuggerCommon,
             scripterDebugger,
@@ -1168,7 +1168,7 @@ public static class PackagesData
             editorSyntaxParsersLspXmlEmbedded,
             editorSyntaxParsersLspR,
             editorSyntaxParsersLspREmbedded,
-            debuggerDapCommmon,
+            debuggerDapCommon,
             debuggerDapCpp,
             debuggerDapCppEmbedded,
             debuggerDapPython,
