@@ -113,7 +113,7 @@ public static class PackagesData
         // This aggregate package carries no Roslyn references of its own; it pulls in the Features
         // package, which in turn pulls in the base Roslyn package, so a consumer gets the whole
         // chain through a single reference.
-        Package r = new Package(
+        Package veldevikStudioRoslynDependencies = new Package(
             "Veldevik.Studio.RoslynDependencies",
             version,
             "Contains Roslyn dependencies used by VeldeVik Studio.",
@@ -125,7 +125,7 @@ public static class PackagesData
         // These three packages are returned on their own when roslynOnly is set and are also
         // spread at the end of the full list, so every Roslyn package appears exactly once in
         // either result.
-        Package[] result = [veldevikStudioRoslyn, veldevikStudioRoslynFeatures, r];
+        Package[] result = [veldevikStudioRoslyn, veldevikStudioRoslynFeatures, veldevikStudioRoslynDependencies];
 
         // When only the compiler-dependency packages are requested the method stops here, so the
         // version string is never parsed and may be in any form the Package constructor accepts.
@@ -134,12 +134,12 @@ public static class PackagesData
             return result;
 
         // The payload file names embed only the major part of the version, so "24.1.3" gives "24"
-        // and v1 becomes "v24", producing names such as Veldevik.Common.v24.dll. Version.Parse
+        // and versionTag becomes "v24", producing names such as Veldevik.Common.v24.dll. Version.Parse
         // throws on null, on an empty string and on text that is not two to four numeric
         // components, so an unparsable version fails here, after the Roslyn packages were built
         // but before any other package exists.
-        var vv = Version.Parse(version).Major.ToString();
-        string v1 = "v" + vv;
+        var majorVersion = Version.Parse(version).Major.ToString();
+        string versionTag = "v" + majorVersion;
 
         Package common = new(
             "Veldevik.Studio.Common",
@@ -148,14 +148,14 @@ public static class PackagesData
             [
             ],
             [
-                new("Common", "Veldevik.Common." + v1 + ".dll"),
-                new("Common", "Veldevik.Common." + v1 + ".xml"),
-                new("Common", @"de\Veldevik.Common." + v1 + ".resources.dll"),
-                new("Common", @"en\Veldevik.Common." + v1 + ".resources.dll"),
-                new("Common", @"es\Veldevik.Common." + v1 + ".resources.dll"),
-                new("Common", @"fr\Veldevik.Common." + v1 + ".resources.dll"),
-                new("Common", @"ru\Veldevik.Common." + v1 + ".resources.dll"),
-                new("Common", @"uk\Veldevik.Common." + v1 + ".resources.dll"),
+                new("Common", "Veldevik.Common." + versionTag + ".dll"),
+                new("Common", "Veldevik.Common." + versionTag + ".xml"),
+                new("Common", @"de\Veldevik.Common." + versionTag + ".resources.dll"),
+                new("Common", @"en\Veldevik.Common." + versionTag + ".resources.dll"),
+                new("Common", @"es\Veldevik.Common." + versionTag + ".resources.dll"),
+                new("Common", @"fr\Veldevik.Common." + versionTag + ".resources.dll"),
+                new("Common", @"ru\Veldevik.Common." + versionTag + ".resources.dll"),
+                new("Common", @"uk\Veldevik.Common." + versionTag + ".resources.dll"),
             ],
             TargetFrameworkSets.All);
 
@@ -165,8 +165,8 @@ public static class PackagesData
             "VeldeVik Studio common infrastructure for WPF.",
             [common],
             [
-                new("Common.Wpf", "Veldevik.Common.Wpf." + v1 + ".dll"),
-                new("Common.Wpf", "Veldevik.Common.Wpf." + v1 + ".xml"),
+                new("Common.Wpf", "Veldevik.Common.Wpf." + versionTag + ".dll"),
+                new("Common.Wpf", "Veldevik.Common.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -176,8 +176,8 @@ public static class PackagesData
             "VeldeVik Studio common infrastructure for TypeScript.",
             [common, clearScript, newtonsoftJson],
             [
-                new("Common.TypeScript", "Veldevik.Common.TypeScript." + v1 + ".dll"),
-                new("Common.TypeScript", "Veldevik.Common.TypeScript." + v1 + ".xml"),
+                new("Common.TypeScript", "Veldevik.Common.TypeScript." + versionTag + ".dll"),
+                new("Common.TypeScript", "Veldevik.Common.TypeScript." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -187,8 +187,8 @@ public static class PackagesData
             "VeldeVik Studio common infrastructure for Python.",
             [common, new("System.Runtime.InteropServices.RuntimeInformation", "4.3.0")],
             [
-                new("Common.Python", "Veldevik.Common.Python." + v1 + ".dll"),
-                new("Common.Python", "Veldevik.Common.Python." + v1 + ".xml"),
+                new("Common.Python", "Veldevik.Common.Python." + versionTag + ".dll"),
+                new("Common.Python", "Veldevik.Common.Python." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -198,8 +198,8 @@ public static class PackagesData
             "VeldeVik Scripter common infrastructure.",
             [common],
             [
-                new("Common.Scripter", "Veldevik.Scripter.Common." + v1 + ".dll"),
-                new("Common.Scripter", "Veldevik.Scripter.Common." + v1 + ".xml"),
+                new("Common.Scripter", "Veldevik.Scripter.Common." + versionTag + ".dll"),
+                new("Common.Scripter", "Veldevik.Scripter.Common." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -227,8 +227,8 @@ public static class PackagesData
                 new PackageReferenceForFramework(new PackageReference("Microsoft.Build.Utilities.Core", "15.8.166"), TargetFrameworks.DotNetCore8_0),
             ],
             [
-                new("Scripter", "Veldevik.Scripter." + v1 + ".dll"),
-                new("Scripter", "Veldevik.Scripter." + v1 + ".xml"),
+                new("Scripter", "Veldevik.Scripter." + versionTag + ".dll"),
+                new("Scripter", "Veldevik.Scripter." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All, true);
 
@@ -250,8 +250,8 @@ public static class PackagesData
             "VeldeVik Scripter for TypeScript.",
             [commonTypeScript, scripterCommon, sourcemapToolkitParser],
             [
-                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript." + v1 + ".dll"),
-                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript." + v1 + ".xml"),
+                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript." + versionTag + ".dll"),
+                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All,
             true);
@@ -262,8 +262,8 @@ public static class PackagesData
             "VeldeVik Scripter for IronPython 2.",
             [commonPython, scripterCommon, new("IronPython", "2.7.12")],
             [
-                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2." + v1 + ".dll"),
-                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2." + v1 + ".xml"),
+                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2." + versionTag + ".dll"),
+                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All,
             true);
@@ -274,8 +274,8 @@ public static class PackagesData
             "VeldeVik Scripter for IronPython 3.",
             [commonPython, scripterCommon, new("IronPython", "3.4.1"), new("System.Runtime.CompilerServices.Unsafe", "6.0.0")],
             [
-                new("Scripter.IronPython", "Veldevik.Scripter.IronPython." + v1 + ".dll"),
-                new("Scripter.IronPython", "Veldevik.Scripter.IronPython." + v1 + ".xml"),
+                new("Scripter.IronPython", "Veldevik.Scripter.IronPython." + versionTag + ".dll"),
+                new("Scripter.IronPython", "Veldevik.Scripter.IronPython." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All,
             true);
@@ -286,8 +286,8 @@ public static class PackagesData
             "VeldeVik Scripter for Python.",
             [commonPython, scripterCommon, new("pythonnet", "3.0.4")],
             [
-                new("Scripter.Python", "Veldevik.Scripter.Python." + v1 + ".dll"),
-                new("Scripter.Python", "Veldevik.Scripter.Python." + v1 + ".xml"),
+                new("Scripter.Python", "Veldevik.Scripter.Python." + versionTag + ".dll"),
+                new("Scripter.Python", "Veldevik.Scripter.Python." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All,
             true);
@@ -300,8 +300,8 @@ public static class PackagesData
             "VeldeVik Scripter for Python embedded Python payload.",
             [commonPython],
             [
-                new("Scripter.Python", "Veldevik.Scripter.Python.Embedded." + v1 + ".dll"),
-                new("Scripter.Python", "Veldevik.Scripter.Python.Embedded." + v1 + ".xml"),
+                new("Scripter.Python", "Veldevik.Scripter.Python.Embedded." + versionTag + ".dll"),
+                new("Scripter.Python", "Veldevik.Scripter.Python.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -311,8 +311,8 @@ public static class PackagesData
             "VeldeVik Scripter Debugger common infrastructure.",
             [scripterCommon],
             [
-                new("Common.Scripter", "Veldevik.Scripter.Debugger.Common." + v1 + ".dll"),
-                new("Common.Scripter", "Veldevik.Scripter.Debugger.Common." + v1 + ".xml"),
+                new("Common.Scripter", "Veldevik.Scripter.Debugger.Common." + versionTag + ".dll"),
+                new("Common.Scripter", "Veldevik.Scripter.Debugger.Common." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -338,8 +338,8 @@ public static class PackagesData
                 new(new PackageReference("EasyPipes", "1.3.0"), TargetFrameworks.DotNetCore8_0),
             ],
             [
-                new("Scripter", "Veldevik.Scripter.Debugger." + v1 + ".dll"),
-                new("Scripter", "Veldevik.Scripter.Debugger." + v1 + ".xml"),
+                new("Scripter", "Veldevik.Scripter.Debugger." + versionTag + ".dll"),
+                new("Scripter", "Veldevik.Scripter.Debugger." + versionTag + ".xml"),
                 new("Scripter", "mdbgeng.dll"),
                 new("Scripter", "mdbgeng.xml"),
                 new("Scripter", "corapi.dll"),
@@ -368,8 +368,8 @@ public static class PackagesData
                 "VeldeVik Scripter Debugger for TypeScript.",
                 [newtonsoftJson, scripterDebuggerCommon, scripterTypescript, baristaDevToolsRuntime],
                 [
-                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript.Debugger." + v1 + ".dll"),
-                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript.Debugger." + v1 + ".xml"),
+                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript.Debugger." + versionTag + ".dll"),
+                new("Scripter.TypeScript", "Veldevik.Scripter.TypeScript.Debugger." + versionTag + ".xml"),
                 ],
                 TargetFrameworkSets.All);
 
@@ -379,8 +379,8 @@ public static class PackagesData
             "VeldeVik Scripter Debugger for IronPython 2.",
             [newtonsoftJson, scripterDebuggerCommon, scripterIronPython2],
             [
-                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2.Debugger." + v1 + ".dll"),
-                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2.Debugger." + v1 + ".xml"),
+                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2.Debugger." + versionTag + ".dll"),
+                new("Scripter.IronPython2", "Veldevik.Scripter.IronPython2.Debugger." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -390,8 +390,8 @@ public static class PackagesData
             "VeldeVik Scripter Debugger for IronPython 3.",
             [newtonsoftJson, scripterDebuggerCommon, scripterIronPython],
             [
-                new("Scripter.IronPython", "Veldevik.Scripter.IronPython.Debugger." + v1 + ".dll"),
-                new("Scripter.IronPython", "Veldevik.Scripter.IronPython.Debugger." + v1 + ".xml"),
+                new("Scripter.IronPython", "Veldevik.Scripter.IronPython.Debugger." + versionTag + ".dll"),
+                new("Scripter.IronPython", "Veldevik.Scripter.IronPython.Debugger." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -401,8 +401,8 @@ public static class PackagesData
                 "VeldeVik Scripter Debugger for Python.",
                 [newtonsoftJson, scripterDebuggerCommon, scripterPython],
                 [
-                new("Scripter.Python", "Veldevik.Scripter.Python.Debugger." + v1 + ".dll"),
-                new("Scripter.Python", "Veldevik.Scripter.Python.Debugger." + v1 + ".xml"),
+                new("Scripter.Python", "Veldevik.Scripter.Python.Debugger." + versionTag + ".dll"),
+                new("Scripter.Python", "Veldevik.Scripter.Python.Debugger." + versionTag + ".xml"),
                 ],
                 TargetFrameworkSets.All);
 
@@ -412,8 +412,8 @@ public static class PackagesData
             "VeldeVik Scripter UI for Windows Forms.",
             [scripterDebuggerCommon],
             [
-                new("ScripterUI", "Veldevik.Scripter.Debugger.UI." + v1 + ".dll"),
-                new("ScripterUI", "Veldevik.Scripter.Debugger.UI." + v1 + ".xml"),
+                new("ScripterUI", "Veldevik.Scripter.Debugger.UI." + versionTag + ".dll"),
+                new("ScripterUI", "Veldevik.Scripter.Debugger.UI." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -423,8 +423,8 @@ public static class PackagesData
             "VeldeVik Scripter UI for WPF.",
             [scripterDebuggerCommon, commonWpf],
             [
-                new("ScripterUI.Wpf", "Veldevik.Scripter.Debugger.UI.Wpf." + v1 + ".dll"),
-                new("ScripterUI.Wpf", "Veldevik.Scripter.Debugger.UI.Wpf." + v1 + ".xml"),
+                new("ScripterUI.Wpf", "Veldevik.Scripter.Debugger.UI.Wpf." + versionTag + ".dll"),
+                new("ScripterUI.Wpf", "Veldevik.Scripter.Debugger.UI.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -434,8 +434,8 @@ public static class PackagesData
             "VeldeVik Editor syntax parsing infrastructure.",
             [common],
             [
-                new("Syntax", "Veldevik.Syntax." + v1 + ".dll"),
-                new("Syntax", "Veldevik.Syntax." + v1 + ".xml"),
+                new("Syntax", "Veldevik.Syntax." + versionTag + ".dll"),
+                new("Syntax", "Veldevik.Syntax." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersAdvanced = new(
@@ -444,8 +444,8 @@ public static class PackagesData
             "VeldeVik Editor advanced syntax parsers.",
             [editorSyntax],
             [
-                new("Syntax", "Veldevik.Syntax.Parsers.Advanced." + v1 + ".dll"),
-                new("Syntax", "Veldevik.Syntax.Parsers.Advanced." + v1 + ".xml"),
+                new("Syntax", "Veldevik.Syntax.Parsers.Advanced." + versionTag + ".dll"),
+                new("Syntax", "Veldevik.Syntax.Parsers.Advanced." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersGeneric = new(
@@ -454,8 +454,8 @@ public static class PackagesData
             "VeldeVik Editor generic syntax parsers.",
             [editorSyntax],
             [
-                new("Syntax", "Veldevik.Syntax.Parsers.Generic." + v1 + ".dll"),
-                new("Syntax", "Veldevik.Syntax.Parsers.Generic." + v1 + ".xml"),
+                new("Syntax", "Veldevik.Syntax.Parsers.Generic." + versionTag + ".dll"),
+                new("Syntax", "Veldevik.Syntax.Parsers.Generic." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         // The two trailing arguments pass false and then true; this is the only package that
@@ -466,8 +466,8 @@ public static class PackagesData
             "VeldeVik Editor generic TextMate syntax parsers.",
             [editorSyntax, textMate, new("System.Text.Json", "8.0.5")],
             [
-                new("Syntax.TextMate", "Veldevik.Syntax.Parsers.TextMate." + v1 + ".dll"),
-                new("Syntax.TextMate", "Veldevik.Syntax.Parsers.TextMate." + v1 + ".xml"),
+                new("Syntax.TextMate", "Veldevik.Syntax.Parsers.TextMate." + versionTag + ".dll"),
+                new("Syntax.TextMate", "Veldevik.Syntax.Parsers.TextMate." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All, false, true);
         Package editorSyntaxParsersRoslyn = new(
@@ -476,8 +476,8 @@ public static class PackagesData
             "VeldeVik Editor Roslyn syntax parsers.",
             [editorSyntax, veldevikStudioRoslynFeatures],
             [
-                new("Syntax", "Veldevik.Syntax.Parsers.Roslyn." + v1 + ".dll"),
-                new("Syntax", "Veldevik.Syntax.Parsers.Roslyn." + v1 + ".xml"),
+                new("Syntax", "Veldevik.Syntax.Parsers.Roslyn." + versionTag + ".dll"),
+                new("Syntax", "Veldevik.Syntax.Parsers.Roslyn." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -487,8 +487,8 @@ public static class PackagesData
             "VeldeVik Editor XAML syntax parsers.",
             [editorSyntax],
             [
-                new("Syntax", "Veldevik.Syntax.Parsers.XAML." + v1 + ".dll"),
-                new("Syntax", "Veldevik.Syntax.Parsers.XAML." + v1 + ".xml"),
+                new("Syntax", "Veldevik.Syntax.Parsers.XAML." + versionTag + ".dll"),
+                new("Syntax", "Veldevik.Syntax.Parsers.XAML." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -498,8 +498,8 @@ public static class PackagesData
             "VeldeVik Editor TypeScript syntax parsers.",
             [editorSyntax, commonTypeScript],
             [
-                new("Syntax.TypeScript", "Veldevik.Syntax.Parsers.TypeScript." + v1 + ".dll"),
-                new("Syntax.TypeScript", "Veldevik.Syntax.Parsers.TypeScript." + v1 + ".xml"),
+                new("Syntax.TypeScript", "Veldevik.Syntax.Parsers.TypeScript." + versionTag + ".dll"),
+                new("Syntax.TypeScript", "Veldevik.Syntax.Parsers.TypeScript." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -509,8 +509,8 @@ public static class PackagesData
             "VeldeVik Editor Python syntax parsers.",
             [editorSyntax, commonPython],
             [
-                new("Syntax.Python", "Veldevik.Syntax.Parsers.Advanced.Python." + v1 + ".dll"),
-                new("Syntax.Python", "Veldevik.Syntax.Parsers.Advanced.Python." + v1 + ".xml"),
+                new("Syntax.Python", "Veldevik.Syntax.Parsers.Advanced.Python." + versionTag + ".dll"),
+                new("Syntax.Python", "Veldevik.Syntax.Parsers.Advanced.Python." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -520,8 +520,8 @@ public static class PackagesData
             "VeldeVik Editor for Windows Forms.",
             [editorSyntax],
             [
-                new("Editor", "Veldevik.Editor." + v1 + ".dll"),
-                new("Editor", "Veldevik.Editor." + v1 + ".xml"),
+                new("Editor", "Veldevik.Editor." + versionTag + ".dll"),
+                new("Editor", "Veldevik.Editor." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All, true);
 
@@ -531,8 +531,8 @@ public static class PackagesData
             "VeldeVik Editor for WPF.",
             [editorSyntax, commonWpf],
             [
-                new("Editor.Wpf", "Veldevik.Editor.Wpf." + v1 + ".dll"),
-                new("Editor.Wpf", "Veldevik.Editor.Wpf." + v1 + ".xml"),
+                new("Editor.Wpf", "Veldevik.Editor.Wpf." + versionTag + ".dll"),
+                new("Editor.Wpf", "Veldevik.Editor.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All, true);
 
@@ -544,8 +544,8 @@ public static class PackagesData
             "VeldeVik Form Designer for Windows Forms common infrastructure.",
             [],
             [
-                new("FormDesigner", "Veldevik.FormDesigner.Designers." + v1 + ".dll"),
-                new("FormDesigner", "Veldevik.FormDesigner.Designers." + v1 + ".xml"),
+                new("FormDesigner", "Veldevik.FormDesigner.Designers." + versionTag + ".dll"),
+                new("FormDesigner", "Veldevik.FormDesigner.Designers." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.AllDotNetCore);
 
@@ -563,8 +563,8 @@ public static class PackagesData
                 new(formDesignerDesigners, TargetFrameworks.DotNetCore8_0),
             ],
             [
-                new("FormDesigner", "Veldevik.FormDesigner." + v1 + ".dll"),
-                new("FormDesigner", "Veldevik.FormDesigner." + v1 + ".xml"),
+                new("FormDesigner", "Veldevik.FormDesigner." + versionTag + ".dll"),
+                new("FormDesigner", "Veldevik.FormDesigner." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All, true);
 
@@ -574,8 +574,8 @@ public static class PackagesData
             "VeldeVik Form Designer for WPF common infrastructure.",
             [common, commonWpf],
             [
-                new("FormDesigner.Wpf", "Veldevik.FormDesigner.Wpf." + v1 + ".dll"),
-                new("FormDesigner.Wpf", "Veldevik.FormDesigner.Wpf." + v1 + ".xml"),
+                new("FormDesigner.Wpf", "Veldevik.FormDesigner.Wpf." + versionTag + ".dll"),
+                new("FormDesigner.Wpf", "Veldevik.FormDesigner.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All, true);
 
@@ -585,8 +585,8 @@ public static class PackagesData
             "VeldeVik Form Designer for Windows Forms.",
             [formDesignerWinF, veldevikStudioRoslyn],
             [
-                new("FormDesigner.Roslyn", "Veldevik.FormDesigner.Roslyn." + v1 + ".dll"),
-                new("FormDesigner.Roslyn", "Veldevik.FormDesigner.Roslyn." + v1 + ".xml"),
+                new("FormDesigner.Roslyn", "Veldevik.FormDesigner.Roslyn." + versionTag + ".dll"),
+                new("FormDesigner.Roslyn", "Veldevik.FormDesigner.Roslyn." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -596,8 +596,8 @@ public static class PackagesData
             "VeldeVik Form Designer for TypeScript/Windows Forms.",
             [commonTypeScript, formDesignerWinF],
             [
-                new("FormDesigner.TypeScript", "Veldevik.FormDesigner.TypeScript." + v1 + ".dll"),
-                new("FormDesigner.TypeScript", "Veldevik.FormDesigner.TypeScript." + v1 + ".xml"),
+                new("FormDesigner.TypeScript", "Veldevik.FormDesigner.TypeScript." + versionTag + ".dll"),
+                new("FormDesigner.TypeScript", "Veldevik.FormDesigner.TypeScript." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -607,8 +607,8 @@ public static class PackagesData
             "VeldeVik Form Designer for Python/Windows Forms.",
             [commonPython, formDesignerWinF],
             [
-                new("FormDesigner.Python", "Veldevik.FormDesigner.Python." + v1 + ".dll"),
-                new("FormDesigner.Python", "Veldevik.FormDesigner.Python." + v1 + ".xml"),
+                new("FormDesigner.Python", "Veldevik.FormDesigner.Python." + versionTag + ".dll"),
+                new("FormDesigner.Python", "Veldevik.FormDesigner.Python." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -618,8 +618,8 @@ public static class PackagesData
             "VeldeVik Form Designer for WPF.",
             [formDesignerCommonWpf, veldevikStudioRoslyn],
             [
-                new("FormDesigner.Roslyn.Wpf", "Veldevik.FormDesigner.Roslyn.Wpf." + v1 + ".dll"),
-                new("FormDesigner.Roslyn.Wpf", "Veldevik.FormDesigner.Roslyn.Wpf." + v1 + ".xml"),
+                new("FormDesigner.Roslyn.Wpf", "Veldevik.FormDesigner.Roslyn.Wpf." + versionTag + ".dll"),
+                new("FormDesigner.Roslyn.Wpf", "Veldevik.FormDesigner.Roslyn.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -630,8 +630,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.Common",
             [editorWinF],
             [
-                new("Studio.Libraries", "Veldevik.Editor.Common." + v1 + ".dll"),
-                new("Studio.Libraries", "Veldevik.Editor.Common." + v1 + ".xml"),
+                new("Studio.Libraries", "Veldevik.Editor.Common." + versionTag + ".dll"),
+                new("Studio.Libraries", "Veldevik.Editor.Common." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -641,8 +641,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.Common.Wpf",
             [editorWpf],
             [
-                new("Studio.Libraries.Wpf", "Veldevik.Editor.Common.Wpf." + v1 + ".dll"),
-                new("Studio.Libraries.Wpf", "Veldevik.Editor.Common.Wpf." + v1 + ".xml"),
+                new("Studio.Libraries.Wpf", "Veldevik.Editor.Common.Wpf." + versionTag + ".dll"),
+                new("Studio.Libraries.Wpf", "Veldevik.Editor.Common.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -678,8 +678,8 @@ public static class PackagesData
                 new(editorSyntaxParsersXaml, TargetFrameworks.DotNetCore8_0),
             ],
             [
-                new("Studio.Libraries.Wpf", "Veldevik.Editor.Roslyn.Wpf." + v1 + ".dll"),
-                new("Studio.Libraries.Wpf", "Veldevik.Editor.Roslyn.Wpf." + v1 + ".xml"),
+                new("Studio.Libraries.Wpf", "Veldevik.Editor.Roslyn.Wpf." + versionTag + ".dll"),
+                new("Studio.Libraries.Wpf", "Veldevik.Editor.Roslyn.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -714,8 +714,8 @@ public static class PackagesData
                 new(editorSyntaxParsersXaml, TargetFrameworks.DotNetCore8_0),
             ],
             [
-                new("Studio.Libraries", "Veldevik.Editor.Roslyn." + v1 + ".dll"),
-                new("Studio.Libraries", "Veldevik.Editor.Roslyn." + v1 + ".xml"),
+                new("Studio.Libraries", "Veldevik.Editor.Roslyn." + versionTag + ".dll"),
+                new("Studio.Libraries", "Veldevik.Editor.Roslyn." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -725,8 +725,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.TypeScript",
             [editorCommon, editorSyntaxParsersTypeScript, commonTypeScript],
             [
-                new("Scripter.TypeScript", "Veldevik.Editor.TypeScript." + v1 + ".dll"),
-                new("Scripter.TypeScript", "Veldevik.Editor.TypeScript." + v1 + ".xml"),
+                new("Scripter.TypeScript", "Veldevik.Editor.TypeScript." + versionTag + ".dll"),
+                new("Scripter.TypeScript", "Veldevik.Editor.TypeScript." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -736,8 +736,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.IronPython",
             [editorCommon, editorSyntaxParsersPython, commonPython],
             [
-                new("Scripter.IronPython", "Veldevik.Editor.IronPython." + v1 + ".dll"),
-                new("Scripter.IronPython", "Veldevik.Editor.IronPython." + v1 + ".xml"),
+                new("Scripter.IronPython", "Veldevik.Editor.IronPython." + versionTag + ".dll"),
+                new("Scripter.IronPython", "Veldevik.Editor.IronPython." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -747,8 +747,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.Python",
             [editorCommon, editorSyntaxParsersPython, commonPython],
             [
-                new("Scripter.Python", "Veldevik.Editor.Python." + v1 + ".dll"),
-                new("Scripter.Python", "Veldevik.Editor.Python." + v1 + ".xml"),
+                new("Scripter.Python", "Veldevik.Editor.Python." + versionTag + ".dll"),
+                new("Scripter.Python", "Veldevik.Editor.Python." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -758,8 +758,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.TypeScript.Wpf",
             [editorCommonWpf, editorSyntaxParsersTypeScript, commonTypeScript],
             [
-                new("Scripter.TypeScript.Wpf", "Veldevik.Editor.TypeScript.Wpf." + v1 + ".dll"),
-                new("Scripter.TypeScript.Wpf", "Veldevik.Editor.TypeScript.Wpf." + v1 + ".xml"),
+                new("Scripter.TypeScript.Wpf", "Veldevik.Editor.TypeScript.Wpf." + versionTag + ".dll"),
+                new("Scripter.TypeScript.Wpf", "Veldevik.Editor.TypeScript.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -769,8 +769,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.IronPython.Wpf",
             [editorCommonWpf, editorSyntaxParsersPython, commonPython],
             [
-                new("Scripter.IronPython.Wpf", "Veldevik.Editor.IronPython.Wpf." + v1 + ".dll"),
-                new("Scripter.IronPython.Wpf", "Veldevik.Editor.IronPython.Wpf." + v1 + ".xml"),
+                new("Scripter.IronPython.Wpf", "Veldevik.Editor.IronPython.Wpf." + versionTag + ".dll"),
+                new("Scripter.IronPython.Wpf", "Veldevik.Editor.IronPython.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -780,8 +780,8 @@ public static class PackagesData
             "Veldevik.Studio.Editor.Python.Wpf",
             [editorCommonWpf, editorSyntaxParsersPython, commonPython],
             [
-                new("Scripter.Python.Wpf", "Veldevik.Editor.Python.Wpf." + v1 + ".dll"),
-                new("Scripter.Python.Wpf", "Veldevik.Editor.Python.Wpf." + v1 + ".xml"),
+                new("Scripter.Python.Wpf", "Veldevik.Editor.Python.Wpf." + versionTag + ".dll"),
+                new("Scripter.Python.Wpf", "Veldevik.Editor.Python.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -791,8 +791,8 @@ public static class PackagesData
             "Veldevik.Studio.FormDesigner.Integration",
             [editorCommon, formDesignerWinFForms],
             [
-                new("Studio.Libraries", "Veldevik.FormDesigner.Integration." + v1 + ".dll"),
-                new("Studio.Libraries", "Veldevik.FormDesigner.Integration." + v1 + ".xml"),
+                new("Studio.Libraries", "Veldevik.FormDesigner.Integration." + versionTag + ".dll"),
+                new("Studio.Libraries", "Veldevik.FormDesigner.Integration." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -802,8 +802,8 @@ public static class PackagesData
             "Veldevik.Studio.FormDesigner.Integration.Wpf",
             [editorCommonWpf, formDesignerWpf],
             [
-                new("Studio.Libraries.Wpf", "Veldevik.FormDesigner.Integration.Wpf." + v1 + ".dll"),
-                new("Studio.Libraries.Wpf", "Veldevik.FormDesigner.Integration.Wpf." + v1 + ".xml"),
+                new("Studio.Libraries.Wpf", "Veldevik.FormDesigner.Integration.Wpf." + versionTag + ".dll"),
+                new("Studio.Libraries.Wpf", "Veldevik.FormDesigner.Integration.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -813,8 +813,8 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Integration",
             [editorCommon, scripterDebuggerScriptUIWinF],
             [
-                new("Studio.Libraries", "Veldevik.Scripter.Integration." + v1 + ".dll"),
-                new("Studio.Libraries", "Veldevik.Scripter.Integration." + v1 + ".xml"),
+                new("Studio.Libraries", "Veldevik.Scripter.Integration." + versionTag + ".dll"),
+                new("Studio.Libraries", "Veldevik.Scripter.Integration." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -824,8 +824,8 @@ public static class PackagesData
             "Veldevik.Studio.Scripter.Integration.Wpf",
             [editorCommonWpf, scripterDebuggerScriptUIWpf],
             [
-                new("Studio.Libraries.Wpf", "Veldevik.Scripter.Integration.Wpf." + v1 + ".dll"),
-                new("Studio.Libraries.Wpf", "Veldevik.Scripter.Integration.Wpf." + v1 + ".xml"),
+                new("Studio.Libraries.Wpf", "Veldevik.Scripter.Integration.Wpf." + versionTag + ".dll"),
+                new("Studio.Libraries.Wpf", "Veldevik.Scripter.Integration.Wpf." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -835,8 +835,8 @@ public static class PackagesData
             "VeldeVik Studio Debugger for DAP base library.",
             [editorSyntax, new("OmniSharp.Extensions.DebugAdapter.Client", "0.19.9")],
             [
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap." + v1 + ".dll"),
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap." + v1 + ".xml"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap." + versionTag + ".dll"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -851,8 +851,8 @@ public static class PackagesData
             "VeldeVik Studio DAP Debugger for C++.",
             [debuggerDapCommon],
             [
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb." + v1 + ".dll"),
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb." + v1 + ".xml"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb." + versionTag + ".dll"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -864,8 +864,8 @@ public static class PackagesData
             "VeldeVik Studio DAP Debugger for C++ with embedded DAP server payload.",
             [debuggerDapCpp, new("Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Bundle", "1.7.0")],
             [
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Embedded." + v1 + ".dll"),
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Embedded." + v1 + ".xml"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Embedded." + versionTag + ".dll"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Cpp.Lldb.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -875,8 +875,8 @@ public static class PackagesData
             "VeldeVik Studio DAP Debugger for Python.",
             [debuggerDapCommon],
             [
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python." + v1 + ".dll"),
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python." + v1 + ".xml"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python." + versionTag + ".dll"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -888,8 +888,8 @@ public static class PackagesData
             "VeldeVik Studio DAP Debugger for Python embedded in application process.",
             [debuggerDapPython, scripterPython],
             [
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python.Embedded." + v1 + ".dll"),
-                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python.Embedded." + v1 + ".xml"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python.Embedded." + versionTag + ".dll"),
+                new("Scripter.Dap", "Veldevik.Scripter.Debugger.Dap.Python.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
@@ -914,8 +914,8 @@ public static class PackagesData
             "VeldeVik Editor LSP syntax parsers.",
             [editorSyntax, editorSyntaxParsersTextMate, new("Markdig.Signed", "0.31.0"), new("OmniSharp.Extensions.LanguageClient", debugAdapterProtocolClientNuGetPackageVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lsp." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lsp." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lsp." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lsp." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspLua = new(
@@ -924,8 +924,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for Lua.",
             [editorSyntaxParsersLsp],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         // Each Embedded parser references its plain parser plus a server bundle pinned by the
@@ -936,8 +936,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for Lua with server bundle embedded.",
             [editorSyntaxParsersLspLua, new("Veldevik.Lsp.Servers.Sumneko.Lua.Bundle", veldevikLspServersSumnekoLuaBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua.Embedded." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua.Embedded." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua.Embedded." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Lua.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         // System.Management.Automation is published under a different package id for .NET
@@ -955,8 +955,8 @@ public static class PackagesData
                 new PackageReferenceForFramework(new PackageReference("System.Management.Automation", "7.3.4"), TargetFrameworks.DotNetCore8_0),
             ],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspPowerShellEmbedded = new(
@@ -965,8 +965,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for PowerShell with server bundle embedded.",
             [editorSyntaxParsersLspPowerShell, new("Veldevik.Lsp.Servers.Microsoft.PowerShell", veldevikLspServersMicrosoftPowershellBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell.Embedded." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell.Embedded." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell.Embedded." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.PowerShell.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspPython = new(
@@ -975,8 +975,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for Python.",
             [editorSyntaxParsersLsp],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspPythonEmbedded = new(
@@ -985,8 +985,8 @@ public static class PackagesData
             "VeldeVik Editor Pyls LSP parser for Python with server bundle embedded.",
             [editorSyntaxParsersLspPython, new("Veldevik.Lsp.Servers.Palantir.Pyls.Bundle", veldevikLspServersPalantirPylsBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspPythonEmbeddedPylsp = new(
@@ -995,8 +995,8 @@ public static class PackagesData
             "VeldeVik Editor Pylsp LSP parser for Python with server bundle embedded.",
             [editorSyntaxParsersLspPython, new("Veldevik.Lsp.Servers.Pylsp.Bundle", veldevikLspServersFabiospyPylspBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pylsp." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pylsp." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pylsp." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pylsp." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspPythonEmbeddedPyright = new(
@@ -1005,8 +1005,8 @@ public static class PackagesData
             "VeldeVik Editor Pyright LSP parser for Python with server bundle embedded.",
             [editorSyntaxParsersLspPython, new("Veldevik.Lsp.Servers.Pyright.Bundle", veldevikLspServersMicrosoftPyrightBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pyright." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pyright." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pyright." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Python.Embedded.Pyright." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspClangd = new(
@@ -1015,8 +1015,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for C++ via LLVM Clangd.",
             [editorSyntaxParsersLsp],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspClangdEmbedded = new(
@@ -1025,8 +1025,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for C++ via LLVM Clangd with server bundle embedded.",
             [editorSyntaxParsersLspClangd, new("Veldevik.Lsp.Servers.Llvm.Clangd.Bundle", veldevikLspServersLlvmClangdBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd.Embedded." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd.Embedded." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd.Embedded." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Clangd.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspJava = new(
@@ -1035,8 +1035,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for Java.",
             [editorSyntaxParsersLsp],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspJavaEmbedded = new(
@@ -1046,8 +1046,8 @@ public static class PackagesData
             [editorSyntaxParsersLspJava,
             new("Veldevik.Lsp.Servers.Eclipse.Jdt.Bundle", veldevikLspServersEclipseJdtBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java.Embedded." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java.Embedded." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java.Embedded." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Java.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspXml = new(
@@ -1056,8 +1056,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for Xml.",
             [editorSyntaxParsersLsp],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspXmlEmbedded = new(
@@ -1067,8 +1067,8 @@ public static class PackagesData
             [editorSyntaxParsersLspXml,
             new("Veldevik.Lsp.Servers.Eclipse.Lemminx.Bundle", veldevikLspServersEclipseLemminxBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml.Embedded." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml.Embedded." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml.Embedded." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.Xml.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspR = new(
@@ -1077,8 +1077,8 @@ public static class PackagesData
             "VeldeVik Editor LSP parser for R.",
             [editorSyntaxParsersLsp],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
         Package editorSyntaxParsersLspREmbedded = new(
@@ -1088,8 +1088,8 @@ public static class PackagesData
             [editorSyntaxParsersLspR,
             new("Veldevik.Lsp.Servers.R.Bundle", veldevikLspServersRLanguageClientBundleVersion)],
             [
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R.Embedded." + v1 + ".dll"),
-                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R.Embedded." + v1 + ".xml"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R.Embedded." + versionTag + ".dll"),
+                new("Syntax.Lsp", "Veldevik.Syntax.Parsers.R.Embedded." + versionTag + ".xml"),
             ],
             TargetFrameworkSets.All);
 
