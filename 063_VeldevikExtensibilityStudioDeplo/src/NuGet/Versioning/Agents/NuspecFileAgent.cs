@@ -46,9 +46,9 @@ namespace Veldevik.ExtensibilityStudio.Deployment.NuGet.Versioning.Agents
             if (!match.Success)
                 return null;
 
-            Group g = match.Groups["version"];
+            Group versionGroup = match.Groups["version"];
 
-            return line.Remove(g.Index, g.Length).Insert(g.Index, packagesVersion.Version.ToString(3));
+            return line.Remove(versionGroup.Index, versionGroup.Length).Insert(versionGroup.Index, packagesVersion.Version.ToString(3));
         }
     }
 }
