@@ -58,8 +58,7 @@ namespace Veldevik.Scripter.Debugger.Dap
 
             // Any missing link in debugger, run or source passes null through as the script
             // source, leaving the path service to resolve without it.
-            var s = debugger?.ScriptRun?.ScriptSource;
-            return ScriptFilePathService.GetRelativeFilePath(s, fileName);
+            return ScriptFilePathService.GetRelativeFilePath(debugger?.ScriptRun?.ScriptSource, fileName);
         }
 
         /// <summary>
