@@ -1007,7 +1007,7 @@ namespace Veldevik.Scripter.Debugger.Dap
             await ReadBreakpointsAsync().ConfigureAwait(true);
             await SetExceptionBreakpointsAsync().ConfigureAwait(true);
 
-            var configurationResponse = await client.RequestConfigurationDone(new ConfigurationDoneArguments());
+            await client.RequestConfigurationDone(new ConfigurationDoneArguments());
 
             // The flag is set before the events are raised. OnTerminated requires it to be set
             // when the session ends.
