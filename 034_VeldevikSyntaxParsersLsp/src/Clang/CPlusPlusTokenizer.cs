@@ -1,6 +1,6 @@
 /*
- * Line tokenizer that colours C++ source for CPlusPlusParser (missing in the first commit; written
- * from its one caller, CPlusPlusParser.CreateTokenizer). It lexes as CTokenizer does and adds the
+ * Line tokenizer that colours C++ source for CPlusPlusParser, which creates it in
+ * CreateTokenizer. It lexes as CTokenizer does and adds the
  * C++ keywords.
  */
 namespace Veldevik.Syntax.Parsers.Clang

@@ -1,7 +1,6 @@
 /*
- * Line tokenizer that colours C source for CParser (missing in the first commit; written here from
- * what CParser asks of it: a SyntaxParser whose Scheme, Strings, ParseText, Outline and
- * ReparseText it forwards to). InitLexer registers one lexing procedure per start character. Each
+ * Line tokenizer that colours C source for CParser: a SyntaxParser whose Scheme, Strings, ParseText, Outline
+ * and ReparseText CParser forwards to. InitLexer registers one lexing procedure per start character. Each
  * procedure advances currentPos over one token and returns its style index (SyntaxTextStyleID), so
  * GetLexerStyle needs no mapping. Block comments and directive lines ending in a backslash run past
  * the end of a line: their procedures set State, and the next line resumes in that state.

@@ -1,7 +1,7 @@
 namespace Veldevik.ExtensibilityStudio.Deployment.VersionedNaming
 {
     /// <summary>
-    /// Options of one reference-fixing run. The first commit only passes them through
+    /// Options of one reference-fixing run. They are only passed through
     /// ReferencesFixerAgent; no agent reads one yet.
     /// </summary>
     public class AssemblyReferencesFixerOptions
