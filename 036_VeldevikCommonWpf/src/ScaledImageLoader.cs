@@ -66,11 +66,10 @@ namespace Veldevik.Common.Wpf
 
             Image LoadResourceImage() => LoadImage(name);
 
-            Image LoadResourceImage2() => LoadImage(name + "_HighDpi");
+            Image LoadHighDpiResourceImage() => LoadImage(name + "_HighDpi");
 
-            var img = new DisplayScaledImage(LoadResourceImage, LoadResourceImage2);
-            var result = ConvertImage(img.Image);
-            return result;
+            var img = new DisplayScaledImage(LoadResourceImage, LoadHighDpiResourceImage);
+            return ConvertImage(img.Image);
         }
     }
 }
