@@ -319,8 +319,7 @@ namespace Veldevik.Common.Python
 
             if (pythonExe == null)
                 return null;
-            string? result = Path.GetDirectoryName(pythonExe);
-            return result;
+            return Path.GetDirectoryName(pythonExe);
         }
 
         /// <summary>
