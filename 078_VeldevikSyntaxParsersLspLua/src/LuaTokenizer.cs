@@ -187,7 +187,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Lua
                     // whitespace follows it. For "a \  ", the trimmed length is 3, and currentPos
                     // after the backslash at index 2 is 3, so the token is LineContinuation;
                     // anywhere earlier it is IntDiv.
-                    if (currentPos >= source.TrimEnd(System.Array.Empty<char>()).Length)
+                    if (currentPos >= source.TrimEnd().Length)
                     {
                         token = LuaLexerToken.LineContinuation;
                     } else {
