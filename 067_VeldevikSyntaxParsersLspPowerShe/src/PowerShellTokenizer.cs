@@ -283,10 +283,10 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
             TokenList tokens,
             Token parseToken)
         {
-            int slexeme = GetSyntaxToken(parseToken);
+            int style = GetSyntaxToken(parseToken);
             // An override that returns a negative index leaves the token unstyled.
-            if (slexeme >= 0)
-                AddSyntaxToken(tokens, parseToken.Extent, slexeme);
+            if (style >= 0)
+                AddSyntaxToken(tokens, parseToken.Extent, style);
         }
 
         protected virtual void AddSyntaxTokens(TokenList tokens, IEnumerable<Token> parseTokens)
