@@ -53,12 +53,12 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
 
             // The project is generated in the temporary folder, with the XAML files and assembly
             // references added to it.
-            var projInfo = MSBuildHelper.BuildNETProj(false, false, true, false, projectFile, string.Empty, assemblyReferences, xamlFiles);
+            var projectFileName = MSBuildHelper.BuildNETProj(false, false, true, false, projectFile, string.Empty, assemblyReferences, xamlFiles);
 
-            var files = new List<string>();
+            var resources = new List<string>();
             var bamlFiles = new List<string>();
 
-            var result = GetIntermediateFilesAndResourcesForDotNetFramework(projInfo, name, assemblyName, debug, generatedCodeFiles, files, bamlFiles);
+            var result = GetIntermediateFilesAndResourcesForDotNetFramework(projectFileName, name, assemblyName, debug, generatedCodeFiles, resources, bamlFiles);
 
             if (result.IsSuccess)
             {
@@ -121,7 +121,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
 
             var build_method = msbuild_defaultBuildManager.GetType().GetMethod("Build");
 
-            dynamic projInfo = build_method.Invoke(msbuild_defaultBuildManager, new object[] { msbuild_buildParameters_instance, msbuild_buildrequestdata_instance });
+            dynamic buildResult = build_method.Invoke(msbuild_defaultBuildManager, new object[] { msbuild_buildParameters_instance, msbuild_buildrequestdata_instance });
 
             // Intermediate files land in a configuration subfolder, for example
             // "<outputPath>\Debug" when debug is true.
@@ -129,7 +129,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
 
             // The result is compared as a string because the BuildResultCode enum type is only
             // known through reflection.
-            if (projInfo.OverallResult.ToString() == "Success")
+            if (buildResult.OverallResult.ToString() == "Success")
             {
                 DirectoryInfo outputDir = new DirectoryInfo(outputPath);
                 // If the build succeeded but created no intermediate folder, the lists stay empty
@@ -150,7 +150,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
             else
             {
                 // A build can fail without an exception, so a generic message is the fallback.
-                dynamic exception = projInfo.Exception;
+                dynamic exception = buildResult.Exception;
                 if (exception != null)
                     return Result.Fail(exception.ToString());
                 return Result.Fail("Build failed.");
