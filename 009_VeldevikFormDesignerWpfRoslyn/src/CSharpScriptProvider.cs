@@ -21,12 +21,11 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
         {
             // The assembly name is the output file name without folder or extension; for example
             // "C:\out\Script.dll" gives "Script".
-            var result = CSharpCompilation.Create(
+            return CSharpCompilation.Create(
                 Path.GetFileNameWithoutExtension(AssemblyFileName),
                 trees,
                 references,
                 GetCompilationOptions() as CSharpCompilationOptions);
-            return result;
         }
 
         /// <summary>

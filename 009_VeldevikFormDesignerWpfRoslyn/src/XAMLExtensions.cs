@@ -66,8 +66,7 @@ namespace Veldevik.FormDesigner.Wpf.Roslyn
                 {
                     // Paths are made absolute so later consumers do not depend on the current
                     // directory.
-                    var newFile = Path.GetFullPath(file);
-                    generatedResources.Add(newFile);
+                    generatedResources.Add(Path.GetFullPath(file));
                 }
             }
 
