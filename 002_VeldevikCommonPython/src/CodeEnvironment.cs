@@ -434,9 +434,8 @@ namespace Veldevik.Common.Python
             string template = PythonLibNameWithoutExt + "*" + PathUtilities.GetLibraryExtension();
             // The longest match is taken so a versioned name wins over a shorter generic one; no
             // match gives null.
-            string result = Directory.GetFiles(path, template, opt)
+            return Directory.GetFiles(path, template, opt)
                 .OrderByDescending(x => x.Length).FirstOrDefault()!;
-            return result;
         }
     }
 }
