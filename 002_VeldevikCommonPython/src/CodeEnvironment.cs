@@ -380,20 +380,20 @@ namespace Veldevik.Common.Python
             bool multiLineResult = false,
             System.Text.Encoding? encoding = null)
         {
-            string tokenFileName =
+            string scriptFileName =
                 PathUtilities.GenTempFileName(".py", PathUtilities.GenTempFileNameFlags.UseTempPath);
 
             // Without an encoding the framework default for WriteAllText is used.
             if (encoding == null)
-                File.WriteAllText(tokenFileName, script);
+                File.WriteAllText(scriptFileName, script);
             else
-                File.WriteAllText(tokenFileName, script, encoding);
+                File.WriteAllText(scriptFileName, script, encoding);
 
-            string? result = RunPythonFileViaApp(tokenFileName, multiLineResult);
+            string? result = RunPythonFileViaApp(scriptFileName, multiLineResult);
             // The temporary file is removed only after the run returns; an exception from the run
             // leaves it behind.
-            if (File.Exists(tokenFileName))
-                File.Delete(tokenFileName);
+            if (File.Exists(scriptFileName))
+                File.Delete(scriptFileName);
             return result;
         }
 
