@@ -348,7 +348,7 @@ public class DebuggerPanelsTabControlView : SimpleTabControlView, IDebuggerPanel
 
             // True when the selected panel shares any flag with kind, so a combined kind matches
             // any of its panels.
-            return panel is not null && (panel.Kind & kind) != 0;
+            return panel is not null && (panel.Kind & kind) != DebuggerPanelKinds.None;
         }
 
         return false;
