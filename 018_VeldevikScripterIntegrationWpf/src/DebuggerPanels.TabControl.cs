@@ -226,8 +226,8 @@ namespace Veldevik.Scripter.Integration.Wpf
             this.Breakpoints.Debugger = newValue;
             this.CallStack.Debugger = newValue;
             this.Output.Debugger = newValue;
-            ((VariablesEvaluationControlBase)this.Locals).Debugger = newValue;
-            ((VariablesEvaluationControlBase)this.Watches).Debugger = newValue;
+            this.Locals.Debugger = newValue;
+            this.Watches.Debugger = newValue;
             this.Errors.Debugger = newValue;
             this.Threads.Debugger = newValue;
         }
