@@ -15,8 +15,8 @@ namespace Veldevik.Common.Wpf
     {
         public static IntPtr GetHandle(this Window wnd)
         {
-            var hwnd = new WindowInteropHelper(wnd);
-            return hwnd.Handle;
+            var interopHelper = new WindowInteropHelper(wnd);
+            return interopHelper.Handle;
         }
 
         public static bool IsHandleCreated(this Window wnd)
@@ -26,22 +26,22 @@ namespace Veldevik.Common.Wpf
 
         public static void RemoveIcon(Window window)
         {
-            var hwnd = new WindowInteropHelper(window);
-            IntPtr hWnd = hwnd.Handle;
+            var interopHelper = new WindowInteropHelper(window);
+            IntPtr hWnd = interopHelper.Handle;
             OSUtils.RemoveIcon(hWnd);
         }
 
         public static void DisableCloseButton(Window window)
         {
-            var hwnd = new WindowInteropHelper(window);
-            IntPtr hWnd = hwnd.Handle;
+            var interopHelper = new WindowInteropHelper(window);
+            IntPtr hWnd = interopHelper.Handle;
             OSUtils.DisableCloseButton(hWnd);
         }
 
         public static void HideMinimizeAndMaximizeButtons(Window window)
         {
-            var hwnd = new WindowInteropHelper(window);
-            IntPtr hWnd = hwnd.Handle;
+            var interopHelper = new WindowInteropHelper(window);
+            IntPtr hWnd = interopHelper.Handle;
             OSUtils.HideMinimizeAndMaximizeButtons(hWnd);
         }
     }
