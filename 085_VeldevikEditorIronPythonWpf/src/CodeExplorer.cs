@@ -216,40 +216,40 @@ namespace Veldevik.Editor.IronPython.Wpf
             ref TreeViewItem treeNode,
             string parentPath)
         {
-            foreach (TreeViewItem note in nodes)
+            foreach (TreeViewItem node in nodes)
             {
                 string path = string.IsNullOrEmpty(parentPath) ?
-                    GetNodePath(note) : parentPath + "." + GetNodePath(note);
+                    GetNodePath(node) : parentPath + "." + GetNodePath(node);
 
                 if (selNode == null && path == selectedNode)
-                    selNode = note;
+                    selNode = node;
                 if (treeNode == null && path == topNode)
-                    treeNode = note;
+                    treeNode = node;
 
-                if (note.Items.Count > 0 && list.IndexOf(path) >= 0)
-                    note.IsExpanded = true;
+                if (node.Items.Count > 0 && list.IndexOf(path) >= 0)
+                    node.IsExpanded = true;
 
                 AfterRefresh(
-                    list, note.Items, ref selNode, ref treeNode, path);
+                    list, node.Items, ref selNode, ref treeNode, path);
             }
         }
 
         /// <summary>
-        /// The ref arguments put the selection match in last and the top match in first. The
-        /// selection is then brought into view and selected, and the top item is expanded.
+        /// The ref arguments put the selection match in selectedItem and the top match in topItem.
+        /// The selection is then brought into view and selected, and the top item is expanded.
         /// </summary>
         private void AfterRefresh(IList<string> list)
         {
-            TreeViewItem first = null;
-            TreeViewItem last = null;
+            TreeViewItem topItem = null;
+            TreeViewItem selectedItem = null;
 
             AfterRefresh(
-                list, explorerTreeView.Items, ref last, ref first, string.Empty);
+                list, explorerTreeView.Items, ref selectedItem, ref topItem, string.Empty);
 
-            if (last != null)
-                ExpandAndSelectItem(explorerTreeView, last);
-            if (first != null)
-                first.IsExpanded = true;
+            if (selectedItem != null)
+                ExpandAndSelectItem(explorerTreeView, selectedItem);
+            if (topItem != null)
+                topItem.IsExpanded = true;
         }
 
         private bool IsNodeExist(ItemCollection nodes, string nodeName)
