@@ -297,12 +297,12 @@ namespace Veldevik.Editor.IronPython.Wpf
                 // image0.png and image2.png.
                 index += ScopeImageIndex(index > 2);
 
-                string imageIndex = string.Format("image{0}.png", index);
+                string imageFileName = string.Format("image{0}.png", index);
 
-                if (imageIndex != string.Empty)
+                if (imageFileName != string.Empty)
                 {
                     parent.DataContext = new BitmapImage(
-                        new Uri(string.Format("Images/{0}", imageIndex), UriKind.Relative));
+                        new Uri(string.Format("Images/{0}", imageFileName), UriKind.Relative));
                 }
 
                 parent.Tag = snode;
