@@ -153,10 +153,10 @@ namespace Veldevik.Editor.IronPython.Wpf
                 {
                     // The earlier expansion state is restored when this branch does not hold the
                     // item, so only the path to the found item is left expanded.
-                    bool exp = treeItem.IsExpanded;
+                    bool wasExpanded = treeItem.IsExpanded;
                     treeItem.IsExpanded = true;
                     if (!ExpandAndSelectItem(treeItem, itemToSelect))
-                        treeItem.IsExpanded = exp;
+                        treeItem.IsExpanded = wasExpanded;
                     else
                         return true;
                 }
