@@ -83,7 +83,7 @@ namespace Veldevik.Editor.IronPython.Wpf
             Point position)
         {
             ISyntaxNode node = GetNodeByPosition(control, position);
-            int si = -1;
+            int selectedIndex = -1;
 
             while (node != null)
             {
@@ -93,20 +93,20 @@ namespace Veldevik.Editor.IronPython.Wpf
                     // list can match.
                     if (((ComboBoxItemData)control.Items[i]).Tag == node)
                     {
-                        si = i;
+                        selectedIndex = i;
                         break;
                     }
                 }
 
-                if (si >= 0)
+                if (selectedIndex >= 0)
                     break;
 
                 node = node.Parent;
             }
 
-            if (si >= 0)
+            if (selectedIndex >= 0)
             {
-                control.SelectedIndex = si;
+                control.SelectedIndex = selectedIndex;
                 control.Foreground = SystemColors.WindowTextBrush;
             }
             else
@@ -221,7 +221,7 @@ namespace Veldevik.Editor.IronPython.Wpf
             ISyntaxParser parser,
             Point position)
         {
-            int si = -1;
+            int selectedIndex = -1;
 
             ISyntaxNode node = GetNode(parser, position);
 
@@ -231,20 +231,20 @@ namespace Veldevik.Editor.IronPython.Wpf
                 {
                     if (((ComboBoxItemData)control.Items[i]).Tag == node)
                     {
-                        si = i;
+                        selectedIndex = i;
                         break;
                     }
                 }
 
-                if (si >= 0)
+                if (selectedIndex >= 0)
                     break;
 
                 node = node.Parent;
             }
 
-            if (si >= 0)
+            if (selectedIndex >= 0)
             {
-                control.SelectedIndex = si;
+                control.SelectedIndex = selectedIndex;
                 control.Foreground = SystemColors.WindowTextBrush;
             }
             else
