@@ -96,10 +96,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
                         FileShare.None);
                     using var reader = new StreamReader(file);
 
-                    var text = reader.ReadToEnd();
-                    var sessionInfo = JObject.Parse(text);
-
-                    return sessionInfo;
+                    return JObject.Parse(reader.ReadToEnd());
                 }
                 catch (System.Exception)
                 {
