@@ -66,8 +66,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.PowerShell
         public override void StopParsing()
         {
             base.StopParsing();
-            CancellationTokenSource cancellationTokenSource = parseTokenSource;
-            cancellationTokenSource?.Cancel();
+            parseTokenSource?.Cancel();
         }
 
         public override void ReparseText()
