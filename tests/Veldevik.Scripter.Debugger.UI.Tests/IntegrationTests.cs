@@ -104,13 +104,13 @@ namespace Veldevik.Scripter.Debugger.UI.Tests
             var edit = new DebugCodeEdit { Debugger = d.Api };
             edit.LoadFile(file);
             edit.Position = new System.Drawing.Point(0, 1);
-            var f9 = typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var onKeyDown = typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
-            f9.Invoke(edit, new object[] { new KeyEventArgs(Keys.F9) });
+            onKeyDown.Invoke(edit, new object[] { new KeyEventArgs(Keys.F9) });
             Assert.Equal(2, d.Breakpoints.Breakpoints.Single(b => b.FilePath == file).LineNumber);
             Assert.Equal(new[] { BreakpointStyle }, Styles(edit, 1));
 
-            f9.Invoke(edit, new object[] { new KeyEventArgs(Keys.F9) });
+            onKeyDown.Invoke(edit, new object[] { new KeyEventArgs(Keys.F9) });
             Assert.Empty(d.Breakpoints.Breakpoints);
             Assert.Empty(Styles(edit, 1));
         });
