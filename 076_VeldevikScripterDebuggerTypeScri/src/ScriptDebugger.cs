@@ -668,12 +668,12 @@ namespace Veldevik.Scripter.Debugger.TypeScript
                 });
 
                 // __proto__ and function-valued properties are left out of the child list.
-                var funcs = properties.Result
+                var childProperties = properties.Result
                     .Where(x => (x.Name != "__proto__") && x.Value?.Type != "function");
                 // Numeric names keep the engine's order and come first. All other names follow in
                 // sorted order.
-                var indexed = funcs.Where(x => int.TryParse(x.Name, out _));
-                var nonIndexed = funcs.Where(x => int.TryParse(x.Name, out _) == false);
+                var indexed = childProperties.Where(x => int.TryParse(x.Name, out _));
+                var nonIndexed = childProperties.Where(x => int.TryParse(x.Name, out _) == false);
                 results.AddRange(indexed.Select(prop =>
                 {
                     string childExpression = expression + "." + prop.Name;
@@ -732,21 +732,21 @@ namespace Veldevik.Scripter.Debugger.TypeScript
 
                 // The primitive value is used first, then the description without its stack trace,
                 // then "null".
-                string s2 = response.Result?.Value?.ToString();
-                if (s2 == null)
-                    s2 = RemoveStackTrace(response.Result?.Description);
+                string valueString = response.Result?.Value?.ToString();
+                if (valueString == null)
+                    valueString = RemoveStackTrace(response.Result?.Description);
 
-                if (s2 == null)
-                    s2 = "null";
+                if (valueString == null)
+                    valueString = "null";
 
                 // ExceptionDetails is set when the expression itself threw. The text then holds
                 // the error description.
                 if (response.ExceptionDetails != null)
-                    return new ErrorEvaluationResult(expression, expression, s2);
+                    return new ErrorEvaluationResult(expression, expression, valueString);
                 else
                 {
                     return new ValueEvaluationResult(expression, expression, new EvaluatedMemberMetadata(string.Empty,
-                        EvaluatedMemberKind.Variable, EvaluatedMemberVisibility.Public, false), s2, response.Result.ObjectId != null);
+                        EvaluatedMemberKind.Variable, EvaluatedMemberVisibility.Public, false), valueString, response.Result.ObjectId != null);
                 }
             }
             catch (Exception e)
@@ -859,10 +859,10 @@ namespace Veldevik.Scripter.Debugger.TypeScript
         {
             if (value == null)
                 return value;
-            var a = value.IndexOf("\n    at");
-            if (a != -1)
+            var stackTraceStart = value.IndexOf("\n    at");
+            if (stackTraceStart != -1)
             {
-                return value.Substring(0, a).TrimEnd();
+                return value.Substring(0, stackTraceStart).TrimEnd();
             }
 
             return value.TrimEnd();
