@@ -83,7 +83,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript.ExpressionEvaluation
         /// Walks up the base type chain and compares full names. The type itself is not compared,
         /// so a type never counts as derived from itself.
         /// </summary>
-        private static bool IsTypeDevivedFrom(Type type, string baseTypeName)
+        private static bool IsTypeDerivedFrom(Type type, string baseTypeName)
         {
             var baseType = type.BaseType;
             if (baseType == null)
@@ -96,7 +96,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript.ExpressionEvaluation
                 return true;
             }
 
-            return IsTypeDevivedFrom(baseType, baseTypeName);
+            return IsTypeDerivedFrom(baseType, baseTypeName);
         }
 
         private static EvaluationResult MakeNonPublicInstanceMembersNode(string expression)
@@ -110,14 +110,14 @@ namespace Veldevik.Scripter.Debugger.TypeScript.ExpressionEvaluation
 
         private IEnumerable<EvaluationResult> GetPrivateWinFormsControlFields(string expression, ExpressionValue value)
         {
-            var isForm = IsTypeDevivedFrom(Site.GetValueType(value), "System.Windows.Forms.Form");
+            var isForm = IsTypeDerivedFrom(Site.GetValueType(value), "System.Windows.Forms.Form");
             if (!isForm)
             {
                 return Enumerable.Empty<EvaluationResult>();
             }
 
             return Site.EvaluateMembersOrArrayElements(expression, value, EvaluatedMemberAttributes.Instance | EvaluatedMemberAttributes.PrivateAndInternal,
-                 field => IsTypeDevivedFrom(field.FieldType, "System.Windows.Forms.Control"));
+                 field => IsTypeDerivedFrom(field.FieldType, "System.Windows.Forms.Control"));
         }
 
         private EvaluationResult MakeStaticMembersNode(string expression)
