@@ -124,19 +124,19 @@ namespace Veldevik.Scripter.Debugger.TypeScript.ExpressionEvaluation
             {
                 if (child.Kind == SyntaxKind.SyntaxList)
                 {
-                    foreach (var list in child.Children)
+                    foreach (var parameterNode in child.Children)
                     {
-                        if (list.Kind == SyntaxKind.Parameter)
+                        if (parameterNode.Kind == SyntaxKind.Parameter)
                         {
-                            string name = list.Name?.EscapedText!;
+                            string name = parameterNode.Name?.EscapedText!;
                             string type = "any";
                             bool readType = false;
-                            foreach (var param in list.Children)
+                            foreach (var part in parameterNode.Children)
                             {
-                                if (param.Kind == SyntaxKind.ColonToken)
+                                if (part.Kind == SyntaxKind.ColonToken)
                                     readType = true;
                                 else if (readType)
-                                    type = param.Text!;
+                                    type = part.Text!;
                             }
 
                             if (includeParamNames && includeParamTypes)
