@@ -903,7 +903,7 @@ namespace Veldevik.Scripter.Debugger.IronPython
             return Breakpoints.Breakpoints.Any(x =>
                 x.Enabled &&
                 x.FilePath.Equals(frame.f_code.co_filename, StringComparison.OrdinalIgnoreCase) &&
-                (int)x.LineNumber == (int)frame.f_lineno);
+                x.LineNumber == (int)frame.f_lineno);
         }
 
         private void OnStepComplete(TraceBackFrame frame)
