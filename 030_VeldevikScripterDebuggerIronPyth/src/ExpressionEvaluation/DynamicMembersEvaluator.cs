@@ -102,8 +102,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 				// A null attribute value gives a null type name. Kind is always None and
 				// visibility is always Public.
 				var typeName = value?.GetType()?.FullName;
-				var vm = new MemberValue(value, name, typeName, EvaluatedMemberKind.None, EvaluatedMemberVisibility.Public);
-				return vm;
+				return new MemberValue(value, name, typeName, EvaluatedMemberKind.None, EvaluatedMemberVisibility.Public);
 			}
 		}
 	}

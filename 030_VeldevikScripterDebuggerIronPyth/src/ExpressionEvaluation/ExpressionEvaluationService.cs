@@ -373,10 +373,8 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 			string expression = MakeMemberAccessExpression(parentExpression, childValue.Name);
 			var metadata = new EvaluatedMemberMetadata(
 				childValue.TypeName, childValue.Kind, childValue.Visibility, false);
-			EvaluationResult result = GetExpressionEvaluationResult(
+			return GetExpressionEvaluationResult(
 				expression, new ObjectValue(childValue.Value, childValue.Name), metadata);
-
-			return result;
 		}		
 	}
 }

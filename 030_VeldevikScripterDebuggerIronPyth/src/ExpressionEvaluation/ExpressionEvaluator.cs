@@ -49,8 +49,7 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
 
 		public async Task<System.Collections.Generic.IEnumerable<EvaluationResult>> EvaluateChildrenAsync(string expression, CancellationToken cancellationToken = default)
 		{
-			var result = await DispatchEvaluation(() => expressionEvaluationService().EvaluateChildren(expression, EvaluationOptions.Default, cancellationToken));
-			return result;
+			return await DispatchEvaluation(() => expressionEvaluationService().EvaluateChildren(expression, EvaluationOptions.Default, cancellationToken));
 		}
 
 
