@@ -62,15 +62,15 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
             var fieldVisibilityPredicate = GetFieldVisibilityPredicate(allowedAttributes);
             // Fields are checked first, and the property getters are only enumerated when no
             // visible field exists.
-            var fields =
+            var hasVisibleField =
                GetFields(value, bindingFlags).Any(fieldVisibilityPredicate);
-            if (fields)
-                return fields;
+            if (hasVisibleField)
+                return hasVisibleField;
             var methodVisibilityPredicate = GetMethodVisibilityPredicate(allowedAttributes);
-            var properties =
+            var hasVisibleProperty =
                GetPropertyGetters(value, bindingFlags).Any(methodVisibilityPredicate);
-            if (properties)
-                return properties;
+            if (hasVisibleProperty)
+                return hasVisibleProperty;
             return false;
         }
 
@@ -137,8 +137,7 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
         {
             var bindingFlags = MemberEvaluationService.GetBindingFlagsForMemberAttributes(allowedAttributes);
 
-            var required = bindingFlags & ~(BindingFlags.Static);
-            return required;
+            return bindingFlags & ~(BindingFlags.Static);
         }
 
         /// <summary>
@@ -180,10 +179,10 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
                 {
                     // A static getter is invoked with a null target, and an instance getter is
                     // invoked against value.
-                    var invoken = property.GetValue(property.IsStatic() ? null : value);
-                    var valueName = new MemberValue(invoken, name, property.PropertyType.FullName,
+                    var propertyValue = property.GetValue(property.IsStatic() ? null : value);
+                    var memberValue = new MemberValue(propertyValue, name, property.PropertyType.FullName,
                         EvaluatedMemberKind.Property, MemberEvaluationService.GetMethodVisibility(getter));
-                    valuesList.Add(valueName);
+                    valuesList.Add(memberValue);
                 }
                 catch (Exception ex)
                 {
@@ -239,10 +238,10 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
                 {
                     try
                     {
-                        var invoken = field.GetValue(field.IsStatic ? null : value);
-                        var valueName = new MemberValue(invoken, field.Name, field.FieldType.FullName,
+                        var fieldValue = field.GetValue(field.IsStatic ? null : value);
+                        var memberValue = new MemberValue(fieldValue, field.Name, field.FieldType.FullName,
                             EvaluatedMemberKind.Field, MemberEvaluationService.GetFieldVisibility(field));
-                        valuesList.Add(valueName);
+                        valuesList.Add(memberValue);
                     }
                     catch (Exception ex)
                     {
