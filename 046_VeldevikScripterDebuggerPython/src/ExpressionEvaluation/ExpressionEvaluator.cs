@@ -43,7 +43,7 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
         {
             try
             {
-                var evaluateExpression = await DispatchEvaluation(
+                return await DispatchEvaluation(
                     () =>
                     {
                         try
@@ -62,7 +62,6 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
                                 expression, null, ex.Message);
                         }
                     });
-                return evaluateExpression;
             }
             catch (Exception exception)
             {
@@ -75,10 +74,9 @@ namespace Veldevik.Scripter.Debugger.Python.ExpressionEvaluation
            EvaluateChildrenAsync(string expression,
             System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
         {
-            var result = await DispatchEvaluation(
+            return await DispatchEvaluation(
                     () => expressionEvaluationService().EvaluateChildren(expression,
                         cancellationToken));
-            return result;
         }
 
         /// <summary>
