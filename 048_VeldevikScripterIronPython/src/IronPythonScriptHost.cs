@@ -371,8 +371,7 @@ namespace Veldevik.Scripter.IronPython
                 return ReusableScope;
             }
 
-            var scope = CreateExecutionScope();
-            return scope;
+            return CreateExecutionScope();
         }
 
         protected virtual string GetStartupScript()
@@ -580,27 +579,27 @@ namespace Veldevik.Scripter.IronPython
                 bool hasWinFormsRef = (Source.ReferencedFrameworks & Veldevik.Common.Python.Framework.WindowsForms) != 0;
                 bool hasWpfRef = (Source.ReferencedFrameworks & Veldevik.Common.Python.Framework.Wpf) != 0;
 
-                TechnologyEnvironment te;
+                TechnologyEnvironment technologyEnvironment;
 
                 if (hasWpfRef && hasWinFormsRef)
                 {
-                    te = TechnologyEnvironment.WpfAndWindowsForms;
+                    technologyEnvironment = TechnologyEnvironment.WpfAndWindowsForms;
                 }
                 else if (hasWpfRef && !hasWinFormsRef)
                 {
-                    te = TechnologyEnvironment.Wpf;
+                    technologyEnvironment = TechnologyEnvironment.Wpf;
                 }
                 else if (!hasWpfRef && hasWinFormsRef)
                 {
-                    te = TechnologyEnvironment.WindowsForms;
+                    technologyEnvironment = TechnologyEnvironment.WindowsForms;
                 }
                 else
                 {
-                    te = TechnologyEnvironment.System;
+                    technologyEnvironment = TechnologyEnvironment.System;
                 }
 
                 return Veldevik.Common.DotNet.DefaultAssemblies.DefaultAssembliesProviderFactory.CreateDefaultAssembliesProvider()
-                    .GetDefaultAssemblies(te, null, false);
+                    .GetDefaultAssemblies(technologyEnvironment, null, false);
             }
 
             Reference CreateReference(string x)
@@ -671,8 +670,7 @@ namespace Veldevik.Scripter.IronPython
                 // GetFullPath.
                 if (Source.StartupFile != null)
                 {
-                    IEnumerable<string> c = new string[] { Source.StartupFile };
-                    fileNames = c;
+                    fileNames = new string[] { Source.StartupFile };
                 }
                 else
                 {
