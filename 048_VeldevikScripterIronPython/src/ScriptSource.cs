@@ -332,14 +332,14 @@ namespace Veldevik.Scripter.IronPython
         public bool Equals(IScriptSource other)
         {
             // Script code and expression compare case-sensitively; names and paths ignore case.
-            bool ic = false;
+            bool ignoreCase = false;
             // Frameworks, references and imports are not compared, so changing only those does not
             // count as a change.
             return other.Files.EqualsTo(Files, true) &&
                 other.ReferencesSearchPaths.EqualsTo(ReferencesSearchPaths, true) &&
                 other.ModulesSearchPaths.EqualsTo(ModulesSearchPaths, true) &&
-                (string.Compare(other.ScriptCode, ScriptCode, ic) == 0) &&
-                (string.Compare(other.Expression, expression, ic) == 0) &&
+                (string.Compare(other.ScriptCode, ScriptCode, ignoreCase) == 0) &&
+                (string.Compare(other.Expression, expression, ignoreCase) == 0) &&
                 (string.Compare(other.ProjectName, ProjectName, ignoreCase: true) == 0) &&
                 (string.Compare(other.StartupFile, StartupFile, ignoreCase: true) == 0) &&
                 (string.Compare(other.ProjectFileName, ProjectFileName, ignoreCase: true) == 0);
