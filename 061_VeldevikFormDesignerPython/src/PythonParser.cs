@@ -151,7 +151,7 @@ namespace Veldevik.FormDesigner.Python
 
 		protected virtual void ProcessClassDeclaration(ISyntaxNode node)
 		{
-			var cmpl = new CodeTypeDeclaration(node.GetName())
+			var classDeclaration = new CodeTypeDeclaration(node.GetName())
 			{
 				TypeAttributes = ConvertTypeAttributes(node),
 			};
@@ -162,7 +162,7 @@ namespace Veldevik.FormDesigner.Python
 				foreach (var baseTypeNode in baseNode.ChildList)
 				{
 					if (ProcessExpression(out CodeTypeReference dest, baseTypeNode))
-						cmpl.BaseTypes.Add(dest);
+						classDeclaration.BaseTypes.Add(dest);
 				}
 			}
 
@@ -171,7 +171,7 @@ namespace Veldevik.FormDesigner.Python
 				// The class is pushed as the current object so that nested methods and assignments
 				// add their members to it; Pop is in finally so a failure while reading members
 				// cannot leave the stack out of balance.
-				Push(cmpl);
+				Push(classDeclaration);
 				try
 				{
 					foreach (var declNode in node.ChildList) ProcessNode(declNode);
@@ -184,7 +184,7 @@ namespace Veldevik.FormDesigner.Python
 
 			// The class is added to the namespace only after its members are processed, and it is
 			// added even when it has no body.
-			CurrentNamespace.Types.Add(cmpl);
+			CurrentNamespace.Types.Add(classDeclaration);
 		}
 
 		protected virtual void ProcessMethodDeclaration(ISyntaxNode node)
@@ -230,8 +230,8 @@ namespace Veldevik.FormDesigner.Python
 
 			// Methods outside a class are processed for their statements but never added to the
 			// model.
-			if (CurrentObject is CodeTypeDeclaration cmpl)
-				cmpl.Members.Add(method);
+			if (CurrentObject is CodeTypeDeclaration classDeclaration)
+				classDeclaration.Members.Add(method);
 		}
 
 		protected virtual void ProcessStatements(ISyntaxNode node)
@@ -768,11 +768,11 @@ namespace Veldevik.FormDesigner.Python
 
 		protected virtual bool IsFieldOfCurrentClass(IPythonSymbol symbol)
 		{
-			var cmpl = CurrentObject as CodeTypeDeclaration;
+			var classDeclaration = CurrentObject as CodeTypeDeclaration;
 			var containingSymbol = symbol.ContainingSymbol;
 			var className = containingSymbol?.Name;
 
-			return cmpl != null && !string.IsNullOrEmpty(className) && cmpl.Name == className;
+			return classDeclaration != null && !string.IsNullOrEmpty(className) && classDeclaration.Name == className;
 		}
 
 		protected virtual CodeTypeReference CreateTypeReferenceExpression(IPythonSymbol symbol)
@@ -823,8 +823,7 @@ namespace Veldevik.FormDesigner.Python
 
 		protected virtual TypeAttributes ConvertTypeAttributes(ISyntaxNode node)
 		{
-			TypeAttributes ta = TypeAttributes.Public;
-			return ta;
+			return TypeAttributes.Public;
 		}
 
 		protected virtual MemberAttributes ConvertMemberAttributes(ISyntaxNode node)
@@ -849,9 +848,7 @@ namespace Veldevik.FormDesigner.Python
 		{
 			if (node == null)
 				return null;
-			var symbol =
-				(this.symbolLoader as Veldevik.Syntax.Parsers.Python.PythonParser).Model.GetSymbol(node) as IPythonSymbol;
-			return symbol;
+			return (this.symbolLoader as Veldevik.Syntax.Parsers.Python.PythonParser).Model.GetSymbol(node) as IPythonSymbol;
 		}
 
 		protected string RemoveQuotes(string expression)
