@@ -79,15 +79,15 @@ namespace Veldevik.FormDesigner.Python
 
             // Assemblies are referenced before anything else so that event types from Windows
             // Forms and the designer can be resolved.
-            var csCode = ReadUserCode();
+            var userCode = ReadUserCode();
             AddReferencedAssemblies(Provider.Resolve<ITypeResolutionService>());
 
-            var tree = ParseUserCode(UserFileName, csCode);
+            var tree = ParseUserCode(UserFileName, userCode);
             var formClass = FindUserFormClassDefinition(tree.Root);
             var delegateMethodInfo = GetDelegateMethodInfo(e.EventType);
             // The delegate's Invoke method carries its signature. Its return type is matched
             // against each method's declared return.
-            var delegateType = delegateMethodInfo.ReturnType;
+            var delegateReturnType = delegateMethodInfo.ReturnType;
             var delegateParameterTypes =
                 delegateMethodInfo.GetParameters().Select(x => x.ParameterType);
 
@@ -100,7 +100,7 @@ namespace Veldevik.FormDesigner.Python
                 {
                     if (child.NodeType == (int)PythonNodeType.Method)
                     {
-                        if (CompareTypes(delegateType, GetReturnOrParamType(child)))
+                        if (CompareTypes(delegateReturnType, GetReturnOrParamType(child)))
                         {
                             var methodParameterTypes = GetParameterTypes(child);
                             // Parameters are compared pair by pair in order. 'self' has already
@@ -121,10 +121,10 @@ namespace Veldevik.FormDesigner.Python
 
         protected override void UseMethod(object component, EventDescriptor e, string methodName)
         {
-            var csCode = ReadUserCode();
+            var userCode = ReadUserCode();
             AddReferencedAssemblies(Provider.Resolve<ITypeResolutionService>());
 
-            var tree = ParseUserCode(UserFileName, csCode);
+            var tree = ParseUserCode(UserFileName, userCode);
             var formClass = FindUserFormClassDefinition(tree.Root);
             if (formClass == null)
             {
@@ -137,16 +137,16 @@ namespace Veldevik.FormDesigner.Python
                 return;
             }
 
-            var sb = GetDelegateSignature(e.EventType, methodName);
+            var signature = GetDelegateSignature(e.EventType, methodName);
 
             var classTabs = new string(' ', 4);
             var methodTabs = new string(' ', 4);
             // Gives a blank line, the 4-space def line, then an 8-space body line. For
             // EventHandler and "button1_Click" the def line is "def button1_Click(self, sender,
             // e):".
-            string handlerCode = $"\r\n{classTabs}{sb}\r\n\r\n{classTabs}{methodTabs}pass\r\n";
+            string handlerCode = $"\r\n{classTabs}{signature}\r\n\r\n{classTabs}{methodTabs}pass\r\n";
 
-            AddEmptyEventHandlerToClass(csCode, formClass, handlerCode);
+            AddEmptyEventHandlerToClass(userCode, formClass, handlerCode);
         }
 
         protected virtual void Dispose(bool disposing)
