@@ -24,7 +24,7 @@ namespace Veldevik.FormDesigner.Python
             {
                 Point point = new Point(0, 0);
                 int lineLength;
-                int terminatorlLength = lineTerminator.Length;
+                int terminatorLength = lineTerminator.Length;
                 int linesCount = list.Count;
                 while (position > 0)
                 {
@@ -39,7 +39,7 @@ namespace Veldevik.FormDesigner.Python
                         break;
                     }
                     // Advance the character position.
-                    position -= lineLength + terminatorlLength;
+                    position -= lineLength + terminatorLength;
                 }
                 return point;
             }
@@ -70,7 +70,7 @@ namespace Veldevik.FormDesigner.Python
             var diff = dmp.diff_main(currentData, newData);
             dmp.diff_cleanupSemantic(diff);
             string text = string.Empty;
-            Point startPostion = Point.Empty,
+            Point startPosition = Point.Empty,
                   endPosition = Point.Empty;
 
             int visitedPatchLength = 0;
@@ -87,22 +87,22 @@ namespace Veldevik.FormDesigner.Python
                         break;
                     case Classes.Operation.INSERT:
                         text = diff[i].text;
-                        startPostion = AbsolutePositionToTextPoint(oldLines, visitedPatchLength, "\r\n");
+                        startPosition = AbsolutePositionToTextPoint(oldLines, visitedPatchLength, "\r\n");
                         var insertOperation = new FormDesignerTextSourceOperations.TextReplacementOperation();
                         insertOperation.NewText = text;
                         // A zero-size region inserts at that point without removing anything.
-                        insertOperation.OldTextRegion = new Rectangle(startPostion.X, startPostion.Y, 0, 0);
+                        insertOperation.OldTextRegion = new Rectangle(startPosition.X, startPosition.Y, 0, 0);
                         resultOperations.Add(insertOperation);
                         break;
                     case Classes.Operation.DELETE:
                         text = diff[i].text;
-                        startPostion = AbsolutePositionToTextPoint(oldLines, visitedPatchLength, "\r\n");
+                        startPosition = AbsolutePositionToTextPoint(oldLines, visitedPatchLength, "\r\n");
                         endPosition = AbsolutePositionToTextPoint(oldLines, visitedPatchLength + text.Length, "\r\n");
                         var deleteOperation = new FormDesignerTextSourceOperations.TextReplacementOperation();
                         deleteOperation.NewText = string.Empty;
                         // Width is the column distance and height is the number of lines spanned.
-                        deleteOperation.OldTextRegion = new Rectangle(startPostion.X, startPostion.Y,
-                            endPosition.X - startPostion.X, endPosition.Y - startPostion.Y);
+                        deleteOperation.OldTextRegion = new Rectangle(startPosition.X, startPosition.Y,
+                            endPosition.X - startPosition.X, endPosition.Y - startPosition.Y);
                         resultOperations.Add(deleteOperation);
                         visitedPatchLength += text.Length;
                         break;
