@@ -119,8 +119,8 @@ namespace Veldevik.FormDesigner.Python
         /// </summary>
         internal static void ReplaceResourceManagerBeforeSaving(CodeTypeDeclaration rootForm)
         {
-            var code = rootForm.Members.OfType<CodeMemberMethod>().Single(x => x.Name == "InitializeComponent");
-            var resources = code.Statements.OfType<CodeVariableDeclarationStatement>().FirstOrDefault(x =>
+            var initializeComponent = rootForm.Members.OfType<CodeMemberMethod>().Single(x => x.Name == "InitializeComponent");
+            var resources = initializeComponent.Statements.OfType<CodeVariableDeclarationStatement>().FirstOrDefault(x =>
                 x.Name == "resources");
             // Forms without embedded resources declare no such variable and stay unchanged.
             if (resources == null)
