@@ -513,16 +513,14 @@ namespace Veldevik.Editor
                     // RightToLeft, so the caller must set the direction flag before calling this.
                     RegexOptions CalcRegexOptions(string? text)
                     {
-                        // Despite its name, matchCase is true when CaseSensitive is off, and that
-                        // is the case that adds IgnoreCase.
-                        bool matchCase = !SearchSettings.SearchOptions.HasFlag(SearchOptions.CaseSensitive);
+                        bool ignoreCase = !SearchSettings.SearchOptions.HasFlag(SearchOptions.CaseSensitive);
                         // Multiline is chosen when the typed text holds the two-character
                         // sequences backslash-r or backslash-n, not real line breaks. The check
                         // uses the text before CorrectReEscapes, so a lone "\r" still turns on
                         // Multiline even though it is stripped from the pattern.
                         var options = 
                             (SearchSettings.SearchOptions.HasFlag(SearchOptions.SearchUp) ? RegexOptions.RightToLeft : RegexOptions.None) | 
-                            (matchCase ? RegexOptions.IgnoreCase : default) |
+                            (ignoreCase ? RegexOptions.IgnoreCase : default) |
                             ((text is not null &&
                             (text.IndexOf(@"\r") >= 0 || text.IndexOf(@"\n") >= 0)) ? RegexOptions.Multiline : RegexOptions.None);
                         return options;
