@@ -449,7 +449,7 @@ namespace Veldevik.Editor
 
                     // Finds the next occurrence first and replaces only when one is found. Replace
                     // always passes true, so replacing runs forward.
-                    void DoReplace(bool replace)
+                    void DoReplace(bool findNext)
                     {
                         var textToFind = dialog.Entry.Text;
                         var textToReplace = dialog.SecondEntry.Text ?? string.Empty;
@@ -457,7 +457,7 @@ namespace Veldevik.Editor
                             return;
 
                         ExtractOptions();
-                        if (replace)
+                        if (findNext)
                             SearchSettings.SearchOptions &=
                                 ~SearchOptions.SearchUp;
                         else
