@@ -673,14 +673,10 @@ namespace Veldevik.FormDesigner.WinForms
                     {
                         if (expr is GetTypeExpressionSyntax syntax)
                         {
-                            var result = new CodeMethodInvokeExpression();
+                            var result = new CodeTypeOfExpression();
 
-                            if (ProcessExpression(out CodeExpression param, syntax.Type))
-                                result.Parameters.Add(param);
-                            // Becomes a call named "GetType" on Me; designer serializers read it
-                            // as a type-of expression.
-                            result.Method.MethodName = syntax.GetTypeKeyword.Text;
-                            result.Method.TargetObject = new CodeThisReferenceExpression();
+                            if (ProcessExpression(out CodeTypeReference type, syntax.Type))
+                                result.Type = type;
 
                             dest = result;
                         }

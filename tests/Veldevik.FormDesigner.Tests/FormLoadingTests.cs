@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
@@ -239,6 +240,14 @@ End Class
         }
 
         [Fact]
+        public void VisualBasicGetTypeBecomesATypeOfExpression()
+        {
+            var statements = ParseVisualBasicInitializeComponent("Dim resources As System.ComponentModel.ComponentResourceManager = New System.ComponentModel.ComponentResourceManager(GetType(Form3))");
+            var create = (CodeObjectCreateExpression)((CodeVariableDeclarationStatement)statements[0]).InitExpression;
+            Assert.Equal("Form3", Assert.IsType<CodeTypeOfExpression>(create.Parameters[0]).Type.BaseType);
+        }
+
+        [Fact]
         public void LoadsDesignerCodeWithUninitializedLocalElseBranchAndSizedArray()
         {
             // Statements a user may write into InitializeComponent: a local declared without a value, an if with an else
@@ -348,6 +357,21 @@ End Class
             exe = Path.Combine(target, exe);
             Assert.True(File.Exists(exe), shown + exe);
             return exe;
+        }
+
+        // Parses a VB form whose InitializeComponent holds the given statements; returns the method's CodeDOM statements.
+        private CodeStatementCollection ParseVisualBasicInitializeComponent(string statements)
+        {
+            var code = Path.Combine(folder, "Form3.vb");
+            File.WriteAllText(code, "Public Class Form3\r\nEnd Class\r\n");
+            var designerCode = "Partial Class Form3\r\n    Inherits System.Windows.Forms.Form\r\n    Private Sub InitializeComponent()\r\n"
+                + statements + "\r\n    End Sub\r\n    Friend WithEvents Button1 As System.Windows.Forms.Button\r\nEnd Class\r\n";
+            var source = new FormDesignerDataSource(code, assemblyResources: new DesignerAssemblyResources[0]);
+            var unit = LanguageServices.CreateParser(FormFilesUtility.DetectLanguageFromFileName(code), null, DesignerReferencedAssemblies.DefaultForVisualBasic,
+                source.AssemblyResources, DesignerImportedNamespaces.DefaultForVisualBasic, source.DesignedComponentAssembly)
+                .ParseCode(File.ReadAllText(code), designerCode, code, source.DesignerFileName);
+            return unit.Namespaces.Cast<CodeNamespace>().SelectMany(x => x.Types.Cast<CodeTypeDeclaration>())
+                .SelectMany(x => x.Members.OfType<CodeMemberMethod>()).Single(x => x.Name == "InitializeComponent").Statements;
         }
 
         private static string CommandLine(int processId)
