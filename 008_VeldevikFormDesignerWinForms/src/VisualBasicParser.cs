@@ -1139,6 +1139,9 @@ namespace Veldevik.FormDesigner.WinForms
                 case SyntaxKind.LocalDeclarationStatement:
                     ProcessLocalVarDeclaration(syntax);
                     break;
+                case SyntaxKind.SimpleAssignmentStatement:
+                    ProcessNode(syntax);
+                    break;
                 case SyntaxKind.ExpressionStatement:
                     ProcessExpression(out CodeExpression expressionExpr, (syntax as ExpressionStatementSyntax).Expression);
                     if (CurrentStatement != null)

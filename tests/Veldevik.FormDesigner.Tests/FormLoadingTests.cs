@@ -248,6 +248,14 @@ End Class
         }
 
         [Fact]
+        public void VisualBasicIfBlockKeepsItsAssignment()
+        {
+            var statements = ParseVisualBasicInitializeComponent("If Me.Button1 IsNot Nothing Then\r\nMe.Button1.Text = Me.Button1.Name.Trim()\r\nEnd If");
+            var inner = ((CodeConditionStatement)statements[0]).TrueStatements.Cast<CodeStatement>();
+            Assert.IsType<CodeMethodInvokeExpression>(Assert.IsType<CodeAssignStatement>(Assert.Single(inner)).Right);
+        }
+
+        [Fact]
         public void LoadsDesignerCodeWithUninitializedLocalElseBranchAndSizedArray()
         {
             // Statements a user may write into InitializeComponent: a local declared without a value, an if with an else
