@@ -1121,9 +1121,12 @@ namespace Veldevik.FormDesigner.WinForms
                         foreach (var item in multiLineIfBlock.ElseIfBlocks)
                         {
                             ProcessStatements(item);
+                            // The next ElseIf, or the Else block, goes into this ElseIf's false
+                            // branch.
+                            var elseIf = (CodeConditionStatement)CurrentStatement[CurrentStatement.Count - 1];
+                            this.StatementsPop();
+                            this.StatementsPush(elseIf.FalseStatements);
                         }
-                        // The Else block's statements land after the ElseIf conditions in the same
-                        // false collection, not inside the last ElseIf's false branch.
                         ProcessStatements(multiLineIfBlock.ElseBlock);
                     }
                     finally

@@ -256,6 +256,15 @@ End Class
         }
 
         [Fact]
+        public void VisualBasicElseIfNestsWithTheElseInItsFalseBranch()
+        {
+            var statements = ParseVisualBasicInitializeComponent("If Me.Button1 Is Nothing Then\r\nMe.SuspendLayout()\r\nElseIf Me.Button1.Visible Then\r\nMe.ResumeLayout()\r\nElse\r\nMe.PerformLayout()\r\nEnd If");
+            var elseIf = Assert.IsType<CodeConditionStatement>(Assert.Single(((CodeConditionStatement)statements[0]).FalseStatements.Cast<CodeStatement>()));
+            var call = (CodeMethodInvokeExpression)((CodeExpressionStatement)Assert.Single(elseIf.FalseStatements.Cast<CodeStatement>())).Expression;
+            Assert.Equal("PerformLayout", call.Method.MethodName);
+        }
+
+        [Fact]
         public void LoadsDesignerCodeWithUninitializedLocalElseBranchAndSizedArray()
         {
             // Statements a user may write into InitializeComponent: a local declared without a value, an if with an else
