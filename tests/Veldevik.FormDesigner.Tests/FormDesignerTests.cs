@@ -192,6 +192,22 @@ namespace Veldevik.FormDesigner.Tests
             }
         }
 
+        [Fact]
+        public void XmlSerializationReadsOnlyTheTypesItWrites()
+        {
+            // A hashtable as the serializer writes it, the value's type named by assembly and full name.
+            Func<string, string, string, object> paste = (assembly, type, value) => XmlSerialization.DeserializeDataObject(new TypeResolutionService(null), new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<XmlSerialization.HashTableXmlExtender xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://schemas.datacontract.org/2004/07/Veldevik.FormDesigner\" xmlns:c=\"http://schemas.datacontract.org/2004/07/System.CodeDom\" xmlns:s=\"http://schemas.datacontract.org/2004/07/System\">" +
+                "<Items><XmlSerialization.XmlDictionaryItem><Key xmlns:a=\"mscorlib\" i:type=\"a:System_2E_String\">k</Key>" +
+                $"<Value xmlns:a=\"{assembly}\" i:type=\"a:{type}\">{value}</Value></XmlSerialization.XmlDictionaryItem></Items>" +
+                "<SerializedTypeName>System.Collections.Hashtable</SerializedTypeName></XmlSerialization.HashTableXmlExtender>")));
+
+            var code = (System.CodeDom.CodeSnippetExpression)((Hashtable)paste("System", "System_2E_CodeDom_2E_CodeSnippetExpression",
+                "<c:_userData i:nil=\"true\"/><c:_value>x</c:_value>"))["k"];
+            Assert.Equal("x", code.Value);
+            Assert.Null(paste("mscorlib", "System_2E_Version", "<s:_Build>-1</s:_Build><s:_Major>1</s:_Major><s:_Minor>2</s:_Minor><s:_Revision>-1</s:_Revision>"));
+        }
+
         private static string Read(IResourceReader reader) =>
             (string)reader.Cast<DictionaryEntry>().Single(x => (string)x.Key == "button1.Text").Value;
 

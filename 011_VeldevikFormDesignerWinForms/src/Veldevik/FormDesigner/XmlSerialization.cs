@@ -1355,7 +1355,7 @@ namespace Veldevik.FormDesigner
 				if (remoteAssembly != null)
 				{
 					result = remoteAssembly.GetType(typeName);
-					if (result != null)
+					if (IsSerializedType(result))
 					{
 						return result;
 					}
@@ -1364,6 +1364,19 @@ namespace Veldevik.FormDesigner
 				result = ResolveType(typeName, null);
 
 				return result;
+			}
+
+			/// <summary>
+			/// The types this serializer writes: its known types and extenders, the CodeDom graph they
+			/// hold, and primitive, string and enum values. Data naming any other type is not read.
+			/// </summary>
+			private static bool IsSerializedType(Type type)
+			{
+				return type != null
+					&& (SerializerKnownTypes.Contains(type)
+						|| type.DeclaringType == typeof(XmlSerialization)
+						|| (type.Namespace == typeof(CodeObject).Namespace && type.Assembly == typeof(CodeObject).Assembly)
+						|| Type.GetTypeCode(type) != TypeCode.Object);
 			}
 
 			public override bool TryResolveType(
