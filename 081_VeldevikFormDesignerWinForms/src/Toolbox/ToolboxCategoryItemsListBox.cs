@@ -178,10 +178,12 @@ namespace Veldevik.FormDesigner.WinForms.Toolbox
         /// <param name="item">Item to remove.</param>
         public void RemoveItem(ToolboxItem item)
         {
-            // The name lookup is not updated here, so DoesItemExist(string) can still find a
-            // removed item by its name.
+            // The name lookup is updated too, so DoesItemExist(string) no longer finds a removed
+            // item by its name. A null DisplayName cannot be a dictionary key and is skipped.
             Items.Remove(GetListBoxItem(item));
             itemsLookup.Remove(item);
+            if (item.DisplayName != null)
+                itemNamesLookup.Remove(item.DisplayName);
         }
 
         /// <summary>
