@@ -58,21 +58,6 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         private readonly TapGestureRecognizer tapGesture;
 
         /// <summary>
-        /// Label used to show file name in the collection view.
-        /// </summary>
-        private Label fileLabel;
-
-        /// <summary>
-        /// Label used to show line number in the collection view.
-        /// </summary>
-        private Label lineLabel;
-
-        /// <summary>
-        /// Label used to show item source code in the collection view.
-        /// </summary>
-        private Label sourceLabel;
-
-        /// <summary>
         /// Selected list item.
         /// </summary>
         private FindResultData? selectedItem;
@@ -137,29 +122,6 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                     findResultsCollectionView!.SelectedItem = item;
                 }
             };
-
-            // These three labels are created once and reused by every row the template builds, so
-            // the bindings are set here rather than inside the template.
-            fileLabel = new()
-            {
-                FontAttributes = FontAttributes.Bold,
-            };
-
-            fileLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.File);
-
-            lineLabel = new()
-            {
-                FontAttributes = FontAttributes.Bold,
-            };
-
-            lineLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.Line);
-
-            sourceLabel = new()
-            {
-                FontAttributes = FontAttributes.Bold,
-            };
-
-            sourceLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.Source);
 
             // The collection view has to exist before UpdateResultsTemplate runs, because that
             // method dereferences it.
@@ -493,6 +455,29 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                 };
 
                 icon.SetBinding(Image.SourceProperty, static (FindResultData item) => item.ImageUrl);
+
+                // Each row gets its own labels: a view has one parent, so labels shared by the rows
+                // would be moved from row to row.
+                Label fileLabel = new()
+                {
+                    FontAttributes = FontAttributes.Bold,
+                };
+
+                fileLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.File);
+
+                Label lineLabel = new()
+                {
+                    FontAttributes = FontAttributes.Bold,
+                };
+
+                lineLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.Line);
+
+                Label sourceLabel = new()
+                {
+                    FontAttributes = FontAttributes.Bold,
+                };
+
+                sourceLabel.SetBinding(Label.TextProperty, static (FindResultData item) => item.Source);
 
                 // The icon always takes column 0; the enabled text columns follow from column 1 in
                 // a fixed order: file, line, source.

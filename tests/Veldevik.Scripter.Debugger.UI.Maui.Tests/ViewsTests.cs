@@ -99,6 +99,15 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI.Tests
         }
 
         [Fact]
+        public void FindResultsView_EachRowKeepsItsOwnLabels()
+        {
+            var template = Find<CollectionView>(new FindResultsView()).ItemTemplate;
+            var first = (Grid)template.CreateContent();
+            template.CreateContent();
+            Assert.All(first.Children, x => Assert.Same(first, ((Element)x).Parent));
+        }
+
+        [Fact]
         public async Task CallStackLocalsAndWatches_ShowWhatTheDebuggerReports()
         {
             var d = new FakeDebugger { State = DebuggerState.Break };
