@@ -38,16 +38,16 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
 
         /// <summary>
         /// Recomputes enablement and the start item's caption from the debugger state; with no
-        /// debugger, state is treated as None.
+        /// debugger, state is treated as None. An item the allowed flags forbid stays disabled.
         /// </summary>
         void UpdateDebugButtons()
         {
             var state = Debugger?.State ?? DebuggerState.None;
-            CompileMenuItem.IsEnabled =
+            CompileMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Compile) != 0) &&
                 Debugger != null && ((state == DebuggerState.None));
-            StartDebugMenuItem.IsEnabled =
+            StartDebugMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Start) != 0) &&
                 Debugger != null && ((state == DebuggerState.None) || (state == DebuggerState.Break));
-            StartWithoutDebugMenuItem.IsEnabled =
+            StartWithoutDebugMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.StartWithoutDebug) != 0) &&
                 Debugger != null && ((state == DebuggerState.None));
             // Any state other than None shows the Continue caption, including Stopped.
             if (state == DebuggerState.None)
@@ -55,10 +55,11 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             else
                 StartDebugMenuItem.Text = StringConsts.DebuggerContinue;
             // Stop, Break, Step Out, Evaluate and Run To Cursor do not check Debugger for null, so
-            // they rely on state alone.
-            StopDebugMenuItem.IsEnabled = (state != DebuggerState.None) &&
+            // they rely on state alone, besides their allowed flag.
+            StopDebugMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Stop) != 0) &&
+                                          (state != DebuggerState.None) &&
                                           (state != DebuggerState.Stopping);
-            DebugBreakMenuItem.IsEnabled = (state == DebuggerState.Running);
+            DebugBreakMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.Break) != 0) && (state == DebuggerState.Running);
             // Stepping from None starts a session, so it is offered only when the debugger reports
             // SupportOfStep.
             var supportsStep = Debugger != null && ((Debugger.Capabilities & DebuggerCapabilities.BreakOnStart) != 0);
@@ -66,10 +67,13 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
                                             Debugger != null &&
                                             ((state == DebuggerState.Break) ||
                                              ((state == DebuggerState.None) && supportsStep));
+            StepIntoMenuItem.IsEnabled &= ((allowedDebuggerCommands & AllowedDebuggerCommands.StepInto) != 0);
+            StepOverMenuIem.IsEnabled &= ((allowedDebuggerCommands & AllowedDebuggerCommands.StepOver) != 0);
 
-            StepOutMenuIem.IsEnabled = (state == DebuggerState.Break);
-            EvaluateMenuItem.IsEnabled = (state == DebuggerState.Break);
-            RunToCursorMenuItem.IsEnabled = (state == DebuggerState.Break) || (state == DebuggerState.None);
+            StepOutMenuIem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.StepOut) != 0) && (state == DebuggerState.Break);
+            EvaluateMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.EvaluateExpression) != 0) && (state == DebuggerState.Break);
+            RunToCursorMenuItem.IsEnabled = ((allowedDebuggerCommands & AllowedDebuggerCommands.RunToCursor) != 0) &&
+                                            ((state == DebuggerState.Break) || (state == DebuggerState.None));
         }
 
         /// <summary>

@@ -176,6 +176,16 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI.Tests
         }
 
         [Fact]
+        public void DebugMenu_KeepsDisallowedCommandsDisabledAsStateChanges()
+        {
+            var d = new FakeDebugger();
+            var menu = new DebugMenu { AllowedDebuggerCommands = AllowedDebuggerCommands.All & ~AllowedDebuggerCommands.Break, Debugger = d.Api };
+            d.State = DebuggerState.Running;
+            Assert.False(menu.DebugBreakMenuItem.IsEnabled);
+            Assert.True(menu.StopDebugMenuItem.IsEnabled);
+        }
+
+        [Fact]
         public void TabControl_HoldsThePanelsAndFocusesThem()
         {
             var d = new FakeDebugger();
