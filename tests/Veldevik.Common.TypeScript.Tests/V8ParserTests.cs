@@ -56,6 +56,16 @@ namespace Veldevik.Common.TypeScript.Tests
         }
 
         [Fact]
+        public void QuickInfoShowsJsDocTags()
+        {
+            var file = Path.Combine(folder, "c.ts");
+            project.Parser.ReplaceDocument(file, "/**\n * Adds.\n * @param a first number\n */\nfunction add(a: number) { return a; }\nadd(1);\n");
+            var tag = project.Parser.GetQuickInfoAtPosition(file, new Point(1, 5)).Tags.Single();
+            Assert.Equal("param", tag.Name);
+            Assert.Contains("first number", string.Concat(tag.Text.Select(x => x.Text)));
+        }
+
+        [Fact]
         public void ServesEditingRequests()
         {
             var file = Path.Combine(folder, "b.ts");

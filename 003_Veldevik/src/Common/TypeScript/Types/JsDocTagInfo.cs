@@ -14,10 +14,10 @@ namespace Veldevik.Common.TypeScript.Types
         }
 
         /// <summary>
-        /// Both properties are private, so only this class can read them.
+        /// The tag's name without the @, for example "param"; Text is null for a tag without text.
         /// </summary>
-        string Name { get; }
+        public string Name { get; }
 
-        IEnumerable<SymbolDisplayPart> Text { get; }
+        public IEnumerable<SymbolDisplayPart> Text { get; }
     }
 }
