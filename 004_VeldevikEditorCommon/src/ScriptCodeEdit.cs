@@ -375,7 +375,7 @@ namespace Veldevik.Editor.Common
 
 		protected void OnSourceStateChanged(object sender, NotifyEventArgs e)
 		{
-			if ((e.State & NotifyState.SelectionChanged) != 0 && TextChanged != null)
+			if ((e.State & NotifyState.TextChanged) != 0 && TextChanged != null)
 				TextChanged(this, e);
 			// StatusChanged fires on every source state change.
 			if (StatusChanged != null)

@@ -144,6 +144,20 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void ScriptCodeEditRaisesTextChangedOnEditsOnly()
+        {
+            using (var edit = new ScriptCodeEdit())
+            {
+                int textChanges = 0;
+                edit.TextChanged += (s, e) => textChanges++;
+                edit.Selection.SelectAll();
+                Assert.Equal(0, textChanges);
+                edit.Selection.InsertText("x = 1");
+                Assert.NotEqual(0, textChanges);
+            }
+        }
+
+        [Fact]
         public void ScriptCodeEditColoursTextMateFile()
         {
             // As the WinForms example opens a .json file: under Mono Oniguruma's linux-x64 native must load.
