@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace Veldevik.Common.Python
 {
@@ -333,11 +334,13 @@ namespace Veldevik.Common.Python
         /// <returns>The output printed by the script.</returns>
         public static string? RunPythonScriptViaApp(string script, bool multiLineResult = false)
         {
-            // The script is wrapped in double quotes on the command line, so a double quote inside
-            // the script ends the argument early.
+            // The script is wrapped in double quotes on the command line; its double quotes are
+            // escaped with a backslash, and the backslashes before them or at its end doubled, so
+            // python gets the script unchanged.
+            string argument = Regex.Replace(Regex.Replace(script, @"(\\*)""", @"$1$1\"""), @"(\\+)\z", "$1$1");
             return CommandLinePathResolver.RunShellCommandAndWaitResult(
                 PythonName,
-                $" -c \"{script}\"",
+                $" -c \"{argument}\"",
                 multiLineResult);
         }
 

@@ -27,6 +27,12 @@ namespace Veldevik.Common.Python.Tests
             Assert.Null(CodeEnvironment.FindPythonDll(Path.Combine(libDir, "no-such-folder")));
         }
 
+        [Fact]
+        public void RunsScriptWithDoubleQuotedStrings()
+        {
+            Assert.Equal("a b", CodeEnvironment.RunPythonScriptViaApp("print(\"a\", \"b\")"));
+        }
+
         private class Item : IScriptGlobalItem
         {
             public string Name { get; set; }
