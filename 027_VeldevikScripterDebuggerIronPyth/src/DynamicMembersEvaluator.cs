@@ -23,9 +23,9 @@ namespace Veldevik.Scripter.Debugger.IronPython.ExpressionEvaluation
                 return false;
             }
 
-            // Old-instance attributes are listed only when both static members and public
+            // Old-instance attributes are listed only when both instance members and public
             // visibility are allowed; otherwise the instance reports no members.
-            if (allowedAttributes.HasFlag(EvaluatedMemberAttributes.Static) == false ||
+            if (allowedAttributes.HasFlag(EvaluatedMemberAttributes.Instance) == false ||
                 allowedAttributes.HasFlag(EvaluatedMemberAttributes.Public) == false)
             {
                 result = false;
