@@ -53,6 +53,15 @@ namespace Veldevik.Syntax.Parsers.Advanced.Tests
         }
 
         [Fact]
+        public void CssEndsALastValueWithoutSemicolonAtTheClosingBrace()
+        {
+            var parser = Parse<CssParser>("a { color: red }");
+            var errors = new List<ISyntaxError>();
+            parser.GetSyntaxErrors(errors);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void XmlCompletesElementsAttributesAndValuesFromSchema()
         {
             const string xsd = "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\">" +

@@ -627,12 +627,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
                         var propValueNode = new SyntaxNode(TokenPosition, string.Empty, 258);
                         string pValue = string.Empty;
                         int row = this.lineIndex;
-                        // A value ends at ';' or at the first token on a later line, so a missing
-                        // semicolon only loses the rest of that line instead of swallowing the
-                        // next property.
+                        // A value ends at ';', before the '}' that closes the block, or at the first
+                        // token on a later line, so a missing semicolon only loses the rest of that
+                        // line instead of swallowing the next property.
                         while (!Eof)
                         {
-                            if (this.lineIndex > row)
+                            if (this.lineIndex > row || Token == (int)CssLexerToken.Close_brace)
                             {
                                 break;
                             }
