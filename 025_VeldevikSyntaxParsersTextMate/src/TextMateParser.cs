@@ -622,27 +622,9 @@ namespace Veldevik.Syntax.Parsers.TextMate
                     // indentation ranges. Marker ranges on that line are still processed.
                     if (formatUnindent is null || !formatUnindent.IsMatch(line))
                     {
-                        // The pattern held in formatDecrease comes from indentation.Increase, so a
-                        // match here opens a range.
-                        var decreaseMatches = formatDecrease?.Matches(line);
-                        if (decreaseMatches is not null)
-                        {
-                            foreach (Match match in decreaseMatches)
-                            {
-                                if (match.Success)
-                                {
-                                    IRange range = new FoldedRange(
-                                        new Point(match.Index, i),
-                                        new Point(match.Index + match.Length, i),
-                                        stackIndent.Count + 1);
-                                    FoldedRanges.Add(range);
-                                    stackIndent.Add(range);
-                                }
-                            }
-                        }
-
                         // The pattern held in formatIncrease comes from indentation.Decrease, so a
-                        // match here closes the newest open range.
+                        // match here closes the newest open range. Closing comes before opening, so
+                        // a line such as "} else {" ends the enclosing range and opens the next.
                         var increaseMatches = formatIncrease?.Matches(line);
                         if (increaseMatches is not null)
                         {
@@ -661,6 +643,25 @@ namespace Veldevik.Syntax.Parsers.TextMate
                                     {
                                         model.EndPoint = new Point(match.Index + match.Length, i);
                                     }
+                                }
+                            }
+                        }
+
+                        // The pattern held in formatDecrease comes from indentation.Increase, so a
+                        // match here opens a range.
+                        var decreaseMatches = formatDecrease?.Matches(line);
+                        if (decreaseMatches is not null)
+                        {
+                            foreach (Match match in decreaseMatches)
+                            {
+                                if (match.Success)
+                                {
+                                    IRange range = new FoldedRange(
+                                        new Point(match.Index, i),
+                                        new Point(match.Index + match.Length, i),
+                                        stackIndent.Count + 1);
+                                    FoldedRanges.Add(range);
+                                    stackIndent.Add(range);
                                 }
                             }
                         }

@@ -48,6 +48,15 @@ namespace Veldevik.Syntax.Tests
         }
 
         [Fact]
+        public void ALineThatClosesAndOpensABlockEndsTheEnclosingFoldAndStartsTheNext()
+        {
+            var parser = Parse("a.js", "if (x) {\n    a();\n} else {\n    b();\n}");
+            var folds = parser.FoldedRanges.Cast<FoldedRange>().Select(r => (r.StartPoint.Y, r.EndPoint.Y)).ToList();
+            Assert.Contains((0, 2), folds);
+            Assert.Contains((2, 4), folds);
+        }
+
+        [Fact]
         public void SmartIndentAddsOneLevelAfterABlockOpenerAndKeepsTheOpenersIndentOnItsCloser()
         {
             var parser = Parse("a.js", "  if (x) {\n\n  }");
