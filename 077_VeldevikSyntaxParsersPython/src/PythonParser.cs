@@ -167,7 +167,7 @@ namespace Veldevik.Syntax.Parsers.Python
         /// <summary>
         /// Chooses between string and bytes token kinds in LexString(char) and LexStringEnd(int).
         /// LexIdentifier sets it when it finds a known prefix directly before a quote: true for
-        /// string prefixes, false for bytes prefixes.
+        /// string prefixes, false for bytes prefixes; a quote without a prefix sets it to true.
         /// </summary>
         private bool isString = true;
 
@@ -1179,7 +1179,7 @@ namespace Veldevik.Syntax.Parsers.Python
             lexSymbolProc = new Lexer.LexerProc(LexSymbol);
             lexIdentifierProc = new Lexer.LexerProc(LexIdentifier);
             lexNumberProc = new Lexer.LexerProc(LexNumber);
-            lexStringProc = new Lexer.LexerProc(LexString);
+            lexStringProc = new Lexer.LexerProc(() => { isString = true; return LexString(); });
             lexStringEndProc = new Lexer.LexerProc(LexStringEnd);
             lexCommentProc = new Lexer.LexerProc(LexComment);
 

@@ -207,6 +207,16 @@ public class PythonParserTests
     }
 
     [Fact]
+    public void PlainStringAfterABytesLiteralIsColouredAsAString()
+    {
+        var p = Parse<PythonParser>("y = 'b'\n");
+        byte Colour(string line) { var d = new StringItemInfo[line.Length]; p.ParseText(0, 0, line, ref d); return d[4].Data; }
+        byte str = Colour("y = 'b'");
+        Assert.NotEqual(str, Colour("x = b'a'"));
+        Assert.Equal(str, Colour("y = 'b'"));
+    }
+
+    [Fact]
     public void JoiningLinesKeepsMethodColours()
     {
         var p = Parse<PythonParser>("def foo():\n    pass\nx = 1\nfoo()\n");
