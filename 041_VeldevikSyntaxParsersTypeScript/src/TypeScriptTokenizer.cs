@@ -576,11 +576,9 @@ namespace Veldevik.Syntax.Parsers.TypeScript
         public void PositionChanged(
             int x, int y, int deltaX, int deltaY, char ch)
         {
-            if (this.tokens != null)
+            lock (tokenSync)
             {
-                // This lock is taken on the list itself, not on tokenSync, so it does not exclude
-                // code that holds tokenSync.
-                lock (this.tokens)
+                if (this.tokens != null)
                 {
                     this.tokens.PositionChanged(x, y, deltaX, deltaY, ch);
                 }
