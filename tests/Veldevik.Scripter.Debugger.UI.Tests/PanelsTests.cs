@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using Veldevik.Scripter.Debugger.ExpressionEvaluation;
 using Veldevik.Scripter.Debugger.UI.DataTips;
 using Veldevik.Scripter.Debugger.UI.MitaVo.Tests;
 using Xunit;
@@ -278,6 +281,45 @@ namespace Veldevik.Scripter.Debugger.UI.Tests
             var failed = DataTip.Show(new DataTipShowParameters(edit, d.Api, "nothing", new System.Drawing.Point(5, 5)));
             Assert.Equal(DataTipState.Hidden, failed.State);
         });
+
+        [Fact]
+        public void DataTipContextMenu_AddWatchTakesTheSelectedRowPastAHiddenResult() => Ui.Run(() =>
+        {
+            var edit = Show(new TextBox());
+            var root = DataTip.Show(new DataTipShowParameters(edit, Paused().Api, "p", new System.Drawing.Point(5, 5)));
+            var children = (Popup)DataTip.Show(new DataTipShowParameters(edit, Forward.Create<IScriptDebuggerBase>(new HiddenFirstChild()),
+                "p", new System.Drawing.Point(5, 5), DataTipEvaluationMode.Children, root));
+            Pump();
+            string watch = null;
+            root.AddWatchRequested += (s, e) => watch = e.Expression;
+
+            // The list shows a and b; the hovered row is b.
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var content = children.Content;
+            var list = content.GetType().GetField("resultsListBox", flags).GetValue(content);
+            list.GetType().GetField("hoveredItemIndex", flags).SetValue(list, 1);
+            var menu = (ContextMenuStrip)children.GetType().GetField("contextMenu", flags).GetValue(children);
+            typeof(ToolStripDropDown).GetMethod("OnOpening", flags).Invoke(menu, new object[] { new System.ComponentModel.CancelEventArgs() });
+            menu.Items["cmiAddWatch"].PerformClick();
+            Assert.Equal("p.b", watch);
+        });
+
+        /// <summary>
+        /// Children of p whose first result is the error the data tip hides.
+        /// </summary>
+        private sealed class HiddenFirstChild
+        {
+            public IExpressionEvaluator ExpressionEvaluator
+                => Forward.Create<IExpressionEvaluator>(this);
+
+            public Task<IEnumerable<EvaluationResult>> EvaluateChildrenAsync(string expression, CancellationToken cancellationToken)
+                => Task.FromResult<IEnumerable<EvaluationResult>>(new EvaluationResult[]
+                {
+                    new ErrorEvaluationResult("p.h", "h", "Unable to evaluate expression."),
+                    new ValueEvaluationResult("p.a", "a", new EvaluatedMemberMetadata("int"), "2", false),
+                    new ValueEvaluationResult("p.b", "b", new EvaluatedMemberMetadata("int"), "3", false),
+                });
+        }
 
         private sealed class Listener : IDebuggerUICommands
         {

@@ -167,11 +167,13 @@ namespace Veldevik.Scripter.Debugger.UI.DataTips
                 this.popup.Results != null && 
                 this.popup.Parameters.EvaluationMode == DataTipEvaluationMode.Children)
             {
-                if (this.selectedIndex < 0 || this.selectedIndex >= this.popup.Results.Count())
+                // The index counts list rows, and the list leaves out the results that
+                // DataTipListBox.CreateItem hides, so the same results are left out here.
+                var rows = this.popup.Results.Where(x => !(x is ErrorEvaluationResult error
+                    && string.Compare("Unable to evaluate expression.", error.ErrorMessage) == 0)).ToList();
+                if (this.selectedIndex < 0 || this.selectedIndex >= rows.Count)
                     return null;
-                // Results is re-enumerated here and may be a lazy sequence; ToList gives indexed
-                // access.
-                return this.popup.Results.ToList()[selectedIndex];
+                return rows[selectedIndex];
             }
             return null;
         }

@@ -226,8 +226,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.DataTips {
 
             if(data is ErrorEvaluationResult errorResult) {
                 // An error with exactly this message hides the row.
-                // DataTipPopupContentControl.SetEvaluationResults counts rows with the same test,
-                // so the two must stay in step.
+                // DataTipPopupContentControl.SetEvaluationResults counts rows and
+                // DataTipPopupContextMenu.GetCurrentResult finds the selected row with the same
+                // test, so the three must stay in step.
                 if(string.Compare("Unable to evaluate expression.", errorResult.ErrorMessage) == 0) {
                     return null;
                 }

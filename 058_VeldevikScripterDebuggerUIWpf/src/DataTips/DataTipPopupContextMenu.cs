@@ -194,20 +194,23 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.DataTips
         }
 
         /// <summary>
-        /// Only Children mode has a selected row. An index outside the current result count gives
-        /// null. Results are enumerated again for each count and lookup.
+        /// Only Children mode has a selected row. The index counts list rows, and the list leaves
+        /// out the results that DataTipListBox.CreateItem hides, so the same results are left out
+        /// here. An index outside the rows gives null.
         /// </summary>
         private EvaluationResult GetCurrentResult()
         {
             if (this.popup != null && this.popup.Results != null
                 && this.popup.Parameters.EvaluationMode == DataTipEvaluationMode.Children)
             {
-                if (this.selectedIndex < 0 || this.selectedIndex >= this.popup.Results.Count())
+                var rows = this.popup.Results.Where(x => !(x is ErrorEvaluationResult error
+                    && string.Compare("Unable to evaluate expression.", error.ErrorMessage) == 0)).ToList();
+                if (this.selectedIndex < 0 || this.selectedIndex >= rows.Count)
                 {
                     return null;
                 }
 
-                return this.popup.Results.ToList()[this.selectedIndex];
+                return rows[this.selectedIndex];
             }
 
             return null;
