@@ -531,19 +531,23 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                 colorData[i].Data = 6;
                 colorData[i].TextStyle = TextStyle.None;
             }
-            if (tokens is null)
-                return;
-            // add is false, so colouring only reads token lines and never allocates one.
-            var ltokens = tokens.GetTokens(line, false);
-
-            if (ltokens != null)
+            // Clear and AddTokens change the list under tokenSync from the background parse.
+            lock (tokenSync)
             {
-                int count = colorData.Length;
-                // Token ranges are clipped to the fragment length. Tokens that run to the end of
-                // the line (Length int.MaxValue) fill the rest of the fragment.
-                foreach (var lt in ltokens)
-                    for (int j = lt.Start; j < Math.Min(count, lt.Start + lt.Length); j++)
-                        colorData[j].Data = (byte)(lt.Style + 1);
+                if (tokens is null)
+                    return;
+                // add is false, so colouring only reads token lines and never allocates one.
+                var ltokens = tokens.GetTokens(line, false);
+
+                if (ltokens != null)
+                {
+                    int count = colorData.Length;
+                    // Token ranges are clipped to the fragment length. Tokens that run to the end of
+                    // the line (Length int.MaxValue) fill the rest of the fragment.
+                    foreach (var lt in ltokens)
+                        for (int j = lt.Start; j < Math.Min(count, lt.Start + lt.Length); j++)
+                            colorData[j].Data = (byte)(lt.Style + 1);
+                }
             }
         }
 
