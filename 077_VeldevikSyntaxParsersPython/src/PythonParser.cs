@@ -990,7 +990,7 @@ namespace Veldevik.Syntax.Parsers.Python
                     else
                     {
                         State = state;
-                        return (int)PythonLexerToken.String_Literal;
+                        return (int)(isString ? PythonLexerToken.String_Literal : PythonLexerToken.Byte_Literal);
                     }
                 }
                 else

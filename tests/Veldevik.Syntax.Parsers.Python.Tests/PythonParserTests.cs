@@ -217,6 +217,14 @@ public class PythonParserTests
     }
 
     [Fact]
+    public void TripleQuotedBytesLiteralIsColouredAsBytes()
+    {
+        var p = Parse<PythonParser>("x = b'''a'''\n");
+        byte Colour(string line) { var d = new StringItemInfo[line.Length]; p.ParseText(0, 0, line, ref d); return d[4].Data; }
+        Assert.Equal(Colour("x = b'a'"), Colour("x = b'''a'''"));
+    }
+
+    [Fact]
     public void JoiningLinesKeepsMethodColours()
     {
         var p = Parse<PythonParser>("def foo():\n    pass\nx = 1\nfoo()\n");
