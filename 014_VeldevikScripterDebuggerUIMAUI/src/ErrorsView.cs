@@ -341,8 +341,17 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             // than one line on the clipboard.
             errorsCollectionView.SelectionMode = SelectionMode.Single;
 
-            var container = new Grid();
+            var container = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition(GridLength.Auto),
+                    new RowDefinition(GridLength.Star),
+                },
+            };
+            container.Children.Add(this.toolBar);
             container.Children.Add(this.errorsCollectionView);
+            Grid.SetRow(this.errorsCollectionView, 1);
             this.Content = container;
             UpdateButtonText();
         }

@@ -142,8 +142,17 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             // With single selection, CopyCommand copies at most one entry.
             findResultsCollectionView.SelectionMode = SelectionMode.Single;
 
-            Grid grid = new();
+            Grid grid = new()
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition(GridLength.Auto),
+                    new RowDefinition(GridLength.Star),
+                },
+            };
+            grid.Children.Add(toolbar);
             grid.Children.Add(findResultsCollectionView);
+            Grid.SetRow(findResultsCollectionView, 1);
             Content = grid;
         }
 
@@ -316,9 +325,9 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
             {
                 references.Add(range);
 
-                // Only appends one row and does not call UpdateButtonText, so the toolbar count is
-                // not refreshed here.
+                // Appends one row and refreshes the toolbar count.
                 AddFindResultCore(range);
+                UpdateButtonText(references.Count);
             }
         }
 
@@ -326,10 +335,11 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI
         public void Clear()
         {
             // Both lists are cleared because UpdateContent would otherwise rebuild the rows from
-            // references; the toolbar count text is left as it was.
+            // references; the toolbar count is reset too.
             references.Clear();
 
             FindResultsList.Clear();
+            UpdateButtonText(0);
         }
 
         /// <inheritdoc/>

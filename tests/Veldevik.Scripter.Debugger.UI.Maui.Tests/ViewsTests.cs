@@ -99,6 +99,27 @@ namespace Veldevik.Scripter.Debugger.UI.MAUI.Tests
         }
 
         [Fact]
+        public void ErrorsView_ShowsItsFilterButtonsAboveTheList()
+        {
+            var view = new ErrorsView();
+            Assert.Equal((0, 1), (Grid.GetRow(Find<SimpleToolBarView>(view)), Grid.GetRow(Find<CollectionView>(view))));
+        }
+
+        [Fact]
+        public void FindResultsView_ShowsTheMatchCountAboveTheResults()
+        {
+            var view = new FindResultsView();
+            view.AddFindResults(new RangeList { new FileRange(new Point(0, 4), new Point(3, 4), "/src/a.py", "x = 1") });
+            var list = Find<CollectionView>(view);
+            var count = Find<SimpleToolBarView.ToolBarLabel>(view);
+            Assert.Equal((0, 1, "Find Symbols Result - 1 match found"), (Grid.GetRow(Find<SimpleToolBarView>(view)), Grid.GetRow(list), count.Text));
+            view.AddFindResult(new FileRange(new Point(0, 5), new Point(3, 5), "/src/a.py", "y = 2"));
+            Assert.Equal("Find Symbols Results - 2 matches found", count.Text);
+            RunMenu(list, "Clear All");
+            Assert.Equal("Find Symbols Results - 0 matches found", count.Text);
+        }
+
+        [Fact]
         public void FindResultsView_EachRowKeepsItsOwnLabels()
         {
             var template = Find<CollectionView>(new FindResultsView()).ItemTemplate;
