@@ -76,6 +76,11 @@ namespace Veldevik.Scripter.Debugger.UI
         /// </summary>
         private readonly StringBuilder receivedText = new StringBuilder();
 
+        /// <summary>
+        /// General text (<see cref="CustomLog"/>) waiting for the UI thread, under the same lock.
+        /// </summary>
+        private readonly StringBuilder receivedGeneralText = new StringBuilder();
+
         private bool showGeneral = true;
 
         private bool showDebug = true;
@@ -168,7 +173,7 @@ namespace Veldevik.Scripter.Debugger.UI
         /// <param name="message">Message.</param>
         public void CustomLog(string message)
         {
-            this.ReceiveText(message);
+            this.ReceiveText(message, true);
         }
 
         /// <summary>
@@ -188,29 +193,30 @@ namespace Veldevik.Scripter.Debugger.UI
 
             // BeginInvoke keeps writers from blocking on the UI thread. With "a" and "b" received
             // before it runs, the first callback stores "ab" as one message and the second finds
-            // the buffer empty and returns.
+            // the buffer empty and skips it.
             this.BeginInvoke(() =>
             {
                 lock (this.receivedText)
                 {
-                    string content = this.receivedText.ToString();
-                    if (content == string.Empty)
-                        return;
-                    // Stored as received, while PopulateListbox adds a line break after each
-                    // entry. "a" and "b" arriving separately show as "ab" live but on two lines
-                    // after a toggle.
-                    this.debugMessages.Add(content);
-                    if (this.showDebug)
+                    foreach (var (received, messages, show) in new[] { (this.receivedText, this.debugMessages, this.showDebug), (this.receivedGeneralText, this.generalMessages, this.showGeneral) })
                     {
-                        this.lbOutput.AppendText(content);
-                        // Moves the caret to the end so the box scrolls to the newest text.
-                        this.lbOutput.SelectionStart = this.lbOutput.Text.Length;
-                        this.lbOutput.SelectionLength = 0;
-                    }
+                        string content = received.ToString();
+                        if (content == string.Empty)
+                            continue;
+                        // Stored as received; PopulateListbox joins the entries as they came.
+                        messages.Add(content);
+                        if (show)
+                        {
+                            this.lbOutput.AppendText(content);
+                            // Moves the caret to the end so the box scrolls to the newest text.
+                            this.lbOutput.SelectionStart = this.lbOutput.Text.Length;
+                            this.lbOutput.SelectionLength = 0;
+                        }
 
-                    // Cleared while still holding the lock, so text appended meanwhile waits and
-                    // is not lost.
-                    this.receivedText.Clear();
+                        // Cleared while still holding the lock, so text appended meanwhile waits
+                        // and is not lost.
+                        received.Clear();
+                    }
                 }
             });
         }
@@ -224,11 +230,11 @@ namespace Veldevik.Scripter.Debugger.UI
             }));
         }
 
-        private void ReceiveText(string text)
+        private void ReceiveText(string text, bool general = false)
         {
             lock (this.receivedText)
             {
-                this.receivedText.Append(text);
+                (general ? this.receivedGeneralText : this.receivedText).Append(text);
             }
 
             this.DisplayReceivedText();
@@ -281,13 +287,13 @@ namespace Veldevik.Scripter.Debugger.UI
             if (this.showDebug)
             {
                 foreach (var m in this.debugMessages)
-                    sb.AppendLine(m);
+                    sb.Append(m);
             }
 
             if (this.showGeneral)
             {
                 foreach (var m in this.generalMessages)
-                    sb.AppendLine(m);
+                    sb.Append(m);
             }
 
             this.lbOutput.Text = sb.ToString();
@@ -317,6 +323,8 @@ namespace Veldevik.Scripter.Debugger.UI
         private void Output_Load(object sender, EventArgs e)
         {
             this.LoadFromResource();
+            // Shows the text received before the handle existed.
+            this.DisplayReceivedText();
         }
 
         private void LoadFromResource()

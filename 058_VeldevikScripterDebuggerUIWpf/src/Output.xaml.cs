@@ -51,6 +51,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
         private IScriptDebuggerBase debugger;
         private readonly StringBuilder receivedText = new StringBuilder();
+
+        // General text (CustomLog) waiting for the dispatcher, under the same lock.
+        private readonly StringBuilder receivedGeneralText = new StringBuilder();
         private ConsoleWriter consoleOut;
         private bool showGeneral = true;
         private bool showDebug = true;
@@ -154,7 +157,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         /// <param name="message">Message to write.</param>
         public void CustomLog(string message)
         {
-            ReceiveText(message);
+            ReceiveText(message, true);
         }
 
         private void DisplayReceivedText()
@@ -163,26 +166,29 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 // The first queued callback takes all the buffered text, and later ones find it
-                // empty and return. For example, "a" and "b" received before any callback runs
+                // empty and skip it. For example, "a" and "b" received before any callback runs
                 // become a single entry "ab".
                 lock (receivedText)
                 {
-                    string text = receivedText.ToString();
-                    if (text == string.Empty)
-                        return;
-                    // Stored even while hidden, so the debug filter can show it again later.
-                    debugMessages.Add(text);
-                    if (showDebug)
+                    foreach (var (received, messages, show) in new[] { (receivedText, debugMessages, showDebug), (receivedGeneralText, generalMessages, showGeneral) })
                     {
-                        outputTextBox.AppendText(text);
-                        outputTextBox.ScrollToEnd();
-                        outputTextBox.SelectionStart = outputTextBox.Text.Length;
-                        outputTextBox.SelectionLength = 0;
-                    }
+                        string text = received.ToString();
+                        if (text == string.Empty)
+                            continue;
+                        // Stored even while hidden, so the filter can show it again later.
+                        messages.Add(text);
+                        if (show)
+                        {
+                            outputTextBox.AppendText(text);
+                            outputTextBox.ScrollToEnd();
+                            outputTextBox.SelectionStart = outputTextBox.Text.Length;
+                            outputTextBox.SelectionLength = 0;
+                        }
 
-                    // Cleared under the same lock as the read, so no append can slip in between
-                    // and be lost.
-                    receivedText.Clear();
+                        // Cleared under the same lock as the read, so no append can slip in
+                        // between and be lost.
+                        received.Clear();
+                    }
                 }
             }));
         }
@@ -196,12 +202,12 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             Console.SetOut(writer);
         }
 
-        private void ReceiveText(string text)
+        private void ReceiveText(string text, bool general = false)
         {
             lock (receivedText)
             {
                 // Shares this lock with the UI callback that drains the buffer.
-                receivedText.Append(text);
+                (general ? receivedGeneralText : receivedText).Append(text);
             }
 
             DisplayReceivedText();

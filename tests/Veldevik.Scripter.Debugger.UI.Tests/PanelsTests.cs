@@ -200,6 +200,25 @@ namespace Veldevik.Scripter.Debugger.UI.Tests
             Assert.Contains("hello from the script", output.lbOutput.Text);
         });
 
+        [Fact]
+        public void Output_GeneralLabelHidesCustomLogButNotTheDebuggerLog() => Ui.Run(() =>
+        {
+            var d = Paused();
+            var output = new Output { Debugger = d.Api };
+            output.CustomLog("early\n");
+            Show(output);
+            Pump(() => output.lbOutput.Text.Length > 0);
+            Assert.Equal("early\n", output.lbOutput.Text);
+            d.Log("a");
+            d.Log("b\n");
+            Pump(() => output.lbOutput.Text.Contains("b"));
+            Assert.Equal("early\nab\n", output.lbOutput.Text);
+            output.sslGeneral.PerformClick();
+            Assert.Equal("ab\n", output.lbOutput.Text);
+            output.sslGeneral.PerformClick();
+            Assert.Equal("ab\nearly\n", output.lbOutput.Text);
+        });
+
         [Theory]
         [InlineData(DebuggerState.None, "tsbStartDebug tsbStartWithoutDebug tsbCompile tsbRunToCursor")]
         [InlineData(DebuggerState.Running, "tsbStopDebug tsbBreak")]
