@@ -199,11 +199,11 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                                     // because we've typed a stop char before X
                                     continue;
                                 }
-                                // A Length of int.MaxValue marks a token that runs to the end of
-                                // the line, so it is not resized. This also keeps the addition
-                                // from overflowing.
+                                // A token whose Start + Length reaches int.MaxValue runs to the
+                                // end of the line, so it is not resized. This also keeps the
+                                // addition from overflowing.
                                 lt.Length +=
-                                    lt.Length == int.MaxValue ? 0 : deltaX;
+                                    lt.Length >= int.MaxValue - lt.Start ? 0 : deltaX;
                                 lt.Length = Math.Max(lt.Length, 0);
                             }
                             // A token running to the end of its line keeps Start + Length in range.
@@ -543,7 +543,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
                 {
                     int count = colorData.Length;
                     // Token ranges are clipped to the fragment length. Tokens that run to the end of
-                    // the line (Length int.MaxValue) fill the rest of the fragment.
+                    // the line (Start + Length int.MaxValue) fill the rest of the fragment.
                     foreach (var lt in ltokens)
                         for (int j = lt.Start; j < Math.Min(count, lt.Start + lt.Length); j++)
                             colorData[j].Data = (byte)(lt.Style + 1);
@@ -692,7 +692,7 @@ namespace Veldevik.Syntax.Parsers.TypeScript
             for (int line = start.Y; line <= end.Y; line++)
             {
                 tokenLine l = tokens.GetTokens(line, true);
-                // Middle and last lines start at column 0. Every line except the last gets Length
+                // Middle and last lines start at column 0. Every line except the last ends at
                 // int.MaxValue, which means "to end of line".
                 int startIndex = line == start.Y ? start.X : 0;
                 int endIndex = line == end.Y ? end.X : int.MaxValue;

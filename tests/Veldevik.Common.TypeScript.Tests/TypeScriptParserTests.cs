@@ -64,6 +64,8 @@ namespace Veldevik.Common.TypeScript.Tests
             byte Colour(int line, int col, string text) { var d = new StringItemInfo[text.Length]; parser.ParseText(0, line, text, ref d); return d[col].Data; }
             parser.PositionChanged(0, 1, 1, 0);   // 'x' typed before "b": the comment (to the end of its line) moves
             Assert.Equal(TsTokenStyle.BlockComment, Colour(1, 3, "xb /* c"));
+            parser.PositionChanged(5, 1, 20, 0);  // 20 characters pasted inside it
+            Assert.Equal(TsTokenStyle.BlockComment, Colour(1, 25, "xb /* " + new string('y', 20) + "c"));
             parser.PositionChanged(2, 0, 0, -1);  // Delete at the end of "a;" joins the next line
             Assert.Equal(TsTokenStyle.BlockComment, Colour(1, 0, "d */"));
             parser.PositionChanged(4, 1, 0, -1);  // and at the end of "d */" the empty last line
