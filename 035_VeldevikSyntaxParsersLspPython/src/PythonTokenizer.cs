@@ -3,10 +3,10 @@
  * table, the string prefixes and the extra identifier character sets, then registers procedures
  * for two states. In StateNormal, procedures are chosen by starting character and handle
  * whitespace, symbols, identifiers, numbers, strings and comments. In StateString, LexStringEnd
- * continues an open double-quoted literal on the next line. Each procedure advances currentPos
+ * continues an open triple-quoted literal on the next line. Each procedure advances currentPos
  * over one token and returns a PythonLexerToken code, which GetLexerStyle maps to a style index.
- * String lexing shares two fields between calls: charCount holds how many quotes close the current
- * literal, and isString is set by LexIdentifier from the prefix.
+ * String lexing shares three fields between calls: charCount holds how many quotes close the current
+ * literal, quoteChar which quote, and isString is set by LexIdentifier from the prefix.
  */
 using System;
 using System.Collections;
@@ -61,6 +61,10 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
         /// literal opens; LexStringEnd reads it on a continued line as the opening line left it.
         /// </summary>
         private int charCount;
+        /// <summary>
+        /// The quote that opened the current literal; LexStringEnd closes the literal on it.
+        /// </summary>
+        private char quoteChar = '"';
         /// <summary>
         /// True for text strings and false for byte strings; LexIdentifier sets it when it
         /// recognises a prefix, an unprefixed quote sets it to true, and both string lexers read
@@ -775,8 +779,8 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
 
         /// <summary>
         /// Entry point for every quote. It consumes the quote and lets SkipCharNumber choose
-        /// between a one-quote and a three-quote literal. Double quotes then go to LexStringEnd,
-        /// which can span lines, and single quotes to LexString(char).
+        /// between a one-quote and a three-quote literal. Double quotes and triple single quotes
+        /// then go to LexStringEnd, which can span lines, and single quotes to LexString(char).
         /// </summary>
         protected virtual int LexString()
         {
@@ -786,7 +790,8 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
             // When the opening is triple, this also moves currentPos past the second and third
             // quotes.
             charCount = SkipCharNumber(startChar);
-            if (startChar == '"')
+            quoteChar = startChar;
+            if (startChar == '"' || charCount == 3)
             {
                 var sSourceLen = source.Length;
                 // When nothing follows the opening quotes, the token ends here without a call to
@@ -818,9 +823,10 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
         }
 
         /// <summary>
-        /// Counts consecutive double quotes, and any other character resets the count. Example with
-        /// charCount 3 on ab""" + x: the third quote sets State to the given state and returns, so
-        /// " + x" is lexed normally. By contrast, ""x" never closes a triple literal.
+        /// Counts consecutive quotes like the opening one (quoteChar), and any other character
+        /// resets the count. Example with charCount 3 on ab""" + x: the third quote sets State to
+        /// the given state and returns, so " + x" is lexed normally. By contrast, ""x" never closes
+        /// a triple literal.
         /// </summary>
         protected virtual int LexStringEnd(int state)
         {
@@ -832,7 +838,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Python
             while (currentPos < sSourceLen)
             {
                 c = source[currentPos];
-                if (c == '"' && !isEscape)
+                if (c == quoteChar && !isEscape)
                 {
                     currentPos++;
                     count++;

@@ -172,6 +172,12 @@ namespace Veldevik.Syntax.Parsers.Python
         private bool isString = true;
 
         /// <summary>
+        /// The quote that opened the current triple-quoted string; LexStringEnd(int) closes the
+        /// string at three of them.
+        /// </summary>
+        private char quoteChar = '"';
+
+        /// <summary>
         /// Style indices that GetLexerStyle returns for Method_Literal and Type_Literal, in place
         /// of SyntaxTextStyleID values.
         /// </summary>
@@ -951,7 +957,10 @@ namespace Veldevik.Syntax.Parsers.Python
             int charNumber = SkipCharNumber(ch);
 
             if (charNumber == 3)
+            {
+                quoteChar = ch;
                 return LexStringEnd();
+            }
 
             return LexString(ch);
         }
@@ -970,11 +979,10 @@ namespace Veldevik.Syntax.Parsers.Python
         protected virtual int LexStringEnd(int state)
         {
             // Scans for the closing quotes of a triple-quoted string, both on its first line and
-            // on continuation lines, which InitLexer routes here in StateString. An unescaped
-            // quote is consumed, and if another quote follows, that one is consumed too and
-            // scanning continues. A quote followed by any other character or by the line end
-            // closes the token and restores state. Traced on 'abc"""': the first two quotes are
-            // taken as a pair, the third is the last character, and the string closes.
+            // on continuation lines, which InitLexer routes here in StateString. Three unescaped
+            // quotes like the opening ones (quoteChar) close the token and restore state; any
+            // other quote is part of the string. Traced on 'it's"""': the single quote stays in
+            // the string, and the three double quotes close it.
             int sourceLen = source.Length;
             bool isScr = false;
 
@@ -982,16 +990,11 @@ namespace Veldevik.Syntax.Parsers.Python
             {
                 char ch = source[currentPos];
 
-                if ((ch == '"' || ch == '\'') && !isScr)
+                if (!isScr && string.CompareOrdinal(source, currentPos, new string(quoteChar, 3), 0, 3) == 0)
                 {
-                    currentPos++;
-                    if (currentPos < sourceLen && (source[currentPos] == '"' || source[currentPos] == '\''))
-                        currentPos++;
-                    else
-                    {
-                        State = state;
-                        return (int)(isString ? PythonLexerToken.String_Literal : PythonLexerToken.Byte_Literal);
-                    }
+                    currentPos += 3;
+                    State = state;
+                    return (int)(isString ? PythonLexerToken.String_Literal : PythonLexerToken.Byte_Literal);
                 }
                 else
                     currentPos++;

@@ -109,6 +109,10 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             // Quotes that open a docstring at the end of the line carry it on to the next line.
             var (_, state) = Colour("    \"\"\"");
             Assert.Equal(text, Colour("docs", state).Styles[0]);
+            // So do triple single quotes, until the same three quotes close it.
+            state = Colour("x = '''a").State;
+            Assert.Equal((text, state), (Colour("b \"\"\" c", state).Styles[4], Colour("b \"\"\" c", state).State));
+            Assert.Equal((name, 0), (Colour("b ''' + y", state).Styles[8], Colour("b ''' + y", state).State));
         }
 
         [Fact]

@@ -202,6 +202,9 @@ public class PythonParserTests
             styles.Add(state);
         }
         Assert.Equal(new[] { 0, 1, 1, 0 }, styles);
+        var doc = "    \"\"\"It's f.\"\"\"";
+        var docData = new StringItemInfo[doc.Length];
+        Assert.Equal(0, p.ParseText(0, 0, doc, ref docData));   // an apostrophe does not close the docstring
         var e = Complete(p, text, CodeCompletionType.QuickInfo, new Point(4, 0));
         Assert.Equal("f()\r\nFirst line\r\n    second # not a comment", ((IQuickInfo)e.Provider).Text);
     }
