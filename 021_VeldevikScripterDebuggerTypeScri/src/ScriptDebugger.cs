@@ -1138,7 +1138,7 @@ namespace Veldevik.Scripter.Debugger.TypeScript
             {
                 generatedFileName = sourceFileName;
 
-                return new MappingEntry(new SourcePosition(line, 0), new SourcePosition(line, 0), null, sourceFileName);
+                return new MappingEntry(new SourcePosition(line - 1, 0), new SourcePosition(line - 1, 0), null, sourceFileName);
             }
 
             generatedFileName = sourceMap.GeneratedFileName;
