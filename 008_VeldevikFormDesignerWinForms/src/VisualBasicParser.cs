@@ -1251,9 +1251,8 @@ namespace Veldevik.FormDesigner.WinForms
         }
 
         /// <summary>
-        /// Maps type keyword spellings, case-insensitively, to CLR full names. Unknown names pass
-        /// through unchanged. VB Integer and Short do not match "int" or "short" here and pass
-        /// through as written.
+        /// Maps type keyword spellings, case-insensitively, to CLR full names, VB Integer, UInteger,
+        /// Single and Date among them. Unknown names pass through unchanged.
         /// </summary>
         private static string FormatTypeImpl(string type)
         {
@@ -1266,16 +1265,19 @@ namespace Veldevik.FormDesigner.WinForms
                 case "short":
                     return typeof(short).FullName;
                 case "int":
+                case "integer":
                     return typeof(int).FullName;
                 case "long":
                     return typeof(long).FullName;
                 case "ushort":
                     return typeof(ushort).FullName;
                 case "uint":
+                case "uinteger":
                     return typeof(uint).FullName;
                 case "ulong":
                     return typeof(ulong).FullName;
                 case "float":
+                case "single":
                     return typeof(float).FullName;
                 case "double":
                     return typeof(double).FullName;
@@ -1291,6 +1293,8 @@ namespace Veldevik.FormDesigner.WinForms
                     return typeof(object).FullName;
                 case "void":
                     return typeof(void).FullName;
+                case "date":
+                    return typeof(DateTime).FullName;
                 default:
                     return type;
             }

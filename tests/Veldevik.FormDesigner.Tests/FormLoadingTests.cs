@@ -248,6 +248,14 @@ End Class
         }
 
         [Fact]
+        public void VisualBasicPredefinedTypeBecomesItsClrType()
+        {
+            var statements = ParseVisualBasicInitializeComponent("Me.Button1.Tag = New Integer(1) {}");
+            var create = (CodeArrayCreateExpression)((CodeAssignStatement)statements[0]).Right;
+            Assert.Equal(typeof(int).FullName, create.CreateType.BaseType);
+        }
+
+        [Fact]
         public void VisualBasicIfBlockKeepsItsAssignment()
         {
             var statements = ParseVisualBasicInitializeComponent("If Me.Button1 IsNot Nothing Then\r\nMe.Button1.Text = Me.Button1.Name.Trim()\r\nEnd If");
