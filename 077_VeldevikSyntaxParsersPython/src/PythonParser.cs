@@ -985,12 +985,13 @@ namespace Veldevik.Syntax.Parsers.Python
             // the string, and the three double quotes close it.
             int sourceLen = source.Length;
             bool isScr = false;
+            string closing = new string(quoteChar, 3);
 
             while (currentPos < sourceLen)
             {
                 char ch = source[currentPos];
 
-                if (!isScr && string.CompareOrdinal(source, currentPos, new string(quoteChar, 3), 0, 3) == 0)
+                if (!isScr && string.CompareOrdinal(source, currentPos, closing, 0, 3) == 0)
                 {
                     currentPos += 3;
                     State = state;
